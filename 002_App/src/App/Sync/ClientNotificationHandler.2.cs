@@ -1,0 +1,215 @@
+using System;
+using System.IO;
+using System.Threading;
+using System.Threading.Tasks;
+using Microsoft.Win32.SafeHandles;
+using GalsaZa.FileSystem;
+using GalsaZa.FileSystem.Windows;
+using App.Storage;
+using FileSystemCache;
+using Localization;
+
+namespace App.Sync
+{
+    internal partial class ClientNotificationHandler : ClientNotificationBase, IClientNotifications
+    {
+        private async Task<OperationResult> ProcessPlaceholderAsync(PlaceholderItem item, IOperationContext operationContext, CancellationToken cancellationToken)
+        {
+            if (operationContext == null)
+            {
+                // This throws before the try block, so no after-change event is raised for a
+                // missing context.
+                throw new ArgumentNullException(StringTable.DecodedText504());
+            }
+            OperationResult result = new OperationResult((OperationStatus)1, 0L, null, null, null);
+            FileSystemItemType itemType = item.GetItemType();
+            try
+            {
+                try
+                {
+                    if (cancellationToken.IsCancellationRequested)
+                    {
+                        return result.SetFailed((OperationStatus)257, null);
+                    }
+                    long fileLength = 0L;
+                    Placeholders2.ErrorInfo handleError;
+                    // The share flags let other processes keep reading, writing and deleting the
+                    // file while the handle is held for these checks.
+                    using (SafeFileHandle fileHandle = WindowsFileSystemItem.A(itemPath, App.Reflection.FileApi.AccessSettings.I, FileMode.Open, FileShare.Delete | FileShare.Read | FileShare.Write, out handleError))
+                    {
+                        if (fileHandle.IsInvalid)
+                        {
+                            return result = FailedOperationResult.A(handleError, 0L, StringTable.DecodedText505(), (OperationStatus)1);
+                        }
+                        PlaceholderState? placeholderState;
+                        Placeholders2.ErrorInfo stateError;
+                        if (!PlaceholderItem.TryGetIsPlaceholderHandle(fileHandle, out placeholderState, out stateError))
+                        {
+                            return result = FailedOperationResult.A(stateError, 0L, StringTable.DecodedText506(), (OperationStatus)3);
+                        }
+                        // placeholderState is nullable, so a null state lifts to null here and
+                        // compares unequal, and the item is then treated as not a placeholder.
+                        // Inside the branch below the state is therefore non-null, and .Value is
+                        // safe.
+                        bool isPlaceholder = (placeholderState & PlaceholderState.Placeholder) != PlaceholderState.NoStates;
+                        if (isPlaceholder)
+                        {
+                            bool inSync = (placeholderState.Value & PlaceholderState.InSync) != 0;
+                            if (inSync)
+                            {
+                                return result.SetFailed((OperationStatus)1025, null);
+                            }
+                        }
+                        // A non-placeholder has no local remote identity. It is looked up
+                        // remotely, its item type must match the local type, and the remote id is
+                        // stored on the context for the later steps.
+                        if (!isPlaceholder)
+                        {
+                            logger.LogDebug(StringTable.DecodedText507(), itemPath, null, operationContext, null, 522, StringTable.DecodedText508(), StringTable.DecodedText509());
+                            (RemoteItemInfo, OperationResult) remoteInfo = await PlaceholderItem.A(itemPath, engine.awt, cancellationToken);
+                            if (!remoteInfo.Item2.IsSuccess)
+                            {
+                                return result = result.SetFailed(remoteInfo.Item2.Status, StringTable.DecodedText510());
+                            }
+                            if (remoteInfo.Item2.IsSuccess && item.GetItemType() != remoteInfo.Item1.buu)
+                            {
+                                return result = result.SetFailed((OperationStatus)1, StringTable.DecodedText511());
+                            }
+                            if (operationContext is WindowsOperationContextBase contextBase)
+                            {
+                                contextBase.RemoteStorageItemId = remoteInfo.Item1.buv;
+                            }
+                        }
+                        // The remote lookup above is awaited, so cancellation is checked again
+                        // before measuring the file.
+                        if (cancellationToken.IsCancellationRequested)
+                        {
+                            return result.SetFailed((OperationStatus)257, null);
+                        }
+                        (bool, long?) sizeTuple = await WindowsFileSystemItem.A(fileHandle);
+                        if (!sizeTuple.Item1)
+                        {
+                            return result = FailedOperationResult.A((Placeholders2.ErrorInfo)1, 0L, StringTable.DecodedText512(), (OperationStatus)3);
+                        }
+                        // If the size query succeeds with a null size, .Value throws. The catch
+                        // below turns that into an exception result.
+                        fileLength = sizeTuple.Item2.Value;
+                        (bool, bool?, Placeholders2.ErrorInfo) syncInfo = await item.CheckSyncStateAsync();
+                        if (!syncInfo.Item1)
+                        {
+                            return result = FailedOperationResult.A(syncInfo.Item3, 0L, StringTable.DecodedText513(), (OperationStatus)3);
+                        }
+                        // The same applies here: a null sync flag with a success indicator throws
+                        // and ends in the catch.
+                        if (syncInfo.Item2.Value)
+                        {
+                            return result.SetFailed((OperationStatus)2049, null);
+                        }
+                    }
+                    // autoLock is false, so the ChangeGuard check in CreateChildAsync is skipped
+                    // on this path. The size and create steps run after the handle above has been
+                    // released.
+                    result = await CreateChildAsync(itemType, false, operationContext, cancellationToken);
+                    // Status 9 is what CreateChildAsync returns when the item cannot be obtained.
+                    // The size change and create steps are then skipped.
+                    if (result.Status == (OperationStatus)9)
+                    {
+                        return result;
+                    }
+                    // fileLength is the size measured while the handle was open. The later steps
+                    // only run after every check in that block has passed.
+                    result.AddResult(await HandleSizeChangeAsync(fileLength, operationContext, cancellationToken));
+                    if (!result.IsSuccess)
+                    {
+                        return result;
+                    }
+                    result.AddResult(await CreateItemAsync(itemType, operationContext, cancellationToken));
+                    return result;
+                }
+                catch (Exception ex)
+                {
+                    return result.SetException(ex, null);
+                }
+            }
+            finally
+            {
+                // This runs on every exit from the try, including early returns and caught
+                // exceptions, so the after-change event always sees the final result. Only results
+                // assigned to result before leaving are reported here.
+                await engine.OnItemsChangedAsync(new ItemsChangeAfterEventArgs(result, (SyncDirection)0, (OperationType)3, itemPath, itemType, new IMetadata[0], logger.ComponentName, placeholder?.buv, engine, null, operationContext, null, (OperationSource)1));
+            }
+        }
+
+        private async Task<OperationResult> CreateChildAsync(FileSystemItemType itemType, bool autoLock, IOperationContext operationContext, CancellationToken cancellationToken)
+        {
+            OperationResult result = new OperationResult((OperationStatus)1, 0L, null, null, null);
+            // These two early returns sit outside the try, so neither one raises the after-change
+            // event in the finally below.
+            if (cancellationToken.IsCancellationRequested)
+            {
+                return result.SetFailed((OperationStatus)257, null);
+            }
+            if (!engine.AutoLock)
+            {
+                return result.SetFailed((OperationStatus)262145, null);
+            }
+            try
+            {
+                try
+                {
+                    bool isFiltered = await engine.FilterAsync((SyncDirection)0, (OperationType)11, itemPath, itemType, null, operationContext);
+                    if (isFiltered)
+                    {
+                        return result.SetFiltered(operationContext.Filter);
+                    }
+                    // The queue slot is held until the lock is taken or the method returns, and
+                    // disposing it releases the slot.
+                    using (QueueSlot lockScope = engine.awv.a(cancellationToken))
+                    {
+                        IFileSystemItem fileItem = await GetItemAsync();
+                        if (fileItem == null)
+                        {
+                            return result.SetFailed((OperationStatus)9, null);
+                        }
+                        if (!(fileItem is ILock))
+                        {
+                            return result.SetFailed((OperationStatus)262145, null);
+                        }
+                        LockMode lockMode = await (fileItem as ILock).GetLockModeAsync(operationContext, cancellationToken);
+                        // Only an unlocked item continues. Any existing lock mode stops the
+                        // operation.
+                        if (lockMode != LockMode.None)
+                        {
+                            return result.SetFailed((OperationStatus)8388609, null);
+                        }
+                        if (autoLock && !ChangeGuard.A(itemPath, logger, operationContext))
+                        {
+                            return result.SetFailed((OperationStatus)4194305, null);
+                        }
+                        // The before-change handlers can veto the change. Their result replaces
+                        // the local one, and it is the result the finally reports.
+                        result = await engine.OnItemsChangingAsync(new ItemsChangeBeforeEventArgs((SyncDirection)0, (OperationType)11, itemPath, itemType, new IMetadata[0], logger.ComponentName, placeholder?.buv, engine, null, operationContext, null, (OperationSource)1));
+                        if (!result.IsSuccess)
+                        {
+                            return result;
+                        }
+                        // The lock is taken only after every check and the veto point have passed.
+                        // The item is then passed to IncomingPooling.A and success is reported
+                        // with a count of 1.
+                        await (fileItem as ILock).LockAsync(LockMode.Auto, operationContext, cancellationToken);
+                        engine.SyncService.IncomingPooling.A(itemPath);
+                        return result.SetSucess(1L, null);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    return result.SetException(ex, null);
+                }
+            }
+            finally
+            {
+                await engine.OnItemsChangedAsync(new ItemsChangeAfterEventArgs(result, (SyncDirection)0, (OperationType)11, itemPath, itemType, new IMetadata[0], logger.ComponentName, placeholder?.buv, engine, null, operationContext, null, (OperationSource)1));
+            }
+        }
+    }
+}
