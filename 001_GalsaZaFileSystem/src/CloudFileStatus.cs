@@ -153,7 +153,7 @@ namespace GalsaZa.FileSystem
         public bool Equals(CloudFileStatus other) => Code == other.Code;
 
         /// <inheritdoc />
-        public bool Equals(uint other) => Code == other;
+        public bool Equals(uint other) => Code == unchecked((int)other);
 
         /// <inheritdoc />
         public bool Equals(int other) => Code == other;

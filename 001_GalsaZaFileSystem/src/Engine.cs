@@ -129,7 +129,7 @@ namespace GalsaZa.FileSystem
         protected Engine()
         {
             // Both constructors reach this one, so Logger is always set before any method can log.
-            Logger = new Logger(Resources.ComponentNameEngine, this);
+            Logger = new Internal.Logger(Resources.ComponentNameEngine, this);
         }
 
         /// <summary>

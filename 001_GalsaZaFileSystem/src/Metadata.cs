@@ -45,7 +45,7 @@ namespace GalsaZa.FileSystem
             // This runs before any derived constructor body, so the dictionary receives an
             // instance whose derived fields still hold defaults. Each instance gets its own
             // dictionary unless the setter replaces it.
-            this.Properties = new Internal.Dictionary(this);
+            this.Properties = new PropertyDictionary(this);
         }
 
     }

@@ -40,7 +40,7 @@ namespace GalsaZa.FileSystem
         /// <param name="message">Human readable status message for debugging.</param>
         /// <param name="exception">Exception that was thrown.</param>
         /// <param name="filteredBy">File system filter.</param>
-        public OperationResult(OperationStatus status, long affectedCount = 0, string message = null, System.Exception exception = null, IFileSystemFilter filteredBy = null)
+        public OperationResult(OperationStatus status = OperationStatus.Success, long affectedCount = 0, string message = null, System.Exception exception = null, IFileSystemFilter filteredBy = null)
         {
             this.Status = status;
             this.Count = affectedCount;
@@ -59,7 +59,7 @@ namespace GalsaZa.FileSystem
         /// <param name="count">Affected records count.</param>
         /// <param name="message">Human readable status message for debugging.</param>
         /// <returns>Self object.</returns>
-        public OperationResult SetSucess(long count, string message = null)
+        public OperationResult SetSucess(long count = 0, string message = null)
         {
             // Exception and FilteredBy keep their earlier values; an omitted message clears any
             // earlier one.

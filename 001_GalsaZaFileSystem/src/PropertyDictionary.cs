@@ -15,7 +15,8 @@ namespace GalsaZa.FileSystem
     {
         public event PropertyChangeEventHandler PropertyChanged;
 
-        public ICustomData Raw => throw new NotImplementedException();
+        public ICustomData Raw { get { return raw; } }
+        readonly ICustomData raw;
         /// <summary>
         /// Overlay file or folder custom metadata. 
         /// </summary>
@@ -25,6 +26,19 @@ namespace GalsaZa.FileSystem
         {
             this.metadata = metadata;
 
+        }
+
+        /// <summary>
+        /// Copies the values of the local storage's custom data, which stays available as <see cref="Raw"/>.
+        /// </summary>
+        public PropertyDictionary(ICustomData raw)
+        {
+            this.raw = raw;
+            if (raw == null) return;
+            foreach (KeyValuePair<string, IDataItem> item in raw)
+            {
+                if (item.Value.TryGetValue(out object value)) this[item.Key] = value;
+            }
         }
 
         /// <summary>

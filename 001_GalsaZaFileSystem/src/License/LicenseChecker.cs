@@ -1,4 +1,3 @@
-using GalsaZa.FileSystem.W;
 using System;
 using System.ComponentModel;
 using System.Threading.Tasks;
