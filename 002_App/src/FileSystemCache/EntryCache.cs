@@ -112,7 +112,7 @@ namespace FileSystemCache
                 // Resolved lazily and cached; 0 is treated as not yet resolved.
                 if (rootId == 0)
                 {
-                    rootId = ParentIdResolver.GetId(userFileSystemRootPath);
+                    rootId = ParentIdResolver.GetFileId(userFileSystemRootPath);
                 }
                 return rootId;
             }
@@ -213,7 +213,7 @@ namespace FileSystemCache
             if (itemsData == null) throw new ArgumentNullException(StringTable.DecodedText452());
 
             OperationResult result = new OperationResult((OperationStatus)1, 0, null, null, null);
-            using (FolderLock<ulong> folderLock = LockProvider.GetLock(folderLocks, folderId))
+            using (FolderLock<ulong> folderLock = DictionaryHelper.GetLock(folderLocks, folderId))
             {
                 // If another write holds this folder's lock, the batch is rejected and not
                 // retried; the items in it are not written.
@@ -238,7 +238,7 @@ namespace FileSystemCache
                         FileSystemItemType itemType = metadata is IFileMetadata ? FileSystemItemType.File : FileSystemItemType.Folder;
                         // Items whose on-disk path yields no id are skipped silently, so the
                         // success count is items.Length even when some were not written.
-                        if (ParentIdResolver.TryGetId(path, out ulong? id))
+                        if (ParentIdResolver.TryGetFileId(path, out ulong? id))
                         {
                             ItemIdentity item = new ItemIdentity(itemType, id.Value, folderId, metadata.Name);
                             await WriteItemAsync(item, data, cancellationToken);
@@ -271,12 +271,12 @@ namespace FileSystemCache
             if (string.IsNullOrWhiteSpace(folderPath)) throw new ArgumentNullException(StringTable.DecodedText464());
 
             long count = 0;
-            if (ParentIdResolver.TryGetId(folderPath, out ulong? folderId, out Placeholders2.ErrorInfo folderError))
+            if (ParentIdResolver.TryGetFileId(folderPath, out ulong? folderId, out Placeholders2.ErrorInfo folderError))
             {
                 IEnumerable<FileSystemInfo> entries = new DirectoryInfo(folderPath).EnumerateFileSystemInfos();
                 // Restoring is skipped when another operation holds this folder's lock, but
                 // recursion into subfolders still runs.
-                using (FolderLock<ulong> folderLock = LockProvider.GetLock(folderLocks, folderId.Value))
+                using (FolderLock<ulong> folderLock = DictionaryHelper.GetLock(folderLocks, folderId.Value))
                 {
                     if (folderLock.TryEnter())
                     {
@@ -298,7 +298,7 @@ namespace FileSystemCache
                                             // by parent and name only.
                                             item = ItemIdentity.ForFile(0, folderId.Value, entry.Name);
                                         }
-                                        else if (ParentIdResolver.TryGetId(entry.FullName, out itemId))
+                                        else if (ParentIdResolver.TryGetFileId(entry.FullName, out itemId))
                                         {
                                             item = new ItemIdentity(FileSystemItemType.Folder, itemId.Value, folderId.Value, entry.Name);
                                         }
@@ -313,7 +313,7 @@ namespace FileSystemCache
                                                 // need restoring.
                                                 if (!itemId.HasValue)
                                                 {
-                                                    ParentIdResolver.TryGetId(entry.FullName, out itemId);
+                                                    ParentIdResolver.TryGetFileId(entry.FullName, out itemId);
                                                 }
                                                 if (itemId.HasValue)
                                                 {
@@ -392,7 +392,7 @@ namespace FileSystemCache
             long count = 0;
             // The lock key 0 is kept for the whole purge, so a second concurrent purge returns 0
             // and writes a message.
-            using (FolderLock<ulong> rootLock = LockProvider.GetLock(folderLocks, 0ul))
+            using (FolderLock<ulong> rootLock = DictionaryHelper.GetLock(folderLocks, 0ul))
             {
                 if (rootLock.TryEnter())
                 {
@@ -467,7 +467,7 @@ namespace FileSystemCache
             {
                 // Custom data is split off and stored in the content cache before the raw data is
                 // written to the item file.
-                RemoteItemInfo info = RemoteItemInfo.Parse(data, true);
+                RemoteItemInfo info = RemoteItemInfo.ParseRemoteItemInfo(data, true);
                 if (info.CustomData != null)
                 {
                     Changes.WriteContent(item, info.CustomData);
@@ -509,7 +509,7 @@ namespace FileSystemCache
         {
             // Custom data is stored before the IsActive check, so it is kept even when the on-disk
             // cache is off.
-            RemoteItemInfo info = RemoteItemInfo.Parse(data, true);
+            RemoteItemInfo info = RemoteItemInfo.ParseRemoteItemInfo(data, true);
             if (info.CustomData != null)
             {
                 Changes.WriteContent(item, info.CustomData);
@@ -539,7 +539,7 @@ namespace FileSystemCache
             }
 
             // Custom data goes to the content cache even when the data file write below fails.
-            RemoteItemInfo info = RemoteItemInfo.Parse(data, true);
+            RemoteItemInfo info = RemoteItemInfo.ParseRemoteItemInfo(data, true);
             if (info.CustomData != null)
             {
                 Changes.WriteContent(item, info.CustomData);
@@ -559,7 +559,7 @@ namespace FileSystemCache
                         throw new InvalidOperationException(StringTable.DecodedText477());
                     }
 
-                    if (WindowsFileSystemItem.TryOpenFile(dataPath, FileApi.AccessSettings.Write, mode, FileShare.Delete | FileShare.Read, out handle))
+                    if (WindowsFileSystemItem.TryOpenHandle(dataPath, FileApi.AccessSettings.Write, mode, FileShare.Delete | FileShare.Read, out handle))
                     {
                         using (FileStream stream = new FileStream(handle, FileAccess.Write))
                         {
@@ -634,7 +634,7 @@ namespace FileSystemCache
             {
                 try
                 {
-                    if (!WindowsFileSystemItem.TryOpenFile(itemPath, FileApi.AccessSettings.Read, FileMode.Open, FileShare.Delete | FileShare.Read | FileShare.Write, out handle))
+                    if (!WindowsFileSystemItem.TryOpenHandle(itemPath, FileApi.AccessSettings.Read, FileMode.Open, FileShare.Delete | FileShare.Read | FileShare.Write, out handle))
                     {
                         int lastError = Marshal.GetLastWin32Error();
                         // Only this error code marks the entry missing; other errors leave the
@@ -692,7 +692,7 @@ namespace FileSystemCache
             try
             {
                 string dataPath = GetDataFilePath(CacheFolder, id, name);
-                using (SafeFileHandle handle = WindowsFileSystemItem.OpenFile(dataPath, FileApi.AccessSettings.Read, FileMode.Open, FileShare.Delete | FileShare.Read | FileShare.Write, out error))
+                using (SafeFileHandle handle = WindowsFileSystemItem.OpenHandle(dataPath, FileApi.AccessSettings.Read, FileMode.Open, FileShare.Delete | FileShare.Read | FileShare.Write, out error))
                 {
                     if (!handle.IsInvalid)
                     {
@@ -740,7 +740,7 @@ namespace FileSystemCache
                 try
                 {
                     string dataPath = GetDataFilePath(CacheFolder, id, name);
-                    if (WindowsFileSystemItem.TryOpenFile(dataPath, FileApi.AccessSettings.Read, FileMode.Open, FileShare.Delete | FileShare.Read | FileShare.Write, out handle))
+                    if (WindowsFileSystemItem.TryOpenHandle(dataPath, FileApi.AccessSettings.Read, FileMode.Open, FileShare.Delete | FileShare.Read | FileShare.Write, out handle))
                     {
                         using (FileStream stream = new FileStream(handle, FileAccess.Read))
                         {
@@ -766,7 +766,7 @@ namespace FileSystemCache
                     }
                     else if (handle != null && handle.IsInvalid)
                     {
-                        Placeholders2.ErrorInfo error = (Placeholders2.ErrorInfo)Placeholders2.NativeErrors.GetLastError();
+                        Placeholders2.ErrorInfo error = (Placeholders2.ErrorInfo)Placeholders2.Win32Error.GetLastError();
                         Exception exception = error.ToException(null);
                         string message = exception != null ? exception.Message : string.Empty;
                         logger.LogMessage(string.Format(StringTable.DecodedText470(), error, message), string.Format(StringTable.DecodedText471(), id, name));
@@ -819,7 +819,7 @@ namespace FileSystemCache
                     }
 
                     string itemPath = GetItemFilePath(CacheFolder, id);
-                    if (WindowsFileSystemItem.TryOpenFile(itemPath, FileApi.AccessSettings.Read, FileMode.Open, FileShare.Delete | FileShare.Read | FileShare.Write, out handle))
+                    if (WindowsFileSystemItem.TryOpenHandle(itemPath, FileApi.AccessSettings.Read, FileMode.Open, FileShare.Delete | FileShare.Read | FileShare.Write, out handle))
                     {
                         using (FileStream stream = new FileStream(handle, FileAccess.Read))
                         {
@@ -858,7 +858,7 @@ namespace FileSystemCache
                     try
                     {
                         string infoPath = GetInfoFilePath(CacheFolder, id);
-                        if (WindowsFileSystemItem.TryOpenFile(infoPath, FileApi.AccessSettings.Read, FileMode.Open, FileShare.Delete | FileShare.Read | FileShare.Write, out handle))
+                        if (WindowsFileSystemItem.TryOpenHandle(infoPath, FileApi.AccessSettings.Read, FileMode.Open, FileShare.Delete | FileShare.Read | FileShare.Write, out handle))
                         {
                             using (FileStream stream = new FileStream(handle, FileAccess.Read))
                             {
@@ -1165,10 +1165,10 @@ namespace FileSystemCache
             // A trailing separator is trimmed so GetDirectoryName and GetFileName return the
             // parent and the root folder name rather than the root itself and an empty name.
             string rootPath = userFileSystemRootPath.TrimEnd(Path.DirectorySeparatorChar);
-            ulong parentId = ParentIdResolver.GetId(Path.GetDirectoryName(rootPath));
+            ulong parentId = ParentIdResolver.GetFileId(Path.GetDirectoryName(rootPath));
             string rootName = Path.GetFileName(rootPath);
             ItemIdentity root = new ItemIdentity(FileSystemItemType.Folder, RootId, parentId, rootName);
-            byte[] rootData = new RemoteItemInfo(FileSystemItemType.Folder, null, null, true, null, null).ToArray();
+            byte[] rootData = new RemoteItemInfo(FileSystemItemType.Folder, null, null, true, null, null).Serialize();
             await WriteItemDataAsync(root, rootData, default);
         }
 

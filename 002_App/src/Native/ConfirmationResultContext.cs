@@ -8,7 +8,7 @@ using System.Threading;
 namespace Native
 {
     /// <inheritdoc />
-    class ConfirmationResultContext : global::h.ConfirmationState, IConfirmationResultContext, IInSyncStatusResultContext, IInSyncResultContext, IResultContextBase, IResultContext
+    class ConfirmationResultContext : global::h.ConfirmationState, IConfirmationResultContext, IInSyncResultContext, IResultContextBase, IResultContext
     {
         /// <summary>
         /// Indicates whether the result was already sent to the OS.

@@ -186,7 +186,7 @@ namespace Native
                 try
                 {
                     (chunk, stringHandles, fileIdentityArray) =
-                        await PlaceholderFolder.GetChildrenInfoAsync(engine.Storage.GetAccountRoot(), operationInfo.FileIdentity, newItems);
+                        await PlaceholderFolder.GetChildrenInfoAsync(engine.FileSystemAccessor.IsActive, ParentIdResolver.GetFileId(m_path), newItems);
 
                     try
                     {
@@ -223,7 +223,7 @@ namespace Native
                             }
 
                             sw.Stop();
-                            engine.Logger.LogDebug(string.Format(StringTable.DecodedText553(), chunk.Length, DurationFormatter.Ms(sw.Elapsed)), m_path);
+                            engine.Logger.LogDebug(string.Format(StringTable.DecodedText553(), chunk.Length, DurationFormatter.Format(sw.Elapsed)), m_path);
                         }
                         catch (Exception ex)
                         {
@@ -253,7 +253,7 @@ namespace Native
                 }
 
                 // The identities built for the chunk are stored with the new items.
-                await engine.Storage.SetHydratedAsync(m_path, operationInfo.FileIdentity, remotePathRoot, newItems, fileIdentityArray);
+                await engine.FileSystemAccessor.WriteChildrenAsync(m_path, ParentIdResolver.GetFileId(m_path), operationInfo.FileIdentity, newItems, fileIdentityArray, cancellationToken);
 
                 // For a pinned folder, each transferred placeholder is reported to the watcher as
                 // changed.
@@ -267,7 +267,7 @@ namespace Native
                         {
                             return result.SetFailed(OperationStatus.Cancelled);
                         }
-                        engine.watcher.ReportChange(WatcherChangeTypes.Changed, System.IO.Path.Combine(m_path, placeholder.RelativeFileName));
+                        engine.FileWatcher.RaiseQueuedChange(WatcherChangeTypes.Changed, System.IO.Path.Combine(m_path, placeholder.RelativeFileName));
                     }
                 }
                 

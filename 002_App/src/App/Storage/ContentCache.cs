@@ -23,21 +23,21 @@ namespace App.Storage
         /// One lock per file id, so two writes for the same item never run at once while writes for
         /// different items proceed in parallel.
         /// </summary>
-        private readonly ConcurrentDictionary<ulong, KeyedLock<ulong>> locks = new ConcurrentDictionary<ulong, KeyedLock<ulong>>();
+        private readonly ConcurrentDictionary<ulong, FolderLock<ulong>> locks = new ConcurrentDictionary<ulong, FolderLock<ulong>>();
 
         internal ContentCache(EntryCache storage)
         {
             this.storage = storage;
         }
 
-        internal OperationResult WriteContent(ItemRecord item, byte[]? indexBytes)
+        internal OperationResult WriteContent(ItemIdentity item, byte[]? indexBytes)
         {
             // Starts as a failed result; only the success path below replaces the status.
             OperationResult result = new OperationResult((OperationStatus)1, 0, null, null, null);
             string fileLocal = GetFilePath(indexBytes);
             // The lock is taken after the path is built, so the cache folder is created even when
             // the lock cannot be entered.
-            using (KeyedLock<ulong> itemLock = DictionaryHelper.GetLock(locks, item.GetFileId()))
+            using (FolderLock<ulong> itemLock = DictionaryHelper.GetLock(locks, item.Id))
             {
                 // A busy item is reported as failed at once rather than waited on, so the caller
                 // must retry.
@@ -69,19 +69,19 @@ namespace App.Storage
         {
             // Cleared first so every false return leaves the out value null.
             virtualPath = null;
-            if (!GetVersionsetInfo(indexBytes, out ItemRecord versionsetInfo))
+            if (!GetVersionsetInfo(indexBytes, out ItemIdentity versionsetInfo))
                 return false;
 
             // Ids are resolved against the volume root, so only the drive part of the engine path
             // matters.
             string? driveRoot = Path.GetPathRoot(fileSystem.Path);
-            using (SafeFileHandle driveRootHandle = FileApi.CreateFile(driveRoot!, FileApi.AccessSettings.ReadAttributes, FileShare.Delete | FileShare.Read | FileShare.Write, null, FileMode.Open, CreateOptions.BackupSemantics, IntPtr.Zero))
+            using (SafeFileHandle driveRootHandle = FileApi.CreateFile((DriveRoot)driveRoot!, FileApi.AccessSettings.ReadAttributes, FileShare.Delete | FileShare.Read | FileShare.Write, null, FileMode.Open, CreateOptions.BackupSemantics, IntPtr.Zero))
             {
                 // A file id of zero means the item has no id of its own; the lookup falls back to
                 // the parent below.
-                if (versionsetInfo.GetFileId() != 0)
+                if (versionsetInfo.Id != 0)
                 {
-                    if (ParentIdResolver.TryGetPath(driveRootHandle, versionsetInfo.GetFileId(), out virtualPath))
+                    if (ParentIdResolver.TryGetPathById(driveRootHandle, versionsetInfo.Id, out virtualPath))
                     {
                         return fileSystem.IsThisDrivePath(virtualPath); // Verify that the resolved path belongs to this file system. 
                     }
@@ -89,15 +89,15 @@ namespace App.Storage
 
                 // Only files fall back to parent id plus name; a folder without its own id is not
                 // resolved.
-                if (versionsetInfo.GetItemType() == FileSystemItemType.File)
+                if (versionsetInfo.Type == FileSystemItemType.File)
                 {
-                    if (versionsetInfo.GetParentId() != 0)
+                    if (versionsetInfo.ParentId != 0)
                     {
-                        if (ParentIdResolver.TryGetPath(driveRootHandle, versionsetInfo.GetParentId(), out string? parentMappingPath))
+                        if (ParentIdResolver.TryGetPathById(driveRootHandle, versionsetInfo.ParentId, out string? parentMappingPath))
                         {
                             // Works only while the item keeps its stored name inside the resolved
                             // parent.
-                            virtualPath = Path.Combine(parentMappingPath!, versionsetInfo.GetName()!);
+                            virtualPath = Path.Combine(parentMappingPath!, versionsetInfo.Name!);
                             return fileSystem.IsThisDrivePath(virtualPath); // Verify that the resolved path belongs to this file system. 
                         }
                     }
@@ -113,18 +113,18 @@ namespace App.Storage
         /// Reads the record stored for a key; a missing or unopenable cache file gives false rather
         /// than an exception.
         /// </summary>
-        bool GetVersionsetInfo(byte[]? indexBytes, out ItemRecord? versionsetInfo)
+        bool GetVersionsetInfo(byte[]? indexBytes, out ItemIdentity? versionsetInfo)
         {
             versionsetInfo = null;
             string fileLocal = GetFilePath(indexBytes);
-            using (SafeFileHandle fileHandle = WindowsFileSystemItem.CreateFile(fileLocal, FileApi.AccessSettings.GenericRead, FileMode.Open, FileShare.Delete | FileShare.Read | FileShare.Write, out _))
+            using (SafeFileHandle fileHandle = WindowsFileSystemItem.OpenHandle(fileLocal, FileApi.AccessSettings.GenericRead, FileMode.Open, FileShare.Delete | FileShare.Read | FileShare.Write, out _))
             {
                 if (fileHandle.IsInvalid)
                     return false;
 
                 using (FileStream file = new FileStream(fileHandle, FileAccess.Read))
                 {
-                    versionsetInfo = ItemRecord.ReadFrom(file);
+                    versionsetInfo = ItemIdentity.ReadFrom(file);
                     return true;
                 }
 
@@ -150,9 +150,9 @@ namespace App.Storage
         /// </summary>
         private string GetFilePath(byte[]? indexBytes)
         {
-            Directory.CreateDirectory(storage.GetMarkerFilePath());
+            Directory.CreateDirectory(storage.GetMarkerFilePath);
             string filename = ToHexString(indexBytes)!;
-            return Path.Combine(storage.GetMarkerFilePath(), filename);
+            return Path.Combine(storage.GetMarkerFilePath, filename);
         }
     }
 }

@@ -166,7 +166,7 @@ namespace App.Storage
                     // item the old one.
                     string destPath = (wct == WatcherChangeTypes.Renamed) ? path : null;
 
-                    await engine.A(item, logger).RunOperationAsync(ot, destPath, cancellationToken);
+                    await engine.GetClientNotificationHandler(item, logger).RunOperationAsync(ot, destPath, cancellationToken);
                 }
             }
             catch (Exception e)

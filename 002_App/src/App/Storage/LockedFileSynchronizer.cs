@@ -155,7 +155,7 @@ namespace App.Storage
                     string path = pair.Key;
                     // Items whose access lock is held elsewhere are skipped without any result and
                     // stay in Counts, so a later call picks them up again.
-                    using (ItemAccessLock itemLock = engine.iLocking.LockAcquire(path))
+                    using (ItemAccessLock itemLock = engine.ItemLocks.TryLock(path))
                     {
                         if (itemLock.IsAcquired)
                         {
@@ -163,7 +163,7 @@ namespace App.Storage
                             PlaceholderFile file = engine.Placeholders.GetFile(path);
                             if (!file.TryGetProperties(out byte[] data, out Placeholders2.ErrorInfo error))
                             {
-                                Exception ex = error.GetException(null);
+                                Exception ex = error.ToException(null);
                                 // A file or folder that no longer exists is only dropped from
                                 // Counts when its count is still zero or less; any other read
                                 // failure is logged and the entry is kept for the next call.

@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.InteropServices;
-using GalsaZa.FileSystem.Windows.Rpc.Generated;
 
 namespace App.Storage
 {

@@ -116,7 +116,7 @@ namespace App.Storage
 
                             string newPath = Path.Combine(physicalPath, metadata.Name);
 
-                            ItemAccessLock itemLock = engine.ItemLocks.Acquire(newPath);
+                            ItemAccessLock itemLock = engine.ItemLocks.TryLock(newPath);
 
                             // A child whose path is locked elsewhere is skipped, not waited for.
                             // It is missing from the created placeholders and from both change
@@ -210,10 +210,10 @@ namespace App.Storage
                         return result = error;
                     physicalPath = path;
 
-                    PlaceholderItem placeholder = engine.Placeholders.GetItem(physicalPath, itemType);
+                    PlaceholderItem placeholder = engine.Placeholders.GetItemOfType(physicalPath, itemType);
                     context = new WindowsOperationContextBase(remoteStorageItemId, placeholder.Properties);
 
-                    using (ItemAccessLock itemLock = engine.ItemLocks.Acquire(physicalPath))
+                    using (ItemAccessLock itemLock = engine.ItemLocks.TryLock(physicalPath))
                     {
                         if (!itemLock.IsAcquired)
                             return result.SetFailed(OperationStatus.Locked);
@@ -308,7 +308,7 @@ namespace App.Storage
                     if (engine.IsRootPath(physicalPath))
                         return result.SetFailed(OperationStatus.RootItem);
 
-                    using (ItemAccessLock itemLock = engine.ItemLocks.Acquire(physicalPath))
+                    using (ItemAccessLock itemLock = engine.ItemLocks.TryLock(physicalPath))
                     {
                         if (!itemLock.IsAcquired)
                             return result.SetFailed(OperationStatus.Locked);
@@ -320,14 +320,14 @@ namespace App.Storage
                         // metadata, because a delete carries none.
                         itemType = (attributes & FileAttributes.Directory) == 0 ? FileSystemItemType.File : FileSystemItemType.Folder;
 
-                        PlaceholderItem placeholder = engine.Placeholders.GetItem(physicalPath, itemType.Value);
+                        PlaceholderItem placeholder = engine.Placeholders.GetItemOfType(physicalPath, itemType.Value);
                         context = new WindowsOperationContextBase(remoteStorageItemId, placeholder.Properties);
 
                         bool filtered = await engine.FilterAsync(SyncDirection.Incoming, opType, physicalPath, itemType.Value, null, context);
                         if (filtered)
                             return result.SetFiltered(context.Filter);
 
-                        PlaceholderItem item = engine.Placeholders.GetItem(physicalPath, itemType.Value);
+                        PlaceholderItem item = engine.Placeholders.GetItemOfType(physicalPath, itemType.Value);
                         if (!item.TryGetInSyncWithError(out bool? inSync, out Placeholders2.ErrorInfo inSyncError))
                         {
                             return result = FailedOperationResult.Create(inSyncError, 0, StringTable.DecodedText403(), OperationStatus.Exception);
@@ -470,8 +470,8 @@ namespace App.Storage
 
                     // Both the source and target paths are locked for the whole move. If either
                     // lock is held elsewhere, the result is Locked and nothing moves.
-                    using (ItemAccessLock sourceLock = engine.ItemLocks.Acquire(sourcePath))
-                    using (ItemAccessLock targetLock = engine.ItemLocks.Acquire(targetPath))
+                    using (ItemAccessLock sourceLock = engine.ItemLocks.TryLock(sourcePath))
+                    using (ItemAccessLock targetLock = engine.ItemLocks.TryLock(targetPath))
                     {
                         if (!sourceLock.IsAcquired || !targetLock.IsAcquired)
                             return result.SetFailed(OperationStatus.Locked);
@@ -495,7 +495,7 @@ namespace App.Storage
                         if (!targetParentExists)
                             return result.SetFailed(OperationStatus.TargetNotPopulated);
 
-                        PlaceholderItem sourceItem = engine.Placeholders.GetItem(sourcePath, itemType.Value);
+                        PlaceholderItem sourceItem = engine.Placeholders.GetItemOfType(sourcePath, itemType.Value);
                         WindowsOperationContextBase filterContext = new WindowsOperationContextBase(remoteStorageItemId, sourceItem.Properties);
                         bool filtered = await engine.FilterAsync(SyncDirection.Incoming, OperationType.Move, sourcePath, itemType.Value, targetPath, filterContext);
                         if (filtered)
@@ -509,7 +509,7 @@ namespace App.Storage
                         if (engine.CancellationTokenSource.Token.IsCancellationRequested)
                             return result.SetFailed(OperationStatus.Cancelled);
 
-                        if (PlaceholderItem.TryGetRemoteItemInfo(sourcePath, engine.MetadataStore.IsEnabled(), out RemoteItemInfo remoteItemInfo, out Placeholders2.ErrorInfo _))
+                        if (PlaceholderItem.TryGetRemoteItemInfo(sourcePath, engine.FileSystemAccessor.IsActive, out RemoteItemInfo remoteItemInfo, out Placeholders2.ErrorInfo _))
                         {
                             oldParentId = remoteItemInfo.ParentId;
                             oldName = remoteItemInfo.Name;
@@ -517,14 +517,14 @@ namespace App.Storage
 
                         // When the placeholder itself has no remote info and the metadata store is
                         // enabled, the id is read from the store instead.
-                        if (engine.MetadataStore.IsEnabled() && remoteItemInfo == null)
+                        if (engine.FileSystemAccessor.IsActive && remoteItemInfo == null)
                         {
-                            (bool found, Placeholders2.ErrorInfo readError, byte[] remoteIdBytes) = await PlaceholderItem.TryReadRemoteIdAsync(sourcePath, engine.MetadataStore, engine.CancellationTokenSource.Token);
+                            (bool found, Placeholders2.ErrorInfo readError, byte[] remoteIdBytes) = await PlaceholderItem.GetFileIdentityAsync(sourcePath, engine.FileSystemAccessor, engine.CancellationTokenSource.Token);
                             if (found)
-                                remoteItemInfo = RemoteItemInfo.ParseRemoteItemInfo(remoteIdBytes, engine.MetadataStore.IsEnabled());
+                                remoteItemInfo = RemoteItemInfo.ParseRemoteItemInfo(remoteIdBytes, engine.FileSystemAccessor.IsActive);
                         }
 
-                        PlaceholderItem item = engine.Placeholders.GetItem(sourcePath, itemType.Value);
+                        PlaceholderItem item = engine.Placeholders.GetItemOfType(sourcePath, itemType.Value);
                         WindowsOperationContextBase context = new WindowsOperationContextBase(remoteStorageItemId, item.Properties);
                         OperationResult r = await engine.OnItemsChangingAsync(new ItemsChangeBeforeEventArgs(SyncDirection.Incoming, OperationType.Move, sourcePath, itemType,
                             new IMetadata[0], logger.ComponentName, remoteStorageItemId, engine, targetPath, context, null, operationSource));
@@ -548,7 +548,7 @@ namespace App.Storage
                         // path.
                         result.SetSucess(1);
 
-                        if (engine.MetadataStore.IsEnabled() && remoteItemInfo != null
+                        if (engine.FileSystemAccessor.IsActive && remoteItemInfo != null
                             && ParentIdResolver.TryGetFileId(targetPath, out ulong? fileId)
                             && ParentIdResolver.TryGetFileId(Path.GetDirectoryName(targetPath), out ulong? newParentId))
                         {
@@ -557,7 +557,7 @@ namespace App.Storage
                             {
                                 remoteItemInfo.ParentId = newParentId;
                                 remoteItemInfo.Name = newName;
-                                await engine.MetadataStore.MoveFileAsync(fileId.Value, oldParentId.Value, oldName, newParentId.Value, newName, targetPath, remoteItemInfo.ToBytes(), engine.CancellationTokenSource.Token);
+                                await engine.FileSystemAccessor.RenameEntryAsync(fileId.Value, oldParentId.Value, oldName, newParentId.Value, newName, targetPath, remoteItemInfo.Serialize(), engine.CancellationTokenSource.Token);
                                 // The file is set in sync only if it has no locally modified data.
                                 // Otherwise pending local edits would be hidden.
                                 bool modified = engine.Placeholders.GetFile(targetPath).GetPlaceholderInfo().ModifiedDataSize > 0;
@@ -565,7 +565,7 @@ namespace App.Storage
                             }
                             else
                             {
-                                await engine.MetadataStore.MoveFolderAsync(fileId.Value, newParentId.Value, newName, targetPath, engine.CancellationTokenSource.Token);
+                                await engine.FileSystemAccessor.SaveFolderEntryAsync(fileId.Value, newParentId.Value, newName, targetPath, engine.CancellationTokenSource.Token);
                                 engine.Placeholders.GetFolder(targetPath).SetInSync(true, engine.CancellationTokenSource.Token);
                             }
                         }
@@ -587,7 +587,7 @@ namespace App.Storage
                     string contextPath = result.Count > 0 ? targetPath : sourcePath;
                     if (!string.IsNullOrEmpty(contextPath))
                     {
-                        PlaceholderItem contextItem = engine.Placeholders.GetItem(contextPath, itemType.Value);
+                        PlaceholderItem contextItem = engine.Placeholders.GetItemOfType(contextPath, itemType.Value);
                         afterContext = new WindowsOperationContextBase(remoteStorageItemId, contextItem.Properties);
                     }
                 }
@@ -669,7 +669,7 @@ namespace App.Storage
                             }
                             else
                             {
-                                itemPath = await engine.Placeholders.GetPathAsync(metadata.RemoteStorageItemId, rootItemId);
+                                itemPath = await engine.Placeholders.ResolvePathAsync(metadata.RemoteStorageItemId, rootItemId);
                                 // Items with a missing name, id or parent id are skipped. Their
                                 // result is not added to the total.
                                 itemResult = ValidateNewItemsInfo(metadata);
@@ -712,7 +712,7 @@ namespace App.Storage
                         // this loop body is reported here, so that it is not lost.
                         if (itemResult.Status == OperationStatus.Exception)
                         {
-                            PlaceholderItem placeholder = engine.Placeholders.GetItem(itemPath, itemType);
+                            PlaceholderItem placeholder = engine.Placeholders.GetItemOfType(itemPath, itemType);
                             WindowsOperationContextBase context = new WindowsOperationContextBase(metadata?.RemoteStorageItemId, placeholder.Properties);
                             await engine.OnItemsChangedAsync(new ItemsChangeAfterEventArgs(itemResult, SyncDirection.Incoming, operationType, itemPath, itemType,
                                 new IMetadata[] { metadata }, logger.ComponentName, metadata.RemoteStorageItemId, engine, null, context, null, default(OperationSource)));
@@ -764,7 +764,7 @@ namespace App.Storage
             if (!error.IsSuccess)
                 return (null, error);
 
-            string path = await engine.Placeholders.GetPathAsync(id, rootItemId);
+            string path = await engine.Placeholders.ResolvePathAsync(id, rootItemId);
             if (path == null)
                 return (null, new OperationResult(OperationStatus.NotFound));
 

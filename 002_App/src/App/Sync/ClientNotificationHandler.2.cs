@@ -13,7 +13,7 @@ namespace App.Sync
 {
     internal partial class ClientNotificationHandler : ClientNotificationBase, IClientNotifications
     {
-        private async Task<OperationResult> ProcessPlaceholderAsync(PlaceholderItem item, IOperationContext operationContext, CancellationToken cancellationToken)
+        private async Task<OperationResult> ValidatePlaceholderAsync(PlaceholderItem item, IOperationContext operationContext, CancellationToken cancellationToken)
         {
             if (operationContext == null)
             {
@@ -35,17 +35,17 @@ namespace App.Sync
                     Placeholders2.ErrorInfo handleError;
                     // The share flags let other processes keep reading, writing and deleting the
                     // file while the handle is held for these checks.
-                    using (SafeFileHandle fileHandle = WindowsFileSystemItem.A(itemPath, App.Reflection.FileApi.AccessSettings.I, FileMode.Open, FileShare.Delete | FileShare.Read | FileShare.Write, out handleError))
+                    using (SafeFileHandle fileHandle = WindowsFileSystemItem.OpenHandle(itemPath, App.Reflection.FileApi.AccessSettings.Read, FileMode.Open, FileShare.Delete | FileShare.Read | FileShare.Write, out handleError))
                     {
                         if (fileHandle.IsInvalid)
                         {
-                            return result = FailedOperationResult.A(handleError, 0L, StringTable.DecodedText505(), (OperationStatus)1);
+                            return result = FailedOperationResult.Create(handleError, 0L, StringTable.DecodedText505(), (OperationStatus)1);
                         }
                         PlaceholderState? placeholderState;
                         Placeholders2.ErrorInfo stateError;
-                        if (!PlaceholderItem.TryGetIsPlaceholderHandle(fileHandle, out placeholderState, out stateError))
+                        if (!PlaceholderItem.TryGetPlaceholderStateHandle(fileHandle, out placeholderState, out stateError))
                         {
-                            return result = FailedOperationResult.A(stateError, 0L, StringTable.DecodedText506(), (OperationStatus)3);
+                            return result = FailedOperationResult.Create(stateError, 0L, StringTable.DecodedText506(), (OperationStatus)3);
                         }
                         // placeholderState is nullable, so a null state lifts to null here and
                         // compares unequal, and the item is then treated as not a placeholder.
@@ -66,18 +66,18 @@ namespace App.Sync
                         if (!isPlaceholder)
                         {
                             logger.LogDebug(StringTable.DecodedText507(), itemPath, null, operationContext, null, 522, StringTable.DecodedText508(), StringTable.DecodedText509());
-                            (RemoteItemInfo, OperationResult) remoteInfo = await PlaceholderItem.A(itemPath, engine.awt, cancellationToken);
+                            (RemoteItemInfo, OperationResult) remoteInfo = await PlaceholderItem.GetRemoteItemAsync(itemPath, engine.FileSystemAccessor, cancellationToken);
                             if (!remoteInfo.Item2.IsSuccess)
                             {
                                 return result = result.SetFailed(remoteInfo.Item2.Status, StringTable.DecodedText510());
                             }
-                            if (remoteInfo.Item2.IsSuccess && item.GetItemType() != remoteInfo.Item1.buu)
+                            if (remoteInfo.Item2.IsSuccess && item.GetItemType() != remoteInfo.Item1.ItemType)
                             {
                                 return result = result.SetFailed((OperationStatus)1, StringTable.DecodedText511());
                             }
                             if (operationContext is WindowsOperationContextBase contextBase)
                             {
-                                contextBase.RemoteStorageItemId = remoteInfo.Item1.buv;
+                                contextBase.RemoteStorageItemId = remoteInfo.Item1.RemoteStorageItemId;
                             }
                         }
                         // The remote lookup above is awaited, so cancellation is checked again
@@ -86,10 +86,10 @@ namespace App.Sync
                         {
                             return result.SetFailed((OperationStatus)257, null);
                         }
-                        (bool, long?) sizeTuple = await WindowsFileSystemItem.A(fileHandle);
+                        (bool, long?) sizeTuple = await WindowsFileSystemItem.GetFileSizeAsync(fileHandle);
                         if (!sizeTuple.Item1)
                         {
-                            return result = FailedOperationResult.A((Placeholders2.ErrorInfo)1, 0L, StringTable.DecodedText512(), (OperationStatus)3);
+                            return result = FailedOperationResult.Create((Placeholders2.ErrorInfo)1, 0L, StringTable.DecodedText512(), (OperationStatus)3);
                         }
                         // If the size query succeeds with a null size, .Value throws. The catch
                         // below turns that into an exception result.
@@ -97,7 +97,7 @@ namespace App.Sync
                         (bool, bool?, Placeholders2.ErrorInfo) syncInfo = await item.CheckSyncStateAsync();
                         if (!syncInfo.Item1)
                         {
-                            return result = FailedOperationResult.A(syncInfo.Item3, 0L, StringTable.DecodedText513(), (OperationStatus)3);
+                            return result = FailedOperationResult.Create(syncInfo.Item3, 0L, StringTable.DecodedText513(), (OperationStatus)3);
                         }
                         // The same applies here: a null sync flag with a success indicator throws
                         // and ends in the catch.
@@ -136,7 +136,7 @@ namespace App.Sync
                 // This runs on every exit from the try, including early returns and caught
                 // exceptions, so the after-change event always sees the final result. Only results
                 // assigned to result before leaving are reported here.
-                await engine.OnItemsChangedAsync(new ItemsChangeAfterEventArgs(result, (SyncDirection)0, (OperationType)3, itemPath, itemType, new IMetadata[0], logger.ComponentName, placeholder?.buv, engine, null, operationContext, null, (OperationSource)1));
+                await engine.OnItemsChangedAsync(new ItemsChangeAfterEventArgs(result, (SyncDirection)0, (OperationType)3, itemPath, itemType, new IMetadata[0], logger.ComponentName, placeholder?.RemoteStorageItemId, engine, null, operationContext, null, (OperationSource)1));
             }
         }
 
@@ -164,7 +164,7 @@ namespace App.Sync
                     }
                     // The queue slot is held until the lock is taken or the method returns, and
                     // disposing it releases the slot.
-                    using (QueueSlot lockScope = engine.awv.a(cancellationToken))
+                    using (QueueSlot lockScope = engine.OperationTracker.AcquirePrimary(cancellationToken))
                     {
                         IFileSystemItem fileItem = await GetItemAsync();
                         if (fileItem == null)
@@ -182,13 +182,13 @@ namespace App.Sync
                         {
                             return result.SetFailed((OperationStatus)8388609, null);
                         }
-                        if (autoLock && !ChangeGuard.A(itemPath, logger, operationContext))
+                        if (autoLock && !ChangeGuard.HasConflict(itemPath, logger, operationContext))
                         {
                             return result.SetFailed((OperationStatus)4194305, null);
                         }
                         // The before-change handlers can veto the change. Their result replaces
                         // the local one, and it is the result the finally reports.
-                        result = await engine.OnItemsChangingAsync(new ItemsChangeBeforeEventArgs((SyncDirection)0, (OperationType)11, itemPath, itemType, new IMetadata[0], logger.ComponentName, placeholder?.buv, engine, null, operationContext, null, (OperationSource)1));
+                        result = await engine.OnItemsChangingAsync(new ItemsChangeBeforeEventArgs((SyncDirection)0, (OperationType)11, itemPath, itemType, new IMetadata[0], logger.ComponentName, placeholder?.RemoteStorageItemId, engine, null, operationContext, null, (OperationSource)1));
                         if (!result.IsSuccess)
                         {
                             return result;
@@ -197,7 +197,7 @@ namespace App.Sync
                         // The item is then passed to IncomingPooling.A and success is reported
                         // with a count of 1.
                         await (fileItem as ILock).LockAsync(LockMode.Auto, operationContext, cancellationToken);
-                        engine.SyncService.IncomingPooling.A(itemPath);
+                        engine.SyncService.IncomingPooling.PauseItem(itemPath);
                         return result.SetSucess(1L, null);
                     }
                 }
@@ -208,7 +208,7 @@ namespace App.Sync
             }
             finally
             {
-                await engine.OnItemsChangedAsync(new ItemsChangeAfterEventArgs(result, (SyncDirection)0, (OperationType)11, itemPath, itemType, new IMetadata[0], logger.ComponentName, placeholder?.buv, engine, null, operationContext, null, (OperationSource)1));
+                await engine.OnItemsChangedAsync(new ItemsChangeAfterEventArgs(result, (SyncDirection)0, (OperationType)11, itemPath, itemType, new IMetadata[0], logger.ComponentName, placeholder?.RemoteStorageItemId, engine, null, operationContext, null, (OperationSource)1));
             }
         }
     }

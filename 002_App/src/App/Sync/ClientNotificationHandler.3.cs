@@ -17,7 +17,7 @@ namespace App.Sync
         /// Releases an automatic lock on the remote item at itemPath once local editing ends. Items
         /// locked in any mode other than Auto are left alone.
         /// </summary>
-        private async Task<OperationResult> CreateItemAsync(FileSystemItemType itemType, IOperationContext context, CancellationToken cancelToken)
+        internal async Task<OperationResult> CreateItemAsync(FileSystemItemType itemType, IOperationContext context, CancellationToken cancelToken)
         {
             OperationResult result = new OperationResult(OperationStatus.Success, 0, null, null, null);
 
@@ -41,7 +41,7 @@ namespace App.Sync
                 {
                     // Skipped while the tracker marks this path busy, so the unlock does not race
                     // another operation on the same item.
-                    if (engine.SyncService.ItemTracker.IsBusy(itemPath))
+                    if (engine.SyncService.ItemTracker.IsLocked(itemPath))
                     {
                         return result.SetFailed(OperationStatus.Conflict, null);
                     }
@@ -80,7 +80,7 @@ namespace App.Sync
 
                     // Entering the change queue serialises this unlock with other queued changes.
                     // The slot is released when the using block exits, on every path.
-                    using (QueueSlot lockHandle = engine.ChangeQueue.Enter(cancelToken))
+                    using (QueueSlot lockHandle = engine.OperationTracker.AcquirePrimary(cancelToken))
                     {
                         changesMade = true;
                         result = await engine.OnItemsChangingAsync(new ItemsChangeBeforeEventArgs(
@@ -106,7 +106,7 @@ namespace App.Sync
 
                         // Checked again inside the queue slot because the item may have become
                         // busy while waiting to enter.
-                        if (engine.SyncService.ItemTracker.IsBusy(itemPath))
+                        if (engine.SyncService.ItemTracker.IsLocked(itemPath))
                         {
                             return result.SetFailed(OperationStatus.Conflict, null);
                         }
@@ -119,7 +119,7 @@ namespace App.Sync
 
                     // Runs after the queue slot is released. The result reports one item
                     // processed.
-                    engine.SyncService.ItemTracker.Reset(itemPath);
+                    engine.SyncService.ItemTracker.ReleaseIfUnlocked(itemPath);
                     return result.SetSucess(1L, null);
                 }
                 catch (Exception ex)
@@ -155,7 +155,7 @@ namespace App.Sync
         /// ProcessPlaceholderAsync. The after-change notification in finally is always sent, and it
         /// reports the parent folder as the changed item.
         /// </summary>
-        private async Task<OperationResult> RunItemTypeOperationAsync(FileSystemItemType itemType, CancellationToken cancelToken)
+        internal async Task<OperationResult> RunItemTypeOperationAsync(FileSystemItemType itemType, CancellationToken cancelToken)
         {
             OperationResult result = new OperationResult(OperationStatus.Success, 0, null, null, null);
             string folderPath = Path.GetDirectoryName(itemPath);
@@ -179,7 +179,7 @@ namespace App.Sync
                             return result.SetFailed(OperationStatus.Conflict, null);
                         }
 
-                        PlaceholderItem placeholder = engine.Placeholders.GetItem(itemPath, itemType);
+                        PlaceholderItem placeholder = engine.Placeholders.GetItemOfType(itemPath, itemType);
                         operationContext = new WindowsOperationContextBase(null, placeholder.Properties);
 
                         var stateTuple = await placeholder.GetSyncStateAsync();
@@ -187,7 +187,7 @@ namespace App.Sync
                         // becomes the result.
                         if (!stateTuple.Item1)
                         {
-                            result = FailedOperationResult.FromError(stateTuple.Item3, 0L, Literals.StringTable.DecodedText514(), OperationStatus.Success);
+                            result = FailedOperationResult.Create(stateTuple.Item3, 0L, Localization.StringTable.DecodedText514(), OperationStatus.Success);
                             return result;
                         }
 

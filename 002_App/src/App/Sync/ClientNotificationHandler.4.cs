@@ -53,7 +53,7 @@ namespace App.Sync
 
                 // Everything from here until the result is returned runs inside the disposable
                 // scope taken from engine.awv with this token.
-                using (engine.awv.a(cancellationToken))
+                using (engine.OperationTracker.AcquirePrimary(cancellationToken))
                 {
                     IFileSystemItem fileSystemItem = await GetItemAsync();
 
@@ -74,7 +74,7 @@ namespace App.Sync
                         itemType,
                         new IMetadata[0],
                         logger.ComponentName,
-                        placeholder?.buv,
+                        placeholder?.RemoteStorageItemId,
                         engine,
                         null,
                         context,
@@ -93,9 +93,9 @@ namespace App.Sync
                     // A failed confirmation state takes precedence over resultContext.Result and
                     // is turned into a Failed result from its error info.
                     global::h.ConfirmationState confirmation = resultContext as global::h.ConfirmationState;
-                    if (confirmation != null && !confirmation.A())
+                    if (confirmation != null && !confirmation.HasSucceeded())
                     {
-                        return operationResult = FailedOperationResult.A((Placeholders2.ErrorInfo)confirmation.a(), 0, null, OperationStatus.Failed);
+                        return operationResult = FailedOperationResult.Create(confirmation.GetError(), 0, null, OperationStatus.Failed);
                     }
 
                     if (!resultContext.Result.IsSuccess)
@@ -123,7 +123,7 @@ namespace App.Sync
                     itemType,
                     new IMetadata[0],
                     logger.ComponentName,
-                    placeholder?.buv,
+                    placeholder?.RemoteStorageItemId,
                     engine,
                     null,
                     context,
@@ -142,7 +142,7 @@ namespace App.Sync
             ulong? length,
             string path,
             IWindowsOperationContext context,
-            IInSyncStatusResultContext resultContext,
+            IInSyncResultContext resultContext,
             CancellationToken cancellationToken)
         {
             if (context == null)
@@ -182,7 +182,7 @@ namespace App.Sync
             ulong? length,
             string path,
             IOperationContext context,
-            IInSyncStatusResultContext resultContext,
+            IInSyncResultContext resultContext,
             CancellationToken cancellationToken)
         {
             if (context == null)
@@ -224,7 +224,7 @@ namespace App.Sync
             ulong? length,
             string name,
             IOperationContext context,
-            IInSyncStatusResultContext resultContext,
+            IInSyncResultContext resultContext,
             CancellationToken cancellationToken,
             RemoteItemInfo options,
             ILogger logger)
@@ -254,12 +254,12 @@ namespace App.Sync
                     return operationResult.SetFiltered(context.Filter);
                 }
 
-                using (engine.awv.a(cancellationToken))
+                using (engine.OperationTracker.AcquirePrimary(cancellationToken))
                 {
-                    // The extra arguments are only required when engine.awt.A() is true: files
+                    // The extra arguments are only required when engine.FileSystemAccessor.IsActive is true: files
                     // need length and a non-blank name, folders need offset. They are used by the
                     // calls at the end.
-                    if (engine.awt.A())
+                    if (engine.FileSystemAccessor.IsActive)
                     {
                         if (itemType == FileSystemItemType.File)
                         {
@@ -288,7 +288,7 @@ namespace App.Sync
                         itemType,
                         new IMetadata[0],
                         logger.ComponentName,
-                        options?.buv,
+                        options?.RemoteStorageItemId,
                         engine,
                         null,
                         context,
@@ -304,7 +304,7 @@ namespace App.Sync
 
                     // Runs after the completion call and before its result is checked, so it
                     // happens even when the completion reports failure.
-                    engine.SyncService.IncomingPooling.A(path);
+                    engine.SyncService.IncomingPooling.PauseItem(path);
 
                     // Count is set to 1 before the result checks, so the cancel and
                     // communication-error paths below still report one item.
@@ -324,15 +324,15 @@ namespace App.Sync
 
                     // The same condition as the argument checks, so the .Value reads cannot hit a
                     // null here.
-                    if (engine.awt.A())
+                    if (engine.FileSystemAccessor.IsActive)
                     {
                         if (itemType == FileSystemItemType.File)
                         {
-                            await engine.awt.a(length.Value, name, cancellationToken);
+                            await engine.FileSystemAccessor.DeleteEntryDataAsync(length.Value, name, cancellationToken);
                         }
                         else
                         {
-                            await engine.awt.a(offset.Value, cancellationToken);
+                            await engine.FileSystemAccessor.RemoveEntryAsync(offset.Value, cancellationToken);
                         }
                     }
 
@@ -353,7 +353,7 @@ namespace App.Sync
                     itemType,
                     new IMetadata[0],
                     logger.ComponentName,
-                    options?.buv,
+                    options?.RemoteStorageItemId,
                     engine,
                     null,
                     context,

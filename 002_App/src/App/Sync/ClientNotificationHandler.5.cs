@@ -30,17 +30,17 @@ namespace App.Sync
 
             // The parent id is resolved from the containing folder of itemPath, so the identity
             // holds the parent, the file id and the name.
-            ulong parentId = ParentIdResolver.A(Path.GetDirectoryName(itemPath));
+            ulong parentId = ParentIdResolver.GetFileId(Path.GetDirectoryName(itemPath));
             string itemName = Path.GetFileName(itemPath);
             FileSystemItemType itemType = fileSystemItem is IFile ? FileSystemItemType.File : FileSystemItemType.Folder;
             ItemIdentity identity = new ItemIdentity(itemType, context.FileId, parentId, itemName);
 
             // When this check on the identity returns true, nothing is logged or stored.
-            if (engine.awt.A(identity))
+            if (engine.FileSystemAccessor.ItemExists(identity))
                 return;
 
             logger.LogDebug(logPrefix + StringTable.DecodedText529(), itemPath, null, context);
-            await engine.awt.A(identity, context.FileIdentityData, cancellationToken);
+            await engine.FileSystemAccessor.WriteItemAsync(identity, context.FileIdentityData, cancellationToken);
         }
 
         internal async Task<OperationResult> ExtendAsync(ulong fileId, string path, ulong size, string itemName, ulong? revision, string contextId, CancellationToken cancellationToken)
@@ -57,17 +57,17 @@ namespace App.Sync
 
             if (itemType == FileSystemItemType.File)
             {
-                itemInfo.bux = size;
-                itemInfo.buy = itemName;
+                itemInfo.ParentId = size;
+                itemInfo.Name = itemName;
                 // revision.Value throws when revision is null, so files must be called with a
                 // revision.
-                await engine.awt.A(fileId, revision.Value, contextId, size, itemName, path, itemInfo.A(), cancellationToken);
+                await engine.FileSystemAccessor.RenameEntryAsync(fileId, revision.Value, contextId, size, itemName, path, itemInfo.Serialize(), cancellationToken);
 
                 // The size info read here is used below to choose the value passed for the remote
                 // id update.
-                if (!PlaceholderFile.A(path, out FileDataSizeInfo sizeInfo, out Placeholders2.ErrorInfo errorInfo))
+                if (!PlaceholderFile.GetPlaceholder(path, out FileDataSizeInfo sizeInfo, out Placeholders2.ErrorInfo errorInfo))
                 {
-                    result = FailedOperationResult.A(errorInfo, 0, StringTable.DecodedText531(), OperationStatus.Exception);
+                    result = FailedOperationResult.Create(errorInfo, 0, StringTable.DecodedText531(), OperationStatus.Exception);
                     return result;
                 }
 
@@ -76,19 +76,19 @@ namespace App.Sync
                 // modified bytes passes false.
                 if (!PlaceholderItem.TrySetRemoteIdByPath(path, itemInfo, out Placeholders2.ErrorInfo placeholderError, !hasModifiedData, cancellationToken))
                 {
-                    result = FailedOperationResult.A(placeholderError, 0, StringTable.DecodedText532(), OperationStatus.Exception);
+                    result = FailedOperationResult.Create(placeholderError, 0, StringTable.DecodedText532(), OperationStatus.Exception);
                     return result;
                 }
             }
             else
             {
-                await engine.awt.A(fileId, size, itemName, path, cancellationToken);
+                await engine.FileSystemAccessor.SaveFolderEntryAsync(fileId, size, itemName, path, cancellationToken);
 
                 // For a folder the placeholder is marked in sync directly, with no remote id
                 // update.
                 if (!PlaceholderItem.TrySetInSyncByPath(path, true, out Placeholders2.ErrorInfo itemError))
                 {
-                    result = FailedOperationResult.A(itemError, 0, StringTable.DecodedText533(), OperationStatus.Exception);
+                    result = FailedOperationResult.Create(itemError, 0, StringTable.DecodedText533(), OperationStatus.Exception);
                     return result;
                 }
             }
@@ -109,15 +109,15 @@ namespace App.Sync
                     folder = engine.Placeholders.GetFolder(itemPath);
                     itemInfo = GetPlaceholder();
 
-                    IFileSystemItem item = await engine.GetFileSystemItemAsync(itemInfo?.buv, FileSystemItemType.Folder, new ContextWindows(itemPath), engine.Logger);
+                    IFileSystemItem item = await engine.GetFileSystemItemAsync(itemInfo?.RemoteStorageItemId, FileSystemItemType.Folder, new ContextWindows(itemPath), engine.Logger);
                     // Only a folder can list its children, so any other item type ends the
                     // operation through the catch below.
                     if (!(item is IFolder))
                         throw new NotImplementedException(typeof(IFolder).Name ?? StringTable.DecodedText111());
 
-                    ItemsChangeBeforeEventArgs beforeArgs = new ItemsChangeBeforeEventArgs(SyncDirection.Incoming, OperationType.Populate, itemPath, FileSystemItemType.Folder, new IMetadata[0], logger.ComponentName, itemInfo?.buv, engine, null, operationContext, listingContext, OperationSource.Platform);
+                    ItemsChangeBeforeEventArgs beforeArgs = new ItemsChangeBeforeEventArgs(SyncDirection.Incoming, OperationType.Populate, itemPath, FileSystemItemType.Folder, new IMetadata[0], logger.ComponentName, itemInfo?.RemoteStorageItemId, engine, null, operationContext, listingContext, OperationSource.Platform);
                     beforeArgs.Parent = new ChangeEventItem(
-                                    itemInfo?.buv,
+                                    itemInfo?.RemoteStorageItemId,
                                     itemPath,
                                     FileSystemItemType.Folder,
                                     null,
@@ -141,18 +141,18 @@ namespace App.Sync
                         return result;
                     }
 
-                    if (!((ResultContextHelper)listingContext).A())
+                    if (!((ResultContextHelper)listingContext).HasSucceeded())
                     {
-                        result = FailedOperationResult.A((Placeholders2.ErrorInfo)((ResultContextHelper)listingContext).a(), 0, null, OperationStatus.Exception);
+                        result = FailedOperationResult.Create(((ResultContextHelper)listingContext).GetError(), 0, null, OperationStatus.Exception);
                         return result;
                     }
 
                     // Incoming pooling sync runs only when the listing result is still successful
                     // and b() returns false.
-                    if (((IResultContextBase)listingContext).Result.IsSuccess && !listingContext.b())
+                    if (((IResultContextBase)listingContext).Result.IsSuccess && !listingContext.GetIsEmptyFolder())
                     {
-                        IEnumerable<IMetadata> children = listingContext.B();
-                        OperationResult poolingResult = await IncomingPoolingSync.a(itemPath, children, engine, logger, cancellationToken);
+                        IEnumerable<IMetadata> children = listingContext.GetChildren();
+                        OperationResult poolingResult = await IncomingPoolingSync.SetDeleteFilter(Directory.EnumerateFileSystemEntries(itemPath), children, engine, logger, cancellationToken);
                         result.Merge(poolingResult);
                     }
 
@@ -169,9 +169,9 @@ namespace App.Sync
             {
                 // Runs on every exit from the try, including the early returns and a caught
                 // exception, so the after event is always raised and carries the final result.
-                ItemsChangeAfterEventArgs afterArgs = new ItemsChangeAfterEventArgs(result, SyncDirection.Incoming, OperationType.Populate, itemPath, FileSystemItemType.Folder, listingContext.B().ToArray(), logger.ComponentName, itemInfo?.buv, engine, null, operationContext, listingContext, OperationSource.Platform);
+                ItemsChangeAfterEventArgs afterArgs = new ItemsChangeAfterEventArgs(result, SyncDirection.Incoming, OperationType.Populate, itemPath, FileSystemItemType.Folder, listingContext.GetChildren().ToArray(), logger.ComponentName, itemInfo?.RemoteStorageItemId, engine, null, operationContext, listingContext, OperationSource.Platform);
                 afterArgs.Parent = new ChangeEventItem(
-                                itemInfo?.buv,
+                                itemInfo?.RemoteStorageItemId,
                                 itemPath,
                                 FileSystemItemType.Folder,
                                 null,
@@ -191,7 +191,7 @@ namespace App.Sync
             if (fileSystemItem is null)
             {
                 RemoteItemInfo itemInfo = GetPlaceholder();
-                fileSystemItem = await engine.GetFileSystemItemAsync(itemInfo?.buv, itemInfo.buu, new ContextWindows(itemPath), logger);
+                fileSystemItem = await engine.GetFileSystemItemAsync(itemInfo?.RemoteStorageItemId, itemInfo.ItemType, new ContextWindows(itemPath), logger);
             }
 
             return fileSystemItem as IFileSystemItemWindows;

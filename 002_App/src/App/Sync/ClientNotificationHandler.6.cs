@@ -22,7 +22,7 @@ namespace App.Sync
             WindowsOperationContextBase ctx = null;
             // A null context is replaced so the outcome can still be recorded and passed to the
             // after-change event.
-            context = context ?? new InSyncContext();
+            context = context ?? new InSyncResultContext();
             // Starts as Success so an early return that sets no status still reports a defined
             // result.
             context.Result = new OperationResult(OperationStatus.Success);
@@ -41,7 +41,7 @@ namespace App.Sync
                         return null;
                     }
 
-                    using var context0 = engine.awu.a(itemPath);
+                    using var context0 = engine.ItemLocks.Lock(itemPath);
                     if (!engine.Placeholders.TryGetItem(itemPath, out var item))
                     {
                         context.Result.SetFailed(OperationStatus.NtStatusFileDeleted);
@@ -51,7 +51,7 @@ namespace App.Sync
                     // Captured outside the try so the after-change event in finally can report the
                     // type, or null when the item was never found.
                     itemType = item.GetItemType();
-                    ctx = new WindowsOperationContextBase(placeholder?.buv, item.Properties);
+                    ctx = new WindowsOperationContextBase(placeholder?.RemoteStorageItemId, item.Properties);
                     // A true result from the filter means the request is skipped, which counts as
                     // filtered rather than failed.
                     if (await engine.FilterAsync(SyncDirection.Incoming,
@@ -61,7 +61,7 @@ namespace App.Sync
                         return null;
                     }
 
-                    using var context1 = engine.awv.a(linkedToken);
+                    using var context1 = engine.OperationTracker.AcquirePrimary(linkedToken);
                     IFileSystemItem fileSystemItem = await GetItemAsync();
 
                     // A before-change handler can veto the read; its result then replaces
@@ -74,7 +74,7 @@ namespace App.Sync
                             itemType,
                             new IMetadata[0],
                             logger.ComponentName,
-                            placeholder?.buv,
+                            placeholder?.RemoteStorageItemId,
                             engine,
                             null,
                             ctx,
@@ -119,7 +119,7 @@ namespace App.Sync
                         itemType,
                         changedMetadata,
                         logger.ComponentName,
-                        placeholder?.buv,
+                        placeholder?.RemoteStorageItemId,
                         engine,
                         null,
                         ctx,
@@ -142,7 +142,7 @@ namespace App.Sync
                 {
                     // Runs before the cancellation check, so it is called even for a request that
                     // is already cancelled.
-                    DirectoryHydrator.A(itemPath);
+                    DirectoryHydrator.EnsureHydrated(itemPath);
                     using CancellationTokenSource tokenSource = CancellationTokenSource.CreateLinkedTokenSource(engine.CancellationTokenSource.Token, cancellationToken);
                     CancellationToken linkedToken = tokenSource.Token;
                     if (linkedToken.IsCancellationRequested)
@@ -150,21 +150,21 @@ namespace App.Sync
                         return result.SetFailed(OperationStatus.NtStatusCanceled);
                     }
 
-                    using var context0 = engine.awu.a(itemPath);
+                    using var context0 = engine.ItemLocks.Lock(itemPath);
                     if (!engine.Placeholders.TryGetItem(itemPath, out var item))
                     {
                         return result.SetFailed(OperationStatus.NtStatusFileDeleted);
                     }
 
                     itemType = item.GetItemType();
-                    ctx = new WindowsOperationContextBase(placeholder?.buv, item.Properties);
+                    ctx = new WindowsOperationContextBase(placeholder?.RemoteStorageItemId, item.Properties);
                     if (await engine
                         .FilterAsync(SyncDirection.Incoming, OperationType.Lock, itemPath, itemType.Value, null, ctx))
                     {
                         return result.SetFiltered(ctx.Filter);
                     }
 
-                    using var context1 = engine.awv.a(linkedToken);
+                    using var context1 = engine.OperationTracker.AcquirePrimary(linkedToken);
                     IFileSystemItem fileSystemItem = await GetItemAsync();
 
                     // Items that do not implement ILock cannot be locked; the exception is caught
@@ -184,7 +184,7 @@ namespace App.Sync
                             itemType,
                             new IMetadata[0],
                             logger.ComponentName,
-                            placeholder?.buv,
+                            placeholder?.RemoteStorageItemId,
                             engine,
                             null,
                             ctx,
@@ -198,7 +198,7 @@ namespace App.Sync
 
                     await (fileSystemItem as ILock).LockAsync(lockMode, ctx, linkedToken);
                     // Called only after the lock call returns without an exception.
-                    engine.SyncService.IncomingPooling.A(itemPath);
+                    engine.SyncService.IncomingPooling.PauseItem(itemPath);
 
                     // The 1 passed here is the only value given to SetSucess in this method.
                     return result.SetSucess(1);
@@ -221,7 +221,7 @@ namespace App.Sync
                         itemType,
                         new IMetadata[0],
                         logger.ComponentName,
-                        placeholder?.buv,
+                        placeholder?.RemoteStorageItemId,
                         engine,
                         null,
                         ctx,

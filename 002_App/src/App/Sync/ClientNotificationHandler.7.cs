@@ -18,7 +18,7 @@ namespace App.Sync
         /// </summary>
         private async Task<OperationResult> WriteContentAsync(string targetPath, byte[] metadata,
             ulong? targetId, ulong? targetParentId, string targetParentPath,
-            IWindowsOperationContext operationContext, UploadOptions confirmation, CancellationToken token)
+            IWindowsOperationContext operationContext, Native.ConfirmationResultContext confirmation, CancellationToken token)
         {
             if (operationContext is null) throw new ArgumentNullException(nameof(operationContext));
             if (confirmation is null) throw new ArgumentNullException(nameof(confirmation));
@@ -58,7 +58,7 @@ namespace App.Sync
                     // The slot is held across the before-change event and the move itself, so
                     // concurrent change handling is bounded by the engine limiter. It is released
                     // before the confirmation is inspected.
-                    using (QueueSlot slot = engine.semaphoreLimiter.EnterCustomStateScope(token))
+                    using (QueueSlot slot = engine.OperationTracker.AcquirePrimary(token))
                     {
                         IFileSystemItem item = await GetItemAsync();
 
@@ -88,7 +88,7 @@ namespace App.Sync
                             fileSystemItemType,
                             new IMetadata[0],
                             logger.ComponentName,
-                            placeholder?.ProcessInfo,
+                            placeholder?.RemoteStorageItemId,
                             engine,
                             targetPath,
                             operationContext,
@@ -110,7 +110,7 @@ namespace App.Sync
                     // passed through unchanged.
                     if (!confirmation.HasSucceeded())
                     {
-                        result = operationResult = FailedOperationResult.FromError(confirmation.GetError(), 0, null, (OperationStatus)3);
+                        result = operationResult = FailedOperationResult.Create(confirmation.GetError(), 0, null, (OperationStatus)3);
                         return result;
                     }
 
@@ -143,7 +143,7 @@ namespace App.Sync
                     fileSystemItemType,
                     new IMetadata[0],
                     logger.ComponentName,
-                    placeholder?.ProcessInfo,
+                    placeholder?.RemoteStorageItemId,
                     engine,
                     targetPath,
                     operationContext,
@@ -157,9 +157,9 @@ namespace App.Sync
         /// comes from the placeholder rather than a lookup, so a null placeholder throws before any
         /// event is raised.
         /// </summary>
-        private async Task<OperationResult> MoveAsync(string targetPath, byte[] metadata,
+        internal async Task<OperationResult> MoveAsync(string targetPath, byte[] metadata,
             ulong sourceId, string sourcePath, ulong targetId, ulong? targetParentId, string targetParentPath,
-            IWindowsMoveContext operationContext, IInSyncStatusResultContext inSyncResult, CancellationToken token)
+            IWindowsMoveContext operationContext, IInSyncResultContext inSyncResult, CancellationToken token)
         {
             if (operationContext is null) throw new ArgumentNullException(nameof(operationContext));
             if (inSyncResult is null) throw new ArgumentNullException(nameof(inSyncResult));
@@ -169,7 +169,7 @@ namespace App.Sync
 
             string path = itemPath;
             RemoteItemInfo itemInfo = placeholder;
-            FileSystemItemType fileSystemItemType = itemInfo.FileSystemItemType;
+            FileSystemItemType fileSystemItemType = itemInfo.ItemType;
 
             try
             {
@@ -181,7 +181,7 @@ namespace App.Sync
                     if (await engine.FilterAsync((SyncDirection)0, (OperationType)9, path, fileSystemItemType, targetPath, operationContext))
                         return result.SetFiltered(operationContext.Filter);
 
-                    using (QueueSlot slot = engine.semaphoreLimiter.EnterCustomStateScope(token))
+                    using (QueueSlot slot = engine.OperationTracker.AcquirePrimary(token))
                     {
                         // Trailing separators are trimmed because a folder target such as
                         // "X:\\A\\B\\" would otherwise give "X:\\A\\B" as its parent instead of
@@ -201,7 +201,7 @@ namespace App.Sync
                         if (!(item is IFile) && !(item as IFolder is IFolder))
                             throw new NotImplementedException($"{nameof(item)} must implement {nameof(IFile)} or {nameof(IFolder)}.");
 
-                        if (engine.Settings.AllowCopyFilesOutsideOfSyncRoot())
+                        if (engine.FileSystemAccessor.IsActive)
                         {
                             if (fileSystemItemType == FileSystemItemType.File)
                             {
@@ -221,7 +221,7 @@ namespace App.Sync
                                   fileSystemItemType,
                                   new IMetadata[0],
                                   logger.ComponentName,
-                                  placeholder?.ProcessInfo,
+                                  placeholder?.RemoteStorageItemId,
                                   engine,
                                   targetPath,
                                   operationContext,
@@ -247,7 +247,7 @@ namespace App.Sync
                             if (!inSyncResult.SetInSync)
                                 return result.SetFailed((OperationStatus)32769, null);
 
-                            if (engine.Settings.AllowCopyFilesOutsideOfSyncRoot())
+                            if (engine.FileSystemAccessor.IsActive)
                             {
                                 // When copying outside the sync root is allowed, a failure here
                                 // replaces the move's success result.
@@ -279,7 +279,7 @@ namespace App.Sync
                    fileSystemItemType,
                    new IMetadata[0],
                    logger.ComponentName,
-                   placeholder?.ProcessInfo,
+                   placeholder?.RemoteStorageItemId,
                    engine,
                    targetPath,
                    operationContext,

@@ -127,7 +127,7 @@ namespace App.Sync
 			}
 			else if (engine.Placeholders.GetFolder(itemPath).TryHydrationRequired(out hydrationRequired) && hydrationRequired.Value)
 			{
-				DirectoryHydrator.HydrateFolder(itemPath);
+				DirectoryHydrator.EnsureHydrated(itemPath);
 			}
 
 			return (hydrationsRequired, dehydrationsRequired, hydrations, dehydrations);
@@ -178,7 +178,7 @@ namespace App.Sync
 								return result.SetFiltered(context.Filter);
 							}
 
-							using (QueueSlot slot = engine.OperationQueue.AcquireSlot(token))
+							using (QueueSlot slot = engine.OperationTracker.AcquirePrimary(token))
 							{
 								IFileSystemItem item = await GetItemAsync();
 								if (!(item is ILock))
@@ -205,7 +205,7 @@ namespace App.Sync
 								await ((ILock)item).UnlockAsync(context, token);
 								// After a successful remote unlock the path is removed from
 								// incoming pooling.
-								engine.SyncService.IncomingPooling.Remove(itemPath);
+								engine.SyncService.IncomingPooling.ResumeItem(itemPath);
 								return result.SetSucess(1, null);
 							}
 						}
@@ -267,7 +267,7 @@ namespace App.Sync
 						{
 							// A failed sync state read becomes a failed result built from the
 							// placeholder error.
-							result = FailedOperationResult.FromError(error, 0, StringTable.DecodedText514(), OperationStatus.Success);
+							result = FailedOperationResult.Create(error, 0, StringTable.DecodedText514(), OperationStatus.Success);
 							return result;
 						}
 

@@ -48,7 +48,7 @@ namespace App.Sync
             {
                 // The handle is opened for write and kept open until the end, so the size read and
                 // the in-sync flag below apply to this same open item.
-                using (SafeFileHandle srcFileHandle = WindowsFileSystemItem.GetSafeFileHandle(itemPath, FileApi.AccessSettings.GenericWrite, FileMode.Open, FileShare.Delete | FileShare.Read | FileShare.Write, out Placeholders2.ErrorInfo errorInfo))
+                using (SafeFileHandle srcFileHandle = WindowsFileSystemItem.OpenHandle(itemPath, FileApi.AccessSettings.GenericWrite, FileMode.Open, FileShare.Delete | FileShare.Read | FileShare.Write, out Placeholders2.ErrorInfo errorInfo))
                 {
                     if (srcFileHandle.IsInvalid)
                     {
@@ -96,7 +96,7 @@ namespace App.Sync
                     // The queue slot is held only for the before-event, the remote write and the
                     // in-progress cleanup. The size check and in-sync marking run after it is
                     // released.
-                    using (var queueSlot = engine.OperationQueue.Acquire(token))
+                    using (var queueSlot = engine.OperationTracker.AcquirePrimary(token))
                     {
                         IFileSystemItem newItem = await GetItemAsync();
 
@@ -107,7 +107,7 @@ namespace App.Sync
 
                         // A failed before-change handler stops the operation before anything is
                         // written, and its result is what gets returned.
-                        result = await engine.OnItemsChangingAsync(new ItemsChangeBeforeEventArgs(SyncDirection.Upload, opType, itemPath, osType, new IMetadata[] { metadata }, logger.ComponentName, placeholder?.UserSid, engine, null, ctx, null, OperationSource.Client));
+                        result = await engine.OnItemsChangingAsync(new ItemsChangeBeforeEventArgs(SyncDirection.Upload, opType, itemPath, osType, new IMetadata[] { metadata }, logger.ComponentName, placeholder?.RemoteStorageItemId, engine, null, ctx, null, OperationSource.Client));
 
                         if (!result.IsSuccess)
                         {
@@ -117,7 +117,7 @@ namespace App.Sync
                         if (newItem is IFile newFileItem)
                         {
                             ItemsChangeProgressEventArgs args = fileStream == null ? null : new ItemsChangeProgressEventArgs(SyncDirection.Upload, OperationType.Update, itemPath, FileSystemItemType.File, new IMetadata[] { metadata },
-                                                                                                logger.ComponentName, placeholder?.UserSid, engine, null, ctx, inSyncCtx, OperationSource.Client, null);
+                                                                                                logger.ComponentName, placeholder?.RemoteStorageItemId, engine, null, ctx, inSyncCtx, OperationSource.Client, null);
                             resultMetadata = await newFileItem.WriteAsync((IFileMetadata)metadata, (fileStream == null ? null : new MetadataBag(fileStream, ((IFileMetadata)metadata).Length ?? 0, args, engine)), ctx, inSyncCtx, token);
 
                         }
@@ -129,7 +129,7 @@ namespace App.Sync
                         {
                             throw new NotImplementedException(StringTable.DecodedText549());
                         }
-                        engine.SyncService.IncomingPooling.DeleteInProgress(itemPath);
+                        engine.SyncService.IncomingPooling.ResumeItem(itemPath);
                         // Count is set to 1 once the write returns, even though the in-sync checks
                         // below may still turn the result into a failure.
                         result.Count = 1;
@@ -198,7 +198,7 @@ namespace App.Sync
                 // type as the before-event, while osType still carries the real item kind.
                 FileSystemItemType osType2 = fileStream == null ? FileSystemItemType.Folder : FileSystemItemType.File;
                 IMetadata[] metadataResults = resultMetadata != null ? new IMetadata[] { resultMetadata } : new IMetadata[0];
-                await engine.OnItemsChangedAsync(new ItemsChangeAfterEventArgs(result, SyncDirection.Upload, osType2 == FileSystemItemType.Folder ? OperationType.Delete : OperationType.Update, itemPath, osType, metadataResults, logger.ComponentName, placeholder?.UserSid, engine, null, ctx, null, OperationSource.Client));
+                await engine.OnItemsChangedAsync(new ItemsChangeAfterEventArgs(result, SyncDirection.Upload, osType2 == FileSystemItemType.Folder ? OperationType.Delete : OperationType.Update, itemPath, osType, metadataResults, logger.ComponentName, placeholder?.RemoteStorageItemId, engine, null, ctx, null, OperationSource.Client));
             }
         }
     }

@@ -23,12 +23,12 @@ namespace App.Sync
 		private async Task<OperationResult> ProcessPlaceholderAsync(PlaceholderItem placeholderFolder, IOperationContext context, CancellationToken cancelToken)
 		{
 			OperationResult result = new OperationResult(OperationStatus.Success, 0, null, null, null);
-			engine.SyncService.IncomingPooling.Reset(itemPath);
+			engine.SyncService.IncomingPooling.ResumeItem(itemPath);
 			string path = Path.GetDirectoryName(itemPath);
 			byte[] parentRemoteStorageItemId = null;
 			var itemType = placeholderFolder.GetItemType();
-			IFileSystemItemMetadata metadata = null;
-			IFileSystemItemMetadata metadataCopy = null;
+			IMetadata metadata = null;
+			IMetadata metadataCopy = null;
 
 			try
 			{
@@ -94,7 +94,7 @@ namespace App.Sync
 						// The parent's remote id is read before checking parentFound so that the
 						// after-change notification in the finally block can still carry it on
 						// failure.
-						bool parentFound = PlaceholderItem.TryGetRemoteItemInfo(path, engine.PlaceholderOptions.IsEnabled(), out var pathState, out _);
+						bool parentFound = PlaceholderItem.TryGetRemoteItemInfo(path, engine.FileSystemAccessor.IsActive, out var pathState, out _);
 						parentRemoteStorageItemId = pathState?.RemoteStorageItemId;
 						if (!parentFound)
 						{
@@ -111,7 +111,7 @@ namespace App.Sync
 						InSyncResultContext inSyncContext = new InSyncResultContext();
 						bool isSynced = false;
 
-						using (engine.OperationTracker.BeginOperation(cancelToken))
+						using (engine.OperationTracker.AcquirePrimary(cancelToken))
 						{
 							ItemsChangeBeforeEventArgs beforeArgs = new ItemsChangeBeforeEventArgs(
 								SyncDirection.Outgoing, OperationType.Create, path, FileSystemItemType.Folder, new IMetadata[] { metadata },
@@ -150,7 +150,7 @@ namespace App.Sync
 
 							// The incoming poll is reset again after the remote create so that
 							// changes pulled while uploading do not overwrite the new item.
-							engine.SyncService.IncomingPooling.Reset(itemPath);
+							engine.SyncService.IncomingPooling.ResumeItem(itemPath);
 						}
 
 						// To preserve the new RemoteStorageItemId and ETags after placeholder creation,
@@ -187,7 +187,7 @@ namespace App.Sync
 							}
 						}
 
-						(bool converted, Placeholders2.ErrorInfo convertError) descriptorTuple = await PlaceholderItem.ConvertToPlaceholder(itemPath, engine.PlaceholderOptions, itemType, metadataCopy?.RemoteStorageItemId, null, isSynced, false, cancelToken);
+						(bool converted, Placeholders2.ErrorInfo convertError) descriptorTuple = await PlaceholderItem.CreatePlaceholderAsync(itemPath, engine.FileSystemAccessor, itemType, metadataCopy?.RemoteStorageItemId, null, isSynced, false, cancelToken);
 						if (!descriptorTuple.converted)
 						{
 							return result = FailedOperationResult.Create(descriptorTuple.convertError, 0, StringTable.DecodedText510(), OperationStatus.Success);
@@ -209,7 +209,7 @@ namespace App.Sync
 								{
 									return result.SetFailed(OperationStatus.SyncCancelledByUser, null);
 								}
-								engine.FileWatcher.RaiseChange(WatcherChangeTypes.Created, currentName);
+								engine.FileWatcher.RaiseQueuedChange(WatcherChangeTypes.Created, currentName);
 							}
 						}
 
@@ -244,7 +244,7 @@ namespace App.Sync
 		/// <summary>
 		/// Locks the item and either creates it in the remote storage or updates it, depending on its state.
 		/// </summary>
-		private async Task<OperationResult> RunOperationAsync(OperationType EffectiveOperation, string TargetPath, CancellationToken Cancellation)
+		internal async Task<OperationResult> RunOperationAsync(OperationType EffectiveOperation, string TargetPath, CancellationToken Cancellation)
 		{
 			OperationResult currentResult = new OperationResult(OperationStatus.Success, 0, null, null, null);
 			WindowsOperationContextBase operationContext = null;
@@ -261,14 +261,14 @@ namespace App.Sync
 				{
 					// The target path is locked before the item itself, and the target lock is
 					// held until the after-change notification is sent.
-					pathLease = engine.ItemLocks.Acquire(TargetPath);
+					pathLease = engine.ItemLocks.TryLock(TargetPath);
 					if (!pathLease.IsAcquired)
 					{
 						return currentResult.SetFailed(OperationStatus.Locked, null);
 					}
 				}
 
-				using (ItemAccessLock itemLease = engine.ItemLocks.Acquire(itemPath))
+				using (ItemAccessLock itemLease = engine.ItemLocks.TryLock(itemPath))
 				{
 					if (!itemLease.IsAcquired)
 					{

@@ -81,7 +81,7 @@ namespace App.Sync
             // result is retried on the next call.
             if (placeholder == null)
             {
-                placeholder = PlaceholderItem.GetRemoteItemInfo(itemPath, engine.Settings.IsEnabled());
+                placeholder = PlaceholderItem.GetRemoteItemInfo(itemPath, engine.FileSystemAccessor.IsActive);
             }
             return placeholder;
         }
@@ -107,7 +107,7 @@ namespace App.Sync
             }
             // On success this also caches the placeholder in the field, so later calls to
             // GetPlaceholder and TryGetItemType skip the read.
-            if (PlaceholderItem.TryGetRemoteItemInfo(itemPath, engine.Settings.IsEnabled(), out placeholder, out _))
+            if (PlaceholderItem.TryGetRemoteItemInfo(itemPath, engine.FileSystemAccessor.IsActive, out placeholder, out _))
             {
                 itemItemType = placeholder.ItemType;
                 return true;
@@ -210,7 +210,7 @@ namespace App.Sync
         {
             // The folder is hydrated before the shell is invoked, so the shell finds the item
             // present on disk.
-            DirectoryHydrator.Hydrate(itemPath);
+            DirectoryHydrator.EnsureHydrated(itemPath);
 
             ShellExecuteInfo info = default(ShellExecuteInfo);
             // ShellExecuteEx requires cbSize to match the size of the marshalled structure, or the

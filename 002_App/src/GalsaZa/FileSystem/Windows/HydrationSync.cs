@@ -59,7 +59,7 @@ namespace GalsaZa.FileSystem.Windows
                 // bytes.
                 totalSynchronized = synchronized + await HydrateFilesAsync(sessionToken);
                 swTotal.Stop();
-                logger.LogDebug(string.Format(DecodedText346(), totalSynchronized, DurationFormatter.A(swTotal.Elapsed)), engine.Path);
+                logger.LogDebug(string.Format(DecodedText346(), totalSynchronized, DurationFormatter.Format(swTotal.Elapsed)), engine.Path);
             }
         }
 
@@ -83,7 +83,7 @@ namespace GalsaZa.FileSystem.Windows
             Stopwatch sw = Stopwatch.StartNew();
             // At most MaxTransferConcurrentRequests files are processed at once; a failing file is
             // logged and, going by the handler, the loop moves on.
-            await ConcurrentRunner.A<string>(
+            await ConcurrentRunner.RunAsync<string>(
                 Directory.EnumerateFiles(engine.Path, DecodedText153(), SearchOption.AllDirectories),
                     async (filePath) =>
                     {
@@ -107,11 +107,11 @@ namespace GalsaZa.FileSystem.Windows
             // Each summary line is logged only if at least one file fell into that category.
             if (filesDownloaded > 0)
             {
-                logger.LogMessage(string.Format(DecodedText348(), bytesDownloaded, filesDownloaded, DurationFormatter.A(sw.Elapsed)));
+                logger.LogMessage(string.Format(DecodedText348(), bytesDownloaded, filesDownloaded, DurationFormatter.Format(sw.Elapsed)));
             }
             if (filesUpdated > 0)
             {
-                logger.LogMessage(string.Format(DecodedText349(), bytesUpdated, filesUpdated, DurationFormatter.A(sw.Elapsed)));
+                logger.LogMessage(string.Format(DecodedText349(), bytesUpdated, filesUpdated, DurationFormatter.Format(sw.Elapsed)));
             }
             // For example, 3 files totalling 1200 bytes fetched plus 2 already present totalling
             // 800 bytes returns 2000.

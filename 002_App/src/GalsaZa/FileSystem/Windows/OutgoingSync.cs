@@ -65,12 +65,12 @@ namespace GalsaZa.FileSystem.Windows
                 total += await MovedAsync(cancellationToken2);
                 total += await UpdatedAsync(cancellationToken2);
                 total += await DeletedAsync(cancellationToken2);
-                total += await Engine.FileSystemAccessor.ProcessPendingChangesAsync(cancellationToken2);
+                total += await Engine.FileSystemAccessor.CleanupAsync(cancellationToken2);
                 sw.Stop();
 
                 // The total is the sum of the counts each phase reports, so items that were found
                 // but not completed are not included.
-                logger.LogDebug(string.Format(StringTable.DecodedText346(), total, DurationFormatter.ToDeltaString(sw.Elapsed)), Engine.Path, null, null, null);
+                logger.LogDebug(string.Format(StringTable.DecodedText346(), total, DurationFormatter.Format(sw.Elapsed)), Engine.Path, null, null, null);
             }
         }
 
@@ -177,7 +177,7 @@ namespace GalsaZa.FileSystem.Windows
                 // The field stores the USN read at scan time, not a byte count. After the upload
                 // it is compared with the current USN: if the file was written to in between, the
                 // two differ and the item stays out of sync for the next pass.
-                updateOperation.ByteCount(usn.Value);
+                updateOperation.ByteCount = usn.Value;
                 operation = updateOperation;
             }
             return operation;
@@ -193,7 +193,7 @@ namespace GalsaZa.FileSystem.Windows
             string path = placeholderItem.Path;
             // The legacy-format flag must match how the accessor stored the record, or the remote
             // info would be parsed with the wrong layout.
-            if (!PlaceholderItem.TryGetRemoteItemInfo(path, Engine.FileSystemAccessor.UsesLegacyFormat(), out RemoteItemInfo remoteItemInfo, out Placeholders2.ErrorInfo _))
+            if (!PlaceholderItem.TryGetRemoteItemInfo(path, Engine.FileSystemAccessor.IsActive, out RemoteItemInfo remoteItemInfo, out Placeholders2.ErrorInfo _))
             {
                 return operation;
             }
@@ -213,7 +213,7 @@ namespace GalsaZa.FileSystem.Windows
             {
                 oldParentId = remoteItemInfo.ParentId;
                 oldName = remoteItemInfo.Name;
-                (bool parentFound, string parentFolderPath) = await Engine.FileSystemAccessor.GetPathByIdAsync(oldParentId.Value, cancellationToken);
+                (bool parentFound, string parentFolderPath) = await Engine.FileSystemAccessor.TryGetEntryPathAsync(oldParentId.Value, cancellationToken);
                 found = parentFound;
                 if (found)
                 {
@@ -225,7 +225,7 @@ namespace GalsaZa.FileSystem.Windows
             }
             else
             {
-                (bool itemFound, string itemPath) = await Engine.FileSystemAccessor.GetPathByIdAsync(fileId.Value, cancellationToken);
+                (bool itemFound, string itemPath) = await Engine.FileSystemAccessor.TryGetEntryPathAsync(fileId.Value, cancellationToken);
                 found = itemFound;
                 if (found)
                 {
@@ -292,7 +292,7 @@ namespace GalsaZa.FileSystem.Windows
                 total = createOperations.Count();
                 if (count > 0)
                 {
-                    logger.LogMessage(string.Format(StringTable.DecodedText391(), count, total, DurationFormatter.ToDeltaString(sw.Elapsed)), null, null, null, null);
+                    logger.LogMessage(string.Format(StringTable.DecodedText391(), count, total, DurationFormatter.Format(sw.Elapsed)), null, null, null, null);
                 }
             }
             catch (Exception ex)
@@ -412,9 +412,9 @@ namespace GalsaZa.FileSystem.Windows
                         {
                             // Without batching, each move goes through its own handler, with a
                             // move context built from the placeholder's properties.
-                            PlaceholderItem placeholderItem = Engine.Placeholders.GetItem(operation.UserFileSystemPath, operation.ItemType);
+                            PlaceholderItem placeholderItem = Engine.Placeholders.GetItemOfType(operation.UserFileSystemPath, operation.ItemType);
                             MoveContext moveContext = new MoveContext(operation.RemoteStorageItemId, operation.UserFileSystemPath, operation.TargetUserFileSystemPath, placeholderItem.Properties);
-                            InSyncContext inSyncContext = new InSyncContext();
+                            InSyncResultContext inSyncContext = new InSyncResultContext();
                             OperationResult opResult = await new ClientNotificationHandler(operation.UserFileSystemPath, operation.GetRemoteItemInfo(), Engine, logger).MoveAsync(operation.TargetUserFileSystemPath, operation.TargetFolderRemoteStorageItemId, operation.GetFileId(), operation.GetNewName(), operation.GetNewParentId(), operation.GetOldParentId(), operation.GetOldName(), moveContext, inSyncContext, cancellationToken);
                             count = count + opResult.Count;
                         },
@@ -425,7 +425,7 @@ namespace GalsaZa.FileSystem.Windows
                 total = moveOperations.Count();
                 if (total > 0)
                 {
-                    logger.LogMessage(string.Format(StringTable.DecodedText396(), count, total, DurationFormatter.ToDeltaString(sw.Elapsed)), null, null, null, null);
+                    logger.LogMessage(string.Format(StringTable.DecodedText396(), count, total, DurationFormatter.Format(sw.Elapsed)), null, null, null, null);
                 }
             }
             catch (Exception ex)
@@ -472,7 +472,7 @@ namespace GalsaZa.FileSystem.Windows
                     {
                         return;
                     }
-                    if (!PlaceholderItem.TryGetRemoteItemInfo(path, Engine.FileSystemAccessor.UsesLegacyFormat(), out RemoteItemInfo remoteItemInfo, out Placeholders2.ErrorInfo _))
+                    if (!PlaceholderItem.TryGetRemoteItemInfo(path, Engine.FileSystemAccessor.IsActive, out RemoteItemInfo remoteItemInfo, out Placeholders2.ErrorInfo _))
                     {
                         return;
                     }
@@ -489,7 +489,7 @@ namespace GalsaZa.FileSystem.Windows
                     {
                         oldParentId = remoteItemInfo.ParentId;
                         oldName = remoteItemInfo.Name;
-                        (bool parentFound, string parentFolderPath) = await Engine.FileSystemAccessor.GetPathByIdAsync(oldParentId.Value, cancellationToken);
+                        (bool parentFound, string parentFolderPath) = await Engine.FileSystemAccessor.TryGetEntryPathAsync(oldParentId.Value, cancellationToken);
                         found = parentFound;
                         if (found)
                         {
@@ -498,7 +498,7 @@ namespace GalsaZa.FileSystem.Windows
                     }
                     else
                     {
-                        (bool itemFound, string itemPath) = await Engine.FileSystemAccessor.GetPathByIdAsync(fileId.Value, cancellationToken);
+                        (bool itemFound, string itemPath) = await Engine.FileSystemAccessor.TryGetEntryPathAsync(fileId.Value, cancellationToken);
                         found = itemFound;
                         if (found)
                         {
@@ -572,13 +572,13 @@ namespace GalsaZa.FileSystem.Windows
                             {
                                 // All three share modes are allowed so the open does not fail
                                 // because other handles are open on the file.
-                                using (WindowsFileSystemItem item = WindowsFileSystemItem.OpenFile(update.UserFileSystemPath, FileMode.Open, FileShare.Delete | FileShare.Read | FileShare.Write))
+                                using (WindowsFileSystemItem item = WindowsFileSystemItem.OpenFile(update.UserFileSystemPath, FileApi.AccessSettings.WriteInSyncState, FileMode.Open, FileShare.Delete | FileShare.Read | FileShare.Write))
                                 {
                                     long usn = await item.GetUsnAsync();
                                     // InSync is set only when the USN still equals the one
                                     // recorded during the scan. A file edited during the upload
                                     // keeps its out-of-sync state.
-                                    if (usn == update.ByteCount())
+                                    if (usn == update.ByteCount)
                                     {
                                         PlaceholderItem.SetInSyncHandle(item.SafeHandle, true);
                                     }
@@ -596,7 +596,7 @@ namespace GalsaZa.FileSystem.Windows
                         {
                             // Without batching, each placeholder is applied through its own
                             // handler using its stored properties.
-                            PlaceholderItem placeholderItem = Engine.Placeholders.GetItem(update.UserFileSystemPath, update.ItemType);
+                            PlaceholderItem placeholderItem = Engine.Placeholders.GetItemOfType(update.UserFileSystemPath, update.ItemType);
                             WindowsOperationContextBase operationContext = new WindowsOperationContextBase(update.RemoteStorageItemId, placeholderItem.Properties);
                             count += (await Engine.GetClientNotificationHandler(update.UserFileSystemPath, logger).ApplyPlaceholderAsync(placeholderItem, operationContext, cancellationToken)).Count;
                         },
@@ -607,7 +607,7 @@ namespace GalsaZa.FileSystem.Windows
                 sw.Stop();
                 if (count > 0)
                 {
-                    logger.LogMessage(string.Format(StringTable.DecodedText398(), count, total, DurationFormatter.ToDeltaString(sw.Elapsed)), null, null, null, null);
+                    logger.LogMessage(string.Format(StringTable.DecodedText398(), count, total, DurationFormatter.Format(sw.Elapsed)), null, null, null, null);
                 }
             }
             catch (Exception ex)
@@ -642,13 +642,13 @@ namespace GalsaZa.FileSystem.Windows
                     }
                     // The item type comes from the Directory attribute, not from the placeholder.
                     FileSystemItemType itemType = (attributes.Value & FileAttributes.Directory) != 0 ? FileSystemItemType.Folder : FileSystemItemType.File;
-                    PlaceholderItem placeholderItem = Engine.Placeholders.GetItem(path, itemType);
-                    (bool success, Placeholders2.ErrorInfo _, byte[] data) = await PlaceholderItem.ReadRemoteItemDataAsync(path, Engine.FileSystemAccessor, cancellationToken);
+                    PlaceholderItem placeholderItem = Engine.Placeholders.GetItemOfType(path, itemType);
+                    (bool success, Placeholders2.ErrorInfo _, byte[] data) = await PlaceholderItem.GetFileIdentityAsync(path, Engine.FileSystemAccessor, cancellationToken);
                     if (!success)
                     {
                         return;
                     }
-                    RemoteItemInfo remoteItemInfo = RemoteItemInfo.ParseRemoteItemInfo(data, Engine.FileSystemAccessor.UsesLegacyFormat());
+                    RemoteItemInfo remoteItemInfo = RemoteItemInfo.ParseRemoteItemInfo(data, Engine.FileSystemAccessor.IsActive);
                     TransferOperation updateOperation = new TransferOperation
                     {
                         UserFileSystemPath = path,
@@ -693,11 +693,11 @@ namespace GalsaZa.FileSystem.Windows
             string pathRoot = Path.GetPathRoot(Engine.Path);
             // The volume root is opened with backup semantics so that a directory can be opened.
             // The handle is used to turn file ids back into paths and stays open for both passes.
-            using (SafeFileHandle volumeHandle = FileApi.CreateFile((DriveRoot)pathRoot, FileApi.AccessSettings.GenericRead, FileShare.Delete | FileShare.Read | FileShare.Write, null, FileMode.Open, CreateOptions.BackupSemantics, (NativeHandle)IntPtr.Zero))
+            using (SafeFileHandle volumeHandle = FileApi.CreateFile((DriveRoot)pathRoot, FileApi.AccessSettings.GenericRead, FileShare.Delete | FileShare.Read | FileShare.Write, null, FileMode.Open, CreateOptions.BackupSemantics, IntPtr.Zero))
             {
                 ConcurrentBag<CreateOperation> createdItems = new ConcurrentBag<CreateOperation>();
                 ConcurrentDictionary<string, ulong> remoteIdsByPath = new ConcurrentDictionary<string, ulong>();
-                IEnumerable<ulong> folderIds = Engine.FileSystemAccessor.EnumerateFolderIds();
+                IEnumerable<ulong> folderIds = Engine.FileSystemAccessor.EnumerateEntryIds();
                 await ConcurrentRunner.RunAsync(folderIds, async delegate (ulong folderId)
                     {
                         // When the recorded folder still resolves inside this drive, its children
@@ -705,7 +705,7 @@ namespace GalsaZa.FileSystem.Windows
                         // candidate for deletion.
                         if (ParentIdResolver.TryGetPathById(volumeHandle, folderId, out string folderPath) && Engine.IsThisDrivePath(folderPath))
                         {
-                            IEnumerable<string> childNames = Engine.FileSystemAccessor.EnumerateChildNames(folderId);
+                            IEnumerable<string> childNames = Engine.FileSystemAccessor.EnumerateEntryFiles(folderId);
                             await ConcurrentRunner.RunAsync(childNames, async delegate (string name)
                                 {
                                     if (cancellationToken.IsCancellationRequested)
@@ -716,7 +716,7 @@ namespace GalsaZa.FileSystem.Windows
                                     try
                                     {
                                         string path = Path.Combine(folderPath, name);
-                                        (bool childFound, ulong? childId) = await Engine.FileSystemAccessor.TryGetChildIdAsync(folderId, name);
+                                        (bool childFound, ulong? childId) = await Engine.FileSystemAccessor.TryReadIdAsync(folderId, name);
                                         if (!childFound)
                                         {
                                             logger.LogMessage(StringTable.DecodedText488(), path, null, null, null);
@@ -734,13 +734,13 @@ namespace GalsaZa.FileSystem.Windows
                                         {
                                             return;
                                         }
-                                        (bool success, byte[] data, _) = await Engine.FileSystemAccessor.ReadChildMetadataAsync(folderId, name, cancellationToken);
+                                        (bool success, byte[] data, _) = await Engine.FileSystemAccessor.ReadDataWithStatusAsync(folderId, name, cancellationToken);
                                         if (!success)
                                         {
                                             logger.LogMessage(StringTable.DecodedText487(), path, null, null, null);
                                             return;
                                         }
-                                        RemoteItemInfo remoteItemInfo = RemoteItemInfo.ParseRemoteItemInfo(data, Engine.FileSystemAccessor.UsesLegacyFormat());
+                                        RemoteItemInfo remoteItemInfo = RemoteItemInfo.ParseRemoteItemInfo(data, Engine.FileSystemAccessor.IsActive);
                                         CreateOperation operation = new CreateOperation
                                         {
                                             ItemType = FileSystemItemType.File,
@@ -751,7 +751,7 @@ namespace GalsaZa.FileSystem.Windows
                                         // name, it later identifies the child entry to remove.
                                         operation.SetRecordId(folderId);
                                         operation.SetRemoteItemInfo(remoteItemInfo);
-                                        PlaceholderItem placeholderItem = Engine.Placeholders.GetItem(operation.UserFileSystemPath, operation.ItemType);
+                                        PlaceholderItem placeholderItem = Engine.Placeholders.GetItemOfType(operation.UserFileSystemPath, operation.ItemType);
                                         WindowsOperationContextBase operationContext = new WindowsOperationContextBase(operation.RemoteStorageItemId, placeholderItem.Properties);
                                         ItemsChangeQueueEventArgs itemsChangeQueueEventArgs = new ItemsChangeQueueEventArgs(SyncDirection.Outgoing, OperationType.Delete, operation.UserFileSystemPath, operation.ItemType, new IMetadata[0], logger.ComponentName, operation.RemoteStorageItemId, Engine, null, operationContext);
                                         if ((await Engine.OnItemsChangingAsync(itemsChangeQueueEventArgs)).IsSuccess)
@@ -771,7 +771,7 @@ namespace GalsaZa.FileSystem.Windows
                         }
                         else
                         {
-                            (bool found, string relativePath) = await Engine.FileSystemAccessor.GetPathByIdAsync(folderId, cancellationToken);
+                            (bool found, string relativePath) = await Engine.FileSystemAccessor.TryGetEntryPathAsync(folderId, cancellationToken);
                             // Folders the accessor cannot map to a path are dropped and never
                             // offered as deletes.
                             if (found)
@@ -808,8 +808,8 @@ namespace GalsaZa.FileSystem.Windows
                         // finds it.
                         ulong recordId = remoteIdsByPath[path];
                         scannedPaths.Add(path + Path.DirectorySeparatorChar);
-                        byte[] data = await Engine.FileSystemAccessor.ReadMetadataAsync(recordId);
-                        RemoteItemInfo remoteItemInfo = RemoteItemInfo.ParseRemoteItemInfo(data, Engine.FileSystemAccessor.UsesLegacyFormat());
+                        byte[] data = await Engine.FileSystemAccessor.ReadFileBytesAsync(recordId);
+                        RemoteItemInfo remoteItemInfo = RemoteItemInfo.ParseRemoteItemInfo(data, Engine.FileSystemAccessor.IsActive);
                         CreateOperation operation = new CreateOperation
                         {
                             ItemType = FileSystemItemType.Folder,
@@ -818,7 +818,7 @@ namespace GalsaZa.FileSystem.Windows
                         };
                         operation.SetRecordId(recordId);
                         operation.SetRemoteItemInfo(remoteItemInfo);
-                        PlaceholderItem placeholderItem = Engine.Placeholders.GetItem(operation.UserFileSystemPath, operation.ItemType);
+                        PlaceholderItem placeholderItem = Engine.Placeholders.GetItemOfType(operation.UserFileSystemPath, operation.ItemType);
                         WindowsOperationContextBase operationContext = new WindowsOperationContextBase(operation.RemoteStorageItemId, placeholderItem.Properties);
                         ItemsChangeQueueEventArgs itemsChangeQueueEventArgs = new ItemsChangeQueueEventArgs(SyncDirection.Outgoing, OperationType.Delete, operation.UserFileSystemPath, operation.ItemType, new IMetadata[0], logger.ComponentName, operation.RemoteStorageItemId, Engine, null, operationContext);
                         if ((await Engine.OnItemsChangingAsync(itemsChangeQueueEventArgs)).IsSuccess)
@@ -875,11 +875,11 @@ namespace GalsaZa.FileSystem.Windows
                             {
                                 // A file is removed as a child entry of its parent record. A
                                 // folder is removed by its own record id.
-                                await Engine.FileSystemAccessor.DeleteChildAsync(operation.GetRecordId(), Path.GetFileName(operation.UserFileSystemPath), cancellationToken);
+                                await Engine.FileSystemAccessor.DeleteEntryDataAsync(operation.GetRecordId(), Path.GetFileName(operation.UserFileSystemPath), cancellationToken);
                             }
                             else
                             {
-                                await Engine.FileSystemAccessor.DeleteFolderAsync(operation.GetRecordId(), cancellationToken);
+                                await Engine.FileSystemAccessor.RemoveEntryAsync(operation.GetRecordId(), cancellationToken);
                             }
                         },
                         (operation, exception) => logger.LogError(StringTable.DecodedText384(), operation.UserFileSystemPath, null, exception, null, null),
@@ -889,9 +889,9 @@ namespace GalsaZa.FileSystem.Windows
                 {
                     await ConcurrentRunner.RunAsync(deleteOperations, async delegate (CreateOperation operation)
                         {
-                            PlaceholderItem placeholderItem = Engine.Placeholders.GetItem(operation.UserFileSystemPath, operation.ItemType);
+                            PlaceholderItem placeholderItem = Engine.Placeholders.GetItemOfType(operation.UserFileSystemPath, operation.ItemType);
                             WindowsOperationContextBase operationContext = new WindowsOperationContextBase(operation.RemoteStorageItemId, placeholderItem.Properties);
-                            InSyncContext inSyncContext = new InSyncContext();
+                            InSyncResultContext inSyncContext = new InSyncResultContext();
                             if (operation.ItemType == FileSystemItemType.File)
                             {
                                 string name = Path.GetFileName(operation.UserFileSystemPath);
@@ -918,7 +918,7 @@ namespace GalsaZa.FileSystem.Windows
             sw.Stop();
             if (total > 0)
             {
-                logger.LogMessage(string.Format(StringTable.DecodedText393(), count, total, DurationFormatter.ToDeltaString(sw.Elapsed)), null, null, null, null);
+                logger.LogMessage(string.Format(StringTable.DecodedText393(), count, total, DurationFormatter.Format(sw.Elapsed)), null, null, null, null);
             }
             return count;
         }

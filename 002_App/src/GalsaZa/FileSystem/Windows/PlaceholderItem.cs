@@ -1,4 +1,6 @@
 using App.Interop;
+using NativeHandle = Handles3.NativeHandle;
+using NativePointer = Native.NativePointer;
 using App.Reflection;
 using App.Storage;
 using Localization;
@@ -120,7 +122,7 @@ namespace GalsaZa.FileSystem.Windows
             // while folders are looked up in remote storage by their own file id.
             if (this is PlaceholderFile)
             {
-                if (TryGetRemoteItemInfo(Path, RemoteStorage.IsEnabled(), out RemoteItemInfo itemInfo, out hr))
+                if (TryGetRemoteItemInfo(Path, RemoteStorage.IsActive, out RemoteItemInfo itemInfo, out hr))
                 {
                     storedParentId = itemInfo.ParentId;
                     storedName = itemInfo.Name;
@@ -129,7 +131,7 @@ namespace GalsaZa.FileSystem.Windows
             }
             else if (ParentIdResolver.TryGetFileId(Path, out ulong? fileId, out hr))
             {
-                (bool, RemoteIdInfo) stored = await RemoteStorage.TryGetByFileIdAsync(fileId.Value);
+                (bool, RemoteIdInfo) stored = await RemoteStorage.TryReadEntryAsync(fileId.Value);
                 if (stored.Item1)
                 {
                     storedParentId = stored.Item2.ParentId;
@@ -179,7 +181,7 @@ namespace GalsaZa.FileSystem.Windows
 
             if (fileSystemItemType == FileSystemItemType.File)
             {
-                if (TryGetRemoteItemInfoHandle(handle, remoteStorage.IsEnabled(), out RemoteItemInfo itemInfo, out hr))
+                if (TryGetRemoteItemInfoHandle(handle, remoteStorage.IsActive, out RemoteItemInfo itemInfo, out hr))
                 {
                     storedParentId = itemInfo.ParentId;
                     storedName = itemInfo.Name;
@@ -188,7 +190,7 @@ namespace GalsaZa.FileSystem.Windows
             }
             else if (ParentIdResolver.TryGetFileId(handle, out ulong? fileId, out hr))
             {
-                (bool, RemoteIdInfo) stored = await remoteStorage.TryGetByFileIdAsync(fileId.Value);
+                (bool, RemoteIdInfo) stored = await remoteStorage.TryReadEntryAsync(fileId.Value);
                 if (stored.Item1)
                 {
                     storedParentId = stored.Item2.ParentId;
@@ -399,7 +401,7 @@ namespace GalsaZa.FileSystem.Windows
 
             // Write access to the in-sync state is requested but write sharing is not, so opening
             // fails while another handle has the item open for writing.
-            using (var safeHandle = WindowsFileSystemItem.OpenHandle(Path, FileApi.AccessSettings.WriteInSyncState, FileMode.Open, FileShare.Delete | FileShare.Read))
+            using (var safeHandle = WindowsFileSystemItem.OpenFile(Path, FileApi.AccessSettings.WriteInSyncState, FileMode.Open, FileShare.Delete | FileShare.Read))
             {
                 SetInSyncHandle(safeHandle.SafeHandle, inSync);
             }
@@ -411,7 +413,7 @@ namespace GalsaZa.FileSystem.Windows
         /// <returns>Returns <b>true</b> if Windows displays green check mark, <b>false</b> Windows displays blue arrow icon in Explorer next to the file or folder.</returns>
         public bool GetInSync()
         {
-            using (var safeHandle = WindowsFileSystemItem.OpenHandle(Path, FileApi.AccessSettings.ReadAttributes, FileMode.Open, FileShare.Delete | FileShare.Read | FileShare.Write))
+            using (var safeHandle = WindowsFileSystemItem.OpenFile(Path, FileApi.AccessSettings.ReadAttributes, FileMode.Open, FileShare.Delete | FileShare.Read | FileShare.Write))
             {
                 return IsInSyncHandle(safeHandle.SafeHandle);
             }
@@ -469,7 +471,7 @@ namespace GalsaZa.FileSystem.Windows
         public byte[] GetRemoteStorageItemId()
         {
             // Returns null when the placeholder has no file identity.
-            return GetRemoteItemInfo(Path, RemoteStorage.IsEnabled())?.RemoteStorageItemId;
+            return GetRemoteItemInfo(Path, RemoteStorage.IsActive)?.RemoteStorageItemId;
         }
 
         /// <summary>
@@ -491,7 +493,7 @@ namespace GalsaZa.FileSystem.Windows
         /// <returns>Returns <b>true</b> if item ID was obtained, <b>false</b> otherwise.</returns>
         internal bool TryGetRemoteIdInternal(out byte[] remoteStorageItemId, out ErrorInfo hr)
         {
-            if (TryGetRemoteItemInfo(Path, RemoteStorage.IsEnabled(), out RemoteItemInfo itemInfo, out hr))
+            if (TryGetRemoteItemInfo(Path, RemoteStorage.IsActive, out RemoteItemInfo itemInfo, out hr))
             {
                 remoteStorageItemId = itemInfo.RemoteStorageItemId;
                 return true;
@@ -511,11 +513,11 @@ namespace GalsaZa.FileSystem.Windows
         public void SetRemoteStorageItemId(byte[] remoteStorageItemId)
         {
             RemoteItemInfo itemInfo;
-            using (var safeHandle = WindowsFileSystemItem.OpenHandle(Path, FileApi.AccessSettings.ReadAttributes | FileApi.AccessSettings.WritePlaceholder, FileMode.Open, FileShare.Delete | FileShare.Read | FileShare.Write))
+            using (var safeHandle = WindowsFileSystemItem.OpenFile(Path, FileApi.AccessSettings.ReadAttributes | FileApi.AccessSettings.WritePlaceholder, FileMode.Open, FileShare.Delete | FileShare.Read | FileShare.Write))
             {
                 // Existing remote item data is read first so that only the remote id is replaced
                 // and the stored parent id, name and additional data are kept.
-                itemInfo = GetRemoteItemInfoHandle(safeHandle.SafeHandle, RemoteStorage.IsEnabled());
+                itemInfo = GetRemoteItemInfoHandle(safeHandle.SafeHandle, RemoteStorage.IsActive);
                 if (itemInfo is null)
                 {
                     // When no identity exists yet, a new record is built from the current name and
@@ -523,7 +525,7 @@ namespace GalsaZa.FileSystem.Windows
                     string itemName = System.IO.Path.GetFileName(Path.TrimEnd(System.IO.Path.DirectorySeparatorChar));
                     var filesystemType = (this is PlaceholderFile) ? FileSystemItemType.File : FileSystemItemType.Folder;
                     itemInfo = new RemoteItemInfo(filesystemType, remoteStorageItemId,
-                        null, RemoteStorage.IsEnabled(), GetParentId(),
+                        null, RemoteStorage.IsActive, GetParentId(),
                         itemName);
                 }
                 itemInfo.RemoteStorageItemId = remoteStorageItemId;
@@ -532,12 +534,12 @@ namespace GalsaZa.FileSystem.Windows
                 SetRemoteItemInfoHandle(safeHandle.SafeHandle, itemInfo, out _);
             }
 
-            if (RemoteStorage.IsEnabled())
+            if (RemoteStorage.IsActive)
             {
                 ItemIdentity identity = BuildSyncItemInfo();
                 // The save to remote storage is started but not awaited, so this method returns
                 // before it finishes and its failure is not observed here.
-                _ = RemoteStorage.SaveItemAsync(identity, itemInfo.Serialize(), default);
+                _ = RemoteStorage.WriteItemAsync(identity, itemInfo.Serialize(), default);
             }
         }
 
@@ -853,7 +855,7 @@ namespace GalsaZa.FileSystem.Windows
                 long usn = 0;
                 // Only the file identity is replaced; no metadata and no ranges to dehydrate are
                 // passed.
-                hr = PlaceholderNative.UpdatePlaceholder((NativeHandle)safeHandle, IntPtr.Zero, (IntPtr)(NativePointer)buffer, (uint)((NativePointer)buffer).GetSize(), null, 0, flags, ref usn, IntPtr.Zero);
+                hr = PlaceholderNative.UpdatePlaceholder((NativeHandle)safeHandle, IntPtr.Zero, (IntPtr)(NativePointer)buffer, (uint)buffer.GetSize(), null, 0, flags, ref usn, IntPtr.Zero);
                 return hr.Succeeded();
             }
         }
@@ -870,7 +872,7 @@ namespace GalsaZa.FileSystem.Windows
             // A cancelled token returns without changes and without throwing, unlike the Try
             // variant, which reports failure code 1.
             if (cancellationToken.IsCancellationRequested) return;
-            using (var safeHandle = WindowsFileSystemItem.OpenHandle(path, FileApi.AccessSettings.WritePlaceholder, FileMode.Open, FileShare.Delete | FileShare.Read | FileShare.Write))
+            using (var safeHandle = WindowsFileSystemItem.OpenFile(path, FileApi.AccessSettings.WritePlaceholder, FileMode.Open, FileShare.Delete | FileShare.Read | FileShare.Write))
             {
                 ErrorInfo hr;
                 SetRemoteItemInfoHandle(safeHandle.SafeHandle, itemInfo, out hr, inSync);
@@ -915,7 +917,7 @@ namespace GalsaZa.FileSystem.Windows
         /// <returns>Returns file identity.</returns>
         static internal byte[] GetFileIdentityByPath(string path)
         {
-            using (var safeHandle = WindowsFileSystemItem.OpenHandle(path, FileApi.AccessSettings.ReadAttributes, FileMode.Open, FileShare.Delete | FileShare.Read | FileShare.Write))
+            using (var safeHandle = WindowsFileSystemItem.OpenFile(path, FileApi.AccessSettings.ReadAttributes, FileMode.Open, FileShare.Delete | FileShare.Read | FileShare.Write))
             {
                 return ReadFileIdentity(safeHandle.SafeHandle);
             }
@@ -1015,7 +1017,7 @@ namespace GalsaZa.FileSystem.Windows
         /// <returns>Remote item data or <b>null</b> if none is set.</returns>
         static internal RemoteItemInfo GetRemoteItemInfo(string path, bool useRemoteStorage)
         {
-            using (var safeHandle = WindowsFileSystemItem.OpenHandle(path, FileApi.AccessSettings.ReadAttributes, FileMode.Open, FileShare.Delete | FileShare.Read | FileShare.Write))
+            using (var safeHandle = WindowsFileSystemItem.OpenFile(path, FileApi.AccessSettings.ReadAttributes, FileMode.Open, FileShare.Delete | FileShare.Read | FileShare.Write))
             {
                 return GetRemoteItemInfoHandle(safeHandle.SafeHandle, useRemoteStorage);
             }
@@ -1049,7 +1051,7 @@ namespace GalsaZa.FileSystem.Windows
 
         static internal ulong GetSyncRootFileIdByPath(string path)
         {
-            using (var safeHandle = WindowsFileSystemItem.OpenHandle(path, FileApi.AccessSettings.ReadAttributes, FileMode.Open, FileShare.Delete | FileShare.Read | FileShare.Write))
+            using (var safeHandle = WindowsFileSystemItem.OpenFile(path, FileApi.AccessSettings.ReadAttributes, FileMode.Open, FileShare.Delete | FileShare.Read | FileShare.Write))
             {
                 return GetSyncRootFileIdHandle(safeHandle.SafeHandle);
             }
@@ -1101,7 +1103,7 @@ namespace GalsaZa.FileSystem.Windows
             using (PinnedBuffer buffer = new PinnedBuffer(fileIdentity))
             {
                 // The identity buffer stays pinned until the native conversion returns.
-                ErrorInfo hr = CldApi.CfConvertToPlaceholder((NativeHandle)safeHandle, (IntPtr)(NativePointer)buffer, (uint)((NativePointer)buffer).GetSize(), flags, out long usn, IntPtr.Zero);
+                ErrorInfo hr = CldApi.CfConvertToPlaceholder((NativeHandle)safeHandle, (IntPtr)(NativePointer)buffer, (uint)buffer.GetSize(), flags, out long usn, IntPtr.Zero);
                 return (hr.Succeeded(), hr);
             }
         }
@@ -1176,13 +1178,13 @@ namespace GalsaZa.FileSystem.Windows
                 return (false, hr);
             }
 
-            byte[] fileIdentity = new RemoteItemInfo(itemType, remoteStorageItemId, additionalData, remoteStorage.IsEnabled(), itemParentId, name).Serialize();
-            if (remoteStorage.IsEnabled())
+            byte[] fileIdentity = new RemoteItemInfo(itemType, remoteStorageItemId, additionalData, remoteStorage.IsActive, itemParentId, name).Serialize();
+            if (remoteStorage.IsActive)
             {
                 ItemIdentity identity = new ItemIdentity(itemType, fileId.Value, itemParentId.Value, name);
                 // The record is saved to remote storage before the placeholder is converted, so a
                 // failed conversion can leave a stored record for a regular file or folder.
-                await remoteStorage.SaveItemAsync(identity, fileIdentity, cancellationToken);
+                await remoteStorage.WriteItemAsync(identity, fileIdentity, cancellationToken);
             }
 
             using (SafeFileHandle safeHandle = WindowsFileSystemItem.OpenHandle(path, access, FileMode.Open, share, out hr))
@@ -1218,7 +1220,7 @@ namespace GalsaZa.FileSystem.Windows
             }
 
             byte[] fileIdentity = identityResult.Item3;
-            RemoteItemInfo itemInfo = RemoteItemInfo.ParseRemoteItemInfo(fileIdentity, remoteStorage.IsEnabled());
+            RemoteItemInfo itemInfo = RemoteItemInfo.ParseRemoteItemInfo(fileIdentity, remoteStorage.IsActive);
             ErrorInfo hr;
             ulong? itemParentId;
             string name;
@@ -1247,7 +1249,7 @@ namespace GalsaZa.FileSystem.Windows
             ItemIdentity identity = new ItemIdentity(itemInfo.ItemType, fileId.Value, itemParentId.Value, name);
             // The stored record is refreshed under the item's current file id before the identity
             // is written back to the placeholder.
-            await remoteStorage.SaveItemAsync(identity, fileIdentity, cancellationToken);
+            await remoteStorage.WriteItemAsync(identity, fileIdentity, cancellationToken);
 
             (bool, ErrorInfo) setResult = await SetFileIdentityByPathAsync(path, fileIdentity, false, false, cancellationToken);
             // The result is built from the write-back result code even when it succeeded.
@@ -1283,7 +1285,7 @@ namespace GalsaZa.FileSystem.Windows
                     return (false, hr, null);
                 }
                 string name = System.IO.Path.GetFileName(path);
-                (bool, byte[], ErrorInfo) byName = await remoteStorage.TryGetIdentityByNameAsync(itemParentId.Value, name, cancellationToken);
+                (bool, byte[], ErrorInfo) byName = await remoteStorage.ReadDataWithStatusAsync(itemParentId.Value, name, cancellationToken);
                 // The store returns (found, data, code); this reorders it to (found, code, data).
                 return (byName.Item1, byName.Item3, byName.Item2);
             }
@@ -1292,7 +1294,7 @@ namespace GalsaZa.FileSystem.Windows
             {
                 return (false, hr, null);
             }
-            (bool, byte[]) byId = await remoteStorage.TryGetIdentityAsync(fileId.Value, cancellationToken);
+            (bool, byte[]) byId = await remoteStorage.TryReadBytesAsync(fileId.Value, cancellationToken);
             // The store gives no result code for id lookups, so 0 or 1 is chosen from the found
             // flag.
             return (byId.Item1, byId.Item1 ? (ErrorInfo)0 : (ErrorInfo)1, byId.Item2);
@@ -1312,7 +1314,7 @@ namespace GalsaZa.FileSystem.Windows
         /// </summary>
         internal async Task RevertPlaceholderAsync()
         {
-            using (var safeHandle = WindowsFileSystemItem.OpenHandle(Path, FileApi.AccessSettings.WritePlaceholder, FileMode.Open, FileShare.Delete | FileShare.Read | FileShare.Write))
+            using (var safeHandle = WindowsFileSystemItem.OpenFile(Path, FileApi.AccessSettings.WritePlaceholder, FileMode.Open, FileShare.Delete | FileShare.Read | FileShare.Write))
             {
                 RevertPlaceholder(safeHandle.SafeHandle);
             }
@@ -1422,7 +1424,7 @@ namespace GalsaZa.FileSystem.Windows
         /// <returns>Operation details. See <see cref="GalsaZa.FileSystem.Windows.PlaceholderState"/> for states description.</returns>
         static internal PlaceholderState GetPlaceholderStateByPath(string path)
         {
-            using (var safeHandle = WindowsFileSystemItem.OpenHandle(path, FileApi.AccessSettings.ReadAttributes, FileMode.Open, FileShare.Delete | FileShare.Read | FileShare.Write))
+            using (var safeHandle = WindowsFileSystemItem.OpenFile(path, FileApi.AccessSettings.ReadAttributes, FileMode.Open, FileShare.Delete | FileShare.Read | FileShare.Write))
             {
                 return GetPlaceholderStateHandle(safeHandle.SafeHandle);
             }
@@ -1581,7 +1583,7 @@ namespace GalsaZa.FileSystem.Windows
                 // Missing attributes compare as not zero, so metadata without attributes is
                 // treated as a folder.
                 FileSystemItemType itemType = (metadata.Attributes & FileAttributes.Directory) == 0 ? FileSystemItemType.File : FileSystemItemType.Folder;
-                PlaceholderItem placeholder = engine.Placeholders.GetItem(itemPath, itemType);
+                PlaceholderItem placeholder = engine.Placeholders.GetItemOfType(itemPath, itemType);
                 WindowsOperationContextBase context = new WindowsOperationContextBase(metadata.RemoteStorageItemId, placeholder.Properties);
                 // Items for which the filter returns true are dropped; order of the rest is kept.
                 bool filtered = await filter.FilterAsync(IncomingDirection, operationType, itemPath, itemType, null, context);
@@ -1648,7 +1650,7 @@ namespace GalsaZa.FileSystem.Windows
                 // all other checks are skipped.
                 if (!string.IsNullOrEmpty(metadata.MetadataETag))
                 {
-                    CustomDataExtensions.TryGetMetadataETag(Properties, out string eTag);
+                    string eTag = Properties.GetMetadataETag();
                     if (eTag != metadata.MetadataETag)
                     {
                         return true;
@@ -1807,6 +1809,59 @@ namespace GalsaZa.FileSystem.Windows
             {
                 return true;
             }
+        }
+
+        /// <summary>
+        /// Reads whether the item still has to be created in the remote storage: true for a local
+        /// item that is not a placeholder or holds no remote id.
+        /// </summary>
+        internal (bool, bool?, ErrorInfo) GetCreateState()
+        {
+            if (!TryGetIsPlaceholderByPath(Path, out bool? isPlaceholder, out ErrorInfo hr))
+            {
+                return (false, null, hr);
+            }
+            if (isPlaceholder != true)
+            {
+                return (true, true, hr);
+            }
+            if (!TryGetRemoteIdInternal(out byte[] remoteStorageItemId, out hr))
+            {
+                return (false, null, hr);
+            }
+            return (true, remoteStorageItemId == null || remoteStorageItemId.Length == 0, hr);
+        }
+
+        /// <summary>
+        /// Writes remote metadata into the placeholder: times and attributes, remote id and ETags.
+        /// An item with local changes not yet sent is not overwritten and reports a conflict.
+        /// </summary>
+        internal OperationResult SetMetadata(IMetadata metadata, bool metadataModified)
+        {
+            if (!TryGetInSyncWithError(out bool? inSync, out ErrorInfo hr))
+            {
+                return FailedOperationResult.Create(hr, 0, null, OperationStatus.Failed);
+            }
+            if (inSync != true)
+            {
+                return new OperationResult(OperationStatus.Conflict);
+            }
+            long usn = 0;
+            if (metadataModified && !UpdatePlaceholderMetadata(true, metadata, ref usn, out hr))
+            {
+                return FailedOperationResult.Create(hr, 0, null, OperationStatus.Failed);
+            }
+            byte[] remoteStorageItemId = GetRemoteStorageItemId();
+            if (metadata.RemoteStorageItemId != null && (remoteStorageItemId == null || !metadata.RemoteStorageItemId.AsSpan().SequenceEqual(remoteStorageItemId)))
+            {
+                SetRemoteStorageItemId(metadata.RemoteStorageItemId);
+            }
+            Properties.AddOrUpdate(PlaceholderCustomData.MetadataETagKey, metadata.MetadataETag);
+            if (metadata is IFileMetadata fileMetadata)
+            {
+                Properties.AddOrUpdate(PlaceholderCustomData.ContentETagKey, fileMetadata.ContentETag);
+            }
+            return OperationResult.Success(1);
         }
 
         private bool UpdatePlaceholderMetadata(bool inSync, IMetadata metadata, ref long usn, out ErrorInfo hr)

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.IO;
 using System.Threading.Tasks;
-using GalsaZa.FileSystem.Windows.Rpc.Generated;
 using App.Storage;
 
 namespace GalsaZa.FileSystem.Windows
@@ -134,7 +133,7 @@ namespace GalsaZa.FileSystem.Windows
                 return virtualDrive;
             }
 
-            if (storage.GetComponents().FindPath(this.engine, remoteStorageItemId, out string path))
+            if (storage.Changes.ResolvePathOnDrive(this.engine, remoteStorageItemId, out string path))
             {
                 return path;
             }

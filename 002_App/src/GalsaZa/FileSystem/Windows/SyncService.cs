@@ -31,7 +31,7 @@ namespace GalsaZa.FileSystem.Windows
         /// </summary>
         public readonly HydrationSync Hydration;
 
-        internal readonly LockedFileSynchronizer Extended;
+        internal readonly LockedFileSynchronizer ItemTracker;
 
         /// <summary>
         /// Logger.
@@ -104,7 +104,7 @@ namespace GalsaZa.FileSystem.Windows
             this.Outgoing = new OutgoingSync(engine, processId, this.Logger);
             this.IncomingPooling = new IncomingPoolingSync(engine, processId, this.Logger);
             this.Hydration = new HydrationSync(engine, this.Logger);
-            this.Extended = new LockedFileSynchronizer(engine, this.Logger);
+            this.ItemTracker = new LockedFileSynchronizer(engine, this.Logger);
         }
 
         /// <summary>
@@ -254,9 +254,9 @@ namespace GalsaZa.FileSystem.Windows
 
                 await Hydration.ProcessAsync(cancellationToken);
 
-                OperationResult lockedFilesResult = await Extended.SyncAsync(cancellationToken);
+                OperationResult lockedFilesResult = await ItemTracker.SyncAsync(cancellationToken);
                 result.Merge(lockedFilesResult);
-                await engine.cbFileOptions.CleanupAsync(cancellationToken, engine.Logger);                
+                await engine.FileSystemAccessor.PurgeAsync(cancellationToken, engine.Logger);                
 
                 // If StopAsync ran during processing, the state stays Stopped instead of being
                 // overwritten with Idle.

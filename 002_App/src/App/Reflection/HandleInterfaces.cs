@@ -1,0 +1,58 @@
+global using IHandleCarrier = Placeholders2.IHandleCarrier;
+global using IHandleBase = i.IHandleBase;
+using System.Runtime.InteropServices;
+
+namespace App.Reflection
+{
+    /// <summary>Marks a value wrapper around a native handle or pointer.</summary>
+    internal interface INativeHandle { }
+
+    /// <summary>Marks a handle wrapper that can tell an invalid value.</summary>
+    internal interface IHandleCheck { }
+
+    /// <summary>Marks a handle wrapper whose handle is owned by another object.</summary>
+    internal interface IHandleOwner { }
+
+    /// <summary>Marks a handle wrapper handed out by a provider.</summary>
+    internal interface IHandleProvider { }
+}
+
+namespace Placeholders2
+{
+    /// <summary>Marks a handle wrapper that carries a raw handle value.</summary>
+    internal interface IHandleCarrier { }
+
+    /// <summary>Marks a wrapper of a pointer-sized value.</summary>
+    internal interface IHandleValue { }
+}
+
+namespace i
+{
+    /// <summary>Marks the base handle wrappers.</summary>
+    internal interface IHandleBase { }
+}
+
+namespace H
+{
+    /// <summary>Marks a wrapper of a pointer-sized value.</summary>
+    internal interface IHandleValue { }
+}
+
+namespace a
+{
+    /// <summary>Marks a wrapper of an IntPtr.</summary>
+    internal interface IIntPtrWrapper { }
+}
+
+namespace Handles2
+{
+    /// <summary>A file-system safe handle; only its raw value is read.</summary>
+    internal sealed class FspFileSystemSafeHandle : SafeHandle
+    {
+        public FspFileSystemSafeHandle() : base(System.IntPtr.Zero, true) { }
+
+        public override bool IsInvalid => handle == System.IntPtr.Zero;
+
+        protected override bool ReleaseHandle() => true;
+    }
+}

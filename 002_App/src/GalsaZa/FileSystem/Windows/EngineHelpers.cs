@@ -1,0 +1,79 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using ErrorInfo = Placeholders2.ErrorInfo;
+
+namespace GalsaZa.FileSystem.Windows
+{
+    /// <summary>Builds failed results from native errors.</summary>
+    internal static class FailedOperationResult
+    {
+        /// <summary>A result with the given status, the error as its exception and the message.</summary>
+        public static OperationResult Create(ErrorInfo error, long count, string message, OperationStatus status)
+        {
+            return new OperationResult(status, count, message ?? error.ToString(), error.ToException(message));
+        }
+    }
+
+    /// <summary>Runs a body for each item with a limited number running at once.</summary>
+    internal static class ConcurrentRunner
+    {
+        /// <summary>
+        /// Runs <paramref name="body"/> for each item, at most <paramref name="maxDegreeOfParallelism"/>
+        /// at once; an exception of one item goes to <paramref name="onError"/> and the others go on.
+        /// </summary>
+        public static async Task RunAsync<T>(IEnumerable<T> items, Func<T, Task> body, Action<T, Exception> onError, int maxDegreeOfParallelism, CancellationToken cancellationToken)
+        {
+            ParallelOptions options = new ParallelOptions
+            {
+                MaxDegreeOfParallelism = Math.Max(1, maxDegreeOfParallelism),
+                CancellationToken = cancellationToken,
+            };
+            try
+            {
+                await Parallel.ForEachAsync(items, options, async (item, token) =>
+                {
+                    try
+                    {
+                        await body(item);
+                    }
+                    catch (Exception ex)
+                    {
+                        onError?.Invoke(item, ex);
+                    }
+                });
+            }
+            catch (OperationCanceledException) when (cancellationToken.IsCancellationRequested)
+            {
+            }
+        }
+    }
+
+    /// <summary>Formats durations for the log.</summary>
+    internal static class DurationFormatter
+    {
+        /// <summary>A duration as milliseconds, or seconds from one second on.</summary>
+        public static string Format(TimeSpan duration)
+        {
+            return duration.TotalSeconds >= 1 ? duration.TotalSeconds.ToString("0.###") + " s" : duration.TotalMilliseconds.ToString("0") + " ms";
+        }
+    }
+
+    /// <summary>Checks that filters share.</summary>
+    internal static class FilterHelper
+    {
+        /// <summary>Whether a path is in a local resource folder (a folder whose name starts with a dot or a tilde).</summary>
+        public static bool IsLocalResourceFolder(string path)
+        {
+            if (string.IsNullOrEmpty(path)) return false;
+            string folder = Path.GetFileName(Path.GetDirectoryName(path));
+            return !string.IsNullOrEmpty(folder) && (folder.StartsWith(".") || folder.StartsWith("~"));
+        }
+
+        /// <summary>Whether a file is open elsewhere.</summary>
+        public static bool IsLocked(string path) => path != null && ChangeGuard.HasConflict(path, null, null);
+    }
+}

@@ -1,0 +1,267 @@
+// Stand-in for the Windows Cloud Files API (cldapi.dll): placeholder info, in-sync state,
+// convert, revert, update, and CfExecute (transfer placeholders, acknowledge). It works on the
+// per-file state table of FileSystemState over the real files. The README names this stand-in.
+using System;
+using System.IO;
+using System.Runtime.InteropServices;
+using App.Interop;
+using Handles3;
+using Placeholders2;
+
+namespace App.Reflection
+{
+    /// <summary>Cloud Files API functions, structures and flags.</summary>
+    internal static class CldApi
+    {
+        public enum InSyncState { NotInSync = 0, InSync = 1 }
+
+        public enum SetInSyncFlags { None = 0 }
+
+        [Flags]
+        public enum PlaceholderFlags { None = 0, MarkInSync = 1, Dehydrate = 2, ClearInSync = 4 }
+
+        [Flags]
+        public enum HydrationFlags { None = 0, MarkInSync = 1, Dehydrate = 2 }
+
+        public enum RevertFlags { None = 0 }
+
+        [Flags]
+        public enum PlaceholderCreateFlags { None = 0, DisableOnDemandPopulation = 1, MarkInSync = 2 }
+
+        [Flags]
+        public enum PopulationFlags { None = 0, DisableOnDemandPopulation = 2 }
+
+        [Flags]
+        public enum CF_CALLBACK_CACHEFETCH_DATA_FLAGS { None = 0 }
+
+        public enum CfOperationType { TransferPlaceholders, Acknowledge }
+
+        /// <summary>CF_PLACEHOLDER_BASIC_INFO.</summary>
+        public struct CF_PLACEHOLDER_BASIC_INFO
+        {
+            public InSyncState InSyncState;
+            public byte[] FileIdentity;
+            public uint FileIdentityLength;
+            public ulong SyncRootFileId;
+        }
+
+        /// <summary>CF_FS_METADATA.</summary>
+        public struct PlaceholderMetadataNative
+        {
+            public FileApi.BasicFileInfo BasicInfo;
+            public long FileSize;
+        }
+
+        /// <summary>CF_PLACEHOLDER_CREATE_INFO.</summary>
+        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+        public struct CreatePlaceholderInfo
+        {
+            [MarshalAs(UnmanagedType.LPWStr)]
+            public string RelativeFileName;
+            public PlaceholderMetadataNative FsMetadata;
+            public IntPtr FileIdentity;
+            public uint FileIdentityLength;
+            public PlaceholderCreateFlags Flags;
+            public int Result;
+            public long CreateUsn;
+        }
+
+        /// <summary>What the OS hands to a callback: the item's path and its identity blob.</summary>
+        public class RequestData
+        {
+            public string Path;
+            public byte[] FileIdentity;
+        }
+
+        /// <summary>CF_OPERATION_PARAMETERS. A class here, so results written by CfExecute reach the caller.</summary>
+        public class CF_OPERATION_PARAMETERS
+        {
+            public struct TRANSFERPLACEHOLDERS_BYVAL
+            {
+                public IntPtr PlaceholderArray;
+                public uint PlaceholderCount;
+                public PopulationFlags Flags;
+                public NativeStatus CompletionStatus;
+                public long PlaceholderTotalCount;
+                public uint EntriesProcessed;
+            }
+
+            public struct CACHEFETCHDATA_ANYVERSION
+            {
+                public NativeStatus CompletionStatus;
+                public CF_CALLBACK_CACHEFETCH_DATA_FLAGS Flags;
+            }
+
+            public TRANSFERPLACEHOLDERS_BYVAL TransferPlaceholders;
+            public CACHEFETCHDATA_ANYVERSION Acknowledge;
+
+            public static CF_OPERATION_PARAMETERS Create(TRANSFERPLACEHOLDERS_BYVAL value) => new CF_OPERATION_PARAMETERS { TransferPlaceholders = value };
+
+            public static CF_OPERATION_PARAMETERS Create(CACHEFETCHDATA_ANYVERSION value) => new CF_OPERATION_PARAMETERS { Acknowledge = value };
+        }
+
+        private static PlaceholderEntry EntryOf(NativeHandle handle, bool create, out string path)
+        {
+            path = FileSystemState.PathOf((IntPtr)handle);
+            return path == null ? null : FileSystemState.Get(path, create);
+        }
+
+        /// <summary>CfGetPlaceholderInfo: throws when the item is not a placeholder.</summary>
+        public static T CfGetPlaceholderInfo<T>(NativeHandle handle) where T : struct
+        {
+            ErrorInfo hr = PlaceholderNative.GetPlaceholderInfo(handle, out CF_PLACEHOLDER_BASIC_INFO info);
+            hr.ThrowIfFailed(null);
+            return (T)(object)info;
+        }
+
+        public static ErrorInfo CfSetInSyncState(NativeHandle handle, InSyncState state, SetInSyncFlags flags, ref long usn)
+        {
+            PlaceholderEntry entry = EntryOf(handle, false, out string path);
+            if (entry == null) return FileSystemState.Fail(FileSystemState.ErrorInvalidHandle);
+            if (!entry.IsPlaceholder) return FileSystemState.Fail(FileSystemState.ErrorNotACloudFile);
+            entry.InSync = state == InSyncState.InSync;
+            usn = FileSystemState.GetUsn(path);
+            return FileSystemState.Ok();
+        }
+
+        public static ErrorInfo CfConvertToPlaceholder(NativeHandle handle, IntPtr identity, uint identityLength, HydrationFlags flags, out long usn, IntPtr overlapped)
+        {
+            usn = 0;
+            PlaceholderEntry entry = EntryOf(handle, true, out string path);
+            if (entry == null) return FileSystemState.Fail(FileSystemState.ErrorInvalidHandle);
+            entry.IsPlaceholder = true;
+            entry.Identity = Copy(identity, identityLength);
+            entry.InSync = (flags & HydrationFlags.MarkInSync) != 0;
+            usn = FileSystemState.GetUsn(path);
+            return FileSystemState.Ok();
+        }
+
+        public static ErrorInfo CfRevertPlaceholder(NativeHandle handle, RevertFlags flags, IntPtr overlapped)
+        {
+            string path = FileSystemState.PathOf((IntPtr)handle);
+            if (path == null) return FileSystemState.Fail(FileSystemState.ErrorInvalidHandle);
+            FileSystemState.Remove(path);
+            return FileSystemState.Ok();
+        }
+
+        public static ErrorInfo CfUpdatePlaceholder(NativeHandle handle, ref PlaceholderMetadataNative metadata, IntPtr identity, uint identityLength, object dehydrateRanges, uint dehydrateRangeCount, PlaceholderFlags flags, ref long usn, IntPtr overlapped)
+        {
+            ErrorInfo hr = PlaceholderNative.UpdatePlaceholder(handle, IntPtr.Zero, identity, identityLength, dehydrateRanges, dehydrateRangeCount, flags, ref usn, overlapped);
+            string path = FileSystemState.PathOf((IntPtr)handle);
+            if (hr.Succeeded() && path != null)
+            {
+                FileApi.ApplyBasicInfo(path, metadata.BasicInfo);
+            }
+            return hr;
+        }
+
+        /// <summary>
+        /// CfExecute: TransferPlaceholders creates the given placeholders in the requested folder
+        /// and reports how many it created; Acknowledge only completes the request.
+        /// </summary>
+        public static ErrorInfo CfExecute(RequestData request, CF_OPERATION_PARAMETERS parameters, CfOperationType type)
+        {
+            if (type != CfOperationType.TransferPlaceholders)
+            {
+                return FileSystemState.Ok();
+            }
+
+            TransferPlaceholders(request, parameters);
+            return FileSystemState.Ok();
+        }
+
+        private static void TransferPlaceholders(RequestData request, CF_OPERATION_PARAMETERS parameters)
+        {
+            CF_OPERATION_PARAMETERS.TRANSFERPLACEHOLDERS_BYVAL transfer = parameters.TransferPlaceholders;
+            int size = Marshal.SizeOf<CreatePlaceholderInfo>();
+            uint processed = 0;
+            for (int i = 0; i < transfer.PlaceholderCount; i++)
+            {
+                CreatePlaceholder(request.Path, Marshal.PtrToStructure<CreatePlaceholderInfo>(transfer.PlaceholderArray + i * size));
+                processed++;
+            }
+            transfer.EntriesProcessed = processed;
+            parameters.TransferPlaceholders = transfer;
+        }
+
+        /// <summary>CfCreatePlaceholders: creates placeholders in a folder.</summary>
+        public static ErrorInfo CfCreatePlaceholders(string basePath, CreatePlaceholderInfo[] infos, uint count, out uint created)
+        {
+            created = 0;
+            for (int i = 0; i < count; i++)
+            {
+                CreatePlaceholder(basePath, infos[i]);
+                created++;
+            }
+            return FileSystemState.Ok();
+        }
+
+        /// <summary>
+        /// CfHydratePlaceholder: the content is fetched from the engine through the callback the
+        /// host side registered (DirectoryHydrator.FetchData); without one there is nothing to fetch.
+        /// </summary>
+        public static ErrorInfo CfHydratePlaceholder(string path, long offset, long length)
+        {
+            PlaceholderEntry entry = FileSystemState.Get(path, false);
+            if (entry == null) return FileSystemState.Fail(FileSystemState.ErrorFileNotFound);
+            if (!entry.IsPlaceholder) return FileSystemState.Fail(FileSystemState.ErrorNotACloudFile);
+            GalsaZa.FileSystem.Windows.DirectoryHydrator.EnsureHydrated(path);
+            entry.Offline = false;
+            return FileSystemState.Ok();
+        }
+
+        /// <summary>CfDehydratePlaceholder: the content is dropped; the file keeps its size.</summary>
+        public static ErrorInfo CfDehydratePlaceholder(string path, long offset, long length)
+        {
+            PlaceholderEntry entry = FileSystemState.Get(path, false);
+            if (entry == null) return FileSystemState.Fail(FileSystemState.ErrorFileNotFound);
+            if (!entry.IsPlaceholder) return FileSystemState.Fail(FileSystemState.ErrorNotACloudFile);
+            long size = new FileInfo(path).Length;
+            using (FileStream stream = new FileStream(path, FileMode.Open, FileAccess.Write, FileShare.ReadWrite | FileShare.Delete))
+            {
+                stream.SetLength(0);
+                stream.SetLength(size);
+            }
+            entry.Offline = true;
+            return FileSystemState.Ok();
+        }
+
+        /// <summary>Creates one placeholder (a file of the given size, or a folder) with its identity.</summary>
+        private static void CreatePlaceholder(string basePath, CreatePlaceholderInfo info)
+        {
+            string path = System.IO.Path.Combine(basePath, info.RelativeFileName);
+            bool folder = (info.FsMetadata.BasicInfo.FileAttributes & CreateOptions.Directory) != 0;
+            if (folder)
+            {
+                Directory.CreateDirectory(path);
+            }
+            else if (!File.Exists(path))
+            {
+                using (FileStream stream = new FileStream(path, FileMode.CreateNew))
+                {
+                    stream.SetLength(info.FsMetadata.FileSize);
+                }
+            }
+            FileApi.ApplyBasicInfo(path, info.FsMetadata.BasicInfo);
+            PlaceholderEntry entry = FileSystemState.Get(path, true);
+            entry.IsPlaceholder = true;
+            entry.Identity = Copy(info.FileIdentity, info.FileIdentityLength);
+            entry.InSync = (info.Flags & PlaceholderCreateFlags.MarkInSync) != 0;
+            // A new file placeholder holds no content yet; a new folder is not listed yet.
+            entry.Offline = true;
+        }
+
+        internal static byte[] Copy(IntPtr data, uint length)
+        {
+            byte[] bytes = new byte[length];
+            if (length > 0 && data != IntPtr.Zero) Marshal.Copy(data, bytes, 0, (int)length);
+            return bytes;
+        }
+    }
+
+    /// <summary>NTSTATUS values passed back to the OS.</summary>
+    internal enum NativeStatus
+    {
+        STATUS_SUCCESS = 0
+    }
+}
