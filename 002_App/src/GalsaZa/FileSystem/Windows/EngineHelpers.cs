@@ -65,12 +65,22 @@ namespace GalsaZa.FileSystem.Windows
     /// <summary>Checks that filters share.</summary>
     internal static class FilterHelper
     {
-        /// <summary>Whether a path is in a local resource folder (a folder whose name starts with a dot or a tilde).</summary>
+        /// <summary>
+        /// Whether a path is in a folder an application keeps its local resources in (the temporary
+        /// folder or the local application data folder), where a move takes a file out of sync.
+        /// </summary>
         public static bool IsLocalResourceFolder(string path)
         {
             if (string.IsNullOrEmpty(path)) return false;
-            string folder = Path.GetFileName(Path.GetDirectoryName(path));
-            return !string.IsNullOrEmpty(folder) && (folder.StartsWith(".") || folder.StartsWith("~"));
+            string full = Path.GetFullPath(path);
+            return IsUnder(full, Path.GetTempPath()) || IsUnder(full, Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData));
+        }
+
+        private static bool IsUnder(string path, string folder)
+        {
+            if (string.IsNullOrEmpty(folder)) return false;
+            string root = Path.GetFullPath(folder).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            return path.StartsWith(root, StringComparison.OrdinalIgnoreCase);
         }
 
         /// <summary>Whether a file is open elsewhere.</summary>
