@@ -1,6 +1,7 @@
 using System.IO;
 using System.Threading.Tasks;
 using App.Versioning;
+using App.Responses;
 using GalsaZa.WebDAV.Client;
 
 namespace Downloads
@@ -10,19 +11,19 @@ namespace Downloads
 	/// </summary>
 	internal class DownloadResponse : IDownloadResponse
 	{
-		private ServerResponse response;
+		private HttpResponseWrapper response;
 
 		/// <summary>
 		/// Headers come from the server response on every read.
 		/// </summary>
-		public System.Net.Http.Headers.HttpResponseHeaders Headers => this.response.GetHeaders();
+		public System.Net.Http.Headers.HttpResponseHeaders Headers => this.response.GetResponseHeaders();
 
 		/// <summary>
 		/// Gets response status.
 		/// </summary>
 		public GalsaZa.WebDAV.Client.HttpStatus Status => this.response.Status;
 
-		public DownloadResponse(ServerResponse response)
+		public DownloadResponse(HttpResponseWrapper response)
 		{
 			this.response = response;
 		}
@@ -45,7 +46,7 @@ namespace Downloads
 		{
 			// Each call asks the server response for the stream again; this wrapper caches
 			// nothing.
-			return this.response.GetResponseStreamAsync();
+			return this.response.ReadContentStreamAsync();
 		}
 	}
 }

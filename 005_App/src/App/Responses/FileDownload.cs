@@ -64,7 +64,7 @@ namespace App.Responses
         {
             // The If header is always passed as a one-element array, which may hold null when no
             // value is given.
-            using (DavRequest request = session.OpenRequestMetadata(uri, lockTokens, new string[] { ifHeader }))
+            using (DavRequest request = session.CreateRequest(uri, lockTokens, new string[] { ifHeader }))
             {
                 // Set streaming callback to WebDAV stream.
                 request.SetContentWriter(async (stream, httpContent, transportContext) => await contentCallback(stream));
@@ -80,9 +80,8 @@ namespace App.Responses
                 //  If the length is not specified then use the whole file length.
                 if (rangeLength < 0)
                 {
-                    // After this, rangeLength equals fileLength, so the request below sends the
-                    // whole file.
-                    rangeLength = fileLength;
+                    // The range then runs from rangeStart to the end of the file.
+                    rangeLength = fileLength - rangeStart;
                 }
 
                 // A Content-Range is added only for a partial upload. Example: start 100, length
@@ -99,11 +98,11 @@ namespace App.Responses
                 request.ContentLength = rangeLength;
                 request.IfMatch = ifMatch;
 
-                using (DavResponse davResponse = await request.SendAsync(cancellationToken))
+                using (HttpResponseWrapper davResponse = await request.GetResponseAsync(cancellationToken))
                 {
                     // The location header may be missing; whatever GetHeader returns in that case
                     // is passed on unchanged as the path.
-                    string location = davResponse.GetHeader(StringTable.GetString282());
+                    string location = davResponse.GetHeaderValue(StringTable.GetString282());
                     return new FileDownload(new WebDavResponse2(davResponse), location);
                 }
             }

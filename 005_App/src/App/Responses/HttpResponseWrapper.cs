@@ -23,6 +23,10 @@ namespace App.Responses
             return response.Headers;
         }
 
+        public HttpResponseHeaders Headers => GetResponseHeaders();
+
+        public HttpStatus Status => GetStatus();
+
         /// <summary>
         /// Gets the first value of a response header.
         /// </summary>

@@ -8,6 +8,7 @@ using System.Xml;
 using App.Strings;
 using App.Versioning;
 using GalsaZa.WebDAV.Client;
+using Downloads;
 
 namespace App.Responses {
     /// <summary>
@@ -37,12 +38,12 @@ namespace App.Responses {
                 request.Headers.Add(StringTable.GetString257(), depth.ToHeaderValue());
                 request.AddHeaders(headers);
                 request.ContentType = StringTable.GetString252() + session.ContentEncoding.WebName;
-                using(DavResponse response = await request.GetResponseAsync(cancellation))
-                using(Stream stream = await response.GetResponseStreamAsync())
+                using(HttpResponseWrapper response = await request.GetResponseAsync(cancellation))
+                using(Stream stream = await response.ReadContentStreamAsync())
                 using(StreamReader reader = new StreamReader(stream, response.ContentEncoding)) {
                     // Values are read from the reply when the caller asks for them or when only
                     // names were requested, so GetProperties with AllProp passes false here.
-                    ResponseBase item = await ResponseBase.CreateAsync(reader, requestUri, includeValues || requestType == PropFindType.PropName, session.IIS6SSLSupport);
+                    ResponseBase item = await MultiStatusResult.LoadAsync(reader, requestUri, includeValues || requestType == PropFindType.PropName, session.IIS6SSLSupport);
 
                     return new PropertiesResult(item);
                 }

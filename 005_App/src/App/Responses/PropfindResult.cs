@@ -11,6 +11,7 @@ using GalsaZa.WebDAV.Client;
 using GalsaZa.WebDAV.Client.Exceptions;
 using App.Strings;
 using App.Versioning;
+using Downloads;
 
 namespace App.Responses
 {
@@ -46,7 +47,7 @@ namespace App.Responses
             {
                 // The body is written by a callback when content is sent, so the writer works on
                 // the transport stream and uses the session encoding.
-                request.SetContent(async (Stream requestStream, HttpContent content, TransportContext context) =>
+                request.SetContentWriter(async (Stream requestStream, HttpContent content, TransportContext context) =>
                 {
                     XmlWriterSettings settings = new XmlWriterSettings();
                     // The XML declaration encoding must match the charset put in the Content-Type
@@ -82,7 +83,7 @@ namespace App.Responses
                 // The charset is taken from the same session encoding used by the writer.
                 request.ContentType = StringTable.GetString252() + session.ContentEncoding.WebName;
 
-                using (DavResponse response = await request.SendAsync(cancellationToken))
+                using (HttpResponseWrapper response = await request.GetResponseAsync(cancellationToken))
                 {
                     HttpStatus status = response.Status;
                     // Any non-success status throws before the body is read, so a failed reply is
@@ -91,13 +92,13 @@ namespace App.Responses
                     {
                         throw new WebDavHttpException(DavMessages.GetRequestFailedMessage(), uri, null, response.Status, StringTable.GetString283(), null);
                     }
-                    using (Stream responseStream = await response.GetResponseStreamAsync())
+                    using (Stream responseStream = await response.ReadContentStreamAsync())
                     using (StreamReader reader = new StreamReader(responseStream, response.ContentEncoding))
                     {
                         string serverXmlResponse = await reader.ReadToEndAsync();
                         // The body is parsed as multistatus regardless of the success code
                         // returned.
-                        return new PropfindResult(await ResponseBase.CreateAsync(serverXmlResponse, uri));
+                        return new PropfindResult(await MultiStatusResult.LoadAsync(serverXmlResponse, uri));
                     }
                 }
             }

@@ -2,6 +2,7 @@ namespace App.Responses
 {
   using App.Strings;
   using App.Versioning;
+  using Downloads;
   using GalsaZa.WebDAV.Client;
   using System;
   using System.Collections.Generic;
@@ -18,9 +19,9 @@ namespace App.Responses
   /// </summary>
   internal class SearchResult : IDavOperation
   {
-    public readonly Multistatus Multistatus;
+    public readonly MultiStatusResult Multistatus;
 
-    private SearchResult(Multistatus multistatus)
+    private SearchResult(MultiStatusResult multistatus)
     {
       this.Multistatus = multistatus;
     }
@@ -32,23 +33,23 @@ namespace App.Responses
       IDictionary<string, string> properties = null,
       CancellationToken cancellationToken = default (CancellationToken))
     {
-      using (DavRequest request = session.A(uri, (LockUriTokenPair[]) null, (string[]) null))
+      using (DavRequest request = session.CreateRequest(uri, (LockUriTokenPair[]) null, (string[]) null))
       {
         // The body is streamed by a callback when the request content is written, so the query is
         // serialised lazily with the session's encoding.
-        request.A(new Func<Stream, HttpContent, System.Net.TransportContext, System.Threading.Tasks.Task>(
+        request.SetContentWriter(new Func<Stream, HttpContent, System.Net.TransportContext, System.Threading.Tasks.Task>(
           async (stream, content, context) => await SearchResult.WriteQueryAsync(stream, session.ContentEncoding, query)));
-        request.A(properties);
-        request.A = StringTable.GetString284();
+        request.AddHeaders(properties);
+        request.Method = StringTable.GetString284();
         // The declared charset comes from the same encoding the writer uses, which keeps the
         // header and the body bytes in agreement.
-        request.B = string.Concat(StringTable.GetString252(), session.ContentEncoding.WebName);
-        using (DavResponse response = await request.A(cancellationToken))
-        using (Stream stream = await response.a())
-        using (StreamReader reader = new StreamReader(stream, response.a))
+        request.ContentType = string.Concat(StringTable.GetString252(), session.ContentEncoding.WebName);
+        using (HttpResponseWrapper response = await request.GetResponseAsync(cancellationToken))
+        using (Stream stream = await response.ReadContentStreamAsync())
+        using (StreamReader reader = new StreamReader(stream, response.ContentEncoding))
         {
           // The response stream is read with the response's own encoding, not the session's.
-          return new SearchResult(await Multistatus.A(reader, uri, true, session.IIS6SSLSupport));
+          return new SearchResult(await MultiStatusResult.LoadAsync(reader, uri, true, session.IIS6SSLSupport));
         }
       }
     }

@@ -7,13 +7,13 @@ namespace App.Responses
   internal class WebDavResponse2 : IResponse
   {
     public readonly string Description;
-    private DavResponse response;
+    private HttpResponseWrapper response;
 
     /// <summary>
     /// The description is copied once at construction; later changes to the status are not
     /// reflected in it.
     /// </summary>
-    public WebDavResponse2(DavResponse response)
+    public WebDavResponse2(HttpResponseWrapper response)
     {
       this.response = response;
       this.Description = this.Status.Description;
@@ -26,7 +26,7 @@ namespace App.Responses
     {
       get
       {
-        return this.response.A();
+        return this.response.GetResponseHeaders();
       }
     }
 
@@ -34,7 +34,7 @@ namespace App.Responses
     {
       get
       {
-        return this.response.A;
+        return this.response.Status;
       }
     }
   }

@@ -30,7 +30,7 @@ namespace App.Responses
             Description = c.Status.Description;
             // The header is read once here and cached; GetHref returns this stored value, which is
             // whatever GetHeader gave when the header is absent.
-            href = c.GetHeader(StringTable.GetString227());
+            href = c.GetHeaderValue(StringTable.GetString227());
         }
 
 
@@ -38,7 +38,7 @@ namespace App.Responses
         {
             get
             {
-                return response.GetHeaders();
+                return response.GetResponseHeaders();
             }
         }
 
@@ -55,7 +55,7 @@ namespace App.Responses
         /// </summary>
         public async System.Threading.Tasks.Task<Stream> GetContent()
         {
-            return await response.GetContentAsync();
+            return await response.ReadContentStreamAsync();
         }
 
         public string GetHref()

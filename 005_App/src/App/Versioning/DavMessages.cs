@@ -499,5 +499,17 @@ namespace App.Versioning
         {
             return ResourceManager.GetString(StringTable.GetString146(), resourceCulture);
         }
+
+        // The named messages are hidden; each returns its own name in place of the text.
+        internal static string GetInvalidRangeMessage() => nameof(GetInvalidRangeMessage);
+        internal static string GetRequestFailedMessage() => nameof(GetRequestFailedMessage);
+        internal static string LicenseElementsMissing() => nameof(LicenseElementsMissing);
+        internal static string LicenseParseFailed() => nameof(LicenseParseFailed);
+        internal static string ProductNotLicensed() => nameof(ProductNotLicensed);
+        internal static string LicenseNotAccepted() => nameof(LicenseNotAccepted);
+        internal static string InvalidLicenseDate() => nameof(InvalidLicenseDate);
+        internal static string InvalidReleaseDate() => nameof(InvalidReleaseDate);
+        internal static string InvalidLicenseSignature() => nameof(InvalidLicenseSignature);
+        internal static string LicenseExpired() => nameof(LicenseExpired);
     }
 }

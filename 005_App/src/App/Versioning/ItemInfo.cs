@@ -6,7 +6,7 @@ namespace App.Versioning
     /// <summary>
     /// WebDAV PROPFIND request result containing item list on a single path.
     /// </summary>
-    internal class ItemInfo
+    public class ItemInfo
     {
         /// <summary>
         /// Gets item properties dictionary.
@@ -152,7 +152,7 @@ namespace App.Versioning
                     // Local names are lowercased before comparison, so the string table values
                     // must be lowercase for a match.
                     string elementName = reader.LocalName.ToLower();
-                    if (elementName == StringTable.GetString219())
+                    if (elementName == StringTable.GetString45())
                     {
                         propFind.SetHref(reader.ReadString());
                     }

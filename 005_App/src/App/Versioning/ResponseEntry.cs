@@ -11,7 +11,7 @@ namespace App.Versioning
     /// <summary>
     /// Represents a &lt;response&gt; XML element. This element is used by Multistatus XML element to store response to a WebDAV HTTP request.
     /// </summary>
-    internal class ResponseEntry
+    public class ResponseEntry : IChangedItem
     {
         public readonly string Href;
 
@@ -107,14 +107,14 @@ namespace App.Versioning
             // Every group is checked, so one matching group is enough regardless of order.
             foreach (ItemInfo propStat in propStats)
             {
-                if (propStat.GetStatus() == HttpStatus.OK && propStat.GetItemType() == ItemType.Resource)
+                if (propStat.GetStatus() == HttpStatus.OK && propStat.GetItemType() == ItemType.File)
                 {
                     isResource = true;
                 }
             }
 
             //A file must not keep a trailing slash in its location.
-            ResponseEntry mresp = new ResponseEntry(description, status, propStats.ToArray());
+            ResponseEntry mresp = new ResponseEntry(href_str, status, propStats.ToArray());
             mresp.hrefText = href_str;
             mresp.location = href;
             // An entry counts as a file when any property group with an OK status reports a

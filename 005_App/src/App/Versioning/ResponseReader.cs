@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 
 using GalsaZa.WebDAV.Client;
 using App.Responses;
+using Downloads;
 
 namespace App.Versioning
 {
@@ -17,12 +18,12 @@ namespace App.Versioning
         /// </summary>
         /// <param name="response">Server response.</param>
         /// <param name="targetUri">Request URI.</param>
-        public static async Task<IResponse> ParseResponse(DavResponse response, Uri targetUri)
+        public static async Task<IResponse> ParseResponse(HttpResponseWrapper response, Uri targetUri)
         {
             string serverXmlResponse;
             // The whole body is read into a string before deciding, so the stream is consumed even
             // when a plain response is returned.
-            using (Stream responseStream = await response.GetResponseStreamAsync())
+            using (Stream responseStream = await response.ReadContentStreamAsync())
             using (StreamReader reader = new StreamReader(responseStream, response.ContentEncoding))
             {
                 serverXmlResponse = await reader.ReadToEndAsync();
@@ -32,7 +33,7 @@ namespace App.Versioning
             // anything else, including an empty multistatus, becomes a plain response.
             if (!string.IsNullOrEmpty(serverXmlResponse) && response.Status.Equals(HttpStatus.MultiStatus))
             {
-                return await ResponseBase.CreateAsync(serverXmlResponse, targetUri);
+                return await MultiStatusResult.LoadAsync(serverXmlResponse, targetUri);
             }
             // The plain response wraps the same response object whose stream was already read.
             return new WebDavResponse2(response);

@@ -59,7 +59,7 @@ namespace GalsaZa.WebDAV.Client.License
         [EditorBrowsable(EditorBrowsableState.Never)]
         public static void CryptographyTest()
         {
-            CryptographythmFirst csProvider = new CryptographythmFirst();
+            CryptographythmSecond csProvider = new CryptographythmSecond();
             // The provider is called with empty input and empty key parts. Any exception those
             // calls raise ends this method.
             csProvider.DecryptValue(new byte[0]);
