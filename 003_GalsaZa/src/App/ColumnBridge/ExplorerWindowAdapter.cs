@@ -135,12 +135,12 @@ internal class ExplorerWindowAdapter : IExplorerWindow, IDisposable
             }
 
             List<ColumnKey> newKeys = ToColumnKeys(columns);
-            // Candidates already present on (cs, ct) are skipped, so existing columns keep their
+            // Candidates already present on (fmtid, pid) are skipped, so existing columns keep their
             // positions and new ones go at the end. For example, existing [Name, Size] plus new
             // [pinned, Size, Type] gives [Name, Size, pinned, Type] if pinned was absent.
             foreach (ColumnKey candidate in newKeys)
             {
-                if (!existingKeys.Any(k => k.cs == candidate.cs && k.ct == candidate.ct))
+                if (!existingKeys.Any(k => k.fmtid == candidate.fmtid && k.pid == candidate.pid))
                 {
                     existingKeys.Add(candidate);
                 }
@@ -190,7 +190,7 @@ internal class ExplorerWindowAdapter : IExplorerWindow, IDisposable
                     // The pinned column is left out of the result. This mirrors ToColumnKeys,
                     // which always adds it back on a set, so a get followed by a set does not list
                     // it twice.
-                    if (key.cs == pinnedColumnKey.cs && key.ct == pinnedColumnKey.ct)
+                    if (key.fmtid == pinnedColumnKey.fmtid && key.pid == pinnedColumnKey.pid)
                     {
                         continue;
                     }
@@ -476,10 +476,10 @@ internal class ExplorerWindowAdapter : IExplorerWindow, IDisposable
             }
         }
 
-        // Removes duplicates on (cs, ct) and keeps the first one seen, so the pinned key keeps
+        // Removes duplicates on (fmtid, pid) and keeps the first one seen, so the pinned key keeps
         // position 0. Input order is otherwise preserved. For example, [pinned, A, B, A] becomes
         // [pinned, A, B].
-        return keys.GroupBy(k => new { k.cs, k.ct }).Select(k => k.First()).ToList();
+        return keys.GroupBy(k => new { k.fmtid, k.pid }).Select(k => k.First()).ToList();
     }
 
     /// <summary>

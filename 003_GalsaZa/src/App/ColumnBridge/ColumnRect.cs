@@ -1,0 +1,28 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace App.ColumnBridge
+{
+    internal static class ColumnRect
+    {
+        /// <summary>
+        /// Asks a COM object for interface T. The pointers taken go to the collector; null when
+        /// the object does not expose T.
+        /// </summary>
+        public static T A<T>(object comObject, IColumnManagerNative collector)
+            where T : class
+        {
+            nint unknown = Marshal.GetIUnknownForObject(comObject);
+            collector.A(unknown);
+
+            Guid interfaceId = typeof(T).GUID;
+            if (Marshal.QueryInterface(unknown, ref interfaceId, out nint pointer) < 0 || pointer == IntPtr.Zero)
+            {
+                return null;
+            }
+
+            collector.A(pointer);
+            return Marshal.GetObjectForIUnknown(pointer) as T;
+        }
+    }
+}
