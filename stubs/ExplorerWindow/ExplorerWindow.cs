@@ -8,7 +8,6 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.Runtime.InteropServices.ComTypes;
-using App.ColumnBridge;
 using GalsaZa.FileSystem.Windows.Explorer;
 using static App.ColumnBridge.ExplorerWindowAdapter;
 

@@ -13,6 +13,7 @@ namespace GalsaZa.Explorer.Tests
     {
         private static readonly Guid Format = new Guid("b725f130-47ef-101a-a5f1-02608c9eebac");
         private static readonly ColumnKey Pinned = new ColumnKey(new Guid(Messages.aG()), 10);
+        private static readonly Guid CloudFormat = new Guid(241904402, 12004, 17387, 186, 157, 124, 237, 254, 116, 62, 111);
         private readonly ExplorerWindow window = new ExplorerWindow();
         private readonly ExplorerWindowAdapter adapter;
 
@@ -44,10 +45,10 @@ namespace GalsaZa.Explorer.Tests
             ColumnListItem hidden = Column(7);
             hidden.Visibility = ColumnVisibility.Hidden;
 
-            ColumnOperationResult result = adapter.TrySetColumns(new[] { Column(4), Column(5), Column(4), new ColumnListItem("prop:System.Kind"), hidden, null });
+            ColumnOperationResult result = adapter.TrySetColumns(new[] { Column(4), Column(5), Column(4), new ColumnListItem("prop:System.Kind"), hidden, null, new ColumnListItem(9) });
 
             Assert.Equal(ColumnOperationStatus.Success, result.Status);
-            Assert.Equal(new[] { Pinned, Key(4), Key(5) }, View.Columns);
+            Assert.Equal(new[] { Pinned, Key(4), Key(5), new ColumnKey(CloudFormat, 9) }, View.Columns);
         }
 
         [Fact]
