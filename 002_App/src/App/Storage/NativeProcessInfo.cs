@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
+using GalsaZa.FileSystem.Windows.Rpc.Generated;
 
 namespace App.Storage
 {

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.IO;
 using System.Threading.Tasks;
+using GalsaZa.FileSystem.Windows.Rpc.Generated;
 using App.Storage;
 
 namespace GalsaZa.FileSystem.Windows
