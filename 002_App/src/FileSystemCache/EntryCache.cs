@@ -223,6 +223,14 @@ namespace FileSystemCache
                 }
 
                 Stopwatch stopwatch = Stopwatch.StartNew();
+                // The folder's own record, under its parent, so that its children can be found
+                // under it.
+                if (folderData?.Length > 0)
+                {
+                    string folder = folderPath.TrimEnd(Path.DirectorySeparatorChar);
+                    ItemIdentity folderItem = new ItemIdentity(FileSystemItemType.Folder, folderId, ParentIdResolver.GetFileId(Path.GetDirectoryName(folder)), Path.GetFileName(folder));
+                    await WriteItemAsync(folderItem, folderData, cancellationToken);
+                }
                 await ConcurrentRunner.RunAsync(
                     Enumerable.Range(0, items.Length),
                     async index =>
@@ -465,12 +473,12 @@ namespace FileSystemCache
             Directory.CreateDirectory(GetFolderPath(CacheFolder, item.Id));
             if (data != null)
             {
-                // Custom data is split off and stored in the content cache before the raw data is
-                // written to the item file.
+                // The item is indexed by its remote id in the content cache, where paths are looked
+                // up by remote id, before the raw data is written to the item file.
                 RemoteItemInfo info = RemoteItemInfo.ParseRemoteItemInfo(data, true);
-                if (info.CustomData != null)
+                if (info.RemoteStorageItemId != null)
                 {
-                    Changes.WriteContent(item, info.CustomData);
+                    Changes.WriteContent(item, info.RemoteStorageItemId);
                 }
 
                 string itemPath = GetItemFilePath(CacheFolder, item.Id);
@@ -507,12 +515,12 @@ namespace FileSystemCache
         /// </summary>
         public async Task SaveFileAsync(ItemIdentity item, byte[] data)
         {
-            // Custom data is stored before the IsActive check, so it is kept even when the on-disk
-            // cache is off.
+            // The remote id index is written before the IsActive check, so it is kept even when
+            // the on-disk cache is off.
             RemoteItemInfo info = RemoteItemInfo.ParseRemoteItemInfo(data, true);
-            if (info.CustomData != null)
+            if (info.RemoteStorageItemId != null)
             {
-                Changes.WriteContent(item, info.CustomData);
+                Changes.WriteContent(item, info.RemoteStorageItemId);
             }
             if (!IsActive)
             {
@@ -538,11 +546,11 @@ namespace FileSystemCache
                 return false;
             }
 
-            // Custom data goes to the content cache even when the data file write below fails.
+            // The remote id index is written even when the data file write below fails.
             RemoteItemInfo info = RemoteItemInfo.ParseRemoteItemInfo(data, true);
-            if (info.CustomData != null)
+            if (info.RemoteStorageItemId != null)
             {
-                Changes.WriteContent(item, info.CustomData);
+                Changes.WriteContent(item, info.RemoteStorageItemId);
             }
 
             SafeFileHandle handle = null;

@@ -486,7 +486,11 @@ namespace App.Storage
                         // A target outside this drive means the item left the synchronized folder.
                         // This is handled as a delete of the source.
                         if (!engine.IsThisDrivePath(targetParentPath))
+                        {
+                            // DeleteAsync takes the source lock itself, and the lock is not re-entrant.
+                            sourceLock.Dispose();
                             return result = await DeleteAsync();
+                        }
 
                         DirectoryInfo targetParent = new DirectoryInfo(targetParentPath);
                         // Unlike CreateAsync, a pinned but offline target parent still counts as
@@ -521,7 +525,11 @@ namespace App.Storage
                         {
                             (bool found, Placeholders2.ErrorInfo readError, byte[] remoteIdBytes) = await PlaceholderItem.GetFileIdentityAsync(sourcePath, engine.FileSystemAccessor, engine.CancellationTokenSource.Token);
                             if (found)
+                            {
                                 remoteItemInfo = RemoteItemInfo.ParseRemoteItemInfo(remoteIdBytes, engine.FileSystemAccessor.IsActive);
+                                oldParentId = remoteItemInfo?.ParentId;
+                                oldName = remoteItemInfo?.Name;
+                            }
                         }
 
                         PlaceholderItem item = engine.Placeholders.GetItemOfType(sourcePath, itemType.Value);
@@ -645,7 +653,7 @@ namespace App.Storage
                 foreach (ChangedItem change in changes)
                 {
                     OperationResult itemResult = new OperationResult(OperationStatus.Success);
-                    IMetadata metadata = change.Metadata;
+                    IMetadata metadata = change?.Metadata;
                     OperationType operationType = OperationType.Update;
                     string itemPath = null;
                     FileSystemItemType itemType = metadata is IFileMetadata ? FileSystemItemType.File : FileSystemItemType.Folder;
@@ -665,7 +673,7 @@ namespace App.Storage
                             if (change.ChangeType == Change.Deleted)
                             {
                                 operationType = OperationType.Delete;
-                                itemResult = await engine.ServerNotifications(metadata.RemoteStorageItemId, null).DeleteAsync();
+                                itemResult = await engine.ServerNotifications(metadata.RemoteStorageItemId, logger).DeleteAsync();
                             }
                             else
                             {
@@ -681,12 +689,12 @@ namespace App.Storage
                                 if (string.IsNullOrEmpty(itemPath))
                                 {
                                     operationType = OperationType.Create;
-                                    itemResult = await engine.ServerNotifications(metadata.RemoteStorageParentItemId, null).CreateAsync(new IMetadata[] { metadata });
+                                    itemResult = await engine.ServerNotifications(metadata.RemoteStorageParentItemId, logger).CreateAsync(new IMetadata[] { metadata });
                                 }
                                 else if (IsDestinationSame(itemPath, metadata))
                                 {
                                     operationType = OperationType.Move;
-                                    itemResult = await engine.ServerNotifications(itemPath, null).MoveToAsync(metadata.RemoteStorageParentItemId, metadata.Name, metadata);
+                                    itemResult = await engine.ServerNotifications(itemPath, logger).MoveToAsync(metadata.RemoteStorageParentItemId, metadata.Name, metadata);
                                 }
                                 else
                                 {
@@ -712,10 +720,12 @@ namespace App.Storage
                         // this loop body is reported here, so that it is not lost.
                         if (itemResult.Status == OperationStatus.Exception)
                         {
-                            PlaceholderItem placeholder = engine.Placeholders.GetItemOfType(itemPath, itemType);
-                            WindowsOperationContextBase context = new WindowsOperationContextBase(metadata?.RemoteStorageItemId, placeholder.Properties);
+                            // On the delete branch, or when the path was not resolved, there is no
+                            // local item to read a context from.
+                            WindowsOperationContextBase context = itemPath == null ? null
+                                : new WindowsOperationContextBase(metadata?.RemoteStorageItemId, engine.Placeholders.GetItemOfType(itemPath, itemType).Properties);
                             await engine.OnItemsChangedAsync(new ItemsChangeAfterEventArgs(itemResult, SyncDirection.Incoming, operationType, itemPath, itemType,
-                                new IMetadata[] { metadata }, logger.ComponentName, metadata.RemoteStorageItemId, engine, null, context, null, default(OperationSource)));
+                                new IMetadata[] { metadata }, logger.ComponentName, metadata?.RemoteStorageItemId, engine, null, context, null, default(OperationSource)));
                         }
                     }
                 }

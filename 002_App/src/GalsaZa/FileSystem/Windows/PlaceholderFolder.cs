@@ -62,7 +62,8 @@ namespace GalsaZa.FileSystem.Windows
         /// <summary>Creates placeholders for remote items in this folder.</summary>
         internal async Task<OperationResult> CreatePlaceholdersAsync(IMetadata[] children, byte[] remoteStorageItemId)
         {
-            (CldApi.CreatePlaceholderInfo[] infos, GCHandle[] handles, byte[][] identities) = await GetChildrenInfoAsync(RemoteStorage.IsActive, ParentIdResolver.GetFileId(Path), children);
+            ulong folderId = ParentIdResolver.GetFileId(Path);
+            (CldApi.CreatePlaceholderInfo[] infos, GCHandle[] handles, byte[][] identities) = await GetChildrenInfoAsync(RemoteStorage.IsActive, folderId, children);
             try
             {
                 ErrorInfo hr = CldApi.CfCreatePlaceholders(Path, infos, (uint)infos.Length, out uint created);
@@ -70,6 +71,8 @@ namespace GalsaZa.FileSystem.Windows
                 {
                     return FailedOperationResult.Create(hr, created, null, OperationStatus.Failed);
                 }
+                // The store keeps the new items, so they are found by their remote ids.
+                await Engine.FileSystemAccessor.WriteChildrenAsync(Path, folderId, null, children, identities, default);
                 return OperationResult.Success(created);
             }
             finally
