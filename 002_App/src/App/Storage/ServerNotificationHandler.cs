@@ -26,11 +26,6 @@ namespace App.Storage
         readonly EngineWindows engine;
         readonly ILogger logger;
 
-        /// <summary>
-        /// Static, so one value is shared by every handler. Once resolved, it is reused for the
-        /// rest of the process.
-        /// </summary>
-        static byte[] rootId;
         string physicalPath = null;
         readonly byte[] remoteStorageItemId = null;
 
@@ -79,13 +74,13 @@ namespace App.Storage
                         return result.SetFailed(OperationStatus.Cancelled);
 
                     // Children are created only in an existing folder that is populated or pinned.
-                    DirectoryInfo directoryInfo = new DirectoryInfo(physicalPath);
                     // A folder accepts new children only if it is on disk and either populated
                     // (not Offline) or carries the pinned bit. An offline, unpinned folder has not
-                    // been listed yet, so its children would be added when it is populated.
+                    // been listed yet, so its children would be added when it is populated. The
+                    // attributes are read through the engine's file API, which reports both bits.
                     bool exists =
-                        directoryInfo.Exists &&
-                        (!directoryInfo.Attributes.HasFlag(FileAttributes.Offline) || ((directoryInfo.Attributes & FileAttributePinned) != 0));
+                        WindowsFileSystemItem.TryGetAttributes(physicalPath, out FileAttributes? folderAttributes) && (folderAttributes & FileAttributes.Directory) != 0 &&
+                        ((folderAttributes & FileAttributes.Offline) == 0 || ((folderAttributes & FileAttributePinned) != 0));
 
                     if (!exists)
                     {
@@ -492,10 +487,10 @@ namespace App.Storage
                             return result = await DeleteAsync();
                         }
 
-                        DirectoryInfo targetParent = new DirectoryInfo(targetParentPath);
                         // Unlike CreateAsync, a pinned but offline target parent still counts as
                         // not populated here.
-                        bool targetParentExists = targetParent.Exists && !targetParent.Attributes.HasFlag(FileAttributes.Offline);
+                        bool targetParentExists = WindowsFileSystemItem.TryGetAttributes(targetParentPath, out FileAttributes? targetParentAttributes)
+                            && (targetParentAttributes & FileAttributes.Directory) != 0 && (targetParentAttributes & FileAttributes.Offline) == 0;
                         if (!targetParentExists)
                             return result.SetFailed(OperationStatus.TargetNotPopulated);
 
@@ -783,20 +778,16 @@ namespace App.Storage
 
         internal static async Task<(byte[], OperationResult)> GetRootItemIdAsync(EngineWindows engine)
         {
-            // The root id is read from the root placeholder once and then served from the static
-            // field.
+            // The root id is read from this engine's root placeholder: a value kept for the whole
+            // process would resolve the ids of one engine against the root of another.
+            PlaceholderItem placeholder = engine.Placeholders.GetRootItem();
+            if (!placeholder.TryGetRemoteIdInternal(out byte[] rootId, out Placeholders2.ErrorInfo error))
+            {
+                return (null, FailedOperationResult.Create(error, 0, null, OperationStatus.Exception));
+            }
             if (rootId == null)
             {
-                PlaceholderItem placeholder = engine.Placeholders.GetRootItem();
-                if (!placeholder.TryGetRemoteIdInternal(out rootId, out Placeholders2.ErrorInfo error))
-                {
-                    return (null, FailedOperationResult.Create(error, 0, null, OperationStatus.Exception));
-                }
-                if (rootId == null)
-                {
-                    return (null, new OperationResult(OperationStatus.Exception, 0, null, new InvalidOperationException(StringTable.DecodedText419())));
-                }
-                placeholder = null;
+                return (null, new OperationResult(OperationStatus.Exception, 0, null, new InvalidOperationException(StringTable.DecodedText419())));
             }
             return (rootId, new OperationResult(OperationStatus.Success));
         }
