@@ -150,6 +150,14 @@ namespace App.Reflection
             string path = FileSystemState.PathOf((IntPtr)handle);
             if (hr.Succeeded() && path != null)
             {
+                // A file whose content is not on the disk takes the size of the remote content.
+                if (File.Exists(path) && FileSystemState.Get(path, false).Offline)
+                {
+                    using (FileStream stream = new FileStream(path, FileMode.Open, FileAccess.Write, FileShare.ReadWrite | FileShare.Delete))
+                    {
+                        stream.SetLength(metadata.FileSize);
+                    }
+                }
                 FileApi.ApplyBasicInfo(path, metadata.BasicInfo);
             }
             return hr;
