@@ -416,7 +416,8 @@ namespace App.Storage
                 case OperationStatus.NotFound:
                     if (metadata != null)
                     {
-                        result = await CreateAsync(new IMetadata[] { metadata });
+                        // Created in the target folder: this handler's own path is the missing source.
+                        result = await engine.ServerNotifications(Path.GetDirectoryName(userFileSystemNewPath.TrimEnd(Path.DirectorySeparatorChar)), logger).CreateAsync(new IMetadata[] { metadata });
                     }
                     else
                     {
