@@ -71,6 +71,23 @@ namespace App.Reflection
         {
             public string Path;
             public byte[] FileIdentity;
+            /// <summary>The new path of a rename; null for other callbacks.</summary>
+            public string TargetPath;
+            /// <summary>The status the engine acknowledged the request with (CfExecute Acknowledge).</summary>
+            public NativeStatus CompletionStatus;
+        }
+
+        /// <summary>CF_CALLBACK_TYPE: the requests the OS raises towards a connected sync root.</summary>
+        public enum CF_CALLBACK_TYPE { FetchPlaceholders, FetchData, NotifyDelete, NotifyRename }
+
+        /// <summary>CF_CALLBACK: the OS waits until the engine has answered.</summary>
+        public delegate System.Threading.Tasks.Task CF_CALLBACK(RequestData request);
+
+        /// <summary>CF_CALLBACK_REGISTRATION.</summary>
+        public struct CF_CALLBACK_REGISTRATION
+        {
+            public CF_CALLBACK_TYPE Type;
+            public CF_CALLBACK Callback;
         }
 
         /// <summary>CF_OPERATION_PARAMETERS. A class here, so results written by CfExecute reach the caller.</summary>
@@ -163,6 +180,7 @@ namespace App.Reflection
         {
             if (type != CfOperationType.TransferPlaceholders)
             {
+                request.CompletionStatus = parameters.Acknowledge.CompletionStatus;
                 return FileSystemState.Ok();
             }
 
@@ -182,6 +200,46 @@ namespace App.Reflection
             }
             transfer.EntriesProcessed = processed;
             parameters.TransferPlaceholders = transfer;
+            // A folder listed with on-demand population disabled is not asked for again.
+            if ((transfer.Flags & PopulationFlags.DisableOnDemandPopulation) != 0)
+            {
+                FileSystemState.Get(request.Path, true).Offline = false;
+            }
+        }
+
+        /// <summary>
+        /// CfRegisterSyncRoot: the folder becomes a sync root, a placeholder folder in sync whose
+        /// children are not listed yet. Registering again keeps the folder's state.
+        /// </summary>
+        public static ErrorInfo CfRegisterSyncRoot(string syncRootPath)
+        {
+            PlaceholderEntry entry = FileSystemState.Get(syncRootPath, true);
+            if (entry == null) return FileSystemState.Fail(FileSystemState.ErrorFileNotFound);
+            if (!entry.IsPlaceholder)
+            {
+                entry.IsPlaceholder = true;
+                entry.InSync = true;
+                entry.Offline = true;
+            }
+            entry.SyncRootFileId = FileSystemState.GetFileId(syncRootPath).Value;
+            return FileSystemState.Ok();
+        }
+
+        /// <summary>CfConnectSyncRoot: the OS raises the registered callbacks for items below the root.</summary>
+        public static ErrorInfo CfConnectSyncRoot(string syncRootPath, CF_CALLBACK_REGISTRATION[] callbackTable, out long connectionKey)
+        {
+            connectionKey = 0;
+            PlaceholderEntry entry = FileSystemState.Get(syncRootPath, false);
+            if (entry == null || entry.SyncRootFileId == 0) return FileSystemState.Fail(FileSystemState.ErrorNotACloudFile);
+            connectionKey = CloudFilesHost.Connect(FileSystemState.Normalize(syncRootPath), callbackTable);
+            return FileSystemState.Ok();
+        }
+
+        /// <summary>CfDisconnectSyncRoot.</summary>
+        public static ErrorInfo CfDisconnectSyncRoot(long connectionKey)
+        {
+            CloudFilesHost.Disconnect(connectionKey);
+            return FileSystemState.Ok();
         }
 
         /// <summary>CfCreatePlaceholders: creates placeholders in a folder.</summary>
@@ -247,6 +305,7 @@ namespace App.Reflection
             entry.IsPlaceholder = true;
             entry.Identity = Copy(info.FileIdentity, info.FileIdentityLength);
             entry.InSync = (info.Flags & PlaceholderCreateFlags.MarkInSync) != 0;
+            entry.SyncRootFileId = FileSystemState.Get(basePath, false)?.SyncRootFileId ?? 0;
             // A new file placeholder holds no content yet; a new folder is not listed yet.
             entry.Offline = true;
         }

@@ -1220,8 +1220,10 @@ namespace FileSystemCache
 
             // The root path is embedded with its characters replaced so that it forms a single
             // folder name, keeping caches for different roots apart. The RemoteItemInfo version is
-            // part of the path, so a format change starts a fresh cache.
-            return Path.Combine(
+            // part of the path, so a format change starts a fresh cache. Path.Join keeps a root
+            // path that is still rooted after the replace (a Linux path) below the app-data folder,
+            // where Path.Combine would restart at it and put the cache inside the sync root.
+            return Path.Join(
                 appDataPath,
                 product,
                 userFileSystemRootPath.Replace(StringTable.DecodedText23(), StringTable.DecodedText111()),

@@ -5,36 +5,18 @@ using System.Threading;
 using System.Threading.Tasks;
 using GalsaZa.FileSystem;
 using GalsaZa.FileSystem.Windows;
+using VirtualDrive;
 using Xunit;
 
 namespace GalsaZa.Tests.Windows
 {
-    /// <summary>An application's engine over a temporary folder; it only serves what these tests reach.</summary>
-    internal class FolderEngine : EngineWindows
+    public class PlaceholderTests : VirtualDriveTest
     {
-        public FolderEngine(string path) : base(null, null, path) { }
-
-        public override Task StartAsync(bool processChanges = true, CancellationToken cancellationToken = default) => Task.CompletedTask;
-        public override Task StopAsync() => Task.CompletedTask;
-        public override Task<IFileSystemItem> GetFileSystemItemAsync(byte[] itemId, FileSystemItemType itemType, IContext context, ILogger logger = null) => throw new NotSupportedException();
-        public override Task<bool> FilterAsync(SyncDirection direction, OperationType operationType, string userFileSystemPath, FileSystemItemType itemType, string userFileSystemNewPath, IOperationContext operationContext) => Task.FromResult(false);
-        public override void SetRemoteStorageRootItemId(byte[] remoteStorageRootItemId) { }
-        public override IServerCollectionNotifications ServerNotifications(string userFileSystemPath = null, ILogger logger = null) => throw new NotSupportedException();
-        public override IServerCollectionNotifications ServerNotifications(byte[] remoteStorageItemId, ILogger logger = null) => throw new NotSupportedException();
-    }
-
-    public class PlaceholderTests : IDisposable
-    {
-        private readonly string root = Path.Combine(Path.GetTempPath(), "galsaza-002-" + Guid.NewGuid().ToString("N"));
-
-        public PlaceholderTests() => Directory.CreateDirectory(root);
-
-        public void Dispose() => Directory.Delete(root, true);
-
         [Fact]
         public async Task ConvertedFileIsAnInSyncPlaceholderHoldingItsRemoteId()
         {
-            FolderEngine engine = new FolderEngine(root);
+            VirtualEngine engine = Engine;
+            string root = UserRoot;
             string path = Path.Combine(root, "a.txt");
             File.WriteAllText(path, "content");
             byte[] remoteId = Encoding.UTF8.GetBytes("remote-a");

@@ -1,10 +1,14 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
+using App.Interop;
+using App.Reflection;
 using App.Storage;
 using App.Sync;
 using FileSystemCache;
+using Placeholders2;
 
 namespace GalsaZa.FileSystem.Windows
 {
@@ -12,7 +16,7 @@ namespace GalsaZa.FileSystem.Windows
     /// The Windows file system engine: keeps a folder of placeholders in sync with a remote storage.
     /// An application derives from it and returns its <see cref="IFile"/>/<see cref="IFolder"/> items.
     /// </summary>
-    public abstract class EngineWindows : Engine, IFileSystemFilter
+    public abstract partial class EngineWindows : Engine, IFileSystemFilter
     {
         /// <summary>Cancels the work of this engine when it stops.</summary>
         public CancellationTokenSource CancellationTokenSource { get; protected set; } = new CancellationTokenSource();
@@ -44,6 +48,15 @@ namespace GalsaZa.FileSystem.Windows
         /// <summary>Locks a file in the remote storage when it is opened for editing.</summary>
         public bool AutoLock { get; set; }
 
+        /// <summary>Filters run by <see cref="FilterAsync"/>, in order; the first that skips an operation ends the run.</summary>
+        public List<IFileSystemFilter> Filters { get; } = new List<IFileSystemFilter>();
+
+        /// <summary>Remote storage id of the root folder, written to the root once it is a sync root.</summary>
+        private byte[] remoteStorageRootItemId;
+
+        /// <summary>Connection of the sync root to the operating system's callbacks.</summary>
+        private long connectionKey;
+
         /// <summary>Raised before an operation; a handler can refuse it through the result.</summary>
         public event EventHandler<ItemsChangeBeforeEventArgs> ItemsChanging;
 
@@ -63,6 +76,100 @@ namespace GalsaZa.FileSystem.Windows
             FileSystemAccessor = new EntryCache(userFileSystemRootPath, true, MaxOperationsConcurrentRequests, Logger);
             Placeholders = new Placeholders(this, FileSystemAccessor, userFileSystemRootPath);
             OperationTracker = new ConcurrencyLimiter(MaxTransferConcurrentRequests, MaxOperationsConcurrentRequests);
+        }
+
+        /// <summary>
+        /// Starts the engine: registers and connects its folder as a sync root, then starts the
+        /// store, the folder watcher and, when <paramref name="processChanges"/> is set, the sync
+        /// service. A failed start stops what was started and leaves the engine stopped.
+        /// </summary>
+        public override async Task StartAsync(bool processChanges = true, CancellationToken cancellationToken = default)
+        {
+            State = EngineState.Starting;
+            try
+            {
+                if (CancellationTokenSource.IsCancellationRequested)
+                {
+                    CancellationTokenSource = new CancellationTokenSource();
+                }
+                CldApi.CfRegisterSyncRoot(Path).ThrowIfFailed(Path);
+                if (remoteStorageRootItemId != null)
+                {
+                    Placeholders.GetRootItem().SetRemoteStorageItemId(remoteStorageRootItemId);
+                }
+                CldApi.CfConnectSyncRoot(Path, GetCallbacks(), out connectionKey).ThrowIfFailed(Path);
+                await FileSystemAccessor.StartAsync(CancellationTokenSource.Token);
+                FileWatcher = new FolderWatcher(Path, this, Logger);
+                await FileWatcher.StartAsync(CancellationTokenSource.Token);
+                SyncService = new SyncService(Path, this, Environment.ProcessId, Logger);
+                if (processChanges)
+                {
+                    await SyncService.StartAsync(cancellationToken);
+                }
+                State = EngineState.Running;
+            }
+            catch
+            {
+                await StopPartsAsync();
+                State = EngineState.Stopped;
+                throw;
+            }
+        }
+
+        /// <summary>Stops the sync service, the folder watcher and the store, and disconnects the sync root.</summary>
+        public override async Task StopAsync()
+        {
+            // Stopping a stopped engine is refused by the state's own rule.
+            State = State == EngineState.Stopped ? EngineState.Stopped : EngineState.Stopping;
+            await StopPartsAsync();
+            State = EngineState.Stopped;
+        }
+
+        private async Task StopPartsAsync()
+        {
+            CancellationTokenSource.Cancel();
+            if (SyncService != null) await SyncService.StopAsync();
+            if (FileWatcher != null) await FileWatcher.StopAsync();
+            CldApi.CfDisconnectSyncRoot(connectionKey);
+        }
+
+        /// <summary>
+        /// Sets the remote storage id of the root folder. Before the start it is kept and written
+        /// when the folder becomes a sync root.
+        /// </summary>
+        public override void SetRemoteStorageRootItemId(byte[] remoteStorageRootItemId)
+        {
+            this.remoteStorageRootItemId = remoteStorageRootItemId;
+            if (PlaceholderItem.IsPlaceholder(Path))
+            {
+                Placeholders.GetRootItem().SetRemoteStorageItemId(remoteStorageRootItemId);
+            }
+        }
+
+        /// <summary>Runs the <see cref="Filters"/>; true when one of them skips the operation.</summary>
+        public override async Task<bool> FilterAsync(SyncDirection direction, OperationType operationType, string userFileSystemPath, FileSystemItemType itemType, string userFileSystemNewPath, IOperationContext operationContext)
+        {
+            foreach (IFileSystemFilter filter in Filters)
+            {
+                if (await filter.FilterAsync(direction, operationType, userFileSystemPath, itemType, userFileSystemNewPath, operationContext))
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        /// <summary>Applies remote changes to the item at a path (the engine's folder when none is given).</summary>
+        public override IServerCollectionNotifications ServerNotifications(string userFileSystemPath = null, ILogger logger = null)
+        {
+            userFileSystemPath ??= Path;
+            return new ServerNotificationHandler(OperationSource.Engine, userFileSystemPath, this, Directory.Exists(userFileSystemPath), logger ?? Logger);
+        }
+
+        /// <summary>Applies remote changes to the item with a remote storage id.</summary>
+        public override IServerCollectionNotifications ServerNotifications(byte[] remoteStorageItemId, ILogger logger = null)
+        {
+            return new ServerNotificationHandler(remoteStorageItemId, this, false, logger ?? Logger);
         }
 
         /// <summary>The handler of local changes of one item.</summary>

@@ -1,0 +1,40 @@
+using System;
+using System.IO;
+using System.Text;
+using System.Threading.Tasks;
+using App.Interop;
+using GalsaZa.FileSystem;
+using GalsaZa.FileSystem.Windows;
+using VirtualDrive;
+
+// Keeps a folder in sync with a "remote storage" folder. The stand-in of Windows (stubs/WindowsApi)
+// plays the user's part: CloudFilesHost opens folders as Explorer would.
+// Usage: dotnet run --project examples/VirtualDrive -- <remote storage folder> <user folder>
+if (args.Length < 2)
+{
+    Console.Error.WriteLine("Usage: VirtualDrive <remote storage folder> <user folder>");
+    return 2;
+}
+string remoteRoot = Path.GetFullPath(args[0]);
+string userRoot = Path.GetFullPath(args[1]);
+Directory.CreateDirectory(userRoot);
+
+using VirtualEngine engine = new VirtualEngine(null, userRoot, remoteRoot);
+engine.StateChanged += (sender, e) => Console.WriteLine($"engine: {e.OldState} -> {e.NewState}");
+engine.Error += (sender, e) => Console.WriteLine($"error: {e.Message} {e.SourcePath} {e.Exception?.Message}");
+
+// Job: start the engine on the user folder.
+await engine.StartAsync();
+
+// Job: opening the user folder lists the remote folder's children as placeholders.
+Console.WriteLine($"== Opening {userRoot}");
+foreach (string path in await CloudFilesHost.OpenFolderAsync(userRoot))
+{
+    PlaceholderItem item = engine.Placeholders.GetItem(path);
+    string size = File.Exists(path) ? new FileInfo(path).Length.ToString() : "<dir>";
+    Console.WriteLine($"{Path.GetFileName(path),-20} {size,8} {item.GetState(),-25} in sync: {item.GetInSync(),-5} remote id: {Encoding.UTF8.GetString(item.GetRemoteStorageItemId())}");
+}
+
+// Job: stop the engine.
+await engine.StopAsync();
+return 0;

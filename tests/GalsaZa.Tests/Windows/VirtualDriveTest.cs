@@ -1,0 +1,34 @@
+using System;
+using System.IO;
+using VirtualDrive;
+
+namespace GalsaZa.Tests.Windows
+{
+    /// <summary>
+    /// A remote storage folder and a user folder under the temporary folder, with the example's
+    /// engine (examples/VirtualDrive) over them. Everything is removed afterwards, the engine's
+    /// store included.
+    /// </summary>
+    public abstract class VirtualDriveTest : IDisposable
+    {
+        protected readonly string UserRoot = Path.Combine(Path.GetTempPath(), "galsaza-vd-" + Guid.NewGuid().ToString("N"));
+        protected readonly string RemoteRoot;
+        protected readonly VirtualEngine Engine;
+
+        protected VirtualDriveTest()
+        {
+            RemoteRoot = Directory.CreateDirectory(UserRoot + "-remote").FullName;
+            Directory.CreateDirectory(UserRoot);
+            Engine = new VirtualEngine(null, UserRoot, RemoteRoot);
+        }
+
+        public virtual void Dispose()
+        {
+            Engine.Dispose();
+            // The store is <app data>/<product>/<user folder path>/<version>/<store>.
+            Directory.Delete(Path.GetDirectoryName(Path.GetDirectoryName(Engine.FileSystemAccessor.CacheFolder)), true);
+            Directory.Delete(UserRoot, true);
+            Directory.Delete(RemoteRoot, true);
+        }
+    }
+}
