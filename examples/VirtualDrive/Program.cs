@@ -4,6 +4,7 @@ using System.Text;
 using System.Threading.Tasks;
 using App.Interop;
 using GalsaZa.FileSystem;
+using GalsaZa.FileSystem.Synchronization;
 using GalsaZa.FileSystem.Windows;
 using VirtualDrive;
 
@@ -35,6 +36,34 @@ foreach (string path in await CloudFilesHost.OpenFolderAsync(userRoot))
     Console.WriteLine($"{Path.GetFileName(path),-20} {size,8} {item.GetState(),-25} in sync: {item.GetInSync(),-5} remote id: {Encoding.UTF8.GetString(item.GetRemoteStorageItemId())}");
 }
 
+// Job: changes made in the remote storage are announced to the engine and appear in the user folder.
+Console.WriteLine("== Changes in the remote storage");
+string remoteFile = Path.Combine(remoteRoot, "from-server.txt"), localFile = Path.Combine(userRoot, "from-server.txt");
+File.WriteAllText(remoteFile, "made in the remote storage");
+Show("created", localFile, await engine.ServerNotifications(userRoot).CreateAsync(new[] { VirtualFileSystemItem.GetMetadata(new FileInfo(remoteFile)) }));
+File.AppendAllText(remoteFile, ", then changed");
+Show("updated", localFile, await engine.ServerNotifications(localFile).UpdateAsync(VirtualFileSystemItem.GetMetadata(new FileInfo(remoteFile))));
+string renamedFile = Path.Combine(remoteRoot, "renamed.txt");
+File.Move(remoteFile, renamedFile);
+localFile = Path.Combine(userRoot, "renamed.txt");
+Show("renamed", localFile, await engine.ServerNotifications(Path.Combine(userRoot, "from-server.txt")).MoveToAsync(VirtualFileSystemItem.GetId(remoteRoot), "renamed.txt", null));
+File.Delete(renamedFile);
+Show("deleted", localFile, await engine.ServerNotifications(localFile).DeleteAsync());
+
+// Job: in its pooling mode the sync service asks the remote storage for the changes since the
+// sync token it saved, applies them and saves the new token.
+remoteFile = Path.Combine(remoteRoot, "polled.txt");
+File.WriteAllText(remoteFile, "found by polling");
+engine.ChangeLog.Add(new ChangedItem(Change.Changed, VirtualFileSystemItem.GetMetadata(new FileInfo(remoteFile))));
+engine.SyncService.IncomingSyncMode = IncomingSyncMode.Pooling;
+Show("polled", Path.Combine(userRoot, "polled.txt"), await engine.SyncService.ProcessAsync());
+
 // Job: stop the engine.
 await engine.StopAsync();
 return 0;
+
+static void Show(string change, string path, OperationResult result)
+{
+    string state = File.Exists(path) ? $"{new FileInfo(path).Length} bytes" : "not in the user folder";
+    Console.WriteLine($"{change,-8} {result.Status,-10} {Path.GetFileName(path),-20} {state}");
+}

@@ -1,6 +1,8 @@
+using System.Collections.Generic;
 using System.Text;
 using System.Threading.Tasks;
 using GalsaZa.FileSystem;
+using GalsaZa.FileSystem.Synchronization;
 using GalsaZa.FileSystem.Windows;
 
 namespace VirtualDrive
@@ -14,6 +16,12 @@ namespace VirtualDrive
         /// <summary>The folder that plays the remote storage.</summary>
         public string RemoteStorageRootPath { get; }
 
+        /// <summary>
+        /// The changes of the remote storage in the order they were made, as its server would log
+        /// them. A sync token is the number of changes already read.
+        /// </summary>
+        public List<ChangedItem> ChangeLog { get; } = new List<ChangedItem>();
+
         public VirtualEngine(string license, string userFileSystemRootPath, string remoteStorageRootPath)
             : base(license, null, userFileSystemRootPath)
         {
@@ -25,7 +33,7 @@ namespace VirtualDrive
         public override async Task<IFileSystemItem> GetFileSystemItemAsync(byte[] itemId, FileSystemItemType itemType, IContext context, ILogger logger = null)
         {
             string remotePath = itemId == null ? RemoteStorageRootPath : Encoding.UTF8.GetString(itemId);
-            return itemType == FileSystemItemType.File ? new VirtualFile(remotePath) : new VirtualFolder(remotePath);
+            return itemType == FileSystemItemType.File ? new VirtualFile(remotePath) : new VirtualFolder(remotePath) { ChangeLog = ChangeLog };
         }
     }
 }

@@ -1,18 +1,31 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using GalsaZa.FileSystem;
+using GalsaZa.FileSystem.Synchronization;
 using GalsaZa.FileSystem.Windows;
 
 namespace VirtualDrive
 {
     /// <summary>A folder of the remote storage folder.</summary>
-    public class VirtualFolder : VirtualFileSystemItem, IFolder
+    public class VirtualFolder : VirtualFileSystemItem, IFolder, ISynchronizationCollection
     {
         public VirtualFolder(string remotePath) : base(remotePath) { }
 
         protected override FileSystemInfo Info => new DirectoryInfo(RemotePath);
+
+        /// <summary>The change log of the remote storage.</summary>
+        public List<ChangedItem> ChangeLog { get; set; } = new List<ChangedItem>();
+
+        /// <summary>The changes after a sync token (a position in the change log), with the new token.</summary>
+        public async Task<IChanges> GetChangesAsync(string syncToken, bool deep, long? limit, CancellationToken cancellationToken = default)
+        {
+            Changes changes = new Changes { NewSyncToken = ChangeLog.Count.ToString() };
+            changes.AddRange(ChangeLog.Skip(string.IsNullOrEmpty(syncToken) ? 0 : int.Parse(syncToken)));
+            return changes;
+        }
 
         /// <summary>Returns the children of the remote folder.</summary>
         public async Task GetChildrenAsync(string pattern, IOperationContext operationContext, IFolderListingResultContext resultContext, CancellationToken cancellationToken = default)
