@@ -300,7 +300,8 @@ namespace App.Reflection
                     stream.SetLength(info.FsMetadata.FileSize);
                 }
             }
-            FileApi.ApplyBasicInfo(path, info.FsMetadata.BasicInfo);
+            // The state is set before the times, so watchers of the folder see a placeholder at
+            // once, as Windows creates it in one step.
             PlaceholderEntry entry = FileSystemState.Get(path, true);
             entry.IsPlaceholder = true;
             entry.Identity = Copy(info.FileIdentity, info.FileIdentityLength);
@@ -308,6 +309,7 @@ namespace App.Reflection
             entry.SyncRootFileId = FileSystemState.Get(basePath, false)?.SyncRootFileId ?? 0;
             // A new file placeholder holds no content yet; a new folder is not listed yet.
             entry.Offline = true;
+            FileApi.ApplyBasicInfo(path, info.FsMetadata.BasicInfo);
         }
 
         internal static byte[] Copy(IntPtr data, uint length)

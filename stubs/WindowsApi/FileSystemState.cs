@@ -1,7 +1,7 @@
 // Stand-in for what Windows keeps per file for the Cloud Files API (placeholder flag, in-sync
 // state, identity blob, pin, error status, sync root, usn) and for file ids and handles.
-// The state lives in memory, keyed by the file's id (its inode), so it follows a file across
-// renames as Windows does. The README names this stand-in.
+// The state lives in memory, keyed by the file's id (its inode and birth time), so it follows a
+// file across renames as Windows does. The README names this stand-in.
 using System;
 using System.Collections.Concurrent;
 using System.IO;
@@ -39,8 +39,24 @@ namespace App.Interop
         private static readonly ConcurrentDictionary<IntPtr, string> handlePaths = new ConcurrentDictionary<IntPtr, string>();
         private static long nextFolderHandle = 0x40000000;
 
-        [DllImport("libc", EntryPoint = "stat", SetLastError = true, CharSet = CharSet.Ansi)]
-        private static extern int Stat(string path, byte[] buffer);
+        [DllImport("libc", EntryPoint = "statx", SetLastError = true, CharSet = CharSet.Ansi)]
+        private static extern int StatX(int directory, string path, int flags, uint mask, byte[] buffer);
+
+        /// <summary>
+        /// A file id as NTFS makes one: the inode in the low 48 bits and, in the high 16 bits, a
+        /// sequence taken from the birth time, so an inode reused by a new file gives a new id and
+        /// the state of a deleted file is not taken over. Null when the path cannot be read.
+        /// </summary>
+        private static ulong? ReadId(string path)
+        {
+            byte[] buffer = new byte[256];
+            // AT_FDCWD, STATX_INO | STATX_BTIME; stx_mask at 0, stx_ino at 32, stx_btime at 80.
+            if (StatX(-100, path, 0, 0x100 | 0x800, buffer) != 0) return null;
+            ulong inode = BitConverter.ToUInt64(buffer, 32);
+            bool hasBirthTime = (BitConverter.ToUInt32(buffer, 0) & 0x800) != 0;
+            ulong sequence = hasBirthTime ? (ulong)(BitConverter.ToInt64(buffer, 80) * 1000000007L + BitConverter.ToUInt32(buffer, 88)) % 0xFFFF + 1 : 0;
+            return (inode & 0xFFFFFFFFFFFF) | (sequence << 48);
+        }
 
         /// <summary>The file id (inode) of a path, or null when the path does not exist.</summary>
         internal static ulong? GetFileId(string path)
@@ -48,16 +64,7 @@ namespace App.Interop
             if (string.IsNullOrEmpty(path)) return null;
             path = Normalize(path);
             if (!File.Exists(path) && !Directory.Exists(path)) return null;
-            ulong id;
-            byte[] buffer = new byte[256];
-            if (Stat(path, buffer) == 0)
-            {
-                id = BitConverter.ToUInt64(buffer, 8); // st_ino follows the 8-byte st_dev.
-            }
-            else
-            {
-                id = (ulong)StringComparer.Ordinal.GetHashCode(path) & 0x7FFFFFFF;
-            }
+            ulong id = ReadId(path) ?? (ulong)StringComparer.Ordinal.GetHashCode(path) & 0x7FFFFFFF;
             lastKnownPaths[id] = path;
             return id;
         }
@@ -83,8 +90,7 @@ namespace App.Interop
         private static ulong? GetFileIdNoRecord(string path)
         {
             if (!File.Exists(path) && !Directory.Exists(path)) return null;
-            byte[] buffer = new byte[256];
-            return Stat(path, buffer) == 0 ? BitConverter.ToUInt64(buffer, 8) : (ulong?)null;
+            return ReadId(path);
         }
 
         internal static string Normalize(string path)

@@ -3,6 +3,7 @@ using System.IO;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+using App.Interop;
 using GalsaZa.FileSystem;
 using GalsaZa.FileSystem.Windows;
 using VirtualDrive;
@@ -35,6 +36,32 @@ namespace GalsaZa.Tests.Windows
             string renamed = Path.Combine(root, "b.txt");
             File.Move(path, renamed);
             Assert.Equal(remoteId, engine.Placeholders.GetItem(renamed).GetRemoteStorageItemId());
+        }
+
+        [Fact]
+        public async Task ListedItemsAnswerThePlaceholderApi()
+        {
+            Directory.CreateDirectory(Path.Combine(RemoteRoot, "docs"));
+            File.WriteAllText(Path.Combine(RemoteRoot, "docs", "b.txt"), "b");
+            File.WriteAllText(Path.Combine(RemoteRoot, "a.txt"), "a");
+            await Engine.StartAsync(processChanges: false);
+            await CloudFilesHost.OpenFolderAsync(UserRoot);
+            await CloudFilesHost.OpenFolderAsync(Path.Combine(UserRoot, "docs"));
+            string file = Path.Combine(UserRoot, "a.txt");
+            string inner = Path.Combine(UserRoot, "docs", "b.txt");
+
+            Assert.IsType<PlaceholderFolder>(Engine.Placeholders.GetItem(Path.Combine(UserRoot, "docs")));
+            Assert.Equal(Path.Combine(RemoteRoot, "docs"), Encoding.UTF8.GetString(Engine.Placeholders.GetFolder(Path.Combine(UserRoot, "docs")).GetRemoteStorageItemId()));
+            Assert.Equal(RemoteRoot, Encoding.UTF8.GetString(Engine.Placeholders.GetRootItem().GetRemoteStorageItemId()));
+            PlaceholderFile placeholder = Engine.Placeholders.GetFile(file);
+            Assert.True(placeholder.GetInSync());
+            placeholder.SetInSync(false);
+            Assert.Equal(PlaceholderState.Placeholder, placeholder.GetState());
+            placeholder.SetRemoteStorageItemId(Encoding.UTF8.GetBytes("moved"));
+            Assert.Equal("moved", Encoding.UTF8.GetString(Engine.Placeholders.GetItem(file).GetRemoteStorageItemId()));
+            // A folder whose children are on the disk counts as pinned for the items in it; the root is not asked.
+            Assert.False(Engine.Placeholders.IsPinned(file));
+            Assert.True(Engine.Placeholders.IsPinned(inner));
         }
     }
 }
