@@ -107,6 +107,8 @@ namespace GalsaZa.Tests.Windows
 
             Assert.True(deleted.IsSuccess);
             Assert.False(File.Exists(Local("a.txt")));
+            // The store forgets it too, so the outgoing sync does not take it for a local delete.
+            Assert.False(Engine.FileSystemAccessor.HasEntryData(ParentIdResolver.GetFileId(UserRoot), "a.txt"));
             Assert.Equal(OperationStatus.Conflict, kept.Status);
             Assert.True(File.Exists(Local("b.txt")));
             Assert.True(Engine.Placeholders.GetItem(Local("b.txt")).GetErrorStatus());

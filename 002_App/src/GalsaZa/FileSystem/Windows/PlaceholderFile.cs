@@ -124,7 +124,10 @@ namespace GalsaZa.FileSystem.Windows
         /// <inheritdoc />
         internal override async Task<OperationResult> GetOperationResultAsync(CancellationToken cancellationToken = default)
         {
+            ulong parentId = ParentIdResolver.GetFileId(System.IO.Path.GetDirectoryName(Path));
             File.Delete(Path);
+            // The store forgets the file, or the outgoing sync would take it for a local delete.
+            await Engine.FileSystemAccessor.DeleteEntryDataAsync(parentId, System.IO.Path.GetFileName(Path), cancellationToken);
             return OperationResult.Success(1);
         }
     }

@@ -116,7 +116,10 @@ namespace GalsaZa.FileSystem.Windows
                     return new OperationResult(OperationStatus.Conflict);
                 }
             }
+            ulong id = ParentIdResolver.GetFileId(Path);
             Directory.Delete(Path, true);
+            // The store forgets the folder, or the outgoing sync would take it for a local delete.
+            await Engine.FileSystemAccessor.RemoveEntryAsync(id, cancellationToken);
             return OperationResult.Success(1);
         }
     }
