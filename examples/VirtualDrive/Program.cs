@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using App.Interop;
 using GalsaZa.FileSystem;
 using GalsaZa.FileSystem.Windows;
+using GalsaZa.FileSystem.Windows.Rpc.Client;
 using VirtualDrive;
 
 // Keeps a folder in sync with a "remote storage" folder. The stand-in of Windows (stubs/WindowsApi)
@@ -34,6 +35,10 @@ foreach (string path in await CloudFilesHost.OpenFolderAsync(userRoot))
     string size = File.Exists(path) ? new FileInfo(path).Length.ToString() : "<dir>";
     Console.WriteLine($"{Path.GetFileName(path),-20} {size,8} {item.GetState(),-25} in sync: {item.GetInSync(),-5} remote id: {Encoding.UTF8.GetString(item.GetRemoteStorageItemId())}");
 }
+
+// Job: a shell extension logs into the running engine over RPC, on the channel of the sync root.
+engine.Message += (sender, e) => { if (e.ComponentName == "ShellExtension") Console.WriteLine($"message from {e.ComponentName}: {e.Message} {e.SourcePath}"); };
+new GrpcClient(RpcChannel.GetChannelName(userRoot), "ShellExtension").Logger.LogMessage("hello from a shell extension", userRoot);
 
 // Job: stop the engine.
 await engine.StopAsync();

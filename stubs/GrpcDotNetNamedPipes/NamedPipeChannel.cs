@@ -41,7 +41,7 @@ namespace GrpcDotNetNamedPipes
             byte[] response;
             try
             {
-                using var pipe = new NamedPipeClientStream(serverName, pipeName, PipeDirection.InOut, PipeOptions.None, options.ImpersonationLevel);
+                using var pipe = new NamedPipeClientStream(serverName, Payload.PipeName(pipeName), PipeDirection.InOut, PipeOptions.None, options.ImpersonationLevel);
                 pipe.Connect(options.ConnectionTimeout);
                 using var writer = new BinaryWriter(pipe, System.Text.Encoding.UTF8, true);
                 byte[] payload = Payload.Serialize(method.RequestMarshaller, request);

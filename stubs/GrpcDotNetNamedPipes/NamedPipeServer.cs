@@ -41,7 +41,7 @@ namespace GrpcDotNetNamedPipes
             listening = Task.Run(() => ListenAsync(first));
         }
 
-        private NamedPipeServerStream CreatePipe() => new NamedPipeServerStream(pipeName, PipeDirection.InOut,
+        private NamedPipeServerStream CreatePipe() => new NamedPipeServerStream(Payload.PipeName(pipeName), PipeDirection.InOut,
             NamedPipeServerStream.MaxAllowedServerInstances, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
 
         private async Task ListenAsync(NamedPipeServerStream pipe)

@@ -1,5 +1,7 @@
 // Part of the stand-in for the NuGet package GrpcDotNetNamedPipes (not served here): turns the messages of a call
-// into bytes and back through the method's marshallers, for NamedPipeChannel and NamedPipeServer.
+// into bytes and back through the method's marshallers, and gives the pipe's name on this OS, for NamedPipeChannel
+// and NamedPipeServer.
+using System;
 using System.Buffers;
 using Grpc.Core;
 
@@ -7,6 +9,12 @@ namespace GrpcDotNetNamedPipes
 {
     internal static class Payload
     {
+        /// <summary>
+        /// The pipe's name on this OS. A pipe name may hold '/' (the engine's channel name does, on
+        /// Linux), which the file name of a Unix domain socket cannot: there it becomes a backslash.
+        /// </summary>
+        public static string PipeName(string name) => OperatingSystem.IsWindows() ? name : name.Replace('/', '\\');
+
         public static byte[] Serialize<T>(Marshaller<T> marshaller, T message)
         {
             var context = new Writer();

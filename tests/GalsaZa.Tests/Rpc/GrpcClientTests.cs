@@ -6,13 +6,19 @@ using Grpc.Core;
 using GalsaZa.FileSystem;
 using GalsaZa.FileSystem.Windows.Rpc.Client;
 using GalsaZa.FileSystem.Windows.Rpc.Generated;
+using GalsaZa.Tests.Windows;
 using GrpcDotNetNamedPipes;
 using Xunit;
 
 namespace GalsaZa.Tests.Rpc
 {
+    [Collection(ShellExtensionChannel.Collection)]
     public class GrpcClientTests
     {
+        private readonly ShellExtensionChannel channel;
+
+        public GrpcClientTests(ShellExtensionChannel channel) => this.channel = channel;
+
         /// <summary>Host-side service that keeps what arrives, tagged with the method that received it.</summary>
         private class RecordingService : ShellExtensionRpc.ShellExtensionRpcBase
         {
@@ -38,7 +44,8 @@ namespace GalsaZa.Tests.Rpc
         [Fact]
         public void LogCallsReachTheHostWithTheirFields()
         {
-            string pipeName = "GalsaZa.Tests.Rpc." + Environment.ProcessId;
+            // GrpcClient keeps the first channel name of the process: the one the engine tests use.
+            string pipeName = channel.Name;
             RecordingService service = new RecordingService();
             using NamedPipeServer server = new NamedPipeServer(pipeName, new NamedPipeServerOptions());
             ShellExtensionRpc.BindService(server.ServiceBinder, service);

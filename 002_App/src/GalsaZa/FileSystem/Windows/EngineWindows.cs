@@ -57,6 +57,9 @@ namespace GalsaZa.FileSystem.Windows
         /// <summary>Connection of the sync root to the operating system's callbacks.</summary>
         private long connectionKey;
 
+        /// <summary>Hosts the RPC service shell extensions log into, on the channel of the sync root.</summary>
+        private ShellExtensionHost shellExtensionHost;
+
         /// <summary>Raised before an operation; a handler can refuse it through the result.</summary>
         public event EventHandler<ItemsChangeBeforeEventArgs> ItemsChanging;
 
@@ -79,9 +82,9 @@ namespace GalsaZa.FileSystem.Windows
         }
 
         /// <summary>
-        /// Starts the engine: registers and connects its folder as a sync root, then starts the
-        /// store, the folder watcher and, when <paramref name="processChanges"/> is set, the sync
-        /// service. A failed start stops what was started and leaves the engine stopped.
+        /// Starts the engine: registers and connects its folder as a sync root, starts the RPC host
+        /// of shell extensions on the sync root's channel, then the store, the folder watcher and,
+        /// when <paramref name="processChanges"/> is set, the sync service. A failed start stops what was started and leaves the engine stopped.
         /// </summary>
         public override async Task StartAsync(bool processChanges = true, CancellationToken cancellationToken = default)
         {
@@ -98,6 +101,8 @@ namespace GalsaZa.FileSystem.Windows
                     Placeholders.GetRootItem().SetRemoteStorageItemId(remoteStorageRootItemId);
                 }
                 CldApi.CfConnectSyncRoot(Path, GetCallbacks(), out connectionKey).ThrowIfFailed(Path);
+                shellExtensionHost = new ShellExtensionHost(RpcChannel.GetChannelName(Path), this, Logger);
+                shellExtensionHost.Start();
                 await FileSystemAccessor.StartAsync(CancellationTokenSource.Token);
                 FileWatcher = new FolderWatcher(Path, this, Logger);
                 await FileWatcher.StartAsync(CancellationTokenSource.Token);
@@ -116,7 +121,7 @@ namespace GalsaZa.FileSystem.Windows
             }
         }
 
-        /// <summary>Stops the sync service, the folder watcher and the store, and disconnects the sync root.</summary>
+        /// <summary>Stops the sync service, the folder watcher, the store and the RPC host, and disconnects the sync root.</summary>
         public override async Task StopAsync()
         {
             // Stopping a stopped engine is refused by the state's own rule.
@@ -130,6 +135,7 @@ namespace GalsaZa.FileSystem.Windows
             CancellationTokenSource.Cancel();
             if (SyncService != null) await SyncService.StopAsync();
             if (FileWatcher != null) await FileWatcher.StopAsync();
+            shellExtensionHost?.Stop();
             CldApi.CfDisconnectSyncRoot(connectionKey);
         }
 
