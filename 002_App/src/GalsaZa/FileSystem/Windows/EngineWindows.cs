@@ -84,7 +84,8 @@ namespace GalsaZa.FileSystem.Windows
         /// <summary>
         /// Starts the engine: registers and connects its folder as a sync root, starts the RPC host
         /// of shell extensions on the sync root's channel, then the store, the folder watcher and,
-        /// when <paramref name="processChanges"/> is set, the sync service. A failed start stops what was started and leaves the engine stopped.
+        /// when <paramref name="processChanges"/> is set, the sync service. A failed start stops
+        /// what was started and leaves the engine stopped.
         /// </summary>
         public override async Task StartAsync(bool processChanges = true, CancellationToken cancellationToken = default)
         {
@@ -121,7 +122,10 @@ namespace GalsaZa.FileSystem.Windows
             }
         }
 
-        /// <summary>Stops the sync service, the folder watcher, the store and the RPC host, and disconnects the sync root.</summary>
+        /// <summary>
+        /// Stops the sync service, the folder watcher, the store (its token is cancelled) and the
+        /// RPC host, and disconnects the sync root.
+        /// </summary>
         public override async Task StopAsync()
         {
             // Stopping a stopped engine is refused by the state's own rule.
@@ -134,7 +138,12 @@ namespace GalsaZa.FileSystem.Windows
         {
             CancellationTokenSource.Cancel();
             if (SyncService != null) await SyncService.StopAsync();
-            if (FileWatcher != null) await FileWatcher.StopAsync();
+            if (FileWatcher != null)
+            {
+                await FileWatcher.StopAsync();
+                FileWatcher.Dispose();
+                FileWatcher = null;
+            }
             shellExtensionHost?.Stop();
             CldApi.CfDisconnectSyncRoot(connectionKey);
         }
