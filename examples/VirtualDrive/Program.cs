@@ -6,6 +6,7 @@ using App.Interop;
 using GalsaZa.FileSystem;
 using GalsaZa.FileSystem.Synchronization;
 using GalsaZa.FileSystem.Windows;
+using GalsaZa.FileSystem.Windows.Rpc.Client;
 using VirtualDrive;
 
 // Keeps a folder in sync with a "remote storage" folder. The stand-in of Windows (stubs/WindowsApi)
@@ -57,6 +58,10 @@ File.WriteAllText(remoteFile, "found by polling");
 engine.ChangeLog.Add(new ChangedItem(Change.Changed, VirtualFileSystemItem.GetMetadata(new FileInfo(remoteFile))));
 engine.SyncService.IncomingSyncMode = IncomingSyncMode.Pooling;
 Show("polled", Path.Combine(userRoot, "polled.txt"), await engine.SyncService.ProcessAsync());
+
+// Job: a shell extension logs into the running engine over RPC, on the channel of the sync root.
+engine.Message += (sender, e) => { if (e.ComponentName == "ShellExtension") Console.WriteLine($"message from {e.ComponentName}: {e.Message} {e.SourcePath}"); };
+new GrpcClient(RpcChannel.GetChannelName(userRoot), "ShellExtension").Logger.LogMessage("hello from a shell extension", userRoot);
 
 // Job: stop the engine.
 await engine.StopAsync();
