@@ -781,14 +781,19 @@ namespace App.Storage
         {
             // The root id is read from this engine's root placeholder: a value kept for the whole
             // process would resolve the ids of one engine against the root of another.
-            PlaceholderItem placeholder = engine.Placeholders.GetRootItem();
-            if (!placeholder.TryGetRemoteIdInternal(out byte[] rootId, out Placeholders2.ErrorInfo error))
-            {
-                return (null, FailedOperationResult.Create(error, 0, null, OperationStatus.Exception));
-            }
+            byte[] rootId = null;
             if (rootId == null)
             {
-                return (null, new OperationResult(OperationStatus.Exception, 0, null, new InvalidOperationException(StringTable.DecodedText419())));
+                PlaceholderItem placeholder = engine.Placeholders.GetRootItem();
+                if (!placeholder.TryGetRemoteIdInternal(out rootId, out Placeholders2.ErrorInfo error))
+                {
+                    return (null, FailedOperationResult.Create(error, 0, null, OperationStatus.Exception));
+                }
+                if (rootId == null)
+                {
+                    return (null, new OperationResult(OperationStatus.Exception, 0, null, new InvalidOperationException(StringTable.DecodedText419())));
+                }
+                placeholder = null;
             }
             return (rootId, new OperationResult(OperationStatus.Success));
         }
