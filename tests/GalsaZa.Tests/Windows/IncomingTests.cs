@@ -119,6 +119,24 @@ namespace GalsaZa.Tests.Windows
         }
 
         [Fact]
+        public async Task AFolderHoldingAnItemWithUnsentChangesIsKeptAndOneInSyncIsDeletedWithItsStoreRecords()
+        {
+            await StartListedAsync("docs/", "docs/a.txt");
+            await CloudFilesHost.OpenFolderAsync(Local("docs"));
+            ulong docsId = ParentIdResolver.GetFileId(Local("docs"));
+            Engine.Placeholders.GetItem(Local("docs/a.txt")).SetInSync(false);
+
+            OperationResult kept = await Engine.ServerNotifications(Local("docs")).DeleteAsync();
+            Engine.Placeholders.GetItem(Local("docs/a.txt")).SetInSync(true);
+            OperationResult deleted = await Engine.ServerNotifications(Local("docs")).DeleteAsync();
+
+            Assert.Equal(OperationStatus.Conflict, kept.Status);
+            Assert.True(deleted.IsSuccess);
+            Assert.False(Directory.Exists(Local("docs")));
+            Assert.DoesNotContain(docsId, Engine.FileSystemAccessor.EnumerateEntryIds());
+        }
+
+        [Fact]
         public async Task MoveByParentIdAndByPathMovesThePlaceholderAndItsStoreRecord()
         {
             await StartListedAsync("a.txt", "b.txt", "sub/");
