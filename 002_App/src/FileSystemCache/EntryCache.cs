@@ -229,7 +229,15 @@ namespace FileSystemCache
                 {
                     string folder = folderPath.TrimEnd(Path.DirectorySeparatorChar);
                     ItemIdentity folderItem = new ItemIdentity(FileSystemItemType.Folder, folderId, ParentIdResolver.GetFileId(Path.GetDirectoryName(folder)), Path.GetFileName(folder));
-                    await WriteItemAsync(folderItem, folderData, cancellationToken);
+                    try
+                    {
+                        await WriteItemAsync(folderItem, folderData, cancellationToken);
+                    }
+                    catch (Exception exception)
+                    {
+                        // Logged like a child that could not be written; the children are still written.
+                        logger.LogError(StringTable.DecodedText445(), folderPath, null, exception);
+                    }
                 }
                 await ConcurrentRunner.RunAsync(
                     Enumerable.Range(0, items.Length),
