@@ -31,7 +31,9 @@ namespace Localization
         internal static string DecodedText75() => nameof(DecodedText75);
         internal static string DecodedText111() => nameof(DecodedText111);
         internal static string DecodedText150() => nameof(DecodedText150);
-        internal static string DecodedText153() => nameof(DecodedText153);
+        // A search pattern the scans of the sync root enumerate with: a pattern that matches every
+        // name, in place of the hidden one.
+        internal static string DecodedText153() => "**";
         internal static string DecodedText197() => nameof(DecodedText197);
         internal static string DecodedText209() => nameof(DecodedText209);
         internal static string DecodedText210() => nameof(DecodedText210);

@@ -43,11 +43,11 @@ namespace App.Sync
             await engine.FileSystemAccessor.WriteItemAsync(identity, context.FileIdentityData, cancellationToken);
         }
 
-        internal async Task<OperationResult> ExtendAsync(ulong fileId, string path, ulong size, string itemName, ulong? revision, string contextId, CancellationToken cancellationToken)
+        internal async Task<OperationResult> ExtendAsync(ulong size, string path, ulong fileId, string itemName, ulong? revision, string contextId, CancellationToken cancellationToken)
         {
             OperationResult result = new OperationResult(OperationStatus.Success, 0, null, null, null);
             RemoteItemInfo itemInfo = placeholder;
-            FileSystemItemType itemType = fileSystemItem is IFile ? FileSystemItemType.File : FileSystemItemType.Folder;
+            FileSystemItemType itemType = itemInfo.ItemType;
             // The trailing separator is removed so the path has a single form, e.g. "C:\a\b\"
             // becomes "C:\a\b".
             path = path.TrimEnd(Path.DirectorySeparatorChar);

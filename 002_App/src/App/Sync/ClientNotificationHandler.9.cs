@@ -67,7 +67,7 @@ namespace App.Sync
                         // A stream is opened when there is modified data, or when the Windows
                         // context reports a size that differs from the placeholder's modified
                         // size. Otherwise fileStream stays null, and that null later selects the
-                        // Delete operation type and a write with no content.
+                        // UpdateMetadata operation type and a write with no content.
                         if (ddSize.ModifiedDataSize > 0 || (ctx is IWindowsOperationContext opCtx && opCtx.FileSize != ddSize.ModifiedDataSize))
                         {
                             try
@@ -101,9 +101,9 @@ namespace App.Sync
                         IFileSystemItem newItem = await GetItemAsync();
 
                         // opType follows whether content is being sent, not the item kind: a
-                        // folder or a file with nothing to upload is reported as Delete, a file
-                        // with an open stream as Update.
-                        OperationType opType = fileStream == null ? OperationType.Delete : OperationType.Update;
+                        // folder or a file with nothing to upload is reported as UpdateMetadata, a
+                        // file with an open stream as Update.
+                        OperationType opType = fileStream == null ? OperationType.UpdateMetadata : OperationType.Update;
 
                         // A failed before-change handler stops the operation before anything is
                         // written, and its result is what gets returned.
@@ -198,7 +198,7 @@ namespace App.Sync
                 // type as the before-event, while osType still carries the real item kind.
                 FileSystemItemType osType2 = fileStream == null ? FileSystemItemType.Folder : FileSystemItemType.File;
                 IMetadata[] metadataResults = resultMetadata != null ? new IMetadata[] { resultMetadata } : new IMetadata[0];
-                await engine.OnItemsChangedAsync(new ItemsChangeAfterEventArgs(result, SyncDirection.Upload, osType2 == FileSystemItemType.Folder ? OperationType.Delete : OperationType.Update, itemPath, osType, metadataResults, logger.ComponentName, placeholder?.RemoteStorageItemId, engine, null, ctx, null, OperationSource.Client));
+                await engine.OnItemsChangedAsync(new ItemsChangeAfterEventArgs(result, SyncDirection.Upload, osType2 == FileSystemItemType.Folder ? OperationType.UpdateMetadata : OperationType.Update, itemPath, osType, metadataResults, logger.ComponentName, placeholder?.RemoteStorageItemId, engine, null, ctx, null, OperationSource.Client));
             }
         }
     }

@@ -248,6 +248,7 @@ namespace App.Sync
 		{
 			OperationResult currentResult = new OperationResult(OperationStatus.Success, 0, null, null, null);
 			WindowsOperationContextBase operationContext = null;
+			FileSystemItemType? itemType = null;
 			ItemAccessLock pathLease = null;
 
 			try
@@ -283,7 +284,8 @@ namespace App.Sync
 					}
 
 					operationContext = new WindowsOperationContextBase(null, placeholder.Properties);
-					if (await engine.FilterAsync(SyncDirection.Outgoing, OperationType.Update, itemPath, placeholder.GetItemType(), null, operationContext))
+					itemType = placeholder.GetItemType();
+					if (await engine.FilterAsync(SyncDirection.Outgoing, OperationType.Update, itemPath, itemType.Value, null, operationContext))
 					{
 						return currentResult.SetFiltered(operationContext.Filter);
 					}
@@ -319,8 +321,8 @@ namespace App.Sync
 				// never waiting on it.
 				pathLease?.Dispose();
 				await engine.OnItemsChangedAsync(new ItemsChangeAfterEventArgs(
-					currentResult, SyncDirection.Outgoing, EffectiveOperation, itemPath, FileSystemItemType.File, new IMetadata[0],
-					logger.ComponentName, this.placeholder?.RemoteStorageItemId, engine, null, operationContext, null, OperationSource.Platform));
+					currentResult, SyncDirection.Outgoing, EffectiveOperation, itemPath, itemType, new IMetadata[0],
+					logger.ComponentName, this.placeholder?.RemoteStorageItemId, engine, TargetPath, operationContext, null, OperationSource.Platform));
 			}
 		}
 	}

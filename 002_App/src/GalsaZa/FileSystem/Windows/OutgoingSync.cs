@@ -653,7 +653,9 @@ namespace GalsaZa.FileSystem.Windows
                     {
                         UserFileSystemPath = path,
                         ItemType = itemType,
-                        RemoteStorageItemId = remoteItemInfo.RemoteStorageItemId
+                        RemoteStorageItemId = remoteItemInfo.RemoteStorageItemId,
+                        // The usn read at scan time, compared after a batch upload (see GetUpdateOperationAsync).
+                        ByteCount = (await WindowsFileSystemItem.TryGetUsnAsync(path)).Item2 ?? 0
                     };
                     WindowsOperationContextBase operationContext = new WindowsOperationContextBase(updateOperation.RemoteStorageItemId, placeholderItem.Properties);
                     ItemsChangeQueueEventArgs itemsChangeQueueEventArgs = new ItemsChangeQueueEventArgs(SyncDirection.Outgoing, OperationType.Update, updateOperation.UserFileSystemPath, updateOperation.ItemType, new IMetadata[0], logger.ComponentName, updateOperation.RemoteStorageItemId, Engine, null, operationContext);

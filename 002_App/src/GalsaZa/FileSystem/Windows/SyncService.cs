@@ -101,8 +101,8 @@ namespace GalsaZa.FileSystem.Windows
             this.path = path;
             this.engine = engine;
             this.Logger = logger.CreateLogger(GetType().Name);
-            this.Outgoing = new OutgoingSync(engine, processId, this.Logger);
-            this.IncomingPooling = new IncomingPoolingSync(engine, processId, this.Logger);
+            this.Outgoing = new OutgoingSync(engine, engine.MaxTransferConcurrentRequests, this.Logger);
+            this.IncomingPooling = new IncomingPoolingSync(engine, engine.MaxTransferConcurrentRequests, this.Logger);
             this.Hydration = new HydrationSync(engine, this.Logger);
             this.ItemTracker = new LockedFileSynchronizer(engine, this.Logger);
         }
@@ -270,6 +270,11 @@ namespace GalsaZa.FileSystem.Windows
             {
                 result.SetException(ex);
                 Logger.LogError("Synchonization error.", engine.Path, null, ex); ;
+                // A failed run ends like a finished one, so the next run is not reported as paused.
+                if (SyncState != SynchronizationState.Stopped)
+                {
+                    SetSyncState(SynchronizationState.Idle);
+                }
             }
 
             return result;
