@@ -132,6 +132,8 @@ namespace App.Reflection
             entry.IsPlaceholder = true;
             entry.Identity = Copy(identity, identityLength);
             entry.InSync = (flags & HydrationFlags.MarkInSync) != 0;
+            // A local file converted without being marked in sync holds content the remote item lacks.
+            entry.Modified = !entry.InSync;
             usn = FileSystemState.GetUsn(path);
             return FileSystemState.Ok();
         }

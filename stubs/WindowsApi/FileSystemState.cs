@@ -16,7 +16,11 @@ namespace App.Interop
     internal class PlaceholderEntry
     {
         public bool IsPlaceholder;
-        public bool InSync;
+        private bool inSync;
+        /// <summary>In sync with the remote item; marking it in sync also ends <see cref="Modified"/>.</summary>
+        public bool InSync { get => inSync; set { inSync = value; Modified &= !value; } }
+        /// <summary>The content was changed locally since the file was last in sync.</summary>
+        public bool Modified;
         public byte[] Identity = Array.Empty<byte>();
         public ulong SyncRootFileId;
         public bool ErrorStatus;

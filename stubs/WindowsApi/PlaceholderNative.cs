@@ -31,7 +31,7 @@ namespace App.Interop
             return FileSystemState.Ok();
         }
 
-        /// <summary>CfGetPlaceholderInfo(CF_PLACEHOLDER_INFO_STANDARD): a file not in sync counts as all modified.</summary>
+        /// <summary>CfGetPlaceholderInfo(CF_PLACEHOLDER_INFO_STANDARD): a file changed locally counts as all modified.</summary>
         internal static ErrorInfo GetStandardInfo(Microsoft.Win32.SafeHandles.SafeFileHandle handle, out FileDataSizeInfo info)
         {
             info = default;
@@ -42,7 +42,7 @@ namespace App.Interop
             PlaceholderEntry entry = FileSystemState.Get(path, false);
             info.OnDiskDataSize = entry.Offline ? 0 : length;
             info.ValidatedDataSize = basic.InSyncState == CldApi.InSyncState.InSync ? info.OnDiskDataSize : 0;
-            info.ModifiedDataSize = basic.InSyncState == CldApi.InSyncState.InSync ? 0 : info.OnDiskDataSize;
+            info.ModifiedDataSize = entry.Modified ? info.OnDiskDataSize : 0;
             return hr;
         }
 
