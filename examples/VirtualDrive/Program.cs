@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using App.Interop;
@@ -35,6 +36,37 @@ foreach (string path in await CloudFilesHost.OpenFolderAsync(userRoot))
     Console.WriteLine($"{Path.GetFileName(path),-20} {size,8} {item.GetState(),-25} in sync: {item.GetInSync(),-5} remote id: {Encoding.UTF8.GetString(item.GetRemoteStorageItemId())}");
 }
 
+// Jobs: local changes reach the remote storage. Each change is made as a user or an application
+// makes it, and the remote storage folder is printed after it.
+string notes = Path.Combine(userRoot, "notes.txt");
+string saved = Path.Combine(Path.GetTempPath(), $"vd-{Guid.NewGuid():N}.txt");
+File.WriteAllText(saved, "first version");
+File.Move(saved, notes);
+// The folder watcher sees the new file; the engine creates it remotely and makes it a placeholder.
+for (int i = 0; i < 100 && !(PlaceholderItem.IsPlaceholder(notes) && engine.Placeholders.GetItem(notes).GetInSync()); i++) await Task.Delay(100);
+PrintRemote("created notes.txt");
+
+await CloudFilesHost.WriteFileAsync(notes, Encoding.UTF8.GetBytes("second version"));
+// The outgoing sync (on its interval, here on demand) uploads the changed file.
+await engine.SyncService.ProcessAsync();
+PrintRemote("changed notes.txt");
+
+string renamed = Path.Combine(userRoot, "renamed.txt");
+await CloudFilesHost.RenameAsync(notes, renamed);
+PrintRemote("renamed notes.txt to renamed.txt");
+
+await CloudFilesHost.DeleteAsync(renamed);
+PrintRemote("deleted renamed.txt");
+
 // Job: stop the engine.
 await engine.StopAsync();
 return 0;
+
+void PrintRemote(string title)
+{
+    Console.WriteLine($"== {title}; the remote storage holds:");
+    foreach (string path in Directory.GetFileSystemEntries(remoteRoot, "*", SearchOption.AllDirectories).Order())
+    {
+        Console.WriteLine($"  {Path.GetRelativePath(remoteRoot, path)}{(File.Exists(path) ? ": " + File.ReadAllText(path).TrimEnd() : "/")}");
+    }
+}

@@ -24,6 +24,7 @@ namespace VirtualDrive
                 }
             }
             SetTimes(Info, fileMetadata);
+            inSyncResultContext.SetInSync = true;
             return GetMetadata(Info);
         }
     }

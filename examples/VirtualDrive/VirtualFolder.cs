@@ -23,14 +23,14 @@ namespace VirtualDrive
 
         public async Task<IMetadata> CreateFileAsync(IFileMetadata fileMetadata, Stream content, IOperationContext operationContext, IInSyncResultContext inSyncResultContext, CancellationToken cancellationToken = default)
         {
-            VirtualFile file = new VirtualFile(Path.Combine(RemotePath, fileMetadata.Name));
+            VirtualFile file = new VirtualFile(Created(Path.Combine(RemotePath, fileMetadata.Name)));
             File.Create(file.RemotePath).Dispose();
             return await file.WriteAsync(fileMetadata, content, operationContext, inSyncResultContext, cancellationToken);
         }
 
         public async Task<IMetadata> CreateFolderAsync(IFolderMetadata folderMetadata, IOperationContext operationContext, IInSyncResultContext inSyncResultContext, CancellationToken cancellationToken = default)
         {
-            VirtualFolder folder = new VirtualFolder(Path.Combine(RemotePath, folderMetadata.Name));
+            VirtualFolder folder = new VirtualFolder(Created(Path.Combine(RemotePath, folderMetadata.Name)));
             Directory.CreateDirectory(folder.RemotePath);
             return await folder.WriteAsync(folderMetadata, operationContext, inSyncResultContext, cancellationToken);
         }
@@ -39,6 +39,7 @@ namespace VirtualDrive
         public async Task<IMetadata> WriteAsync(IFolderMetadata folderMetadata, IOperationContext operationContext, IInSyncResultContext inSyncResultContext, CancellationToken cancellationToken = default)
         {
             SetTimes(Info, folderMetadata);
+            inSyncResultContext.SetInSync = true;
             return GetMetadata(Info);
         }
     }

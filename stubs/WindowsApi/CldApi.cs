@@ -78,7 +78,7 @@ namespace App.Reflection
         }
 
         /// <summary>CF_CALLBACK_TYPE: the requests the OS raises towards a connected sync root.</summary>
-        public enum CF_CALLBACK_TYPE { FetchPlaceholders, FetchData, NotifyDelete, NotifyRename }
+        public enum CF_CALLBACK_TYPE { FetchPlaceholders, FetchData, NotifyDelete, NotifyRename, NotifyRenameCompletion }
 
         /// <summary>CF_CALLBACK: the OS waits until the engine has answered.</summary>
         public delegate System.Threading.Tasks.Task CF_CALLBACK(RequestData request);

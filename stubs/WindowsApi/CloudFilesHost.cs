@@ -12,7 +12,7 @@ using App.Reflection;
 namespace App.Interop
 {
     /// <summary>Raises the requests of the operating system towards connected engines.</summary>
-    public static class CloudFilesHost
+    public static partial class CloudFilesHost
     {
         private class Connection
         {
@@ -66,12 +66,22 @@ namespace App.Interop
             return true;
         }
 
-        /// <summary>Renames or moves an item as Explorer does: the engine is asked first; returns false when it refused.</summary>
+        /// <summary>
+        /// Renames or moves an item as Explorer does: the engine is asked first; returns false when it
+        /// refused. A moved placeholder is not in sync until its engine, told of the completed move,
+        /// has moved the remote item.
+        /// </summary>
         public static async Task<bool> RenameAsync(string path, string targetPath)
         {
             CldApi.RequestData request = await RaiseAsync(CldApi.CF_CALLBACK_TYPE.NotifyRename, path, targetPath);
             if (request != null && request.CompletionStatus != NativeStatus.STATUS_SUCCESS) return false;
             if (Directory.Exists(path)) Directory.Move(path, targetPath); else File.Move(path, targetPath);
+            PlaceholderEntry entry = FileSystemState.Get(targetPath, false);
+            if (entry != null && entry.IsPlaceholder)
+            {
+                entry.InSync = false;
+                await RaiseAsync(CldApi.CF_CALLBACK_TYPE.NotifyRenameCompletion, targetPath, null);
+            }
             return true;
         }
 

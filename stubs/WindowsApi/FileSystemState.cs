@@ -1,7 +1,7 @@
 // Stand-in for what Windows keeps per file for the Cloud Files API (placeholder flag, in-sync
 // state, identity blob, pin, error status, sync root, usn) and for file ids and handles.
-// The state lives in memory, keyed by the file's id (its inode), so it follows a file across
-// renames as Windows does. The README names this stand-in.
+// The state lives in memory, keyed by the file's id (its inode and the inode's generation), so
+// it follows a file across renames as Windows does. The README names this stand-in.
 using System;
 using System.Collections.Concurrent;
 using System.IO;
@@ -46,22 +46,41 @@ namespace App.Interop
         [DllImport("libc", EntryPoint = "stat", SetLastError = true, CharSet = CharSet.Ansi)]
         private static extern int Stat(string path, byte[] buffer);
 
+        [DllImport("libc", EntryPoint = "open", SetLastError = true, CharSet = CharSet.Ansi)]
+        private static extern int OpenFile(string path, int flags);
+
+        [DllImport("libc", EntryPoint = "ioctl", SetLastError = true)]
+        private static extern int GetVersion(int fd, ulong request, ref long generation);
+
+        [DllImport("libc", EntryPoint = "close")]
+        private static extern int CloseFile(int fd);
+
+        /// <summary>
+        /// The inode of a path with its generation (FS_IOC_GETVERSION) in the high bits: Linux gives
+        /// a freed inode at once to the next new file, which must not inherit the state of the old
+        /// one, as Windows' file ids are not reused. Null when the path cannot be read.
+        /// </summary>
+        private static ulong? ReadFileId(string path)
+        {
+            byte[] buffer = new byte[256];
+            if (Stat(path, buffer) != 0) return null;
+            long generation = 0;
+            int fd = OpenFile(path, 0);
+            if (fd >= 0)
+            {
+                GetVersion(fd, 0x80087601, ref generation);
+                CloseFile(fd);
+            }
+            return BitConverter.ToUInt64(buffer, 8) ^ ((ulong)(uint)generation << 32); // st_ino follows the 8-byte st_dev.
+        }
+
         /// <summary>The file id (inode) of a path, or null when the path does not exist.</summary>
         internal static ulong? GetFileId(string path)
         {
             if (string.IsNullOrEmpty(path)) return null;
             path = Normalize(path);
             if (!File.Exists(path) && !Directory.Exists(path)) return null;
-            ulong id;
-            byte[] buffer = new byte[256];
-            if (Stat(path, buffer) == 0)
-            {
-                id = BitConverter.ToUInt64(buffer, 8); // st_ino follows the 8-byte st_dev.
-            }
-            else
-            {
-                id = (ulong)StringComparer.Ordinal.GetHashCode(path) & 0x7FFFFFFF;
-            }
+            ulong id = ReadFileId(path) ?? (ulong)StringComparer.Ordinal.GetHashCode(path) & 0x7FFFFFFF;
             lastKnownPaths[id] = path;
             return id;
         }
@@ -87,8 +106,7 @@ namespace App.Interop
         private static ulong? GetFileIdNoRecord(string path)
         {
             if (!File.Exists(path) && !Directory.Exists(path)) return null;
-            byte[] buffer = new byte[256];
-            return Stat(path, buffer) == 0 ? BitConverter.ToUInt64(buffer, 8) : (ulong?)null;
+            return ReadFileId(path);
         }
 
         internal static string Normalize(string path)

@@ -37,7 +37,9 @@ namespace Localization
         internal static string DecodedText197() => nameof(DecodedText197);
         internal static string DecodedText209() => nameof(DecodedText209);
         internal static string DecodedText210() => nameof(DecodedText210);
-        internal static string DecodedText211() => nameof(DecodedText211);
+        // The extension of the store's data files, whose names are listed without it: a placeholder
+        // of that form, not the hidden one.
+        internal static string DecodedText211() => "." + nameof(DecodedText211);
         internal static string DecodedText212() => nameof(DecodedText212);
         internal static string DecodedText213() => nameof(DecodedText213);
         internal static string DecodedText214() => nameof(DecodedText214);

@@ -16,7 +16,7 @@ namespace App.Sync
         /// Handles the move notification for the current item. Arguments are checked before the try
         /// block, so a null context or confirmation throws instead of producing a result.
         /// </summary>
-        private async Task<OperationResult> WriteContentAsync(string targetPath, byte[] metadata,
+        internal async Task<OperationResult> WriteContentAsync(string targetPath, byte[] metadata,
             ulong? targetId, ulong? targetParentId, string targetParentPath,
             IWindowsOperationContext operationContext, Native.ConfirmationResultContext confirmation, CancellationToken token)
         {

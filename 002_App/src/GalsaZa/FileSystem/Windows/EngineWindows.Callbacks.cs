@@ -15,6 +15,9 @@ namespace GalsaZa.FileSystem.Windows
             return new[]
             {
                 new CldApi.CF_CALLBACK_REGISTRATION { Type = CldApi.CF_CALLBACK_TYPE.FetchPlaceholders, Callback = FetchPlaceholdersAsync },
+                new CldApi.CF_CALLBACK_REGISTRATION { Type = CldApi.CF_CALLBACK_TYPE.NotifyDelete, Callback = NotifyDeleteAsync },
+                new CldApi.CF_CALLBACK_REGISTRATION { Type = CldApi.CF_CALLBACK_TYPE.NotifyRename, Callback = NotifyRenameAsync },
+                new CldApi.CF_CALLBACK_REGISTRATION { Type = CldApi.CF_CALLBACK_TYPE.NotifyRenameCompletion, Callback = NotifyRenameCompletionAsync },
             };
         }
 

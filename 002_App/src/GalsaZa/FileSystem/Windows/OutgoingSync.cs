@@ -187,7 +187,7 @@ namespace GalsaZa.FileSystem.Windows
         /// Builds a move from the remote record's old location to the item's current path. Returns
         /// null when the remote info, either file id, or the old location cannot be resolved.
         /// </summary>
-        private async Task<Operation> GetMoveOperationAsync(PlaceholderItem placeholderItem, CancellationToken cancellationToken)
+        internal async Task<Operation> GetMoveOperationAsync(PlaceholderItem placeholderItem, CancellationToken cancellationToken)
         {
             Operation operation = null;
             string path = placeholderItem.Path;
