@@ -1,7 +1,7 @@
 // Stand-in for what Windows keeps per file for the Cloud Files API (placeholder flag, in-sync
 // state, identity blob, pin, error status, sync root, usn) and for file ids and handles.
-// The state lives in memory, keyed by the file's id (its inode and the inode's generation), so
-// it follows a file across renames as Windows does. The README names this stand-in.
+// The state lives in memory, keyed by the file's id (its inode and birth time), so it follows a
+// file across renames as Windows does. The README names this stand-in.
 using System;
 using System.Collections.Concurrent;
 using System.IO;
@@ -43,35 +43,23 @@ namespace App.Interop
         private static readonly ConcurrentDictionary<IntPtr, string> handlePaths = new ConcurrentDictionary<IntPtr, string>();
         private static long nextFolderHandle = 0x40000000;
 
-        [DllImport("libc", EntryPoint = "stat", SetLastError = true, CharSet = CharSet.Ansi)]
-        private static extern int Stat(string path, byte[] buffer);
-
-        [DllImport("libc", EntryPoint = "open", SetLastError = true, CharSet = CharSet.Ansi)]
-        private static extern int OpenFile(string path, int flags);
-
-        [DllImport("libc", EntryPoint = "ioctl", SetLastError = true)]
-        private static extern int GetVersion(int fd, ulong request, ref long generation);
-
-        [DllImport("libc", EntryPoint = "close")]
-        private static extern int CloseFile(int fd);
+        [DllImport("libc", EntryPoint = "statx", SetLastError = true, CharSet = CharSet.Ansi)]
+        private static extern int StatX(int directory, string path, int flags, uint mask, byte[] buffer);
 
         /// <summary>
-        /// The inode of a path with its generation (FS_IOC_GETVERSION) in the high bits: Linux gives
-        /// a freed inode at once to the next new file, which must not inherit the state of the old
-        /// one, as Windows' file ids are not reused. Null when the path cannot be read.
+        /// A file id as NTFS makes one: the inode in the low 48 bits and, in the high 16 bits, a
+        /// sequence taken from the birth time, so an inode reused by a new file gives a new id and
+        /// the state of a deleted file is not taken over. Null when the path cannot be read.
         /// </summary>
-        private static ulong? ReadFileId(string path)
+        private static ulong? ReadId(string path)
         {
             byte[] buffer = new byte[256];
-            if (Stat(path, buffer) != 0) return null;
-            long generation = 0;
-            int fd = OpenFile(path, 0);
-            if (fd >= 0)
-            {
-                GetVersion(fd, 0x80087601, ref generation);
-                CloseFile(fd);
-            }
-            return BitConverter.ToUInt64(buffer, 8) ^ ((ulong)(uint)generation << 32); // st_ino follows the 8-byte st_dev.
+            // AT_FDCWD, STATX_INO | STATX_BTIME; stx_mask at 0, stx_ino at 32, stx_btime at 80.
+            if (StatX(-100, path, 0, 0x100 | 0x800, buffer) != 0) return null;
+            ulong inode = BitConverter.ToUInt64(buffer, 32);
+            bool hasBirthTime = (BitConverter.ToUInt32(buffer, 0) & 0x800) != 0;
+            ulong sequence = hasBirthTime ? (ulong)(BitConverter.ToInt64(buffer, 80) * 1000000007L + BitConverter.ToUInt32(buffer, 88)) % 0xFFFF + 1 : 0;
+            return (inode & 0xFFFFFFFFFFFF) | (sequence << 48);
         }
 
         /// <summary>The file id (inode) of a path, or null when the path does not exist.</summary>
@@ -80,7 +68,7 @@ namespace App.Interop
             if (string.IsNullOrEmpty(path)) return null;
             path = Normalize(path);
             if (!File.Exists(path) && !Directory.Exists(path)) return null;
-            ulong id = ReadFileId(path) ?? (ulong)StringComparer.Ordinal.GetHashCode(path) & 0x7FFFFFFF;
+            ulong id = ReadId(path) ?? (ulong)StringComparer.Ordinal.GetHashCode(path) & 0x7FFFFFFF;
             lastKnownPaths[id] = path;
             return id;
         }
@@ -106,7 +94,7 @@ namespace App.Interop
         private static ulong? GetFileIdNoRecord(string path)
         {
             if (!File.Exists(path) && !Directory.Exists(path)) return null;
-            return ReadFileId(path);
+            return ReadId(path);
         }
 
         internal static string Normalize(string path)
