@@ -31,17 +31,19 @@ namespace Localization
         internal static string DecodedText75() => nameof(DecodedText75);
         internal static string DecodedText111() => nameof(DecodedText111);
         internal static string DecodedText150() => nameof(DecodedText150);
-        // A search pattern the scans of the sync root enumerate with: a pattern that matches every
-        // name, in place of the hidden one.
-        internal static string DecodedText153() => "**";
+        // Read as a search pattern: one that matches every name, not the hidden text.
+        internal static string DecodedText153() => "?*";
         internal static string DecodedText197() => nameof(DecodedText197);
         internal static string DecodedText209() => nameof(DecodedText209);
         internal static string DecodedText210() => nameof(DecodedText210);
         // The extension of the store's data files, whose names are listed without it: a placeholder
         // of that form, not the hidden one.
         internal static string DecodedText211() => "." + nameof(DecodedText211);
-        internal static string DecodedText212() => nameof(DecodedText212);
-        internal static string DecodedText213() => nameof(DecodedText213);
+        // Appended to a folder entry's path: its record files inside that folder, named as the
+        // entry's marker (DecodedText224) with an extension, which the listing of data files skips.
+        // Names of that form, not the hidden ones.
+        internal static string DecodedText212() => System.IO.Path.DirectorySeparatorChar + DecodedText224() + "." + nameof(DecodedText212);
+        internal static string DecodedText213() => System.IO.Path.DirectorySeparatorChar + DecodedText224() + "." + nameof(DecodedText213);
         internal static string DecodedText214() => nameof(DecodedText214);
         internal static string DecodedText217() => nameof(DecodedText217);
         internal static string DecodedText218() => nameof(DecodedText218);

@@ -161,6 +161,34 @@ namespace GalsaZa.Tests.Windows
         }
 
         [Fact]
+        public async Task AFolderIsRenamedWithItsContentAndDeletedRemotely()
+        {
+            await Engine.StartAsync(false);
+            Directory.CreateDirectory(Path.Combine(outside, "docs"));
+            File.WriteAllText(Path.Combine(outside, "docs", "a.txt"), "one");
+            Directory.Move(Path.Combine(outside, "docs"), Path.Combine(UserRoot, "docs"));
+            await WaitForAsync(() => IsInSync(Path.Combine(UserRoot, "docs", "a.txt")));
+            string folder = Path.Combine(UserRoot, "papers");
+
+            Assert.True(await CloudFilesHost.RenameAsync(Path.Combine(UserRoot, "docs"), folder));
+
+            Assert.False(Directory.Exists(Path.Combine(RemoteRoot, "docs")));
+            Assert.Equal("one", File.ReadAllText(Path.Combine(RemoteRoot, "papers", "a.txt")));
+            Assert.True(IsInSync(folder));
+            Assert.Equal((true, "papers"), await Engine.FileSystemAccessor.TryGetEntryPathAsync(StoreId(folder), default));
+            // The file in the renamed folder is still found under its remote id.
+            await CloudFilesHost.WriteFileAsync(Path.Combine(folder, "a.txt"), Encoding.UTF8.GetBytes("two"));
+            await Engine.SyncService.ProcessAsync();
+            Assert.Equal("two", File.ReadAllText(Path.Combine(RemoteRoot, "papers", "a.txt")));
+
+            ulong folderId = StoreId(folder);
+            Assert.True(await CloudFilesHost.DeleteAsync(folder));
+
+            Assert.False(Directory.Exists(Path.Combine(RemoteRoot, "papers")));
+            Assert.False((await Engine.FileSystemAccessor.TryReadEntryAsync(folderId)).Item1);
+        }
+
+        [Fact]
         public async Task AMoveOutOfTheSyncRootIsADelete()
         {
             string file = await CreateFileAsync("a.txt", "one");
