@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using App.Interop;
@@ -63,6 +64,28 @@ Show("polled", Path.Combine(userRoot, "polled.txt"), await engine.SyncService.Pr
 engine.Message += (sender, e) => { if (e.ComponentName == "ShellExtension") Console.WriteLine($"message from {e.ComponentName}: {e.Message} {e.SourcePath}"); };
 new GrpcClient(RpcChannel.GetChannelName(userRoot), "ShellExtension").Logger.LogMessage("hello from a shell extension", userRoot);
 
+// Jobs: local changes reach the remote storage. Each change is made as a user or an application
+// makes it, and the remote storage folder is printed after it.
+string notes = Path.Combine(userRoot, "notes.txt");
+string saved = Path.Combine(Path.GetTempPath(), $"vd-{Guid.NewGuid():N}.txt");
+File.WriteAllText(saved, "first version");
+File.Move(saved, notes);
+// The folder watcher sees the new file; the engine creates it remotely and makes it a placeholder.
+for (int i = 0; i < 100 && !(PlaceholderItem.IsPlaceholder(notes) && engine.Placeholders.GetItem(notes).GetInSync()); i++) await Task.Delay(100);
+PrintRemote("created notes.txt");
+
+await CloudFilesHost.WriteFileAsync(notes, Encoding.UTF8.GetBytes("second version"));
+// The outgoing sync (on its interval, here on demand) uploads the changed file.
+await engine.SyncService.ProcessAsync();
+PrintRemote("changed notes.txt");
+
+string renamed = Path.Combine(userRoot, "renamed.txt");
+await CloudFilesHost.RenameAsync(notes, renamed);
+PrintRemote("renamed notes.txt to renamed.txt");
+
+await CloudFilesHost.DeleteAsync(renamed);
+PrintRemote("deleted renamed.txt");
+
 // Job: stop the engine.
 await engine.StopAsync();
 return 0;
@@ -71,4 +94,13 @@ static void Show(string change, string path, OperationResult result)
 {
     string state = File.Exists(path) ? $"{new FileInfo(path).Length} bytes" : "not in the user folder";
     Console.WriteLine($"{change,-8} {result.Status,-10} {Path.GetFileName(path),-20} {state}");
+}
+
+void PrintRemote(string title)
+{
+    Console.WriteLine($"== {title}; the remote storage holds:");
+    foreach (string path in Directory.GetFileSystemEntries(remoteRoot, "*", SearchOption.AllDirectories).Order())
+    {
+        Console.WriteLine($"  {Path.GetRelativePath(remoteRoot, path)}{(File.Exists(path) ? ": " + File.ReadAllText(path).TrimEnd() : "/")}");
+    }
 }

@@ -78,7 +78,7 @@ namespace App.Reflection
         }
 
         /// <summary>CF_CALLBACK_TYPE: the requests the OS raises towards a connected sync root.</summary>
-        public enum CF_CALLBACK_TYPE { FetchPlaceholders, FetchData, NotifyDelete, NotifyRename }
+        public enum CF_CALLBACK_TYPE { FetchPlaceholders, FetchData, NotifyDelete, NotifyRename, NotifyRenameCompletion }
 
         /// <summary>CF_CALLBACK: the OS waits until the engine has answered.</summary>
         public delegate System.Threading.Tasks.Task CF_CALLBACK(RequestData request);
@@ -149,6 +149,8 @@ namespace App.Reflection
             entry.IsPlaceholder = true;
             entry.Identity = Copy(identity, identityLength);
             entry.InSync = (flags & HydrationFlags.MarkInSync) != 0;
+            // A local file converted without being marked in sync holds content the remote item lacks.
+            entry.Modified = !entry.InSync;
             usn = FileSystemState.GetUsn(path);
             return FileSystemState.Ok();
         }

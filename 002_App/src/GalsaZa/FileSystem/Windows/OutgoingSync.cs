@@ -187,7 +187,7 @@ namespace GalsaZa.FileSystem.Windows
         /// Builds a move from the remote record's old location to the item's current path. Returns
         /// null when the remote info, either file id, or the old location cannot be resolved.
         /// </summary>
-        private async Task<Operation> GetMoveOperationAsync(PlaceholderItem placeholderItem, CancellationToken cancellationToken)
+        internal async Task<Operation> GetMoveOperationAsync(PlaceholderItem placeholderItem, CancellationToken cancellationToken)
         {
             Operation operation = null;
             string path = placeholderItem.Path;
@@ -653,7 +653,9 @@ namespace GalsaZa.FileSystem.Windows
                     {
                         UserFileSystemPath = path,
                         ItemType = itemType,
-                        RemoteStorageItemId = remoteItemInfo.RemoteStorageItemId
+                        RemoteStorageItemId = remoteItemInfo.RemoteStorageItemId,
+                        // The usn read at scan time, compared after a batch upload (see GetUpdateOperationAsync).
+                        ByteCount = (await WindowsFileSystemItem.TryGetUsnAsync(path)).Item2 ?? 0
                     };
                     WindowsOperationContextBase operationContext = new WindowsOperationContextBase(updateOperation.RemoteStorageItemId, placeholderItem.Properties);
                     ItemsChangeQueueEventArgs itemsChangeQueueEventArgs = new ItemsChangeQueueEventArgs(SyncDirection.Outgoing, OperationType.Update, updateOperation.UserFileSystemPath, updateOperation.ItemType, new IMetadata[0], logger.ComponentName, updateOperation.RemoteStorageItemId, Engine, null, operationContext);
