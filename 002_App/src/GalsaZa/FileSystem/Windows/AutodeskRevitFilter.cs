@@ -13,8 +13,8 @@ namespace GalsaZa.FileSystem.Windows
     public class AutodeskRevitFilter : FileSystemFilter
     {
         /// <summary>
-        /// Entries carry no leading dot and must be lower case, because IsRvtFile lowercases the
-        /// extension before looking it up here.
+        /// Entries carry no leading dot and must be lower case, because IsRvtFile drops the dot
+        /// and lowercases the extension before looking it up here.
         /// </summary>
         public static List<string> Extensions = new List<string>() { "rvt", "rfa", "nwd" };
 
@@ -70,7 +70,7 @@ namespace GalsaZa.FileSystem.Windows
                 return true; // Project file
             // Backup names put the marker before the last dot, e.g. "model.~rvt.0001.rvt" has base
             // name "model.~rvt.0001".
-            if (Extensions.Contains(extension.ToLower()) && fileNameWithoutExtension.Contains(backupFileSuffix))
+            if (Extensions.Contains(extension.TrimStart('.').ToLower()) && fileNameWithoutExtension.Contains(backupFileSuffix))
             {
                 // The text after the last dot in the base name decides: four digits such as "0001"
                 // mark a backup, while "0001_x" (four digits, an underscore, more text) marks

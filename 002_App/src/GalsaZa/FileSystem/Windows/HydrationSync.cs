@@ -55,8 +55,7 @@ namespace GalsaZa.FileSystem.Windows
                 long totalSynchronized = 0;
                 Stopwatch swTotal = Stopwatch.StartNew();
                 long synchronized = totalSynchronized;
-                // The total is bytes, not files: HydrateFilesAsync returns downloaded plus updated
-                // bytes.
+                // The total is the number of files hydrated plus files dehydrated.
                 totalSynchronized = synchronized + await HydrateFilesAsync(sessionToken);
                 swTotal.Stop();
                 logger.LogDebug(string.Format(DecodedText346(), totalSynchronized, DurationFormatter.Format(swTotal.Elapsed)), engine.Path);
@@ -74,10 +73,10 @@ namespace GalsaZa.FileSystem.Windows
             if (cancellationToken.IsCancellationRequested)
                 return 0;
 
-            long filesDownloaded = 0;
-            long filesUpdated = 0;
-            long bytesDownloaded = 0;
-            long bytesUpdated = 0;
+            long hydrationsRequired = 0;
+            long dehydrationsRequired = 0;
+            long hydrations = 0;
+            long dehydrations = 0;
 
             // Download all files.
             Stopwatch sw = Stopwatch.StartNew();
@@ -87,13 +86,12 @@ namespace GalsaZa.FileSystem.Windows
                 Directory.EnumerateFiles(engine.Path, DecodedText153(), SearchOption.AllDirectories),
                     async (filePath) =>
                     {
-                        var (fd, fu, bd, bu) = await new ClientNotificationHandler(filePath, engine, logger).GetSpaceUsageAsync(cancellationToken);
-                        // These counters are updated from concurrently running callbacks without
-                        // synchronization.
-                        filesDownloaded += fd;
-                        filesUpdated += fu;
-                        bytesDownloaded += bd;
-                        bytesUpdated += bu;
+                        var (hr, dr, h, d) = await new ClientNotificationHandler(filePath, engine, logger).GetSpaceUsageAsync(cancellationToken);
+                        // The callbacks run concurrently, so the counters are added atomically.
+                        Interlocked.Add(ref hydrationsRequired, hr);
+                        Interlocked.Add(ref dehydrationsRequired, dr);
+                        Interlocked.Add(ref hydrations, h);
+                        Interlocked.Add(ref dehydrations, d);
                     },
                     (filePath, ex) =>
                     {
@@ -105,17 +103,16 @@ namespace GalsaZa.FileSystem.Windows
 
             sw.Stop();
             // Each summary line is logged only if at least one file fell into that category.
-            if (filesDownloaded > 0)
+            if (hydrationsRequired > 0)
             {
-                logger.LogMessage(string.Format(DecodedText348(), bytesDownloaded, filesDownloaded, DurationFormatter.Format(sw.Elapsed)));
+                logger.LogMessage(string.Format(DecodedText348(), hydrations, hydrationsRequired, DurationFormatter.Format(sw.Elapsed)));
             }
-            if (filesUpdated > 0)
+            if (dehydrationsRequired > 0)
             {
-                logger.LogMessage(string.Format(DecodedText349(), bytesUpdated, filesUpdated, DurationFormatter.Format(sw.Elapsed)));
+                logger.LogMessage(string.Format(DecodedText349(), dehydrations, dehydrationsRequired, DurationFormatter.Format(sw.Elapsed)));
             }
-            // For example, 3 files totalling 1200 bytes fetched plus 2 already present totalling
-            // 800 bytes returns 2000.
-            return bytesDownloaded + bytesUpdated;
+            // For example, 3 files hydrated plus 2 files dehydrated returns 5.
+            return hydrations + dehydrations;
         }
 
     }
