@@ -26,5 +26,17 @@ namespace VirtualDrive
             SetTimes(Info, fileMetadata);
             return GetMetadata(Info);
         }
+
+        /// <summary>Copies a range of the file's content.</summary>
+        public async Task ReadAsync(Stream output, long offset, long length, IOperationContext operationContext, CancellationToken cancellationToken = default)
+        {
+            using (FileStream stream = File.OpenRead(RemotePath))
+            {
+                stream.Position = offset;
+                byte[] buffer = new byte[length];
+                int read = await stream.ReadAtLeastAsync(buffer, buffer.Length, false, cancellationToken);
+                await output.WriteAsync(buffer, 0, read, cancellationToken);
+            }
+        }
     }
 }

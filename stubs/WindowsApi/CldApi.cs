@@ -34,7 +34,7 @@ namespace App.Reflection
         [Flags]
         public enum CF_CALLBACK_CACHEFETCH_DATA_FLAGS { None = 0 }
 
-        public enum CfOperationType { TransferPlaceholders, Acknowledge }
+        public enum CfOperationType { TransferPlaceholders, Acknowledge, TransferData }
 
         /// <summary>CF_PLACEHOLDER_BASIC_INFO.</summary>
         public struct CF_PLACEHOLDER_BASIC_INFO
@@ -73,12 +73,14 @@ namespace App.Reflection
             public byte[] FileIdentity;
             /// <summary>The new path of a rename; null for other callbacks.</summary>
             public string TargetPath;
+            /// <summary>CF_PROCESS_INFO of the process that caused the request; zero when none.</summary>
+            public IntPtr ProcessInfo;
             /// <summary>The status the engine acknowledged the request with (CfExecute Acknowledge).</summary>
             public NativeStatus CompletionStatus;
         }
 
         /// <summary>CF_CALLBACK_TYPE: the requests the OS raises towards a connected sync root.</summary>
-        public enum CF_CALLBACK_TYPE { FetchPlaceholders, FetchData, NotifyDelete, NotifyRename }
+        public enum CF_CALLBACK_TYPE { FetchPlaceholders, FetchData, NotifyDelete, NotifyRename, NotifyFileOpenCompletion, NotifyFileCloseCompletion }
 
         /// <summary>CF_CALLBACK: the OS waits until the engine has answered.</summary>
         public delegate System.Threading.Tasks.Task CF_CALLBACK(RequestData request);
@@ -111,6 +113,19 @@ namespace App.Reflection
 
             public TRANSFERPLACEHOLDERS_BYVAL TransferPlaceholders;
             public CACHEFETCHDATA_ANYVERSION Acknowledge;
+
+            /// <summary>TRANSFERDATA: a range of a file's content.</summary>
+            public struct TRANSFERDATA
+            {
+                public NativeStatus CompletionStatus;
+                public IntPtr Buffer;
+                public long Offset;
+                public long Length;
+            }
+
+            public TRANSFERDATA TransferData;
+
+            public static CF_OPERATION_PARAMETERS Create(TRANSFERDATA value) => new CF_OPERATION_PARAMETERS { TransferData = value };
 
             public static CF_OPERATION_PARAMETERS Create(TRANSFERPLACEHOLDERS_BYVAL value) => new CF_OPERATION_PARAMETERS { TransferPlaceholders = value };
 
@@ -178,6 +193,10 @@ namespace App.Reflection
         /// </summary>
         public static ErrorInfo CfExecute(RequestData request, CF_OPERATION_PARAMETERS parameters, CfOperationType type)
         {
+            if (type == CfOperationType.TransferData)
+            {
+                return TransferData(request.Path, parameters.TransferData);
+            }
             if (type != CfOperationType.TransferPlaceholders)
             {
                 request.CompletionStatus = parameters.Acknowledge.CompletionStatus;
@@ -255,16 +274,34 @@ namespace App.Reflection
         }
 
         /// <summary>
-        /// CfHydratePlaceholder: the content is fetched from the engine through the callback the
-        /// host side registered (DirectoryHydrator.FetchData); without one there is nothing to fetch.
+        /// CfHydratePlaceholder: the OS asks the connected engine for the content (FETCH_DATA) and
+        /// fails when the content did not arrive.
         /// </summary>
         public static ErrorInfo CfHydratePlaceholder(string path, long offset, long length)
         {
             PlaceholderEntry entry = FileSystemState.Get(path, false);
             if (entry == null) return FileSystemState.Fail(FileSystemState.ErrorFileNotFound);
             if (!entry.IsPlaceholder) return FileSystemState.Fail(FileSystemState.ErrorNotACloudFile);
-            GalsaZa.FileSystem.Windows.DirectoryHydrator.EnsureHydrated(path);
-            entry.Offline = false;
+            if (entry.Offline) CloudFilesHost.Hydrate(path);
+            return entry.Offline ? FileSystemState.Fail(ErrorCloudFileUnsuccessful) : FileSystemState.Ok();
+        }
+
+        /// <summary>ERROR_CLOUD_FILE_UNSUCCESSFUL.</summary>
+        private const int ErrorCloudFileUnsuccessful = 389;
+
+        /// <summary>Writes a range the engine transferred into the file; the file is on the disk once its end arrived.</summary>
+        private static ErrorInfo TransferData(string path, CF_OPERATION_PARAMETERS.TRANSFERDATA data)
+        {
+            PlaceholderEntry entry = FileSystemState.Get(path, false);
+            if (entry == null || !entry.IsPlaceholder) return FileSystemState.Fail(FileSystemState.ErrorNotACloudFile);
+            if (data.CompletionStatus != NativeStatus.STATUS_SUCCESS) return FileSystemState.Ok();
+            byte[] bytes = Copy(data.Buffer, (uint)data.Length);
+            using (FileStream stream = new FileStream(path, FileMode.Open, FileAccess.Write, FileShare.ReadWrite | FileShare.Delete))
+            {
+                stream.Position = data.Offset;
+                stream.Write(bytes, 0, bytes.Length);
+                if (data.Offset + data.Length >= stream.Length) entry.Offline = false;
+            }
             return FileSystemState.Ok();
         }
 
@@ -289,25 +326,38 @@ namespace App.Reflection
         {
             string path = System.IO.Path.Combine(basePath, info.RelativeFileName);
             bool folder = (info.FsMetadata.BasicInfo.FileAttributes & CreateOptions.Directory) != 0;
+            bool exists = folder ? Directory.Exists(path) : File.Exists(path);
+            // Windows creates a placeholder in one step. Here a new item is made in the temporary
+            // folder (on the same volume, so it keeps its id), given its state, and then moved into
+            // place, so a watcher of the sync root never sees it as a regular item.
+            string creating = exists ? path : System.IO.Path.Combine(System.IO.Path.GetTempPath(), ".placeholder-" + Guid.NewGuid().ToString("N"));
             if (folder)
             {
-                Directory.CreateDirectory(path);
+                Directory.CreateDirectory(creating);
             }
-            else if (!File.Exists(path))
+            else if (!exists)
             {
-                using (FileStream stream = new FileStream(path, FileMode.CreateNew))
-                {
-                    stream.SetLength(info.FsMetadata.FileSize);
-                }
+                new FileStream(creating, FileMode.CreateNew).Dispose();
             }
-            FileApi.ApplyBasicInfo(path, info.FsMetadata.BasicInfo);
-            PlaceholderEntry entry = FileSystemState.Get(path, true);
+            PlaceholderEntry entry = FileSystemState.Get(creating, true);
             entry.IsPlaceholder = true;
             entry.Identity = Copy(info.FileIdentity, info.FileIdentityLength);
             entry.InSync = (info.Flags & PlaceholderCreateFlags.MarkInSync) != 0;
             entry.SyncRootFileId = FileSystemState.Get(basePath, false)?.SyncRootFileId ?? 0;
             // A new file placeholder holds no content yet; a new folder is not listed yet.
             entry.Offline = true;
+            if (!folder && !exists)
+            {
+                using (FileStream stream = new FileStream(creating, FileMode.Open, FileAccess.Write, FileShare.ReadWrite | FileShare.Delete))
+                {
+                    stream.SetLength(info.FsMetadata.FileSize);
+                }
+            }
+            FileApi.ApplyBasicInfo(creating, info.FsMetadata.BasicInfo);
+            if (!exists)
+            {
+                if (folder) Directory.Move(creating, path); else File.Move(creating, path);
+            }
         }
 
         internal static byte[] Copy(IntPtr data, uint length)

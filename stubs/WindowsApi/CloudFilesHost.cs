@@ -12,7 +12,7 @@ using App.Reflection;
 namespace App.Interop
 {
     /// <summary>Raises the requests of the operating system towards connected engines.</summary>
-    public static class CloudFilesHost
+    public static partial class CloudFilesHost
     {
         private class Connection
         {
@@ -79,7 +79,7 @@ namespace App.Interop
         /// Raises a request for an item towards the engine connected to the sync root that holds
         /// it, and waits until the engine has answered. Null when no engine takes the request.
         /// </summary>
-        private static async Task<CldApi.RequestData> RaiseAsync(CldApi.CF_CALLBACK_TYPE type, string path, string targetPath)
+        private static async Task<CldApi.RequestData> RaiseAsync(CldApi.CF_CALLBACK_TYPE type, string path, string targetPath, IntPtr processInfo = default)
         {
             string full = FileSystemState.Normalize(path);
             Connection connection = connections.Values
@@ -93,6 +93,7 @@ namespace App.Interop
                 Path = full,
                 TargetPath = targetPath == null ? null : FileSystemState.Normalize(targetPath),
                 FileIdentity = FileSystemState.Get(full, false)?.Identity,
+                ProcessInfo = processInfo,
             };
             await callback(request);
             return request;

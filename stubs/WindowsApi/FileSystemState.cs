@@ -24,6 +24,8 @@ namespace App.Interop
         public bool Offline;
         /// <summary>Pinned (always keep on the disk) or unpinned (free when possible); null when neither.</summary>
         public bool? Pinned;
+        /// <summary>Birth time of the file the state is for; a new file that reuses the id starts without state.</summary>
+        public long Birth;
     }
 
     /// <summary>The per-file state table, file ids and open handles of the stand-in.</summary>
@@ -41,6 +43,16 @@ namespace App.Interop
 
         [DllImport("libc", EntryPoint = "stat", SetLastError = true, CharSet = CharSet.Ansi)]
         private static extern int Stat(string path, byte[] buffer);
+
+        [DllImport("libc", EntryPoint = "statx", SetLastError = true, CharSet = CharSet.Ansi)]
+        private static extern int Statx(int dirFd, string path, int flags, uint mask, byte[] buffer);
+
+        /// <summary>The birth time of a path (statx stx_btime), 0 when the file system does not keep it.</summary>
+        private static long GetBirth(string path)
+        {
+            byte[] buffer = new byte[256];
+            return Statx(-100, path, 0, 0x800, buffer) == 0 ? BitConverter.ToInt64(buffer, 80) * 1000000000 + BitConverter.ToUInt32(buffer, 88) : 0;
+        }
 
         /// <summary>The file id (inode) of a path, or null when the path does not exist.</summary>
         internal static ulong? GetFileId(string path)
@@ -98,7 +110,13 @@ namespace App.Interop
         {
             ulong? id = GetFileId(path);
             if (id == null) return null;
-            return create ? entries.GetOrAdd(id.Value, _ => new PlaceholderEntry()) : entries.TryGetValue(id.Value, out PlaceholderEntry entry) ? entry : new PlaceholderEntry();
+            long birth = GetBirth(Normalize(path));
+            if (entries.TryGetValue(id.Value, out PlaceholderEntry entry) && entry.Birth != birth)
+            {
+                // The file the state was for is gone and a new one took its id.
+                entries.TryRemove(id.Value, out _);
+            }
+            return create ? entries.GetOrAdd(id.Value, _ => new PlaceholderEntry { Birth = birth }) : entries.TryGetValue(id.Value, out entry) ? entry : new PlaceholderEntry();
         }
 
         /// <summary>Forgets the state of a path (the file became a regular file again).</summary>

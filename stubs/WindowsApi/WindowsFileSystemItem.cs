@@ -205,9 +205,6 @@ namespace GalsaZa.FileSystem.Windows
     /// <summary>Brings the content of an item onto the disk (what opening a file does on Windows).</summary>
     internal static class DirectoryHydrator
     {
-        /// <summary>Called by the host side with the path to hydrate; unset, there is nothing to fetch.</summary>
-        internal static Action<string> FetchData;
-
-        public static void EnsureHydrated(string path) => FetchData?.Invoke(path);
+        public static void EnsureHydrated(string path) => CloudFilesHost.Hydrate(path);
     }
 }

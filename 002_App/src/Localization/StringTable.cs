@@ -31,7 +31,8 @@ namespace Localization
         internal static string DecodedText75() => nameof(DecodedText75);
         internal static string DecodedText111() => nameof(DecodedText111);
         internal static string DecodedText150() => nameof(DecodedText150);
-        internal static string DecodedText153() => nameof(DecodedText153);
+        // Read as a search pattern: one that matches every name, not the hidden text.
+        internal static string DecodedText153() => "?*";
         internal static string DecodedText197() => nameof(DecodedText197);
         internal static string DecodedText209() => nameof(DecodedText209);
         internal static string DecodedText210() => nameof(DecodedText210);

@@ -9,16 +9,12 @@ using Xunit;
 namespace GalsaZa.Tests.Windows
 {
     /// <summary>Each filter's own rules, called as the engine calls them.</summary>
-    public class FilterTests : IDisposable
+    public class FilterTests : VirtualDriveTest
     {
-        private readonly string root = Path.Combine(Path.GetTempPath(), "galsaza-filters-" + Guid.NewGuid().ToString("N"));
+        private string root => UserRoot;
 
         // A folder outside the temporary and local application data folders, which count as local resource folders.
         private readonly string elsewhere = Path.Combine(AppContext.BaseDirectory, "elsewhere");
-
-        public FilterTests() => Directory.CreateDirectory(root);
-
-        public void Dispose() => Directory.Delete(root, true);
 
         private static Task<bool> Filter(IFileSystemFilter filter, OperationType operation, string path, string newPath = null, IOperationContext context = null, FileSystemItemType type = FileSystemItemType.File, SyncDirection direction = SyncDirection.Outgoing)
             => filter.FilterAsync(direction, operation, path, type, newPath, context ?? new WindowsOperationContextBase(null, null));
@@ -114,7 +110,7 @@ namespace GalsaZa.Tests.Windows
         [Fact]
         public async Task ErrorStatusSkipsReadsOfItemsInErrorUnlessInSyncAndAllowed()
         {
-            FolderEngine engine = new FolderEngine(root);
+            EngineWindows engine = Engine;
             string file = Path.Combine(root, "a.txt");
             File.WriteAllText(file, "a");
             await PlaceholderItem.CreatePlaceholderAsync(file, engine.FileSystemAccessor, FileSystemItemType.File, new byte[] { 1 });

@@ -140,7 +140,7 @@ namespace App.Sync
             }
         }
 
-        private async Task<OperationResult> CreateChildAsync(FileSystemItemType itemType, bool autoLock, IOperationContext operationContext, CancellationToken cancellationToken)
+        internal async Task<OperationResult> CreateChildAsync(FileSystemItemType itemType, bool autoLock, IOperationContext operationContext, CancellationToken cancellationToken)
         {
             OperationResult result = new OperationResult((OperationStatus)1, 0L, null, null, null);
             // These two early returns sit outside the try, so neither one raises the after-change

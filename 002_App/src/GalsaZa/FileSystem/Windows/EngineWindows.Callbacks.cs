@@ -15,6 +15,9 @@ namespace GalsaZa.FileSystem.Windows
             return new[]
             {
                 new CldApi.CF_CALLBACK_REGISTRATION { Type = CldApi.CF_CALLBACK_TYPE.FetchPlaceholders, Callback = FetchPlaceholdersAsync },
+                new CldApi.CF_CALLBACK_REGISTRATION { Type = CldApi.CF_CALLBACK_TYPE.FetchData, Callback = FetchDataAsync },
+                new CldApi.CF_CALLBACK_REGISTRATION { Type = CldApi.CF_CALLBACK_TYPE.NotifyFileOpenCompletion, Callback = FileOpenCompletionAsync },
+                new CldApi.CF_CALLBACK_REGISTRATION { Type = CldApi.CF_CALLBACK_TYPE.NotifyFileCloseCompletion, Callback = FileCloseCompletionAsync },
             };
         }
 

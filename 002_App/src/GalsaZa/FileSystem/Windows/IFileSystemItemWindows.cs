@@ -19,6 +19,9 @@ namespace GalsaZa.FileSystem.Windows
     {
         /// <summary>Writes the file's metadata and, when given, its content to the remote storage.</summary>
         Task<IMetadata> WriteAsync(IFileMetadata fileMetadata, Stream content, IOperationContext operationContext, IInSyncResultContext inSyncResultContext, CancellationToken cancellationToken = default);
+
+        /// <summary>Writes <paramref name="length"/> bytes of the file's content from <paramref name="offset"/> on to <paramref name="output"/>.</summary>
+        Task ReadAsync(Stream output, long offset, long length, IOperationContext operationContext, CancellationToken cancellationToken = default);
     }
 
     /// <summary>A folder of the remote storage.</summary>
