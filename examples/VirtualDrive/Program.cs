@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using App.Interop;
@@ -34,6 +35,34 @@ foreach (string path in await CloudFilesHost.OpenFolderAsync(userRoot))
     PlaceholderItem item = engine.Placeholders.GetItem(path);
     string size = File.Exists(path) ? new FileInfo(path).Length.ToString() : "<dir>";
     Console.WriteLine($"{Path.GetFileName(path),-20} {size,8} {item.GetState(),-25} in sync: {item.GetInSync(),-5} remote id: {Encoding.UTF8.GetString(item.GetRemoteStorageItemId())}");
+}
+
+string file = Directory.GetFiles(userRoot).FirstOrDefault();
+if (file != null)
+{
+    // Job: pinning a file brings its content from the remote storage; unpinned, its content is freed.
+    string Content() => File.ReadAllText(file).Replace('\0', '.').TrimEnd();
+    Console.WriteLine($"== {Path.GetFileName(file)} before pinning: {Content()}");
+    CloudFilesHost.SetPinState(file, true);
+    await engine.SyncService.Hydration.ProcessAsync(default);
+    Console.WriteLine($"== pinned: {Content()}");
+    CloudFilesHost.SetPinState(file, false);
+    await engine.SyncService.Hydration.ProcessAsync(default);
+    Console.WriteLine($"== unpinned: {Content()}");
+
+    // Job: lock and unlock the remote file; with AutoLock, a file opened for editing is locked
+    // until it is closed and the sync service runs.
+    ILock remote = (ILock)await engine.GetFileSystemItemAsync(engine.Placeholders.GetItem(file).GetRemoteStorageItemId(), FileSystemItemType.File, null);
+    IClientNotifications notifications = engine.ClientNotifications(file);
+    Console.WriteLine($"== lock: {(await notifications.LockAsync(LockMode.Manual, default)).Status}, remote lock: {await remote.GetLockModeAsync(null)}");
+    Console.WriteLine($"== unlock: {(await notifications.UnlockItemAsync(true, default)).Status}, remote lock: {await remote.GetLockModeAsync(null)}");
+    engine.AutoLock = true;
+    using (await CloudFilesHost.OpenFileAsync(file, "/usr/bin/editor"))
+    {
+        Console.WriteLine($"== opened for editing, remote lock: {await remote.GetLockModeAsync(null)}");
+    }
+    await engine.SyncService.ProcessAsync();
+    Console.WriteLine($"== closed, after a sync: remote lock: {await remote.GetLockModeAsync(null)}");
 }
 
 // Job: a shell extension logs into the running engine over RPC, on the channel of the sync root.

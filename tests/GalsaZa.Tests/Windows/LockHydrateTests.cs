@@ -41,16 +41,16 @@ namespace GalsaZa.Tests.Windows
         {
             string path = await StartWithFileAsync();
 
-            Assert.True((await Handler(path).LockAsync(LockMode.Manual, default)).IsSuccess);
+            Assert.True((await Engine.ClientNotifications(path).LockAsync(LockMode.Manual, default)).IsSuccess);
             Assert.Equal(LockMode.Manual, await RemoteLockAsync("a.txt"));
             // Neither the automatic lock nor the automatic unlock touch a manual lock.
             Engine.AutoLock = true;
             Assert.Equal(OperationStatus.Locked, (await Handler(path).CreateChildAsync(FileSystemItemType.File, false, new WindowsOperationContextBase(null, null), default)).Status);
             Assert.Equal(OperationStatus.Locked, (await Handler(path).CreateItemAsync(FileSystemItemType.File, new WindowsOperationContextBase(null, null), default)).Status);
 
-            Assert.True((await Handler(path).UnlockItemAsync(false, default)).IsSuccess);
+            Assert.True((await Engine.ClientNotifications(path).UnlockItemAsync(false, default)).IsSuccess);
             Assert.Equal(LockMode.None, await RemoteLockAsync("a.txt"));
-            Assert.Equal(OperationStatus.NtStatusFileDeleted, (await Handler(path + ".gone").LockAsync(LockMode.Manual, default)).Status);
+            Assert.Equal(OperationStatus.NtStatusFileDeleted, (await Engine.ClientNotifications(path + ".gone").LockAsync(LockMode.Manual, default)).Status);
         }
 
         [Fact]
@@ -122,9 +122,9 @@ namespace GalsaZa.Tests.Windows
             string book = await StartWithFileAsync("book.indd");
 
             Assert.Equal(new[] { "book.indd" }, Directory.GetFileSystemEntries(UserRoot).Select(Path.GetFileName));
-            Assert.True((await Handler(book).LockAsync(LockMode.Manual, default)).IsSuccess);
+            Assert.True((await Engine.ClientNotifications(book).LockAsync(LockMode.Manual, default)).IsSuccess);
             File.WriteAllText(Path.Combine(UserRoot, StringTable.DecodedText270() + "book." + StringTable.DecodedText225()), "");
-            OperationResult unlock = await Handler(book).UnlockItemAsync(true, default);
+            OperationResult unlock = await Engine.ClientNotifications(book).UnlockItemAsync(true, default);
             Assert.Equal(OperationStatus.Filtered, unlock.Status);
             Assert.IsType<AdobeInDesignFilter>(unlock.FilteredBy);
             Assert.Equal(LockMode.Manual, await RemoteLockAsync("book.indd"));
@@ -155,15 +155,15 @@ namespace GalsaZa.Tests.Windows
             string path = await StartWithFileAsync();
 
             InSyncResultContext context = new InSyncResultContext();
-            IMetadata metadata = await Handler(path).GetMetadataAsync(context, default);
+            IMetadata metadata = await Engine.ClientNotifications(path).GetMetadataAsync(context, default);
             Assert.True(context.Result.IsSuccess);
             Assert.Equal("a.txt", metadata.Name);
             Assert.Equal(Content.Length, ((IFileMetadata)metadata).Length);
             Assert.Equal(Path.Combine(RemoteRoot, "a.txt"), Encoding.UTF8.GetString(metadata.RemoteStorageItemId));
-            Assert.Null(await Handler(path + ".gone").GetMetadataAsync(context, default));
+            Assert.Null(await Engine.ClientNotifications(path + ".gone").GetMetadataAsync(context, default));
             Assert.Equal(OperationStatus.NtStatusFileDeleted, context.Result.Status);
 
-            Assert.True(Handler(path).ExecVerb(Verb.Edit));
+            Assert.True(Engine.ClientNotifications(path).ExecVerb(Verb.Edit));
             ShellExecuteInfo executed = ShellExecute.Executed.Last(info => info.lpFile == path);
             Assert.Equal(StringTable.DecodedText492(), executed.lpVerb);
             Assert.Equal(Content, File.ReadAllText(path));

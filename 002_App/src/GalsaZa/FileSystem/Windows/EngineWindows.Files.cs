@@ -10,6 +10,12 @@ namespace GalsaZa.FileSystem.Windows
     /// <summary>The operating system's requests about a file's content and its opening.</summary>
     public abstract partial class EngineWindows
     {
+        /// <summary>Locks, unlocks, reads the metadata of or opens the item at a path, as its local handler does.</summary>
+        public IClientNotifications ClientNotifications(string userFileSystemPath, ILogger logger = null)
+        {
+            return GetClientNotificationHandler(userFileSystemPath, logger ?? Logger);
+        }
+
         /// <summary>The operating system asks for the content of a file (it is opened or hydrated); it is read from the remote storage.</summary>
         private async Task FetchDataAsync(CldApi.RequestData request)
         {

@@ -81,9 +81,20 @@ namespace GalsaZa.FileSystem.Windows
         ShowInFolder,
     }
 
-    /// <summary>The handler of an item's local changes.</summary>
+    /// <summary>The handler of an item's local changes; <see cref="EngineWindows.ClientNotifications"/> gives it.</summary>
     public interface IClientNotifications
     {
+        /// <summary>Returns the remote item's metadata; the outcome is left in the context's result.</summary>
+        Task<IMetadata> GetMetadataAsync(IResultContextBase context, CancellationToken cancellationToken);
+
+        /// <summary>Locks the item in the remote storage.</summary>
+        Task<OperationResult> LockAsync(LockMode lockMode, CancellationToken cancellationToken);
+
+        /// <summary>Unlocks the item in the remote storage; without <paramref name="force"/> an item with local changes stays locked.</summary>
+        Task<OperationResult> UnlockItemAsync(bool force, CancellationToken cancellationToken);
+
+        /// <summary>Opens the item with a shell verb; true if the shell started the action.</summary>
+        bool ExecVerb(Verb verb = Verb.Default);
     }
 
     /// <summary>Receives changes of a remote item for its placeholder.</summary>
