@@ -61,6 +61,8 @@ namespace GalsaZa.Tests.Windows
             string viewed = Path.Combine(UserRoot, "viewed.pdf");
             Engine.AutoLock = true;
             Engine.Filters.Add(new AutoLockFilter());
+            List<ItemsChangeAfterEventArgs> unlocks = new List<ItemsChangeAfterEventArgs>();
+            Engine.ItemsChanged += (sender, e) => { if (e.OperationType == OperationType.Unlock) unlocks.Add(e); };
 
             FileStream first = await CloudFilesHost.OpenFileAsync(path, "/opt/editor/editor.exe");
             FileStream second = await CloudFilesHost.OpenFileAsync(path, "/opt/editor/editor.exe");
@@ -74,6 +76,7 @@ namespace GalsaZa.Tests.Windows
             second.Dispose();
             await Engine.SyncService.ProcessAsync();
             Assert.Equal(LockMode.None, await RemoteLockAsync("a.txt"));
+            Assert.Equal(Path.Combine(RemoteRoot, "a.txt"), Encoding.UTF8.GetString(Assert.Single(unlocks).OperationContext.RemoteStorageItemId));
 
             // A viewer in the auto-lock filter's ignore list does not lock.
             using (await CloudFilesHost.OpenFileAsync(viewed, "/opt/viewer/SumatraPDF.exe"))
@@ -128,6 +131,14 @@ namespace GalsaZa.Tests.Windows
             Assert.Equal(OperationStatus.Filtered, unlock.Status);
             Assert.IsType<AdobeInDesignFilter>(unlock.FilteredBy);
             Assert.Equal(LockMode.Manual, await RemoteLockAsync("book.indd"));
+
+            // A new local file a filter skips is not uploaded; the others are.
+            File.WriteAllText(Path.Combine(UserRoot, "draft.rvt"), "x");
+            File.WriteAllText(Path.Combine(UserRoot, "notes.txt"), "x");
+            for (int i = 0; i < 100 && !File.Exists(Path.Combine(RemoteRoot, "notes.txt")); i++) await Task.Delay(50);
+            await Task.Delay(200);
+            Assert.True(File.Exists(Path.Combine(RemoteRoot, "notes.txt")));
+            Assert.False(File.Exists(Path.Combine(RemoteRoot, "draft.rvt")));
         }
 
         [Fact]

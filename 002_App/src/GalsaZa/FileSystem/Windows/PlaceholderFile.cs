@@ -92,10 +92,12 @@ namespace GalsaZa.FileSystem.Windows
             return true;
         }
 
-        /// <summary>Reads the identity the placeholder holds.</summary>
+        /// <summary>Reads the remote storage id the placeholder holds (its caller's operation context takes it as such).</summary>
         internal bool TryGetProperties(out byte[] data, out ErrorInfo hr)
         {
-            return TryGetFileIdentityByPath(Path, out data, out hr);
+            bool read = TryGetRemoteItemInfo(Path, RemoteStorage.IsActive, out RemoteItemInfo itemInfo, out hr);
+            data = itemInfo?.RemoteStorageItemId;
+            return read;
         }
 
         /// <summary>Whether the remote content differs from the content this placeholder was made from.</summary>
