@@ -14,7 +14,7 @@ namespace GalsaZa.Tests.Windows
         private string root => UserRoot;
 
         // A folder outside the temporary and local application data folders, which count as local resource folders.
-        private readonly string elsewhere = Path.Combine(AppContext.BaseDirectory, "elsewhere");
+        private readonly string elsewhere = Path.Combine(Path.GetPathRoot(Path.GetTempPath()), "galsaza-not-local-resources");
 
         private static Task<bool> Filter(IFileSystemFilter filter, OperationType operation, string path, string newPath = null, IOperationContext context = null, FileSystemItemType type = FileSystemItemType.File, SyncDirection direction = SyncDirection.Outgoing)
             => filter.FilterAsync(direction, operation, path, type, newPath, context ?? new WindowsOperationContextBase(null, null));
