@@ -7,7 +7,7 @@ using App.Sync;
 
 namespace GalsaZa.FileSystem.Windows
 {
-    /// <summary>The operating system's requests about a file's content and its opening.</summary>
+    /// <summary>An item's handler for the application, and the operating system's requests about a file's content and its opening.</summary>
     public abstract partial class EngineWindows
     {
         /// <summary>Locks, unlocks, reads the metadata of or opens the item at a path, as its local handler does.</summary>
