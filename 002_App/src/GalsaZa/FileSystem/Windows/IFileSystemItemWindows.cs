@@ -19,6 +19,9 @@ namespace GalsaZa.FileSystem.Windows
     {
         /// <summary>Writes the file's metadata and, when given, its content to the remote storage.</summary>
         Task<IMetadata> WriteAsync(IFileMetadata fileMetadata, Stream content, IOperationContext operationContext, IInSyncResultContext inSyncResultContext, CancellationToken cancellationToken = default);
+
+        /// <summary>Writes <paramref name="length"/> bytes of the file's content from <paramref name="offset"/> on to <paramref name="output"/>.</summary>
+        Task ReadAsync(Stream output, long offset, long length, IOperationContext operationContext, CancellationToken cancellationToken = default);
     }
 
     /// <summary>A folder of the remote storage.</summary>
@@ -78,9 +81,20 @@ namespace GalsaZa.FileSystem.Windows
         ShowInFolder,
     }
 
-    /// <summary>The handler of an item's local changes.</summary>
+    /// <summary>The handler of an item's local changes; <see cref="EngineWindows.ClientNotifications"/> gives it.</summary>
     public interface IClientNotifications
     {
+        /// <summary>Returns the remote item's metadata; the outcome is left in the context's result.</summary>
+        Task<IMetadata> GetMetadataAsync(IResultContextBase context, CancellationToken cancellationToken);
+
+        /// <summary>Locks the item in the remote storage.</summary>
+        Task<OperationResult> LockAsync(LockMode lockMode, CancellationToken cancellationToken);
+
+        /// <summary>Unlocks the item in the remote storage; without <paramref name="force"/> an item with local changes stays locked.</summary>
+        Task<OperationResult> UnlockItemAsync(bool force, CancellationToken cancellationToken);
+
+        /// <summary>Opens the item with a shell verb; true if the shell started the action.</summary>
+        bool ExecVerb(Verb verb = Verb.Default);
     }
 
     /// <summary>Receives changes of a remote item for its placeholder.</summary>
