@@ -18,6 +18,9 @@ namespace GalsaZa.FileSystem.Windows
                 new CldApi.CF_CALLBACK_REGISTRATION { Type = CldApi.CF_CALLBACK_TYPE.NotifyDelete, Callback = NotifyDeleteAsync },
                 new CldApi.CF_CALLBACK_REGISTRATION { Type = CldApi.CF_CALLBACK_TYPE.NotifyRename, Callback = NotifyRenameAsync },
                 new CldApi.CF_CALLBACK_REGISTRATION { Type = CldApi.CF_CALLBACK_TYPE.NotifyRenameCompletion, Callback = NotifyRenameCompletionAsync },
+                new CldApi.CF_CALLBACK_REGISTRATION { Type = CldApi.CF_CALLBACK_TYPE.FetchData, Callback = FetchDataAsync },
+                new CldApi.CF_CALLBACK_REGISTRATION { Type = CldApi.CF_CALLBACK_TYPE.NotifyFileOpenCompletion, Callback = FileOpenCompletionAsync },
+                new CldApi.CF_CALLBACK_REGISTRATION { Type = CldApi.CF_CALLBACK_TYPE.NotifyFileCloseCompletion, Callback = FileCloseCompletionAsync },
             };
         }
 
