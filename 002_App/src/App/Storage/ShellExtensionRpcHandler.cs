@@ -16,7 +16,7 @@ namespace App.Storage
         private readonly EngineWindows engine;
 
         /// <param name="engine">Engine whose events are raised.</param>
-        /// <param name="logger">Logger of the host. Each call is logged under the component name the shell extension sent.</param>
+        /// <param name="logger">Logger of the host; not used: each call is logged through the engine under the component name the shell extension sent.</param>
         public ShellExtensionRpcHandler(EngineWindows engine, ILogger logger)
         {
             this.engine = engine;
