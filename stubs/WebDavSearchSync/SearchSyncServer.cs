@@ -2,7 +2,8 @@
 // basicsearch with like and contains, RFC 5323), REPORT sync-collection (RFC 6578), and the client's
 // named-properties request (a method apache2 answers with 501), which it hands on to apache2 as a
 // PROPFIND of the same properties. It answers over the same folder that apache2 serves, on
-// 127.0.0.1 only; any other request gets 405.
+// 127.0.0.1 only; a REPORT it cannot answer (such as an unknown sync token) gets 403, any other
+// request 405.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -94,9 +95,10 @@ namespace GalsaZa.Stubs.WebDavSearchSync
 
         private XElement Search(XDocument body, string folder)
         {
-            XElement like = body.Descendants(D + "like").FirstOrDefault();
-            XElement contains = body.Descendants(D + "contains").FirstOrDefault();
-            bool any = body.Descendants(D + "or").Any();
+            IEnumerable<XElement> where = body.Root.Elements(D + "basicsearch").Elements(D + "where");
+            XElement like = where.Descendants(D + "like").FirstOrDefault();
+            XElement contains = where.Descendants(D + "contains").FirstOrDefault();
+            bool any = where.Descendants(D + "or").Any();
             Regex pattern = like == null ? null : new Regex("^" + Regex.Escape(like.Element(D + "literal").Value).Replace("%", ".*").Replace("_", ".") + "$", RegexOptions.IgnoreCase);
             XElement result = new XElement(D + "multistatus");
             foreach (string file in Directory.EnumerateFiles(folder, "*", SearchOption.AllDirectories).Where(f => !f.Contains(".DAV")))

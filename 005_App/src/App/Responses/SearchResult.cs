@@ -74,6 +74,7 @@ namespace App.Responses
         if (query.SelectProperties == null || query.SelectProperties.Count == 0)
         {
           await writer.WriteStartElementAsync(StringTable.GetString269(), StringTable.GetString274(), StringTable.GetString55());
+          await writer.WriteEndElementAsync();
         }
         else
         {
@@ -83,6 +84,8 @@ namespace App.Responses
             await writer.WriteEndElementAsync();
           }
         }
+        await writer.WriteEndElementAsync();
+        // The select element is closed before the condition, which stands beside it.
         await writer.WriteEndElementAsync();
         await writer.WriteStartElementAsync(StringTable.GetString269(), StringTable.GetString288(), StringTable.GetString55());
         // When both conditions are on, one extra element wraps them; it is closed again after the
@@ -118,8 +121,8 @@ namespace App.Responses
         }
         if (query.EnableLike && query.EnableContains)
           await writer.WriteEndElementAsync();
-        // These three closes match the three outer elements opened before select, in reverse
-        // order.
+        // These three closes match the condition element and the two outer elements opened
+        // before select, in reverse order.
         await writer.WriteEndElementAsync();
         await writer.WriteEndElementAsync();
         await writer.WriteEndElementAsync();
