@@ -63,7 +63,10 @@ namespace GalsaZa.WebDAV.Client
             if (contentWriter != null)
             {
                 message.Content = new WriterContent(contentWriter);
-                message.Content.Headers.TryAddWithoutValidation(HttpHeaderNames.ContentTypeHeader, ContentType);
+                if (ContentType != null)
+                {
+                    message.Content.Headers.TryAddWithoutValidation(HttpHeaderNames.ContentTypeHeader, ContentType);
+                }
                 message.Content.Headers.ContentLength = ContentLength;
                 if (Ranges != null)
                 {
