@@ -41,7 +41,7 @@ namespace App.Responses
         /// <param name="uri">URI to send the request to.</param>
         /// <param name="ifMatch">Entity tag the current entity must match.</param>
         /// <param name="rangeStart">Position of the first byte of the range.</param>
-        /// <param name="rangeLength">The number of bytes in the range. Negative value means the whole file.</param>
+        /// <param name="rangeLength">The number of bytes in the range. Negative value means up to the end of the file.</param>
         /// <param name="fileLength">Total length of the file.</param>
         /// <param name="lockTokens">Lock tokens indexed by their URLs.</param>
         /// <param name="contentCallback">Function that writes the content to the request stream.</param>
@@ -77,7 +77,7 @@ namespace App.Responses
                     throw new ArgumentException(DavMessages.GetInvalidRangeMessage());
                 }
 
-                //  If the length is not specified then use the whole file length.
+                //  If the length is not specified then use the rest of the file.
                 if (rangeLength < 0)
                 {
                     // The range then runs from rangeStart to the end of the file.
