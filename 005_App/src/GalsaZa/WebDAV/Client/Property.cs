@@ -22,8 +22,6 @@ namespace GalsaZa.WebDAV.Client
         public override bool Equals(object obj) => Equals(obj as PropertyName);
 
         public override int GetHashCode() => HashCode.Combine(Name, NamespaceUri);
-
-        public override string ToString() => NamespaceUri + Name;
     }
 
     /// <summary>
