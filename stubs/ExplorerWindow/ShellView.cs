@@ -46,11 +46,8 @@ namespace Stubs.ExplorerWindow
         private const int NotImplemented = ShellBrowser.NotImplemented;
         private const int InvalidArgument = ShellBrowser.InvalidArgument;
 
-        /// <summary>Visible columns, in order.</summary>
+        /// <summary>Visible columns, in order: the only columns the adapter asks for.</summary>
         public List<ColumnKey> Columns { get; } = new List<ColumnKey>();
-
-        /// <summary>Every column the view has had, hidden ones included.</summary>
-        private readonly List<ColumnKey> knownColumns = new List<ColumnKey>();
 
         public uint ViewMode { get; private set; } = 4;
 
@@ -84,19 +81,18 @@ namespace Stubs.ExplorerWindow
 
         public int GetColumnCount(ColumnQueryFlags flags, out uint count)
         {
-            count = (uint)(flags == ColumnQueryFlags.Visible ? Columns.Count : knownColumns.Count);
+            count = (uint)Columns.Count;
             return 0;
         }
 
         public int GetColumns(ColumnQueryFlags flags, ColumnKey[] keys, uint count)
         {
-            List<ColumnKey> source = flags == ColumnQueryFlags.Visible ? Columns : knownColumns;
-            if (keys == null || count > keys.Length || count > source.Count)
+            if (keys == null || count > keys.Length || count > Columns.Count)
             {
                 return InvalidArgument;
             }
 
-            source.CopyTo(0, keys, 0, (int)count);
+            Columns.CopyTo(0, keys, 0, (int)count);
             return 0;
         }
 
@@ -109,7 +105,6 @@ namespace Stubs.ExplorerWindow
 
             Columns.Clear();
             Columns.AddRange(keys.Take((int)count));
-            knownColumns.AddRange(Columns.Where(k => !knownColumns.Contains(k)));
             return 0;
         }
 
@@ -121,8 +116,7 @@ namespace Stubs.ExplorerWindow
 
         public int SetSortColumns(SortEntry[] sortColumns, uint count)
         {
-            if (sortColumns == null || count > sortColumns.Length
-                || sortColumns.Take((int)count).Any(s => s.Direction != SortDirection.Ascending && s.Direction != SortDirection.Descending))
+            if (sortColumns == null || count > sortColumns.Length)
             {
                 return InvalidArgument;
             }
