@@ -10,7 +10,6 @@ namespace GalsaZa.FileSystem.Windows
     /// <summary>A placeholder file.</summary>
     public class PlaceholderFile : PlaceholderItem
     {
-        private const FileAttributes FileAttributePinned = (FileAttributes)0x80000;
         private const FileAttributes FileAttributeUnpinned = (FileAttributes)0x100000;
 
         private ICustomData properties;
@@ -66,18 +65,6 @@ namespace GalsaZa.FileSystem.Windows
         {
             hr = CldApi.CfDehydratePlaceholder(path, offset, length);
             return hr.Succeeded();
-        }
-
-        /// <summary>Whether the file is pinned but its content is not on the disk.</summary>
-        internal bool TryHydrationRequired(out bool? hydrationRequired)
-        {
-            hydrationRequired = null;
-            if (!WindowsFileSystemItem.TryGetAttributes(Path, out FileAttributes? attributes))
-            {
-                return false;
-            }
-            hydrationRequired = (attributes.Value & FileAttributePinned) != 0 && (attributes.Value & FileAttributes.Offline) != 0;
-            return true;
         }
 
         /// <summary>Whether the file is unpinned but its content is on the disk.</summary>

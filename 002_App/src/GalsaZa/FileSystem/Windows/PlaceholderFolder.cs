@@ -12,8 +12,6 @@ namespace GalsaZa.FileSystem.Windows
     /// <summary>A placeholder folder.</summary>
     public class PlaceholderFolder : PlaceholderItem
     {
-        private const FileAttributes FileAttributePinned = (FileAttributes)0x80000;
-
         private ICustomData properties;
 
         internal PlaceholderFolder(EngineWindows engine, string path, IRemoteStorage remoteStorage)
@@ -79,18 +77,6 @@ namespace GalsaZa.FileSystem.Windows
             {
                 FreeMarshaledArray(handles, null);
             }
-        }
-
-        /// <summary>Whether the folder is pinned but not all of its children are listed.</summary>
-        internal bool TryHydrationRequired(out bool? hydrationRequired)
-        {
-            hydrationRequired = null;
-            if (!WindowsFileSystemItem.TryGetAttributes(Path, out FileAttributes? attributes))
-            {
-                return false;
-            }
-            hydrationRequired = (attributes.Value & FileAttributePinned) != 0 && (attributes.Value & FileAttributes.Offline) != 0;
-            return true;
         }
 
         /// <inheritdoc />

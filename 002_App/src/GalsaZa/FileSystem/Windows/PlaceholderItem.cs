@@ -1812,6 +1812,22 @@ namespace GalsaZa.FileSystem.Windows
         }
 
         /// <summary>
+        /// Whether the item is pinned but not on the disk: a file's content, or a folder's children
+        /// not all listed.
+        /// </summary>
+        internal bool TryHydrationRequired(out bool? hydrationRequired)
+        {
+            hydrationRequired = null;
+            if (!WindowsFileSystemItem.TryGetAttributes(Path, out FileAttributes? attributes))
+            {
+                return false;
+            }
+            // FILE_ATTRIBUTE_PINNED and offline.
+            hydrationRequired = (attributes.Value & (FileAttributes)0x00080000) != 0 && (attributes.Value & FileAttributes.Offline) != 0;
+            return true;
+        }
+
+        /// <summary>
         /// Reads whether the item still has to be created in the remote storage: true for a local
         /// item that is not a placeholder or holds no remote id.
         /// </summary>
