@@ -20,19 +20,29 @@ namespace FileSystemCache
         public byte[][] ItemsData { get; set; }
     }
 
-    /// <summary>A non-waiting lock on one key; disposing it releases the lock if it was entered.</summary>
-    internal sealed class FolderLock<T> : IDisposable
+    /// <summary>A lock on one key; disposing it releases the lock if it was entered.</summary>
+    internal class FolderLock<T> : IDisposable
     {
         private readonly SemaphoreSlim gate;
         private bool entered;
 
         internal FolderLock(SemaphoreSlim gate) => this.gate = gate;
 
+        /// <summary>Whether the lock is held.</summary>
+        public bool IsEntered => entered;
+
         /// <summary>Enters the lock without waiting; false when another holder has it.</summary>
         public bool TryEnter()
         {
             entered = entered || gate.Wait(0);
             return entered;
+        }
+
+        /// <summary>Enters the lock, waiting until it is free.</summary>
+        public void Enter()
+        {
+            if (!entered) gate.Wait();
+            entered = true;
         }
 
         public void Dispose()

@@ -12,41 +12,29 @@ namespace App.Storage
         /// <summary>Takes the lock of a path without waiting; the result tells whether it was taken.</summary>
         public ItemAccessLock TryLock(string path)
         {
-            SemaphoreSlim gate = locks.GetOrAdd(path, _ => new SemaphoreSlim(1, 1));
-            return new ItemAccessLock(gate, gate.Wait(0));
+            ItemAccessLock itemLock = new ItemAccessLock(locks.GetOrAdd(path, _ => new SemaphoreSlim(1, 1)));
+            itemLock.TryEnter();
+            return itemLock;
         }
 
         /// <summary>Takes the lock of a path, waiting until it is free.</summary>
         public ItemAccessLock Lock(string path)
         {
-            SemaphoreSlim gate = locks.GetOrAdd(path, _ => new SemaphoreSlim(1, 1));
-            gate.Wait();
-            return new ItemAccessLock(gate, true);
+            ItemAccessLock itemLock = new ItemAccessLock(locks.GetOrAdd(path, _ => new SemaphoreSlim(1, 1)));
+            itemLock.Enter();
+            return itemLock;
         }
     }
 
     /// <summary>A held (or refused) per-path lock; disposing releases it.</summary>
-    internal sealed class ItemAccessLock : IDisposable
+    internal sealed class ItemAccessLock : FileSystemCache.FolderLock<string>
     {
-        private readonly SemaphoreSlim gate;
+        internal ItemAccessLock(SemaphoreSlim gate) : base(gate)
+        {
+        }
 
         /// <summary>Whether the lock was taken.</summary>
-        public bool IsAcquired { get; private set; }
-
-        internal ItemAccessLock(SemaphoreSlim gate, bool isAcquired)
-        {
-            this.gate = gate;
-            IsAcquired = isAcquired;
-        }
-
-        public void Dispose()
-        {
-            if (IsAcquired)
-            {
-                IsAcquired = false;
-                gate.Release();
-            }
-        }
+        public bool IsAcquired => IsEntered;
     }
 
     /// <summary>
