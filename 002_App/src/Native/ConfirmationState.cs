@@ -8,9 +8,9 @@ namespace h
 {
     /// <summary>
     /// Base of the result contexts that answer a request of the operating system: holds the request
-    /// and sends the answer.
+    /// and sends the answer. The result and the in-sync flag are those of <see cref="InSyncResultContext"/>.
     /// </summary>
-    internal abstract class ConfirmationState : ResultContextHelper
+    internal abstract class ConfirmationState : InSyncResultContext, ResultContextHelper
     {
         /// <summary>The engine the request is for.</summary>
         protected readonly EngineWindows engine;
@@ -22,12 +22,6 @@ namespace h
         protected readonly CancellationToken cancellationToken;
 
         private ErrorInfo lastError = (ErrorInfo)0;
-
-        /// <summary>Result of the operation as the application reports it.</summary>
-        public OperationResult Result { get; set; } = new OperationResult(OperationStatus.Success);
-
-        /// <summary>Whether the item is left in sync.</summary>
-        public bool SetInSync { get; set; } = true;
 
         protected ConfirmationState(CldApi.RequestData operationInfo, EngineWindows engine, CancellationToken cancellationToken)
         {
