@@ -25,7 +25,6 @@ namespace GalsaZa.FileSystem.Windows
     public class IncomingPoolingSync
     {
         private readonly EngineWindows engine;
-        private readonly int maxConcurrentRequests;
         private readonly ILogger logger;
 
         /// <summary>Paths whose incoming changes wait until the local operation ends.</summary>
@@ -34,7 +33,6 @@ namespace GalsaZa.FileSystem.Windows
         internal IncomingPoolingSync(EngineWindows engine, int maxConcurrentRequests, ILogger logger)
         {
             this.engine = engine;
-            this.maxConcurrentRequests = maxConcurrentRequests;
             this.logger = logger;
         }
 
