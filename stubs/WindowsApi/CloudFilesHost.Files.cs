@@ -16,11 +16,13 @@ namespace App.Interop
         /// What opening an item does: the content of a file that is not on the disk, or the children
         /// of a folder that are not listed yet, are fetched from the connected engine.
         /// </summary>
-        internal static void Hydrate(string path)
+        internal static void Hydrate(string path) => HydrateAsync(path).GetAwaiter().GetResult();
+
+        private static async Task HydrateAsync(string path)
         {
             PlaceholderEntry entry = FileSystemState.Get(path, false);
             if (entry == null || !entry.IsPlaceholder || !entry.Offline) return;
-            RaiseAsync(Directory.Exists(path) ? CldApi.CF_CALLBACK_TYPE.FetchPlaceholders : CldApi.CF_CALLBACK_TYPE.FetchData, path, null).GetAwaiter().GetResult();
+            await RaiseAsync(Directory.Exists(path) ? CldApi.CF_CALLBACK_TYPE.FetchPlaceholders : CldApi.CF_CALLBACK_TYPE.FetchData, path, null);
         }
 
         /// <summary>
@@ -39,7 +41,7 @@ namespace App.Interop
         /// </summary>
         public static async Task<FileStream> OpenFileAsync(string path, string imagePath)
         {
-            Hydrate(path);
+            await HydrateAsync(path);
             OpenedFile file = new OpenedFile(path, imagePath);
             await RaiseWithProcessAsync(CldApi.CF_CALLBACK_TYPE.NotifyFileOpenCompletion, file.Name, imagePath);
             return file;

@@ -38,22 +38,14 @@ namespace App.Interop
         /// </summary>
         public static async Task<string[]> OpenFolderAsync(string path)
         {
-            PlaceholderEntry entry = FileSystemState.Get(path, false);
-            if (entry != null && entry.IsPlaceholder && entry.Offline)
-            {
-                await RaiseAsync(CldApi.CF_CALLBACK_TYPE.FetchPlaceholders, path, null);
-            }
+            await HydrateAsync(path);
             return Directory.GetFileSystemEntries(path);
         }
 
         /// <summary>Reads a file as an application does: the content of a placeholder not on the disk is fetched first.</summary>
         public static async Task<byte[]> ReadFileAsync(string path)
         {
-            PlaceholderEntry entry = FileSystemState.Get(path, false);
-            if (entry != null && entry.IsPlaceholder && entry.Offline)
-            {
-                await RaiseAsync(CldApi.CF_CALLBACK_TYPE.FetchData, path, null);
-            }
+            await HydrateAsync(path);
             return await File.ReadAllBytesAsync(path);
         }
 
