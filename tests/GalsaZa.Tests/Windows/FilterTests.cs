@@ -11,8 +11,6 @@ namespace GalsaZa.Tests.Windows
     /// <summary>Each filter's own rules, called as the engine calls them.</summary>
     public class FilterTests : VirtualDriveTest
     {
-        private string root => UserRoot;
-
         // A folder outside the temporary and local application data folders, which count as local resource folders.
         private readonly string elsewhere = Path.Combine(Path.GetPathRoot(Path.GetTempPath()), "galsaza-not-local-resources");
 
@@ -29,20 +27,20 @@ namespace GalsaZa.Tests.Windows
         public async Task RevitSkipsProjectAndBackupFilesAndWritesOntoALockedFile()
         {
             AutodeskRevitFilter filter = new AutodeskRevitFilter();
-            Assert.True(await Filter(filter, OperationType.Update, Path.Combine(root, "model.rvt")));
-            Assert.False(await Filter(filter, OperationType.Update, Path.Combine(root, "model.rvt"), type: FileSystemItemType.Folder));
-            Assert.True(await Filter(filter, OperationType.Update, Path.Combine(root, "family.~rvt.0001.rfa")));
-            Assert.True(await Filter(filter, OperationType.Update, Path.Combine(root, "family.~rvt.0001_ab.nwd")));
-            Assert.False(await Filter(filter, OperationType.Update, Path.Combine(root, "family.rfa")));
-            Assert.True(await Filter(filter, OperationType.Move, Path.Combine(root, "a.txt"), Path.Combine(root, "model.rvt")));
+            Assert.True(await Filter(filter, OperationType.Update, Local("model.rvt")));
+            Assert.False(await Filter(filter, OperationType.Update, Local("model.rvt"), type: FileSystemItemType.Folder));
+            Assert.True(await Filter(filter, OperationType.Update, Local("family.~rvt.0001.rfa")));
+            Assert.True(await Filter(filter, OperationType.Update, Local("family.~rvt.0001_ab.nwd")));
+            Assert.False(await Filter(filter, OperationType.Update, Local("family.rfa")));
+            Assert.True(await Filter(filter, OperationType.Move, Local("a.txt"), Local("model.rvt")));
 
-            string target = Path.Combine(root, "family.rfa");
+            string target = Local("family.rfa");
             File.WriteAllText(target, "x");
-            Assert.False(await Filter(filter, OperationType.Write, Path.Combine(root, "b.txt"), target));
+            Assert.False(await Filter(filter, OperationType.Write, Local("b.txt"), target));
             using (File.Open(target, FileMode.Open, FileAccess.ReadWrite, FileShare.Read))
             {
-                Assert.True(await Filter(filter, OperationType.Write, Path.Combine(root, "b.txt"), target));
-                Assert.False(await Filter(filter, OperationType.Update, Path.Combine(root, "b.txt"), target));
+                Assert.True(await Filter(filter, OperationType.Write, Local("b.txt"), target));
+                Assert.False(await Filter(filter, OperationType.Update, Local("b.txt"), target));
             }
         }
 
@@ -50,8 +48,8 @@ namespace GalsaZa.Tests.Windows
         public async Task AutoCadHidesLockNamesHoldsContentWhileALockFileExistsAndMovesIntoLocalResources()
         {
             AutoCadFilter filter = new AutoCadFilter();
-            string drawing = Path.Combine(root, "plan.dwg");
-            string lockName = Path.Combine(root, StringTable.DecodedText232() + "plan");
+            string drawing = Local("plan.dwg");
+            string lockName = Local(StringTable.DecodedText232() + "plan");
             Assert.True(await Filter(filter, OperationType.Create, lockName));
             Assert.True(await Filter(filter, OperationType.Move, drawing, lockName));
             Assert.False(await Filter(filter, OperationType.Create, lockName, type: FileSystemItemType.Folder));
@@ -73,20 +71,20 @@ namespace GalsaZa.Tests.Windows
         public async Task InDesignHoldsUnlockWhileItsLockFileIsBesideTheDocument()
         {
             AdobeInDesignFilter filter = new AdobeInDesignFilter();
-            string document = Path.Combine(root, "book.indd");
+            string document = Local("book.indd");
             Assert.False(await Filter(filter, OperationType.Unlock, document));
-            File.WriteAllText(Path.Combine(root, StringTable.DecodedText270() + "book." + StringTable.DecodedText225()), "");
+            File.WriteAllText(Local(StringTable.DecodedText270() + "book." + StringTable.DecodedText225()), "");
             Assert.True(await Filter(filter, OperationType.Unlock, document));
             Assert.False(await Filter(filter, OperationType.Update, document));
-            Assert.False(await Filter(filter, OperationType.Unlock, Path.Combine(root, "other.indd")));
+            Assert.False(await Filter(filter, OperationType.Unlock, Local("other.indd")));
         }
 
         [Fact]
         public async Task InventorHidesTemporaryNamesButNotContentOfALockedFile()
         {
             AutodeskInventorFilter filter = new AutodeskInventorFilter { SendContentOnUnlock = true };
-            Assert.True(await Filter(filter, OperationType.Create, Path.Combine(root, "part" + StringTable.DecodedText239() + ".ipt")));
-            string part = Path.Combine(root, "part.ipt");
+            Assert.True(await Filter(filter, OperationType.Create, Local("part" + StringTable.DecodedText239() + ".ipt")));
+            string part = Local("part.ipt");
             File.WriteAllText(Path.ChangeExtension(part, StringTable.DecodedText234()), "");
             Assert.False(await Filter(filter, OperationType.Update, part));
             Assert.False(await Filter(filter, OperationType.Unlock, part));
@@ -96,7 +94,7 @@ namespace GalsaZa.Tests.Windows
         public async Task AutoLockSkipsOnlyLocksByAnIgnoredProcess()
         {
             AutoLockFilter filter = new AutoLockFilter();
-            string file = Path.Combine(root, "a.docx");
+            string file = Local("a.docx");
             WindowsOperationContextBase viewer = new WindowsOperationContextBase(null, null) { ProcessInfo = new Process { ImagePath = "/opt/viewer/SumatraPDF.exe" } };
             WindowsOperationContextBase editor = new WindowsOperationContextBase(null, null) { ProcessInfo = new Process { ImagePath = "/opt/editor/editor.exe" } };
             Assert.True(await Filter(filter, OperationType.Lock, file, context: viewer));
@@ -110,10 +108,9 @@ namespace GalsaZa.Tests.Windows
         [Fact]
         public async Task ErrorStatusSkipsReadsOfItemsInErrorUnlessInSyncAndAllowed()
         {
-            EngineWindows engine = Engine;
-            string file = Path.Combine(root, "a.txt");
+            string file = Local("a.txt");
             File.WriteAllText(file, "a");
-            await PlaceholderItem.CreatePlaceholderAsync(file, engine.FileSystemAccessor, FileSystemItemType.File, new byte[] { 1 });
+            await PlaceholderItem.CreatePlaceholderAsync(file, Engine.FileSystemAccessor, FileSystemItemType.File, new byte[] { 1 });
             ErrorStatusFilter filter = new ErrorStatusFilter();
             ErrorStatusFilter updateInSync = new ErrorStatusFilter(true);
             Assert.False(await Filter(filter, OperationType.Read, file, direction: SyncDirection.Incoming));
@@ -123,7 +120,7 @@ namespace GalsaZa.Tests.Windows
             Assert.False(await Filter(filter, OperationType.Write, file, direction: SyncDirection.Incoming));
             Assert.False(await Filter(updateInSync, OperationType.Read, file, direction: SyncDirection.Incoming));
             Assert.True(await Filter(updateInSync, OperationType.Read, file, direction: SyncDirection.Outgoing));
-            engine.Placeholders.GetItem(file).SetInSync(false);
+            Engine.Placeholders.GetItem(file).SetInSync(false);
             Assert.True(await Filter(updateInSync, OperationType.Read, file, direction: SyncDirection.Incoming));
         }
     }

@@ -25,8 +25,6 @@ namespace GalsaZa.Tests.Windows
 
         private string Remote(string name) => Path.Combine(RemoteRoot, name);
 
-        private string Local(string name) => Path.Combine(UserRoot, name);
-
         [Fact]
         public async Task OpeningAFolderListsTheRemoteChildrenAsPlaceholdersInSync()
         {

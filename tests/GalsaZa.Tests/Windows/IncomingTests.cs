@@ -24,8 +24,6 @@ namespace GalsaZa.Tests.Windows
             return VirtualFileSystemItem.GetMetadata(Directory.Exists(path) ? new DirectoryInfo(path) : new FileInfo(path));
         }
 
-        private string Local(string relativePath) => Path.Combine(UserRoot, relativePath);
-
         /// <summary>Starts the engine over remote items and lists the user folder, as Explorer does when it opens it.</summary>
         private async Task StartListedAsync(params string[] remoteItems)
         {

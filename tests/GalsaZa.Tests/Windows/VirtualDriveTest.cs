@@ -22,6 +22,9 @@ namespace GalsaZa.Tests.Windows
             Engine = new VirtualEngine(null, UserRoot, RemoteRoot);
         }
 
+        /// <summary>A path in the user folder.</summary>
+        protected string Local(string relativePath) => Path.Combine(UserRoot, relativePath);
+
         public virtual void Dispose()
         {
             Engine.Dispose();
