@@ -24,18 +24,6 @@ namespace GalsaZa.Tests.Windows
             return VirtualFileSystemItem.GetMetadata(Directory.Exists(path) ? new DirectoryInfo(path) : new FileInfo(path));
         }
 
-        /// <summary>Starts the engine over remote items and lists the user folder, as Explorer does when it opens it.</summary>
-        private async Task StartListedAsync(params string[] remoteItems)
-        {
-            foreach (string item in remoteItems)
-            {
-                string path = Path.Combine(RemoteRoot, item);
-                if (item.EndsWith("/")) Directory.CreateDirectory(path); else File.WriteAllText(path, item);
-            }
-            await Engine.StartAsync(false);
-            await CloudFilesHost.OpenFolderAsync(UserRoot);
-        }
-
         [Fact]
         public async Task CreateAddsPlaceholdersToAListedOrPinnedFolderAndNothingToANeverListedOne()
         {

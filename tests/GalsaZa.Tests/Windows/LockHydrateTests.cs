@@ -25,9 +25,8 @@ namespace GalsaZa.Tests.Windows
         private async Task<string> StartWithFileAsync(string name = "a.txt")
         {
             File.WriteAllText(Path.Combine(RemoteRoot, name), Content);
-            await Engine.StartAsync(false);
-            await CloudFilesHost.OpenFolderAsync(UserRoot);
-            return Path.Combine(UserRoot, name);
+            await StartListedAsync();
+            return Local(name);
         }
 
         private ClientNotificationHandler Handler(string path) => Engine.GetClientNotificationHandler(path, Engine.Logger);

@@ -36,11 +36,7 @@ namespace GalsaZa.Tests.Windows
         [Fact]
         public async Task ListedItemsAnswerThePlaceholderApi()
         {
-            Directory.CreateDirectory(Path.Combine(RemoteRoot, "docs"));
-            File.WriteAllText(Path.Combine(RemoteRoot, "docs", "b.txt"), "b");
-            File.WriteAllText(Path.Combine(RemoteRoot, "a.txt"), "a");
-            await Engine.StartAsync(processChanges: false);
-            await CloudFilesHost.OpenFolderAsync(UserRoot);
+            await StartListedAsync("docs/", "docs/b.txt", "a.txt");
             await CloudFilesHost.OpenFolderAsync(Path.Combine(UserRoot, "docs"));
             string file = Path.Combine(UserRoot, "a.txt");
             string inner = Path.Combine(UserRoot, "docs", "b.txt");

@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Threading.Tasks;
+using App.Interop;
 using VirtualDrive;
 
 namespace GalsaZa.Tests.Windows
@@ -24,6 +26,18 @@ namespace GalsaZa.Tests.Windows
 
         /// <summary>A path in the user folder.</summary>
         protected string Local(string relativePath) => Path.Combine(UserRoot, relativePath);
+
+        /// <summary>Starts the engine over remote items (a name ending in "/" is a folder) and lists the user folder, as Explorer does when it opens it.</summary>
+        protected async Task StartListedAsync(params string[] remoteItems)
+        {
+            foreach (string item in remoteItems)
+            {
+                string path = Path.Combine(RemoteRoot, item);
+                if (item.EndsWith("/")) Directory.CreateDirectory(path); else File.WriteAllText(path, item);
+            }
+            await Engine.StartAsync(false);
+            await CloudFilesHost.OpenFolderAsync(UserRoot);
+        }
 
         public virtual void Dispose()
         {
