@@ -62,7 +62,7 @@ namespace App.Interop
             return (inode & 0xFFFFFFFFFFFF) | (sequence << 48);
         }
 
-        /// <summary>The file id (inode) of a path, or null when the path does not exist.</summary>
+        /// <summary>The file id of a path (see <see cref="ReadId"/>), or null when the path does not exist.</summary>
         internal static ulong? GetFileId(string path)
         {
             if (string.IsNullOrEmpty(path)) return null;
@@ -76,7 +76,7 @@ namespace App.Interop
         /// <summary>Finds the current path of a file id below a root folder.</summary>
         internal static string FindPath(ulong id, string root)
         {
-            if (lastKnownPaths.TryGetValue(id, out string known) && GetFileIdNoRecord(known) == id)
+            if (lastKnownPaths.TryGetValue(id, out string known) && ReadId(known) == id)
             {
                 return known;
             }
@@ -89,12 +89,6 @@ namespace App.Interop
                 }
             }
             return null;
-        }
-
-        private static ulong? GetFileIdNoRecord(string path)
-        {
-            if (!File.Exists(path) && !Directory.Exists(path)) return null;
-            return ReadId(path);
         }
 
         internal static string Normalize(string path)
