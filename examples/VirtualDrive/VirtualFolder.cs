@@ -28,7 +28,7 @@ namespace VirtualDrive
         }
 
         /// <summary>Returns the children of the remote folder.</summary>
-        public async Task GetChildrenAsync(string pattern, IOperationContext operationContext, IFolderListingResultContext resultContext, CancellationToken cancellationToken = default)
+        public virtual async Task GetChildrenAsync(string pattern, IOperationContext operationContext, IFolderListingResultContext resultContext, CancellationToken cancellationToken = default)
         {
             IMetadata[] children = new DirectoryInfo(RemotePath).EnumerateFileSystemInfos(pattern).Select(GetMetadata).ToArray();
             await resultContext.ReturnChildrenAsync(children, children.Length, true, cancellationToken);

@@ -169,7 +169,8 @@ namespace Native
                 // the directory again.
                 var localfso = Directory.EnumerateFileSystemEntries(m_path, StringTable.DecodedText153());
                 SetIsEmptyFolder(!localfso.Any());
-                await IncomingPoolingSync.SetDeleteFilter(localfso, newItems, engine, engine.Logger, cancellationToken);
+                // The children of every block so far, so that a later block keeps an earlier one's placeholders.
+                await IncomingPoolingSync.SetDeleteFilter(localfso, GetChildren(), engine, engine.Logger, cancellationToken);
 
                 // Skips add up across blocks of one listing. For example, with a total of 10 and
                 // one item skipped in each of two blocks, the OS is told 8.

@@ -96,5 +96,42 @@ namespace GalsaZa.Tests.Windows
             File.WriteAllText(Remote("docs/b.txt"), "b");
             Assert.Equal(new[] { Local("docs/b.txt") }, await CloudFilesHost.OpenFolderAsync(Local("docs")));
         }
+
+        /// <summary>An application folder that returns its children in two blocks.</summary>
+        private class TwoBlockFolder : VirtualDrive.VirtualFolder
+        {
+            public TwoBlockFolder(string remotePath) : base(remotePath) { }
+
+            public override async Task GetChildrenAsync(string pattern, IOperationContext operationContext, IFolderListingResultContext resultContext, System.Threading.CancellationToken cancellationToken = default)
+            {
+                IMetadata[] children = new DirectoryInfo(RemotePath).EnumerateFileSystemInfos(pattern).Select(GetMetadata).ToArray();
+                await resultContext.ReturnChildrenAsync(children.Take(1).ToArray(), children.Length, true, cancellationToken);
+                await resultContext.ReturnChildrenAsync(children.Skip(1).ToArray(), children.Length, true, cancellationToken);
+            }
+        }
+
+        private class TwoBlockEngine : VirtualDrive.VirtualEngine
+        {
+            public TwoBlockEngine(string userRoot, string remoteRoot) : base(null, userRoot, remoteRoot) { }
+
+            public override async Task<IFileSystemItem> GetFileSystemItemAsync(byte[] itemId, FileSystemItemType itemType, IContext context, ILogger logger = null)
+                => itemType == FileSystemItemType.Folder
+                    ? new TwoBlockFolder(itemId == null ? RemoteStorageRootPath : Encoding.UTF8.GetString(itemId))
+                    : await base.GetFileSystemItemAsync(itemId, itemType, context, logger);
+        }
+
+        [Fact]
+        public async Task AListingReturnedInBlocksKeepsTheItemsOfEveryBlock()
+        {
+            File.WriteAllText(Remote("a.txt"), "a");
+            File.WriteAllText(Remote("b.txt"), "b");
+            using TwoBlockEngine engine = new TwoBlockEngine(UserRoot, RemoteRoot);
+            await engine.StartAsync(processChanges: false);
+
+            await CloudFilesHost.OpenFolderAsync(UserRoot);
+
+            Assert.True(PlaceholderItem.IsPlaceholder(Local("a.txt")));
+            Assert.True(PlaceholderItem.IsPlaceholder(Local("b.txt")));
+        }
     }
 }
