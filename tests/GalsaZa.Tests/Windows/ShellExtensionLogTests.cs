@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using App.Reflection;
 using GalsaZa.FileSystem;
 using GalsaZa.FileSystem.Windows;
 using GalsaZa.FileSystem.Windows.Rpc.Client;
@@ -11,48 +10,19 @@ using Xunit;
 
 namespace GalsaZa.Tests.Windows
 {
-    /// <summary>
-    /// A sync root and its RPC channel name, shared by the tests that log through GrpcClient: its
-    /// client is static and keeps the first channel name of the process, so they all use this one.
-    /// </summary>
-    public class ShellExtensionChannel : VirtualDriveTest
+    public class ShellExtensionLogTests : VirtualDriveTest
     {
-        public const string Collection = "Shell extension channel";
-
-        public readonly string Name;
-
-        public ShellExtensionChannel()
-        {
-            CldApi.CfRegisterSyncRoot(UserRoot);
-            Name = RpcChannel.GetChannelName(UserRoot);
-        }
-
-        public VirtualEngine VirtualEngine => Engine;
-    }
-
-    [CollectionDefinition(ShellExtensionChannel.Collection)]
-    public class ShellExtensionChannelCollection : ICollectionFixture<ShellExtensionChannel>
-    {
-    }
-
-    [Collection(ShellExtensionChannel.Collection)]
-    public class ShellExtensionLogTests
-    {
-        private readonly ShellExtensionChannel channel;
-
-        public ShellExtensionLogTests(ShellExtensionChannel channel) => this.channel = channel;
-
         [Fact]
         public async Task AShellExtensionLogsIntoTheRunningEngine()
         {
-            VirtualEngine engine = channel.VirtualEngine;
+            VirtualEngine engine = Engine;
             List<string> events = new List<string>();
             engine.Error += (sender, e) => events.Add($"Error|{e.ComponentName}|{e.Message}|{e.SourcePath}|{e.TargetPath}|{e.Exception?.Message}|{e.CallerLineNumber}|{e.CallerMemberName}|{e.CallerFilePath}");
             engine.Message += (sender, e) => events.Add($"Message|{e.ComponentName}|{e.Message}|{e.SourcePath}|{e.TargetPath}|{e.CallerLineNumber}|{e.CallerMemberName}|{e.CallerFilePath}");
             engine.Debug += (sender, e) => { if (e.ComponentName == "ShellExtension") events.Add($"Debug|{e.ComponentName}|{e.Message}|{e.SourcePath}|{e.TargetPath}|{e.CallerLineNumber}|{e.CallerMemberName}|{e.CallerFilePath}"); };
             await engine.StartAsync(processChanges: false);
 
-            ILogger logger = new GrpcClient(channel.Name, "ShellExtension").Logger;
+            ILogger logger = new GrpcClient(RpcChannel.GetChannelName(UserRoot), "ShellExtension").Logger;
             Exception ex = new InvalidOperationException("boom");
             logger.LogError("failed", "/a.txt", "/b.txt", ex, null, null, 11, "Upload", "Menu.cs");
             logger.LogMessage("listed", "/dir", null, null, null, 22, "List", "Thumbnails.cs");
