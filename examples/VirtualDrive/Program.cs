@@ -12,22 +12,31 @@ using VirtualDrive;
 
 // Keeps a folder in sync with a "remote storage" folder. The stand-in of Windows (stubs/WindowsApi)
 // plays the user's part: CloudFilesHost opens folders as Explorer would.
-// Usage: dotnet run --project examples/VirtualDrive -- <remote storage folder> <user folder>
-if (args.Length < 2)
+// Usage: dotnet run --project examples/VirtualDrive -- <remote storage folder> <user folder> <licence domain> [licence file]
+if (args.Length < 3)
 {
-    Console.Error.WriteLine("Usage: VirtualDrive <remote storage folder> <user folder>");
+    Console.Error.WriteLine("Usage: VirtualDrive <remote storage folder> <user folder> <licence domain> [licence file]");
     return 2;
 }
 string remoteRoot = Path.GetFullPath(args[0]);
 string userRoot = Path.GetFullPath(args[1]);
+string license = args.Length > 3 ? File.ReadAllText(args[3]) : null;
 Directory.CreateDirectory(userRoot);
 
-using VirtualEngine engine = new VirtualEngine(null, userRoot, remoteRoot);
+using VirtualEngine engine = new VirtualEngine(license, args[2], userRoot, remoteRoot);
 engine.StateChanged += (sender, e) => Console.WriteLine($"engine: {e.OldState} -> {e.NewState}");
 engine.Error += (sender, e) => Console.WriteLine($"error: {e.Message} {e.SourcePath} {e.Exception?.Message}");
 
-// Job: start the engine on the user folder.
-await engine.StartAsync();
+// Job: start the engine on the user folder, once the licence check lets it.
+try
+{
+    await engine.StartAsync();
+}
+catch (Exception e)
+{
+    Console.WriteLine($"start refused: {e.GetType().Name}: {e.Message}");
+    return 1;
+}
 
 // Job: opening the user folder lists the remote folder's children as placeholders.
 Console.WriteLine($"== Opening {userRoot}");

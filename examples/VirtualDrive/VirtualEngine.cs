@@ -22,8 +22,8 @@ namespace VirtualDrive
         /// </summary>
         public List<ChangedItem> ChangeLog { get; } = new List<ChangedItem>();
 
-        public VirtualEngine(string license, string userFileSystemRootPath, string remoteStorageRootPath)
-            : base(license, null, userFileSystemRootPath)
+        public VirtualEngine(string license, string licenseDomain, string userFileSystemRootPath, string remoteStorageRootPath)
+            : base(license, licenseDomain, userFileSystemRootPath)
         {
             RemoteStorageRootPath = System.IO.Path.GetFullPath(remoteStorageRootPath);
             SetRemoteStorageRootItemId(VirtualFileSystemItem.GetId(RemoteStorageRootPath));

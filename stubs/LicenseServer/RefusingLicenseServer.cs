@@ -1,8 +1,8 @@
 // Stand-in for the licence server and the domain-check server that the core's LicenseValidator
 // (001_GalsaZaFileSystem/src/License) posts to. It always refuses: every request gets 403 with a
 // body, built from the validator's own key and separator strings, that reads "not valid" and
-// "failed". It binds to 127.0.0.1 on a free port; the GALSAZA_LICENSE_SERVER setting points the
-// validator at it. It is compiled into the test project only.
+// "failed". It binds to 127.0.0.1 on the given port, or on a free one; the GALSAZA_LICENSE_SERVER
+// setting points the validator at it. The tests use it, and Program.cs runs it on its own.
 using System;
 using System.Net;
 using System.Net.Sockets;
@@ -20,12 +20,15 @@ namespace GalsaZa.Stubs.LicenseServer
 
         public string Url { get; }
 
-        public RefusingLicenseServer()
+        public RefusingLicenseServer(int port = 0)
         {
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            if (port == 0)
+            {
+                TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+                probe.Start();
+                port = ((IPEndPoint)probe.LocalEndpoint).Port;
+                probe.Stop();
+            }
             Url = "http://127.0.0.1:" + port + "/";
             listener.Prefixes.Add(Url);
             listener.Start();

@@ -5,8 +5,9 @@ namespace GalsaZa.FileSystem.License
     /// <summary>
     /// Stand-in for the licence code's hidden strings. Each member returns a placeholder, never the
     /// hidden text: its own name, or, where the code parses the value (culture, media type, date
-    /// format, RSA key parts), a value of that form that is not the hidden one. The key is a public
-    /// key only, made for this placeholder; no licence can be signed for it.
+    /// format, RSA key parts), a value of that form that is not the hidden one. The RSA modulus is
+    /// 128 random bytes (top and lowest bits set), for which no key pair was made, so no licence
+    /// can be signed for it.
     /// The two server URLs come from the GALSAZA_LICENSE_SERVER environment variable, which
     /// points at this machine (default http://127.0.0.1:8765/); see stubs/LicenseServer.
     /// </summary>
@@ -23,7 +24,7 @@ namespace GalsaZa.FileSystem.License
         public static string DateFormat() => "yyyy-MM-dd";
         public static string RequestMediaType() => "text/plain";
         public static string RsaExponent() => "AQAB";
-        public static string RsaModulus() => "lYNrIpQSdsropImMokSLxXA81nzS5wnRI4EcZM+9QjEQ8zKhslypam4S7vRRPII4YNX87EVq4T20TM1E6Jb1Bi5/MtNcN1+z/rKK8aBNHPFUOq4M9luGO+y1bW3KS0kI7TFmqmaxCDwDkYHskWs7eYA0NNZi35EMpT98p9wYcT8=";
+        public static string RsaModulus() => "sLIYS9j4SRGO+T+JXlHe0RbkP65qK/YmQd6pyphkSgVvP5AFIOlvy4N65K5EGNRBlX7psgna5kd+6nuqqlPU5JnvcqRCBLeOAvimc7YzTJ35RqJpqi5QY/QP8yMMkjeK+dE8XzXWJmjiG56KgOdq/Mm1RqmoGPQiskPR5gCvxh8=";
 
         public static string LocalDomain1() => nameof(LocalDomain1);
         public static string LocalDomain2() => nameof(LocalDomain2);

@@ -10,6 +10,7 @@ namespace GalsaZa.Tests.Core
     /// <summary>
     /// The licence check runs against the refusing licence server stand-in on this machine.
     /// </summary>
+    [Collection(nameof(RefusingLicenseServer))]
     public class LicenseTests : IDisposable
     {
         private readonly RefusingLicenseServer server = new RefusingLicenseServer();

@@ -36,7 +36,7 @@ namespace GalsaZa.Tests.Windows
             List<string> events = new List<string>();
             // The watcher's events about the new files (outgoing, nothing changed) are left out.
             Engine.ItemsChanged += (sender, e) => { if (e.Direction == SyncDirection.Incoming) events.Add(e.OperationType + " " + e.Result.Status + " " + string.Join(",", e.Items.Select(item => item.Name).OrderBy(name => name))); };
-            await Engine.StartAsync(processChanges: false);
+            await Engine.StartEngineAsync(processChanges: false);
 
             string[] entries = await CloudFilesHost.OpenFolderAsync(UserRoot);
 
@@ -72,7 +72,7 @@ namespace GalsaZa.Tests.Windows
             File.WriteAllText(Remote("skip.tmp"), "s");
             Directory.CreateDirectory(Remote("empty"));
             Engine.Filters.Add(new TempFileFilter());
-            await Engine.StartAsync(processChanges: false);
+            await Engine.StartEngineAsync(processChanges: false);
 
             Assert.Equal(new[] { Local("empty"), Local("keep.txt") }, (await CloudFilesHost.OpenFolderAsync(UserRoot)).OrderBy(entry => entry));
             Assert.Empty(await CloudFilesHost.OpenFolderAsync(Local("empty")));
@@ -85,7 +85,7 @@ namespace GalsaZa.Tests.Windows
             Directory.CreateDirectory(Remote("docs"));
             List<string> errors = new List<string>();
             Engine.Error += (sender, e) => errors.Add(e.SourcePath + " " + e.Exception?.GetType().Name);
-            await Engine.StartAsync(processChanges: false);
+            await Engine.StartEngineAsync(processChanges: false);
             await CloudFilesHost.OpenFolderAsync(UserRoot);
             Directory.Delete(Remote("docs"));
 
@@ -112,7 +112,7 @@ namespace GalsaZa.Tests.Windows
 
         private class TwoBlockEngine : VirtualDrive.VirtualEngine
         {
-            public TwoBlockEngine(string userRoot, string remoteRoot) : base(null, userRoot, remoteRoot) { }
+            public TwoBlockEngine(string userRoot, string remoteRoot) : base(null, null, userRoot, remoteRoot) { }
 
             public override async Task<IFileSystemItem> GetFileSystemItemAsync(byte[] itemId, FileSystemItemType itemType, IContext context, ILogger logger = null)
                 => itemType == FileSystemItemType.Folder
@@ -126,7 +126,7 @@ namespace GalsaZa.Tests.Windows
             File.WriteAllText(Remote("a.txt"), "a");
             File.WriteAllText(Remote("b.txt"), "b");
             using TwoBlockEngine engine = new TwoBlockEngine(UserRoot, RemoteRoot);
-            await engine.StartAsync(processChanges: false);
+            await engine.StartEngineAsync(processChanges: false);
 
             await CloudFilesHost.OpenFolderAsync(UserRoot);
 

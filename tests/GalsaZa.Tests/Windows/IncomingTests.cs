@@ -198,7 +198,7 @@ namespace GalsaZa.Tests.Windows
             Assert.False((await handler.ProcessChangesAsync()).IsSuccess);
             Assert.False(File.Exists(Local("a.txt")));
 
-            await Engine.StartAsync(false);
+            await Engine.StartEngineAsync(false);
             Assert.True((await handler.ProcessChangesAsync()).IsSuccess);
             Assert.True(File.Exists(Local("a.txt")));
             Assert.False(File.Exists(Local("b.txt")));

@@ -182,7 +182,7 @@ namespace GalsaZa.Tests.Windows
         [Fact]
         public async Task SyncServiceRunsOnItsIntervalReportsItsStatesAndStops()
         {
-            await Engine.StartAsync(false);
+            await Engine.StartEngineAsync(false);
             SyncService service = Engine.SyncService;
             List<string> before = new List<string>();
             List<string> after = new List<string>();

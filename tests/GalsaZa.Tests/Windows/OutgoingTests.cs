@@ -55,7 +55,7 @@ namespace GalsaZa.Tests.Windows
         /// <summary>Starts the engine and moves a new file into the sync root; returns once it is created remotely.</summary>
         private async Task<string> CreateFileAsync(string name, string content)
         {
-            if (Engine.State != EngineState.Running) await Engine.StartAsync(false);
+            if (Engine.State != EngineState.Running) await Engine.StartEngineAsync(false);
             string path = MoveIn(name, content);
             await WaitForAsync(() => IsInSync(path));
             return path;
@@ -66,7 +66,7 @@ namespace GalsaZa.Tests.Windows
         [Fact]
         public async Task ANewFolderWithAFileIsCreatedRemotelyAndBothBecomeInSyncPlaceholders()
         {
-            await Engine.StartAsync(false);
+            await Engine.StartEngineAsync(false);
             Directory.CreateDirectory(Path.Combine(outside, "docs"));
             File.WriteAllText(Path.Combine(outside, "docs", "a.txt"), "hello");
             string folder = Path.Combine(UserRoot, "docs");
@@ -163,7 +163,7 @@ namespace GalsaZa.Tests.Windows
         [Fact]
         public async Task AFolderIsRenamedWithItsContentAndDeletedRemotely()
         {
-            await Engine.StartAsync(false);
+            await Engine.StartEngineAsync(false);
             Directory.CreateDirectory(Path.Combine(outside, "docs"));
             File.WriteAllText(Path.Combine(outside, "docs", "a.txt"), "one");
             Directory.Move(Path.Combine(outside, "docs"), Path.Combine(UserRoot, "docs"));
@@ -215,7 +215,7 @@ namespace GalsaZa.Tests.Windows
             Assert.True(await CloudFilesHost.DeleteAsync(deletedFile));
             // The application refuses one of the operations the sync offers it.
             Engine.ItemsChanging += (sender, e) => { if (e.Items?.Any(item => item.Name == "refused.txt") == true) e.Result = new OperationResult(OperationStatus.Failed); };
-            await Engine.StartAsync(false);
+            await Engine.StartEngineAsync(false);
             await Engine.SyncService.ProcessAsync();
 
             Assert.Equal("new", File.ReadAllText(Path.Combine(RemoteRoot, "new.txt")));
@@ -232,7 +232,7 @@ namespace GalsaZa.Tests.Windows
         public async Task AFailedSyncRunDoesNotLeaveTheServiceProcessing()
         {
             using BatchEngine engine = new BatchEngine(UserRoot, RemoteRoot);
-            await engine.StartAsync(false);
+            await engine.StartEngineAsync(false);
             engine.Disconnect();
 
             // Hydration refuses to run while disconnected; the next run is not reported as paused.
@@ -245,7 +245,7 @@ namespace GalsaZa.Tests.Windows
         public async Task ABatchEngineGetsTheUpdatesAndMovesAndTheEngineFinishesThemLocally()
         {
             using BatchEngine engine = new BatchEngine(UserRoot, RemoteRoot);
-            await engine.StartAsync(false);
+            await engine.StartEngineAsync(false);
             string folder = Path.Combine(UserRoot, "docs");
             Directory.CreateDirectory(folder);
             MoveIn("a.txt", "one");
@@ -255,7 +255,7 @@ namespace GalsaZa.Tests.Windows
             await engine.StopAsync();
             await CloudFilesHost.WriteFileAsync(Path.Combine(UserRoot, "a.txt"), Encoding.UTF8.GetBytes("two"));
             Assert.True(await CloudFilesHost.RenameAsync(Path.Combine(UserRoot, "b.txt"), moved));
-            await engine.StartAsync(false);
+            await engine.StartEngineAsync(false);
 
             await engine.SyncService.ProcessAsync();
 
@@ -271,7 +271,7 @@ namespace GalsaZa.Tests.Windows
         /// <summary>An application engine that sends the outgoing sync's updates, moves and deletes in batches.</summary>
         private class BatchEngine : VirtualEngine, IBatch
         {
-            public BatchEngine(string userRoot, string remoteRoot) : base(null, userRoot, remoteRoot) { }
+            public BatchEngine(string userRoot, string remoteRoot) : base(null, null, userRoot, remoteRoot) { }
 
             public void Disconnect() => State = EngineState.IsDisconnected;
 

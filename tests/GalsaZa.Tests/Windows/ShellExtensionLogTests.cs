@@ -20,7 +20,7 @@ namespace GalsaZa.Tests.Windows
             engine.Error += (sender, e) => events.Add($"Error|{e.ComponentName}|{e.Message}|{e.SourcePath}|{e.TargetPath}|{e.Exception?.Message}|{e.CallerLineNumber}|{e.CallerMemberName}|{e.CallerFilePath}");
             engine.Message += (sender, e) => events.Add($"Message|{e.ComponentName}|{e.Message}|{e.SourcePath}|{e.TargetPath}|{e.CallerLineNumber}|{e.CallerMemberName}|{e.CallerFilePath}");
             engine.Debug += (sender, e) => { if (e.ComponentName == "ShellExtension") events.Add($"Debug|{e.ComponentName}|{e.Message}|{e.SourcePath}|{e.TargetPath}|{e.CallerLineNumber}|{e.CallerMemberName}|{e.CallerFilePath}"); };
-            await engine.StartAsync(processChanges: false);
+            await engine.StartEngineAsync(processChanges: false);
 
             ILogger logger = new GrpcClient(RpcChannel.GetChannelName(UserRoot), "ShellExtension").Logger;
             Exception ex = new InvalidOperationException("boom");

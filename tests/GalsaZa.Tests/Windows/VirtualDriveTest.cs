@@ -21,7 +21,7 @@ namespace GalsaZa.Tests.Windows
         {
             RemoteRoot = Directory.CreateDirectory(UserRoot + "-remote").FullName;
             Directory.CreateDirectory(UserRoot);
-            Engine = new VirtualEngine(null, UserRoot, RemoteRoot);
+            Engine = new VirtualEngine(null, null, UserRoot, RemoteRoot);
         }
 
         /// <summary>A path in the user folder.</summary>
@@ -35,7 +35,7 @@ namespace GalsaZa.Tests.Windows
                 string path = Path.Combine(RemoteRoot, item);
                 if (item.EndsWith("/")) Directory.CreateDirectory(path); else File.WriteAllText(path, item);
             }
-            await Engine.StartAsync(false);
+            await Engine.StartEngineAsync(false);
             await CloudFilesHost.OpenFolderAsync(UserRoot);
         }
 

@@ -82,12 +82,22 @@ namespace GalsaZa.FileSystem.Windows
         }
 
         /// <summary>
+        /// Checks the settings and the licence (<see cref="Engine.ValidateSettingsAsync"/>), then
+        /// starts the engine. A refused check throws and leaves the engine stopped.
+        /// </summary>
+        public override async Task StartAsync(bool processChanges = true, CancellationToken cancellationToken = default)
+        {
+            await ValidateSettingsAsync();
+            await StartEngineAsync(processChanges, cancellationToken);
+        }
+
+        /// <summary>
         /// Starts the engine: registers and connects its folder as a sync root, starts the RPC host
         /// of shell extensions on the sync root's channel, then the store, the folder watcher and,
         /// when <paramref name="processChanges"/> is set, the sync service. A failed start stops
         /// what was started and leaves the engine stopped.
         /// </summary>
-        public override async Task StartAsync(bool processChanges = true, CancellationToken cancellationToken = default)
+        internal async Task StartEngineAsync(bool processChanges = true, CancellationToken cancellationToken = default)
         {
             State = EngineState.Starting;
             try
