@@ -9,8 +9,8 @@ namespace Localization
         internal static string DecodedText9() => nameof(DecodedText9);
         internal static string DecodedText23() => nameof(DecodedText23);
         internal static string DecodedText28() => nameof(DecodedText28);
-        // Used as the format of one byte of a file name (ContentCache): a value of that form, not the hidden text.
-        internal static string DecodedText29() => "{0:D3}";
+        // Used as the format of one byte of a file name, two characters a byte (ContentCache): a value of that form, not the hidden text.
+        internal static string DecodedText29() => "{0:X2}";
         internal static string DecodedText30() => nameof(DecodedText30);
         internal static string DecodedText31() => nameof(DecodedText31);
         internal static string DecodedText39() => nameof(DecodedText39);

@@ -80,6 +80,22 @@ namespace GalsaZa.Tests.Windows
         }
 
         [Fact]
+        public async Task AFolderWithALongRemoteIdIsListedAndStored()
+        {
+            // Its remote id (the remote path) is 120 bytes long.
+            string name = new string('d', 120 - RemoteRoot.Length - 1);
+            Directory.CreateDirectory(Remote(name));
+            List<string> errors = new List<string>();
+            Engine.Error += (sender, e) => errors.Add(e.Message);
+            await StartListedAsync();
+
+            Assert.Equal(PlaceholderState.Placeholder | PlaceholderState.InSync, Engine.Placeholders.GetItem(Local(name)).GetState());
+            (bool found, _) = await Engine.FileSystemAccessor.TryReadBytesAsync(ParentIdResolver.GetFileId(Local(name)), default);
+            Assert.True(found);
+            Assert.Empty(errors);
+        }
+
+        [Fact]
         public async Task AFailedListingRaisesAnErrorAndTheFolderIsAskedForAgain()
         {
             Directory.CreateDirectory(Remote("docs"));

@@ -130,7 +130,7 @@ namespace GalsaZa.Tests.Windows
             ulong rootId = ParentIdResolver.GetFileId(UserRoot), subId = ParentIdResolver.GetFileId(Local("sub"));
 
             OperationResult moved = await Engine.ServerNotifications(Local("a.txt")).MoveToAsync(Remote("sub").RemoteStorageItemId, "renamed.txt", null);
-            OperationResult renamed = await ((ServerNotificationHandler)Engine.ServerNotifications(Local("b.txt"))).MoveToAsync(Local("b2.txt"), null);
+            OperationResult renamed = await Engine.ServerNotifications(Local("b.txt")).MoveToAsync(Local("b2.txt"), null);
 
             Assert.True(moved.IsSuccess);
             Assert.False(File.Exists(Local("a.txt")));
@@ -214,7 +214,7 @@ namespace GalsaZa.Tests.Windows
             // The moved item shows up when "sub" is listed; until then the local copy goes.
             OperationResult intoNotListed = await Engine.ServerNotifications(Local("a.txt")).MoveToAsync(Remote("sub").RemoteStorageItemId, "a.txt", null);
             OperationResult intoUnknown = await Engine.ServerNotifications(Local("b.txt")).MoveToAsync(Encoding.UTF8.GetBytes("/not/synchronized"), "b.txt", null);
-            OperationResult offTheDrive = await ((ServerNotificationHandler)Engine.ServerNotifications(Local("c.txt"))).MoveToAsync(Path.Combine(RemoteRoot, "c.txt"), null);
+            OperationResult offTheDrive = await Engine.ServerNotifications(Local("c.txt")).MoveToAsync(Path.Combine(RemoteRoot, "c.txt"), null);
             File.WriteAllText(Path.Combine(RemoteRoot, "d.txt"), "d");
             OperationResult missingSource = await Engine.ServerNotifications(Local("gone.txt")).MoveToAsync(rootId, "d.txt", Remote("d.txt"));
 

@@ -50,9 +50,21 @@ namespace GalsaZa.Tests.Windows
             Assert.Equal(PlaceholderState.Placeholder, placeholder.GetState());
             placeholder.SetRemoteStorageItemId(Encoding.UTF8.GetBytes("moved"));
             Assert.Equal("moved", Encoding.UTF8.GetString(Engine.Placeholders.GetItem(file).GetRemoteStorageItemId()));
-            // A folder whose children are on the disk counts as pinned for the items in it; the root is not asked.
-            Assert.False(Engine.Placeholders.IsPinned(file));
-            Assert.True(Engine.Placeholders.IsPinned(inner));
+        }
+
+        [Fact]
+        public async Task AnItemCountsAsPinnedInAFolderThatIsListedOrPinnedButNotInOneNeverListed()
+        {
+            await StartListedAsync("listed/", "listed/a.txt", "never/", "never/b.txt", "pinned/");
+            await CloudFilesHost.OpenFolderAsync(Local("listed"));
+            CloudFilesHost.SetPinState(Local("listed"), false);
+            CloudFilesHost.SetPinState(Local("pinned"), true);
+
+            // The root is not asked; a folder counts when its children are on the disk or it is pinned.
+            Assert.False(Engine.Placeholders.IsPinned(Local("a.txt")));
+            Assert.False(Engine.Placeholders.IsPinned(Local("never")));
+            Assert.True(Engine.Placeholders.IsPinned(Local("pinned")));
+            Assert.True(Engine.Placeholders.IsPinned(Local("listed/a.txt")));
         }
     }
 }

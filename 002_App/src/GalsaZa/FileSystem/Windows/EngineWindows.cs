@@ -185,14 +185,14 @@ namespace GalsaZa.FileSystem.Windows
         }
 
         /// <summary>Applies remote changes to the item at a path (the engine's folder when none is given).</summary>
-        public override IServerCollectionNotifications ServerNotifications(string userFileSystemPath = null, ILogger logger = null)
+        public override IServerNotifications ServerNotifications(string userFileSystemPath = null, ILogger logger = null)
         {
             userFileSystemPath ??= Path;
             return new ServerNotificationHandler(OperationSource.Engine, userFileSystemPath, this, Directory.Exists(userFileSystemPath), logger ?? Logger);
         }
 
         /// <summary>Applies remote changes to the item with a remote storage id.</summary>
-        public override IServerCollectionNotifications ServerNotifications(byte[] remoteStorageItemId, ILogger logger = null)
+        public override IServerNotifications ServerNotifications(byte[] remoteStorageItemId, ILogger logger = null)
         {
             return new ServerNotificationHandler(remoteStorageItemId, this, false, logger ?? Logger);
         }

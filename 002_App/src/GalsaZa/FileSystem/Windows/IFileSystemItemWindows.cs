@@ -98,8 +98,13 @@ namespace GalsaZa.FileSystem.Windows
     }
 
     /// <summary>Receives changes of a remote item for its placeholder.</summary>
-    public interface IServerNotifications
+    public interface IServerNotifications : IServerCollectionNotifications
     {
+        /// <summary>Moves the item to a path; a missing source is created there from the metadata.</summary>
+        Task<OperationResult> MoveToAsync(string userFileSystemNewPath, IMetadata metadata);
+
+        /// <summary>Moves the item to a path.</summary>
+        Task<OperationResult> MoveToAsync(string userFileSystemNewPath);
     }
 
     /// <summary>A folder of the remote storage that gives the changes since a sync token.</summary>

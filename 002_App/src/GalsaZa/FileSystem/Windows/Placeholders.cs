@@ -159,7 +159,9 @@ namespace GalsaZa.FileSystem.Windows
                 // A folder qualifies when it is not marked offline, or when it carries the pinned
                 // attribute bit. A file path always yields false here, because only
                 // Directory.Exists is checked, so a file is judged by its parent folders alone.
-                isPinned = Directory.Exists(userFileSystemPath) && (!new DirectoryInfo(userFileSystemPath).Attributes.HasFlag(FileAttributes.Offline) || ((int)new DirectoryInfo(userFileSystemPath).Attributes & FILE_ATTRIBUTE_PINNED) != 0);
+                // The attributes are read through the engine's file API, which reports both bits.
+                isPinned = Directory.Exists(userFileSystemPath) && WindowsFileSystemItem.TryGetAttributes(userFileSystemPath, out FileAttributes? attributes)
+                    && ((attributes & FileAttributes.Offline) == 0 || ((int)attributes & FILE_ATTRIBUTE_PINNED) != 0);
                 if (isPinned)
                 {
                     break;
