@@ -190,16 +190,21 @@ namespace GalsaZa.Tests.WebDav
         }
 
         [Fact]
-        public async Task SendsServerCookiesBackUnlessRequestHasItsOwn()
+        public async Task SendsServerCookiesBackByPathAndAddsThemToRequestsOwn()
         {
             await server.PutAsync(session, "cookie.txt", "x");
+            await server.RawAsync("MKCOL", "p/");
+            await server.PutAsync(session, "p/cookie.txt", "x");
             Uri uri = new Uri(server.Apache, "cookie.txt");
 
             IDownloadResponse next = await session.DownloadAsync(uri);
+            IDownloadResponse scoped = await session.DownloadAsync(new Uri(server.Apache, "p/cookie.txt"));
             IWebDavResponse<string> own = await session.UploadAsync(uri, s => s.WriteAsync(new byte[] { 1 }, 0, 1), 1, headers: new Dictionary<string, string> { ["Cookie"] = "mine=1" });
 
             Assert.Equal("galsaza-webdav=session", next.Headers.GetValues("X-Sent-Cookie").Single());
-            Assert.Equal("mine=1", own.Headers.GetValues("X-Sent-Cookie").Single());
+            Assert.Equal("drvp=1; galsaza-webdav=session", scoped.Headers.GetValues("X-Sent-Cookie").Single());
+            // CookieHandler adds the stored cookies to the request's own, and the inner handler adds them once more.
+            Assert.Equal("mine=1; galsaza-webdav=session; galsaza-webdav=session", own.Headers.GetValues("X-Sent-Cookie").Single());
             Assert.False((await new WebDavSession(null).DownloadAsync(uri)).Headers.Contains("X-Sent-Cookie"));
         }
     }

@@ -32,7 +32,9 @@ namespace GalsaZa.WebDAV.Client
         public WebDavSession(string license)
         {
             LicenseChecker.CheckLicense(license);
-            cookieHandler = new CookieHandler(new HttpClientHandler { UseCookies = false });
+            HttpClientHandler inner = new HttpClientHandler { UseCookies = true };
+            cookieHandler = new CookieHandler(inner);
+            inner.CookieContainer = cookieHandler.GetCookies();
             httpClient = new HttpClient(cookieHandler);
         }
 
@@ -208,13 +210,6 @@ namespace GalsaZa.WebDAV.Client
             catch (HttpRequestException e)
             {
                 throw new WebDavException(e.Message, e);
-            }
-            if (response.Headers.TryGetValues("Set-Cookie", out IEnumerable<string> cookies))
-            {
-                foreach (string cookie in cookies)
-                {
-                    cookieHandler.GetCookies().SetCookies(message.RequestUri, cookie);
-                }
             }
             OnLog?.Invoke(this, new WebDavMessageEventArgs { Message = message.Method + " " + message.RequestUri + " " + (int)response.StatusCode, LogLevel = LogLevel.Info });
             return new HttpResponseWrapper(response);
