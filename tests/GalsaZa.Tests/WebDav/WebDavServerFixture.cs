@@ -39,7 +39,7 @@ namespace GalsaZa.Tests.WebDav
             StandIn = new Uri($"http://127.0.0.1:{standInPort}/");
         }
 
-        private static int FreePort()
+        internal static int FreePort()
         {
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();

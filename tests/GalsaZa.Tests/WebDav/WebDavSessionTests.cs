@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Net.Http;
+using System.Text;
 using System.Threading.Tasks;
 using App.Strings;
 using App.Versioning;
@@ -206,6 +208,26 @@ namespace GalsaZa.Tests.WebDav
             // CookieHandler adds the stored cookies to the request's own, and the inner handler adds them once more.
             Assert.Equal("mine=1; galsaza-webdav=session; galsaza-webdav=session", own.Headers.GetValues("X-Sent-Cookie").Single());
             Assert.False((await new WebDavSession(null).DownloadAsync(uri)).Headers.Contains("X-Sent-Cookie"));
+        }
+
+        [Fact]
+        public async Task ReadsReplyInItsCharset()
+        {
+            int port = WebDavServerFixture.FreePort();
+            using HttpListener listener = new HttpListener { Prefixes = { $"http://127.0.0.1:{port}/" } };
+            listener.Start();
+            _ = Task.Run(async () =>
+            {
+                HttpListenerContext context = await listener.GetContextAsync();
+                await context.Request.InputStream.CopyToAsync(Stream.Null);
+                context.Response.StatusCode = 207;
+                context.Response.ContentType = "application/xml; charset=iso-8859-1";
+                context.Response.Close(Encoding.Latin1.GetBytes("<D:multistatus xmlns:D=\"DAV:\"><D:response><D:href>/cafe</D:href><D:propstat><D:prop><D:displayname>Café Müller</D:displayname></D:prop><D:status>HTTP/1.1 200 OK</D:status></D:propstat></D:response></D:multistatus>"), false);
+            });
+
+            ResponseBase result = await session.GetPropertiesAsync(new Uri($"http://127.0.0.1:{port}/cafe"), Depth.Zero);
+
+            Assert.Equal("Café Müller", Found(result.Responses.Single()).GetDisplayName());
         }
     }
 

@@ -88,7 +88,7 @@ namespace App.Responses
         {
             get
             {
-                string contentType = GetHeaderValue(Constants.ContentType);
+                string contentType = response.Content.Headers.TryGetValues(Constants.ContentType, out var values) ? values.First() : null;
                 if (!String.IsNullOrEmpty(contentType))
                 {
                     int iCharSet;
