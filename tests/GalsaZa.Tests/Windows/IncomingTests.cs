@@ -206,6 +206,26 @@ namespace GalsaZa.Tests.Windows
         }
 
         [Fact]
+        public async Task ProcessChangesHoldsTheChangeOfALockedItemUntilTheRunAfterItsUnlock()
+        {
+            await StartListedAsync("a.txt");
+            Assert.True((await Engine.ClientNotifications(Local("a.txt")).LockAsync(LockMode.Manual, default)).IsSuccess);
+            IMetadata renamed = Remote("a.txt");
+            renamed.Name = "renamed.txt";
+            Engine.ChangeLog.Add(new ChangedItem(Change.Changed, renamed));
+            Engine.SyncService.IncomingSyncMode = IncomingSyncMode.Pooling;
+
+            Assert.True((await Engine.SyncService.ProcessAsync()).IsSuccess);
+            Assert.True(File.Exists(Local("a.txt")));
+            Assert.Equal("1", SavedToken());
+
+            Assert.True((await Engine.ClientNotifications(Local("a.txt")).UnlockItemAsync(false, default)).IsSuccess);
+            Assert.True((await Engine.SyncService.ProcessAsync()).IsSuccess);
+            Assert.True(File.Exists(Local("renamed.txt")));
+            Assert.False(File.Exists(Local("a.txt")));
+        }
+
+        [Fact]
         public async Task MoveIntoAFolderNotListedUnknownOrOffTheDriveDeletesTheItemAndAMissingSourceIsCreatedAtTheTarget()
         {
             await StartListedAsync("a.txt", "b.txt", "c.txt", "sub/");

@@ -646,7 +646,8 @@ namespace App.Storage
                 logger.LogDebug(StringTable.DecodedText415() + syncToken, rootItem.Path, null, null, null);
 
                 IChanges changes = await (rootFolder as ISynchronizationCollection).GetChangesAsync(syncToken, true, null, token);
-                foreach (ChangedItem change in changes)
+                // Changes held for items resumed since the last run come first, then the new ones.
+                foreach (ChangedItem change in engine.SyncService.IncomingPooling.TakeResumedChanges(token).Concat(changes))
                 {
                     OperationResult itemResult = new OperationResult(OperationStatus.Success);
                     IMetadata metadata = change?.Metadata;
@@ -664,6 +665,11 @@ namespace App.Storage
                                 return result.SetFailed(OperationStatus.Cancelled);
 
                             if (change == null)
+                                continue;
+
+                            // A change of an item whose incoming changes are paused (locked, or its
+                            // delete completing) is kept, as the token moves past it, until it is resumed.
+                            if (engine.SyncService.IncomingPooling.TryHold(await engine.Placeholders.ResolvePathAsync(metadata.RemoteStorageItemId, rootItemId), change))
                                 continue;
 
                             if (change.ChangeType == Change.Deleted)

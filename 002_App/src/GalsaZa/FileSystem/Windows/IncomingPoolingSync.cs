@@ -6,6 +6,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using App.Storage;
+using GalsaZa.FileSystem.Synchronization;
 
 namespace GalsaZa.FileSystem.Windows
 {
@@ -30,6 +31,9 @@ namespace GalsaZa.FileSystem.Windows
         /// <summary>Paths whose incoming changes wait until the local operation ends.</summary>
         private readonly ConcurrentDictionary<string, bool> pausedItems = new ConcurrentDictionary<string, bool>(StringComparer.OrdinalIgnoreCase);
 
+        /// <summary>The last incoming change of each paused path, kept for the first run after the path is resumed.</summary>
+        private readonly ConcurrentDictionary<string, ChangedItem> heldChanges = new ConcurrentDictionary<string, ChangedItem>(StringComparer.OrdinalIgnoreCase);
+
         internal IncomingPoolingSync(EngineWindows engine, int maxConcurrentRequests, ILogger logger)
         {
             this.engine = engine;
@@ -49,8 +53,28 @@ namespace GalsaZa.FileSystem.Windows
         /// <summary>Lets incoming changes of an item through again.</summary>
         internal void ResumeItem(string path) => pausedItems.TryRemove(path, out _);
 
-        /// <summary>Whether incoming changes of an item are held.</summary>
-        internal bool IsPaused(string path) => pausedItems.ContainsKey(path);
+        /// <summary>Keeps the change of a paused item instead of applying it; false when the item is not paused.</summary>
+        internal bool TryHold(string path, ChangedItem change)
+        {
+            if (path == null || !pausedItems.ContainsKey(path))
+            {
+                return false;
+            }
+            heldChanges[path] = change;
+            return true;
+        }
+
+        /// <summary>Takes the held changes of the items resumed since, one at a time, and none once cancelled.</summary>
+        internal IEnumerable<ChangedItem> TakeResumedChanges(CancellationToken cancellationToken)
+        {
+            foreach (string path in heldChanges.Keys)
+            {
+                if (!cancellationToken.IsCancellationRequested && !pausedItems.ContainsKey(path) && heldChanges.TryRemove(path, out ChangedItem change))
+                {
+                    yield return change;
+                }
+            }
+        }
 
         /// <summary>
         /// Deletes the local placeholders of a listed folder that the remote storage no longer
