@@ -184,13 +184,17 @@ namespace App.Reflection
             string path = FileSystemState.PathOf((IntPtr)handle);
             if (hr.Succeeded() && path != null)
             {
-                // A file whose content is not on the disk takes the size of the remote content.
-                if (File.Exists(path) && FileSystemState.Get(path, false).Offline)
+                // A file takes the size of the remote content; content on the disk of another size
+                // no longer fits it and is dropped, so it is fetched again when read.
+                PlaceholderEntry entry = FileSystemState.Get(path, false);
+                if (File.Exists(path) && (entry.Offline || new FileInfo(path).Length != metadata.FileSize))
                 {
                     using (FileStream stream = new FileStream(path, FileMode.Open, FileAccess.Write, FileShare.ReadWrite | FileShare.Delete))
                     {
+                        stream.SetLength(0);
                         stream.SetLength(metadata.FileSize);
                     }
+                    entry.Offline = true;
                 }
                 FileApi.ApplyBasicInfo(path, metadata.BasicInfo);
             }

@@ -81,6 +81,20 @@ namespace GalsaZa.Tests.Windows
         }
 
         [Fact]
+        public async Task UpdateOfAFileWhoseContentIsOnTheDiskGivesTheNewContentWithItsNewLength()
+        {
+            await StartListedAsync("a.txt");
+            await CloudFilesHost.ReadFileAsync(Local("a.txt"));
+            File.WriteAllText(Path.Combine(RemoteRoot, "a.txt"), "a longer remote content");
+            IFileMetadata metadata = (IFileMetadata)Remote("a.txt");
+            metadata.ContentETag = "2";
+
+            Assert.True((await Engine.ServerNotifications(Local("a.txt")).UpdateAsync(metadata)).IsSuccess);
+
+            Assert.Equal("a longer remote content", Encoding.UTF8.GetString(await CloudFilesHost.ReadFileAsync(Local("a.txt"))));
+        }
+
+        [Fact]
         public async Task DeleteRemovesAnInSyncItemAndKeepsAndReportsOneWithUnsentChanges()
         {
             await StartListedAsync("a.txt", "b.txt");
