@@ -187,16 +187,20 @@ namespace App.Reflection
                 // A file takes the size of the remote content; content on the disk of another size
                 // no longer fits it and is dropped, so it is fetched again when read.
                 PlaceholderEntry entry = FileSystemState.Get(path, false);
-                if (File.Exists(path) && (entry.Offline || new FileInfo(path).Length != metadata.FileSize))
+                lock (entry)
                 {
-                    using (FileStream stream = new FileStream(path, FileMode.Open, FileAccess.Write, FileShare.ReadWrite | FileShare.Delete))
+                    if (File.Exists(path) && (entry.Offline || new FileInfo(path).Length != metadata.FileSize))
                     {
-                        stream.SetLength(0);
-                        stream.SetLength(metadata.FileSize);
+                        using (FileStream stream = new FileStream(path, FileMode.Open, FileAccess.Write, FileShare.ReadWrite | FileShare.Delete))
+                        {
+                            stream.SetLength(0);
+                            stream.SetLength(metadata.FileSize);
+                        }
+                        entry.Offline = true;
                     }
-                    entry.Offline = true;
+                    FileApi.ApplyBasicInfo(path, metadata.BasicInfo);
+                    entry.Written = FileSystemState.Written(path);
                 }
-                FileApi.ApplyBasicInfo(path, metadata.BasicInfo);
             }
             return hr;
         }
@@ -310,11 +314,15 @@ namespace App.Reflection
             if (entry == null || !entry.IsPlaceholder) return FileSystemState.Fail(FileSystemState.ErrorNotACloudFile);
             if (data.CompletionStatus != NativeStatus.STATUS_SUCCESS) return FileSystemState.Ok();
             byte[] bytes = Copy(data.Buffer, (uint)data.Length);
-            using (FileStream stream = new FileStream(path, FileMode.Open, FileAccess.Write, FileShare.ReadWrite | FileShare.Delete))
+            lock (entry)
             {
-                stream.Position = data.Offset;
-                stream.Write(bytes, 0, bytes.Length);
-                if (data.Offset + data.Length >= stream.Length) entry.Offline = false;
+                using (FileStream stream = new FileStream(path, FileMode.Open, FileAccess.Write, FileShare.ReadWrite | FileShare.Delete))
+                {
+                    stream.Position = data.Offset;
+                    stream.Write(bytes, 0, bytes.Length);
+                    if (data.Offset + data.Length >= stream.Length) entry.Offline = false;
+                }
+                entry.Written = FileSystemState.Written(path);
             }
             return FileSystemState.Ok();
         }
@@ -325,13 +333,17 @@ namespace App.Reflection
             PlaceholderEntry entry = FileSystemState.Get(path, false);
             if (entry == null) return FileSystemState.Fail(FileSystemState.ErrorFileNotFound);
             if (!entry.IsPlaceholder) return FileSystemState.Fail(FileSystemState.ErrorNotACloudFile);
-            long size = new FileInfo(path).Length;
-            using (FileStream stream = new FileStream(path, FileMode.Open, FileAccess.Write, FileShare.ReadWrite | FileShare.Delete))
+            lock (entry)
             {
-                stream.SetLength(0);
-                stream.SetLength(size);
+                long size = new FileInfo(path).Length;
+                using (FileStream stream = new FileStream(path, FileMode.Open, FileAccess.Write, FileShare.ReadWrite | FileShare.Delete))
+                {
+                    stream.SetLength(0);
+                    stream.SetLength(size);
+                }
+                entry.Offline = true;
+                entry.Written = FileSystemState.Written(path);
             }
-            entry.Offline = true;
             return FileSystemState.Ok();
         }
 
@@ -368,6 +380,7 @@ namespace App.Reflection
                 }
             }
             FileApi.ApplyBasicInfo(creating, info.FsMetadata.BasicInfo);
+            entry.Written = FileSystemState.Written(creating);
             if (!exists)
             {
                 if (folder) Directory.Move(creating, path); else File.Move(creating, path);

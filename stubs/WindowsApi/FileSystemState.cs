@@ -28,6 +28,8 @@ namespace App.Interop
         public bool Offline;
         /// <summary>Pinned (always keep on the disk) or unpinned (free when possible); null when neither.</summary>
         public bool? Pinned;
+        /// <summary>The file's last write time and length when it was last marked in sync or written by the OS itself.</summary>
+        public (long, long) Written;
     }
 
     /// <summary>The per-file state table, file ids and open handles of the stand-in.</summary>
@@ -102,8 +104,26 @@ namespace App.Interop
         {
             ulong? id = GetFileId(path);
             if (id == null) return null;
-            return create ? entries.GetOrAdd(id.Value, _ => new PlaceholderEntry()) : entries.TryGetValue(id.Value, out PlaceholderEntry entry) ? entry : new PlaceholderEntry();
+            PlaceholderEntry entry = create ? entries.GetOrAdd(id.Value, _ => new PlaceholderEntry()) : entries.TryGetValue(id.Value, out PlaceholderEntry known) ? known : new PlaceholderEntry();
+            // Windows takes a placeholder out of sync on any write to its file, as WriteFileAsync does:
+            // an in-sync file whose last write time or length changed since was written. The
+            // stand-in's own writes (placeholder content fetched, dropped or resized) hold the lock.
+            lock (entry)
+            {
+                (long, long) written = Written(path);
+                if (entry.IsPlaceholder && entry.InSync && written != entry.Written)
+                {
+                    entry.InSync = false;
+                    entry.Modified = true;
+                    entry.Offline = false;
+                }
+                entry.Written = written;
+            }
+            return entry;
         }
+
+        /// <summary>The last write time and length of a file, which any write changes; default for a folder.</summary>
+        internal static (long, long) Written(string path) => File.Exists(path) ? (GetUsn(path), new FileInfo(path).Length) : default;
 
         /// <summary>Forgets the state of a path (the file became a regular file again).</summary>
         internal static void Remove(string path)

@@ -102,6 +102,22 @@ namespace GalsaZa.Tests.Windows
         }
 
         [Fact]
+        public async Task AFileAnApplicationCreatesEmptyAndThenWritesIsUploadedByTheOutgoingSync()
+        {
+            await Engine.StartEngineAsync(false);
+            string file = Path.Combine(UserRoot, "a.txt");
+            File.WriteAllText(file, "");
+            await WaitForAsync(() => IsInSync(file));
+
+            File.WriteAllText(file, "written later");
+            Assert.False(IsInSync(file));
+            await Engine.SyncService.ProcessAsync();
+
+            Assert.Equal("written later", File.ReadAllText(Path.Combine(RemoteRoot, "a.txt")));
+            Assert.True(IsInSync(file));
+        }
+
+        [Fact]
         public async Task AnItemOutOfSyncWithoutLocalContentChangesSendsOnlyItsMetadata()
         {
             string file = await CreateFileAsync("a.txt", "one");
