@@ -1,6 +1,5 @@
 // Stand-in for the kernel32 file API wrappers (CreateFileW, GetFileInformationByHandleEx, file
-// times), the shell (SHChangeNotify, ShellExecuteExW) and the marshalling helpers the engine
-// uses around them. The README names this stand-in.
+// times) and the shell (SHChangeNotify, ShellExecuteExW). The README names this stand-in.
 using System;
 using System.IO;
 using System.Runtime.InteropServices;
@@ -104,30 +103,6 @@ namespace App.Reflection
             {
                 if (folder) Directory.SetLastAccessTimeUtc(path, DateTime.FromFileTimeUtc(info.LastAccessTime)); else File.SetLastAccessTimeUtc(path, DateTime.FromFileTimeUtc(info.LastAccessTime));
             }
-        }
-    }
-
-    /// <summary>Copies structures to unmanaged memory.</summary>
-    internal static class MarshalHelper
-    {
-        public static IntPtr ToPointer<T>(T value, Func<int, IntPtr> allocate, out int size, int offset) where T : struct
-        {
-            size = Marshal.SizeOf<T>();
-            IntPtr pointer = allocate(size + offset);
-            Marshal.StructureToPtr(value, pointer + offset, false);
-            return pointer;
-        }
-
-        public static IntPtr Pin<T>(T[] values, Func<int, IntPtr> allocate, out int size, int offset) where T : struct
-        {
-            int itemSize = Marshal.SizeOf<T>();
-            size = itemSize * values.Length;
-            IntPtr pointer = allocate(size + offset);
-            for (int i = 0; i < values.Length; i++)
-            {
-                Marshal.StructureToPtr(values[i], pointer + offset + i * itemSize, false);
-            }
-            return pointer;
         }
     }
 

@@ -1,7 +1,6 @@
 // Stand-in for the native placeholder calls the engine makes without throwing
 // (CfGetPlaceholderInfo, GetFileInformationByHandleEx + CfGetPlaceholderStateFromFileInfo,
-// CfUpdatePlaceholder), the "sync problem" error status store, file times and pinned buffers.
-// The README names this stand-in.
+// CfUpdatePlaceholder) and the "sync problem" error status store. The README names this stand-in.
 using System;
 using System.Collections.Concurrent;
 using System.IO;
@@ -123,38 +122,6 @@ namespace App.Interop
             entry.ErrorStatus = status;
             hr = FileSystemState.Ok();
             return true;
-        }
-    }
-
-    internal static class FileTimeConverter
-    {
-        public static long ToFileTime(DateTimeOffset time) => time.ToFileTime();
-    }
-
-    /// <summary>A byte array copied to unmanaged memory for the length of a call.</summary>
-    internal sealed class PinnedBuffer : IDisposable
-    {
-        private IntPtr pointer;
-        private readonly int size;
-
-        public PinnedBuffer(byte[] data)
-        {
-            size = data?.Length ?? 0;
-            pointer = Marshal.AllocHGlobal(Math.Max(size, 1));
-            if (size > 0) Marshal.Copy(data, 0, pointer, size);
-        }
-
-        public int GetSize() => size;
-
-        public static explicit operator NativePointer(PinnedBuffer buffer) => new NativePointer(buffer.pointer);
-
-        public void Dispose()
-        {
-            if (pointer != IntPtr.Zero)
-            {
-                Marshal.FreeHGlobal(pointer);
-                pointer = IntPtr.Zero;
-            }
         }
     }
 }

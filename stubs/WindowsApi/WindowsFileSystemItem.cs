@@ -1,6 +1,6 @@
 // Stand-in for the engine's wrappers of the Windows file API: opening handles (CreateFileW),
-// attributes, usn and size reads, file ids and id-to-path resolution (OpenFileById), the
-// "is the file in use" check and hydration of a folder. The README names this stand-in.
+// attributes, usn and size reads, file ids and id-to-path resolution (OpenFileById) and
+// hydration of a folder. The README names this stand-in.
 using System;
 using System.IO;
 using System.Threading.Tasks;
@@ -157,49 +157,6 @@ namespace GalsaZa.FileSystem.Windows
         }
 
         public static string ToFullPath(string relativePath, string root) => Path.GetFullPath(Path.Combine(root, relativePath));
-    }
-
-    /// <summary>Local state of an item that decides whether it may be locked, unlocked or replaced.</summary>
-    internal static class ChangeGuard
-    {
-        public static bool IsFile(string path) => File.Exists(path);
-
-        public static bool TryIsFile(string path, out bool? isFile)
-        {
-            isFile = File.Exists(path) ? true : Directory.Exists(path) ? false : (bool?)null;
-            return isFile != null;
-        }
-
-        public static FileSystemInfo GetFileSystemInfo(string path)
-        {
-            if (File.Exists(path)) return new FileInfo(path);
-            if (Directory.Exists(path)) return new DirectoryInfo(path);
-            return null;
-        }
-
-        /// <summary>Whether a file is open elsewhere, so that it cannot be opened exclusively.</summary>
-        public static bool HasConflict(string path, ILogger logger, IOperationContext operationContext)
-        {
-            if (!File.Exists(path)) return false;
-            try
-            {
-                using (File.Open(path, FileMode.Open, FileAccess.Read, FileShare.None))
-                {
-                    return false;
-                }
-            }
-            catch (IOException)
-            {
-                return true;
-            }
-        }
-
-        /// <summary>Whether an item has local changes not yet sent (a placeholder that is not in sync).</summary>
-        public static bool HasChanges(string path, ILogger logger, IOperationContext operationContext)
-        {
-            PlaceholderEntry entry = FileSystemState.Get(path, false);
-            return entry != null && entry.IsPlaceholder && !entry.InSync;
-        }
     }
 
     /// <summary>Brings the content of an item onto the disk (what opening a file does on Windows).</summary>

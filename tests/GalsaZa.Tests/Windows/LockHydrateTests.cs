@@ -49,6 +49,11 @@ namespace GalsaZa.Tests.Windows
 
             Assert.True((await Engine.ClientNotifications(path).UnlockItemAsync(false, default)).IsSuccess);
             Assert.Equal(LockMode.None, await RemoteLockAsync("a.txt"));
+            // Without force, a file with local changes not sent yet stays locked.
+            await Engine.ClientNotifications(path).LockAsync(LockMode.Manual, default);
+            File.AppendAllText(path, " changed");
+            Assert.True((await Engine.ClientNotifications(path).UnlockItemAsync(false, default)).IsSuccess);
+            Assert.Equal(LockMode.Manual, await RemoteLockAsync("a.txt"));
             Assert.Equal(OperationStatus.NtStatusFileDeleted, (await Engine.ClientNotifications(path + ".gone").LockAsync(LockMode.Manual, default)).Status);
         }
 
