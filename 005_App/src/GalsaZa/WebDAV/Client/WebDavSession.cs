@@ -23,7 +23,6 @@ namespace GalsaZa.WebDAV.Client
     /// </summary>
     public class WebDavSession : IDisposable
     {
-        private readonly CookieHandler cookieHandler;
         private readonly HttpClient httpClient;
 
         /// <summary>
@@ -33,7 +32,7 @@ namespace GalsaZa.WebDAV.Client
         {
             LicenseChecker.CheckLicense(license);
             HttpClientHandler inner = new HttpClientHandler { UseCookies = true };
-            cookieHandler = new CookieHandler(inner);
+            CookieHandler cookieHandler = new CookieHandler(inner);
             inner.CookieContainer = cookieHandler.GetCookies();
             httpClient = new HttpClient(cookieHandler);
         }
