@@ -77,6 +77,8 @@ namespace GalsaZa.Tests.Windows
             Assert.True(await Filter(filter, OperationType.Unlock, document));
             Assert.False(await Filter(filter, OperationType.Update, document));
             Assert.False(await Filter(filter, OperationType.Unlock, Local("other.indd")));
+            // The lock of "book" is not one of "boo", whose name begins that of "book".
+            Assert.False(await Filter(filter, OperationType.Unlock, Local("boo.indd")));
         }
 
         [Fact]

@@ -205,8 +205,12 @@ namespace GalsaZa.Tests.Windows
             File.WriteAllText(Path.Combine(RemoteRoot, "b.txt"), "b");
             IMetadata noParent = Remote("b.txt");
             noParent.RemoteStorageParentItemId = null;
-            Engine.ChangeLog.AddRange(new[] { null, new ChangedItem(Change.Changed, noParent), new ChangedItem(Change.Changed, Remote("a.txt")) });
+            IMetadata noId = Remote("b.txt");
+            noId.RemoteStorageItemId = null;
+            Engine.ChangeLog.AddRange(new[] { null, new ChangedItem(Change.Changed, noParent), new ChangedItem(Change.Changed, noId), new ChangedItem(Change.Changed, Remote("a.txt")) });
             ServerNotificationHandler handler = (ServerNotificationHandler)Engine.ServerNotifications();
+            List<ItemsChangeAfterEventArgs> changed = new List<ItemsChangeAfterEventArgs>();
+            Engine.ItemsChanged += (sender, e) => changed.Add(e);
 
             await Engine.StopAsync();
             Assert.False((await handler.ProcessChangesAsync()).IsSuccess);
@@ -216,7 +220,8 @@ namespace GalsaZa.Tests.Windows
             Assert.True((await handler.ProcessChangesAsync()).IsSuccess);
             Assert.True(File.Exists(Local("a.txt")));
             Assert.False(File.Exists(Local("b.txt")));
-            Assert.Equal("3", SavedToken());
+            Assert.DoesNotContain(changed, e => e.Result.Status == OperationStatus.Exception);
+            Assert.Equal("4", SavedToken());
         }
 
         [Fact]

@@ -215,6 +215,18 @@ namespace GalsaZa.Tests.Windows
             int count = after.Count;
             await Task.Delay(300);
             Assert.Equal(count, after.Count);
+
+            // A run that fails (here a handler of its Processing state throws) leaves no run in progress.
+            SyncronizationEvent failing = (sender, e) => { if (e.NewState == SynchronizationState.Processing) throw new InvalidOperationException(); };
+            service.StateChanged += failing;
+            Assert.Equal(OperationStatus.Exception, (await service.ProcessAsync()).Status);
+            service.StateChanged -= failing;
+            Assert.True((await service.ProcessAsync()).IsSuccess);
+
+            // Disposed during a run, without a stop, it schedules no run on its disposed timer.
+            await service.StopAsync();
+            service.StateChanged += (sender, e) => { if (e.NewState == SynchronizationState.Processing) service.Dispose(); };
+            await service.StartAsync();
         }
     }
 }

@@ -32,8 +32,11 @@ namespace App.Storage
 
         internal OperationResult WriteContent(ItemIdentity item, byte[]? indexBytes)
         {
-            // Starts as a failed result; only the success path below replaces the status.
+            // Starts as a failed result; only the success path below replaces the status. A write
+            // with no key has no file to name, and ends with that result.
             OperationResult result = new OperationResult((OperationStatus)1, 0, null, null, null);
+            if (indexBytes == null)
+                return result;
             string fileLocal = GetFilePath(indexBytes);
             // The lock is taken after the path is built, so the cache folder is created even when
             // the lock cannot be entered.
@@ -44,8 +47,7 @@ namespace App.Storage
                 if (!itemLock.TryEnter())
                     return result.SetFailed((OperationStatus)65, StringTable.DecodedText28());
 
-                // FileMode.Create truncates any earlier content, so a write with no key leaves an
-                // empty file behind.
+                // FileMode.Create truncates any earlier content.
                 using (FileStream file = new FileStream(fileLocal, FileMode.Create, FileAccess.Write))
                 {
                     if (indexBytes != null)
@@ -110,12 +112,14 @@ namespace App.Storage
         }
 
         /// <summary>
-        /// Reads the record stored for a key; a missing or unopenable cache file gives false rather
-        /// than an exception.
+        /// Reads the record stored for a key; no key, or a missing or unopenable cache file, gives
+        /// false rather than an exception.
         /// </summary>
         bool GetVersionsetInfo(byte[]? indexBytes, out ItemIdentity? versionsetInfo)
         {
             versionsetInfo = null;
+            if (indexBytes == null)
+                return false;
             string fileLocal = GetFilePath(indexBytes);
             using (SafeFileHandle fileHandle = WindowsFileSystemItem.OpenHandle(fileLocal, FileApi.AccessSettings.GenericRead, FileMode.Open, FileShare.Delete | FileShare.Read | FileShare.Write, out _))
             {

@@ -76,11 +76,11 @@ namespace App.Storage
             // nothing to remove.
             long count = -1;
             Counts.TryGetValue(path, out count);
-            // The check and the removal are two separate steps; an Increment landing between them
-            // can be removed along with the entry.
+            // The entry is removed only while it still holds the count read here, so an Increment
+            // landing between the check and the removal keeps it.
             if (count <= 0)
             {
-                return Counts.TryRemove(path, out _);
+                return Counts.TryRemove(new KeyValuePair<string, long>(path, count));
             }
 
             return false;

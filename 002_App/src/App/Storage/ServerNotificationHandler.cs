@@ -681,9 +681,8 @@ namespace App.Storage
                             {
                                 itemPath = await engine.Placeholders.ResolvePathAsync(metadata.RemoteStorageItemId, rootItemId);
                                 // Items with a missing name, id or parent id are skipped. Their
-                                // result is not added to the total.
-                                itemResult = ValidateNewItemsInfo(metadata);
-                                if (!itemResult.IsSuccess)
+                                // result is not added to the total, nor reported as an exception.
+                                if (!ValidateNewItemsInfo(metadata).IsSuccess)
                                     continue;
 
                                 // An id with no local path is new on this drive, so it is created

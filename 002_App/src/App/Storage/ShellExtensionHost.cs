@@ -28,6 +28,7 @@ namespace App.Storage
 
         public void Start()
         {
+            NamedPipeServer rpcServer = null;
             try
             {
                 // Restarting disposes any running server first, so only one pipe server is held at
@@ -35,7 +36,7 @@ namespace App.Storage
                 if (_rpcServer != null)
                     Stop();
 
-                NamedPipeServer rpcServer = new NamedPipeServer(_pipeName, new NamedPipeServerOptions());
+                rpcServer = new NamedPipeServer(_pipeName, new NamedPipeServerOptions());
 
                 ShellExtensionRpc.BindService(rpcServer.ServiceBinder, new ShellExtensionRpcHandler(engine, _logger));
 
@@ -50,7 +51,8 @@ namespace App.Storage
             catch (Exception e)
             {
                 // Failures are logged and swallowed, and the caller learns about them only through
-                // IsRunning.
+                // IsRunning. A server created before the failure is released.
+                rpcServer?.Dispose();
                 _logger.LogError($"{e.Message}");
             }
         }

@@ -47,11 +47,10 @@ namespace App.Sync
                         {
                             return result = FailedOperationResult.Create(stateError, 0L, StringTable.DecodedText506(), (OperationStatus)3);
                         }
-                        // placeholderState is nullable, so a null state lifts to null here and
-                        // compares unequal, and the item is then treated as not a placeholder.
-                        // Inside the branch below the state is therefore non-null, and .Value is
-                        // safe.
-                        bool isPlaceholder = (placeholderState & PlaceholderState.Placeholder) != PlaceholderState.NoStates;
+                        // placeholderState is nullable; a null state reads as no states, so the
+                        // item is then treated as not a placeholder. Inside the branch below the
+                        // state is therefore non-null, and .Value is safe.
+                        bool isPlaceholder = (placeholderState.GetValueOrDefault() & PlaceholderState.Placeholder) != PlaceholderState.NoStates;
                         if (isPlaceholder)
                         {
                             bool inSync = (placeholderState.Value & PlaceholderState.InSync) != 0;

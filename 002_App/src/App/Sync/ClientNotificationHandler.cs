@@ -245,7 +245,7 @@ namespace App.Sync
                 case Verb.ShowInFolder:
                     info.lpVerb = StringTable.DecodedText491();
                     // SEE_MASK_NOCLOSEPROCESS asks the shell to return a process handle in
-                    // hProcess; this method never reads or closes it.
+                    // hProcess; it is closed after the call.
                     info.fMask = SEE_MASK_NOCLOSEPROCESS;
                     info.lpFile = StringTable.DecodedText249();
                     info.lpParameters = StringTable.DecodedText494() + itemPath + StringTable.DecodedText75();
@@ -256,6 +256,7 @@ namespace App.Sync
             // launched program succeeded. A verb value not listed above leaves lpVerb unset, and
             // the shell then uses its default.
             bool result = ShellExecute.ShellExecuteEx(ref info);
+            new Microsoft.Win32.SafeHandles.SafeProcessHandle(info.hProcess, true).Dispose();
             return result;
         }
     }

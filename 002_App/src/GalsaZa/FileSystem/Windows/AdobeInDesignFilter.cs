@@ -114,9 +114,11 @@ namespace GalsaZa.FileSystem.Windows
 					.Select(f => Path.GetFileName(f)).ToList();
 
 				var fileName = Path.GetFileNameWithoutExtension(path);
-				// The first match wins; the name must begin with a fixed prefix plus the file name
+				// The first match wins; the name must begin with a fixed prefix plus the file name,
+				// which no letter or digit continues (so another file's longer name does not match),
 				// and end with the lock extension.
-				var lockFile = folderFiles.FirstOrDefault(f => f.StartsWith(StringTable.DecodedText270() + fileName) && f.EndsWith(StringTable.DecodedText225()));
+				var lockName = StringTable.DecodedText270() + fileName;
+				var lockFile = folderFiles.FirstOrDefault(f => f.StartsWith(lockName) && f.Length > lockName.Length && !char.IsLetterOrDigit(f[lockName.Length]) && f.EndsWith(StringTable.DecodedText225()));
 				if (lockFile != null)
 				{
 					indesignLockFile = Path.Combine(path.Substring(0, sepIndex), lockFile);

@@ -282,7 +282,7 @@ namespace GalsaZa.FileSystem.Windows
                     {
                         // The handler for each path runs the operation that fits the item type.
                         // The count is summed from delegates that run in parallel.
-                        count += (await Engine.GetClientNotificationHandler(operation.UserFileSystemPath, logger).RunItemTypeOperationAsync(operation.ItemType, cancellationToken)).Count;
+                        Interlocked.Add(ref count, (await Engine.GetClientNotificationHandler(operation.UserFileSystemPath, logger).RunItemTypeOperationAsync(operation.ItemType, cancellationToken)).Count);
                     },
                     (operation, exception) => logger.LogError(StringTable.DecodedText388(), operation.UserFileSystemPath, null, exception, null, null),
                     Engine.MaxTransferConcurrentRequests, cancellationToken);
@@ -416,7 +416,7 @@ namespace GalsaZa.FileSystem.Windows
                             MoveContext moveContext = new MoveContext(operation.RemoteStorageItemId, operation.UserFileSystemPath, operation.TargetUserFileSystemPath, placeholderItem.Properties);
                             InSyncResultContext inSyncContext = new InSyncResultContext();
                             OperationResult opResult = await new ClientNotificationHandler(operation.UserFileSystemPath, operation.GetRemoteItemInfo(), Engine, logger).MoveAsync(operation.TargetUserFileSystemPath, operation.TargetFolderRemoteStorageItemId, operation.GetFileId(), operation.GetNewName(), operation.GetNewParentId(), operation.GetOldParentId(), operation.GetOldName(), moveContext, inSyncContext, cancellationToken);
-                            count = count + opResult.Count;
+                            Interlocked.Add(ref count, opResult.Count);
                         },
                         (operation, exception) => logger.LogError(StringTable.DecodedText372(), operation.UserFileSystemPath, operation.TargetUserFileSystemPath, exception, null, null),
                         maxTransferConcurrentRequests, cancellationToken);
@@ -584,7 +584,7 @@ namespace GalsaZa.FileSystem.Windows
                                     }
                                 }
                                 // Counted even when the USN differs and InSync is not set.
-                                count++;
+                                Interlocked.Increment(ref count);
                             }
                         },
                         (update, exception) => logger.LogError(StringTable.DecodedText375(), update.UserFileSystemPath, null, exception, null, null),
@@ -598,7 +598,7 @@ namespace GalsaZa.FileSystem.Windows
                             // handler using its stored properties.
                             PlaceholderItem placeholderItem = Engine.Placeholders.GetItemOfType(update.UserFileSystemPath, update.ItemType);
                             WindowsOperationContextBase operationContext = new WindowsOperationContextBase(update.RemoteStorageItemId, placeholderItem.Properties);
-                            count += (await Engine.GetClientNotificationHandler(update.UserFileSystemPath, logger).ApplyPlaceholderAsync(placeholderItem, operationContext, cancellationToken)).Count;
+                            Interlocked.Add(ref count, (await Engine.GetClientNotificationHandler(update.UserFileSystemPath, logger).ApplyPlaceholderAsync(placeholderItem, operationContext, cancellationToken)).Count);
                         },
                         (update, exception) => logger.LogError(StringTable.DecodedText377(), update.UserFileSystemPath, null, exception, null, null),
                         Engine.MaxTransferConcurrentRequests, cancellationToken);
@@ -900,12 +900,12 @@ namespace GalsaZa.FileSystem.Windows
                                 // A file passes its parent record id and name. A folder passes its
                                 // own record id with no name.
                                 OperationResult fileResult = await new ClientNotificationHandler(operation.UserFileSystemPath, operation.GetRemoteItemInfo(), Engine, logger).SetInSyncStatusAsync(null, operation.GetRecordId(), name, operationContext, inSyncContext, cancellationToken);
-                                count = count + fileResult.Count;
+                                Interlocked.Add(ref count, fileResult.Count);
                             }
                             else
                             {
                                 OperationResult folderResult = await new ClientNotificationHandler(operation.UserFileSystemPath, operation.GetRemoteItemInfo(), Engine, logger).SetInSyncStatusAsync(operation.GetRecordId(), null, null, operationContext, inSyncContext, cancellationToken);
-                                count = count + folderResult.Count;
+                                Interlocked.Add(ref count, folderResult.Count);
                             }
                         },
                         (operation, exception) => logger.LogError(StringTable.DecodedText384(), operation.UserFileSystemPath, null, exception, null, null),

@@ -1160,9 +1160,9 @@ namespace GalsaZa.FileSystem.Windows
             // Unlike SetFileIdentityByPathAsync, delete sharing is kept when dehydrating.
             FileShare share = dehydrate ? FileShare.Delete : FileShare.Read | FileShare.Write | FileShare.Delete;
             FileApi.AccessSettings access = dehydrate ? FileApi.AccessSettings.WriteData : FileApi.AccessSettings.WriteAttributes;
-            // The name is taken before the trailing separator is trimmed, so a path ending in a
-            // separator yields an empty name.
-            string name = System.IO.Path.GetFileName(path);
+            // The name is taken without a trailing separator, so a path ending in one still
+            // yields the item's name.
+            string name = System.IO.Path.GetFileName(path.TrimEnd(System.IO.Path.DirectorySeparatorChar));
             // The separator is trimmed so GetDirectoryName returns the real parent rather than the
             // item itself.
             path = path.TrimEnd(System.IO.Path.DirectorySeparatorChar);
@@ -1381,9 +1381,13 @@ namespace GalsaZa.FileSystem.Windows
                     }
                 }
             }
+            else
+            {
+                // Without the tag information there is nothing to compute the state from.
+                state = null;
+                return false;
+            }
 
-            // If the file information read failed, tagInfo keeps its default value and the state
-            // is computed from that.
             IntPtr placeholderInfoPointer = IntPtr.Zero;
             try
             {
@@ -1580,9 +1584,9 @@ namespace GalsaZa.FileSystem.Windows
                 }
 
                 string itemPath = System.IO.Path.Combine(parentPath, metadata.Name);
-                // Missing attributes compare as not zero, so metadata without attributes is
-                // treated as a folder.
-                FileSystemItemType itemType = (metadata.Attributes & FileAttributes.Directory) == 0 ? FileSystemItemType.File : FileSystemItemType.Folder;
+                // The type comes from the kind of metadata, so a file's metadata without
+                // attributes is still a file.
+                FileSystemItemType itemType = metadata is IFileMetadata ? FileSystemItemType.File : FileSystemItemType.Folder;
                 PlaceholderItem placeholder = engine.Placeholders.GetItemOfType(itemPath, itemType);
                 WindowsOperationContextBase context = new WindowsOperationContextBase(metadata.RemoteStorageItemId, placeholder.Properties);
                 // Items for which the filter returns true are dropped; order of the rest is kept.

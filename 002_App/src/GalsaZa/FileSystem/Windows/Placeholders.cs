@@ -128,8 +128,8 @@ namespace GalsaZa.FileSystem.Windows
         {
             // When the identifier equals the root's own identifier, the drive path is returned
             // without a lookup. If the root has no identifier, driveId is null and this shortcut
-            // is skipped.
-            if (driveId != null && remoteStorageItemId.SequenceEqual(driveId))
+            // is skipped. A null identifier matches nothing, so it is reported as not found.
+            if (driveId != null && remoteStorageItemId?.SequenceEqual(driveId) == true)
             {
                 return virtualDrive;
             }

@@ -300,6 +300,9 @@ namespace GalsaZa.FileSystem.Windows
                     // Dispose managed resources.
                     syncScheduler.Stop();
                     syncScheduler.Dispose();
+                    // Cancelled first, so a run still in progress schedules no next run on the
+                    // disposed timer.
+                    registrationCancellationTokenSource?.Cancel();
                     registrationCancellationTokenSource?.Dispose();
                     Logger.LogDebug("IDisposable");
                 }
