@@ -192,7 +192,7 @@ namespace GalsaZa.Tests.WebDav
         }
 
         [Fact]
-        public async Task SendsServerCookiesBackByPathAndAddsThemToRequestsOwn()
+        public async Task SendsServerCookiesBackByPathUnlessRequestHasItsOwn()
         {
             await server.PutAsync(session, "cookie.txt", "x");
             await server.RawAsync("MKCOL", "p/");
@@ -205,8 +205,7 @@ namespace GalsaZa.Tests.WebDav
 
             Assert.Equal("galsaza-webdav=session", next.Headers.GetValues("X-Sent-Cookie").Single());
             Assert.Equal("drvp=1; galsaza-webdav=session", scoped.Headers.GetValues("X-Sent-Cookie").Single());
-            // CookieHandler adds the stored cookies to the request's own, and the inner handler adds them once more.
-            Assert.Equal("mine=1; galsaza-webdav=session; galsaza-webdav=session", own.Headers.GetValues("X-Sent-Cookie").Single());
+            Assert.Equal("mine=1", own.Headers.GetValues("X-Sent-Cookie").Single());
             Assert.False((await new WebDavSession(null).DownloadAsync(uri)).Headers.Contains("X-Sent-Cookie"));
         }
 

@@ -44,13 +44,13 @@ namespace App.Versioning
         protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
         {
          
-            // Cookies are added only when the container is non-empty and the request already
-            // carries a Cookie header, so the stored cookies go in as an extra value.
-            if (GetCookies().Count > 0 && request.Headers.Contains(Constants.Cookie))
+            // Cookies are added only when the container is non-empty and the request carries no
+            // Cookie header of its own.
+            if (GetCookies().Count > 0 && !request.Headers.Contains(Constants.Cookie))
             {
-                // The lookup URI keeps only the scheme, host and port, so the request path plays
-                // no part in which cookies match.
-                request.Headers.Add(Constants.Cookie, GetCookies().GetCookieHeader(new Uri(request.RequestUri.GetLeftPart(UriPartial.Authority))));
+                // The lookup uses the whole request URI, so cookies scoped to a path match only
+                // requests under that path.
+                request.Headers.Add(Constants.Cookie, GetCookies().GetCookieHeader(request.RequestUri));
             }
 
             return base.SendAsync(request, cancellationToken);

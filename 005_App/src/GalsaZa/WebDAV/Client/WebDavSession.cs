@@ -18,12 +18,14 @@ using GalsaZa.WebDAV.Client.Logger;
 namespace GalsaZa.WebDAV.Client
 {
     /// <summary>
-    /// Start of the library: checks the licence, then sends every request over one HttpClient whose
-    /// handler chain keeps the server's cookies.
+    /// Start of the library: checks the licence, then sends every request over one HttpClient; the
+    /// cookies that the server sets are kept and sent back by its <see cref="CookieHandler"/>.
     /// </summary>
     public class WebDavSession : IDisposable
     {
         private readonly HttpClient httpClient;
+
+        private readonly CookieHandler cookieHandler;
 
         /// <summary>
         /// Checks the licence with <see cref="LicenseChecker"/>; throws when it is refused.
@@ -31,9 +33,7 @@ namespace GalsaZa.WebDAV.Client
         public WebDavSession(string license)
         {
             LicenseChecker.CheckLicense(license);
-            HttpClientHandler inner = new HttpClientHandler { UseCookies = true };
-            CookieHandler cookieHandler = new CookieHandler(inner);
-            inner.CookieContainer = cookieHandler.GetCookies();
+            cookieHandler = new CookieHandler(new HttpClientHandler { UseCookies = false });
             httpClient = new HttpClient(cookieHandler);
         }
 
@@ -209,6 +209,13 @@ namespace GalsaZa.WebDAV.Client
             catch (HttpRequestException e)
             {
                 throw new WebDavException(e.Message, e);
+            }
+            if (response.Headers.TryGetValues("Set-Cookie", out IEnumerable<string> cookies))
+            {
+                foreach (string cookie in cookies)
+                {
+                    cookieHandler.GetCookies().SetCookies(message.RequestUri, cookie);
+                }
             }
             OnLog?.Invoke(this, new WebDavMessageEventArgs { Message = message.Method + " " + message.RequestUri + " " + (int)response.StatusCode, LogLevel = LogLevel.Info });
             return new HttpResponseWrapper(response);
