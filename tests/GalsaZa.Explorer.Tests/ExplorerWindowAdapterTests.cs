@@ -84,14 +84,15 @@ namespace GalsaZa.Explorer.Tests
         }
 
         [Fact]
-        public void SortIsSetOnOneColumnAndItsDirectionReadBack()
+        public void SortIsSetOnOneColumnAndTheColumnAndItsDirectionReadBack()
         {
             Assert.Equal(ColumnOperationStatus.Success, adapter.TrySetSort(Column(4), false).Status);
             Assert.Equal(Key(4), View.Sort.Single().Key);
 
-            ColumnOperationResult result = adapter.TryGetSort(null, out bool asc);
+            ColumnOperationResult result = adapter.TryGetSort(out ColumnListItem sortBy, out bool asc);
 
             Assert.Equal(ColumnOperationStatus.Success, result.Status);
+            Assert.Equal(Column(4), sortBy);
             Assert.False(asc);
         }
 

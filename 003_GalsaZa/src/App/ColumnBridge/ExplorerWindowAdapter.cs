@@ -298,11 +298,12 @@ internal class ExplorerWindowAdapter : IExplorerWindow, IDisposable
     }
 
     /// <summary>
-    /// sortBy is not consulted. asc reports the direction of the view's first sort column only, and
-    /// defaults to true when there are no sort columns or the call fails.
+    /// sortBy and asc report the view's first sort column only; sortBy is null and asc true when
+    /// there are no sort columns or the call fails.
     /// </summary>
-    public ColumnOperationResult TryGetSort(ColumnListItem sortBy, out bool asc)
+    public ColumnOperationResult TryGetSort(out ColumnListItem sortBy, out bool asc)
     {
+        sortBy = null;
         asc = true;
 
         if (disposed)
@@ -311,6 +312,7 @@ internal class ExplorerWindowAdapter : IExplorerWindow, IDisposable
         }
 
         bool ascending = true;
+        ColumnListItem sortColumn = null;
         ColumnOperationResult operationResult = Execute<IFolderView2>((folderView, collector) =>
         {
             int result = folderView.GetSortColumnCount(out uint count);
@@ -339,8 +341,10 @@ internal class ExplorerWindowAdapter : IExplorerWindow, IDisposable
             }
 
             ascending = sortColumns[0].Direction == SortDirection.Ascending;
+            sortColumn = PropertyKeyExtensions.ToColumnListItem(sortColumns[0].Key);
             return ColumnOperationResult.Success(string.Format(Messages.at(), count, ascending ? Messages.aq() : Messages.aQ()));
         }, Messages.aC(), Messages.aD());
+        sortBy = sortColumn;
         asc = ascending;
         return operationResult;
     }

@@ -62,7 +62,7 @@ namespace GalsaZa.FileSystem.Windows.Explorer
         /// <param name="sortBy">Column the view is sorted by currently.</param>
         /// <param name="asc">Value indicating whether the folder is sorted in ascending or descending order.</param>
         /// <returns>Result of the operation.</returns>
-        ColumnOperationResult TryGetSort(ColumnListItem sortBy, out bool asc);
+        ColumnOperationResult TryGetSort(out ColumnListItem sortBy, out bool asc);
 
         /// <summary>
         /// Performs a refresh of the folder view associated with the browser window.

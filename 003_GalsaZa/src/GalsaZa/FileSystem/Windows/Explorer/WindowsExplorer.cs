@@ -78,8 +78,11 @@ namespace GalsaZa.FileSystem.Windows.Explorer
         {
             this.logger = logger ?? throw new ArgumentNullException(nameof(logger));
             // Trailing backslashes are trimmed so the root compares the same whether or not the
-            // caller ends it with a separator; a bare drive like "C:\" becomes "C:".
+            // caller ends it with a separator; a drive root like "C:\" keeps its separator, as "C:"
+            // alone would mean the drive's current folder.
             this.watchPath = (watchPath ?? throw new ArgumentNullException(nameof(watchPath))).TrimEnd('\\');
+            if (this.watchPath.EndsWith(":"))
+                this.watchPath += "\\";
 
             InitializePolling();
         }
@@ -246,8 +249,8 @@ namespace GalsaZa.FileSystem.Windows.Explorer
         }
 
         /// <summary>
-        /// Failures while enumerating are swallowed, leaving a partial set; cancellation always
-        /// yields an empty set, which the polling loop ignores.
+        /// A failure while enumerating, or cancellation, yields an empty set, which the polling
+        /// loop ignores.
         /// </summary>
         private static HashSet<int> GetCurrentExplorerProcessIds(CancellationToken cancellationToken)
         {
@@ -282,6 +285,8 @@ namespace GalsaZa.FileSystem.Windows.Explorer
             }
             catch
             {
+                // A partial set would be taken for a change of processes.
+                return new HashSet<int>();
             }
 
             if (cancellationToken.IsCancellationRequested)
@@ -576,7 +581,9 @@ namespace GalsaZa.FileSystem.Windows.Explorer
                 try { registrationLock.Release(); } catch { }
             }
 
-            pollingTask?.Dispose();
+            // A task still running after the wait cannot be disposed.
+            if (pollingTask?.IsCompleted == true)
+                pollingTask.Dispose();
             cts.Dispose();
             // Clearing the events drops subscriber references so late callbacks raise nothing.
             FolderNavigation = null;
