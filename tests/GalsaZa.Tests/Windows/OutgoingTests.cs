@@ -104,10 +104,7 @@ namespace GalsaZa.Tests.Windows
         [Fact]
         public async Task AFileAnApplicationCreatesEmptyAndThenWritesIsUploadedByTheOutgoingSync()
         {
-            await Engine.StartEngineAsync(false);
-            string file = Path.Combine(UserRoot, "a.txt");
-            File.WriteAllText(file, "");
-            await WaitForAsync(() => IsInSync(file));
+            string file = await CreateFileAsync("a.txt", "");
 
             File.WriteAllText(file, "written later");
             Assert.False(IsInSync(file));
