@@ -18,14 +18,13 @@ using GalsaZa.WebDAV.Client.Logger;
 namespace GalsaZa.WebDAV.Client
 {
     /// <summary>
-    /// Start of the library: checks the licence, then sends every request over one HttpClient; the
-    /// cookies that the server sets are kept and sent back by its <see cref="CookieHandler"/>.
+    /// Start of the library: checks the licence, then sends every request over one HttpClient; it
+    /// keeps the cookies that the server sets, and its <see cref="CookieHandler"/> sends them back.
     /// </summary>
     public class WebDavSession : IDisposable
     {
-        private readonly HttpClient httpClient;
-
         private readonly CookieHandler cookieHandler;
+        private readonly HttpClient httpClient;
 
         /// <summary>
         /// Checks the licence with <see cref="LicenseChecker"/>; throws when it is refused.
