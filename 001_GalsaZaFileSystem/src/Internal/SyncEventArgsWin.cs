@@ -3,7 +3,7 @@ namespace GalsaZa.FileSystem.Internal
     /// <summary>
     /// Used internally and is not supposed to be used by callers.
     /// </summary>
-    internal class SyncEvengArgsWin
+    internal class SyncEventArgsWin
     {
     }
 }
