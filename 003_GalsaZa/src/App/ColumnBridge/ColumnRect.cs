@@ -9,11 +9,11 @@ namespace App.ColumnBridge
         /// Asks a COM object for interface T. The pointers taken go to the collector; null when
         /// the object does not expose T.
         /// </summary>
-        public static T A<T>(object comObject, IColumnManagerNative collector)
+        public static T A<T>(object comObject, ComPointerCollector collector)
             where T : class
         {
             nint unknown = Marshal.GetIUnknownForObject(comObject);
-            collector.A(unknown);
+            collector.Add(unknown);
 
             Guid interfaceId = typeof(T).GUID;
             if (Marshal.QueryInterface(unknown, ref interfaceId, out nint pointer) < 0 || pointer == IntPtr.Zero)
@@ -21,7 +21,7 @@ namespace App.ColumnBridge
                 return null;
             }
 
-            collector.A(pointer);
+            collector.Add(pointer);
             return Marshal.GetObjectForIUnknown(pointer) as T;
         }
     }

@@ -388,10 +388,10 @@ internal class ExplorerWindowAdapter : IExplorerWindow, IDisposable
     /// Every failure along the chain becomes a Failure result and every exception becomes an Error
     /// result, so callers never see a throw from here.
     /// </summary>
-    private ColumnOperationResult Execute<TInterface>(Func<TInterface, IColumnManagerNative, ColumnOperationResult> action, string queryFailedMessage, string errorMessage)
+    private ColumnOperationResult Execute<TInterface>(Func<TInterface, ComPointerCollector, ColumnOperationResult> action, string queryFailedMessage, string errorMessage)
         where TInterface : class
     {
-        using IColumnManagerNative collector = new();
+        using ComPointerCollector collector = new();
         try
         {
             INativeServiceProvider serviceProvider = ColumnRect.A<INativeServiceProvider>(window, collector);
@@ -411,7 +411,7 @@ internal class ExplorerWindowAdapter : IExplorerWindow, IDisposable
 
             // QueryService hands back a counted pointer. It is registered before it is wrapped so
             // that it goes to the collector even if the wrap or a later step fails.
-            collector.A(browserPointer);
+            collector.Add(browserPointer);
 
             IFolderCommandNative browser = Marshal.GetObjectForIUnknown(browserPointer) as IFolderCommandNative;
             if (browser.QueryActiveShellView(out IShellView shellView) < 0 || shellView == null)
@@ -425,7 +425,7 @@ internal class ExplorerWindowAdapter : IExplorerWindow, IDisposable
             try
             {
                 shellViewPointer = Marshal.GetIUnknownForObject(shellView);
-                collector.A(shellViewPointer);
+                collector.Add(shellViewPointer);
 
                 nint interfacePointer = IntPtr.Zero;
                 Guid interfaceId = typeof(TInterface).GUID;
@@ -437,7 +437,7 @@ internal class ExplorerWindowAdapter : IExplorerWindow, IDisposable
                     return ColumnOperationResult.Failure(queryFailedMessage);
                 }
 
-                collector.A(interfacePointer);
+                collector.Add(interfacePointer);
 
                 // A non-null pointer that still yields no TInterface wrapper is treated the same
                 // as a failed query.

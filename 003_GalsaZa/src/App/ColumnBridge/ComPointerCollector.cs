@@ -8,11 +8,11 @@ namespace App.ColumnBridge
     /// Collects the counted COM pointers of one operation and releases them on Dispose, last
     /// registered first.
     /// </summary>
-    internal sealed class IColumnManagerNative : IDisposable
+    internal sealed class ComPointerCollector : IDisposable
     {
         private readonly Stack<nint> pointers = new Stack<nint>();
 
-        public void A(nint pointer)
+        public void Add(nint pointer)
         {
             if (pointer != IntPtr.Zero)
             {
