@@ -394,7 +394,7 @@ internal class ExplorerWindowAdapter : IExplorerWindow, IDisposable
         using ComPointerCollector collector = new();
         try
         {
-            INativeServiceProvider serviceProvider = ColumnRect.A<INativeServiceProvider>(window, collector);
+            INativeServiceProvider serviceProvider = ComInterface.Query<INativeServiceProvider>(window, collector);
             if (serviceProvider == null)
             {
                 return ColumnOperationResult.Failure(Messages.ae());

@@ -3,13 +3,13 @@ using System.Runtime.InteropServices;
 
 namespace App.ColumnBridge
 {
-    internal static class ColumnRect
+    internal static class ComInterface
     {
         /// <summary>
         /// Asks a COM object for interface T. The pointers taken go to the collector; null when
         /// the object does not expose T.
         /// </summary>
-        public static T A<T>(object comObject, ComPointerCollector collector)
+        public static T Query<T>(object comObject, ComPointerCollector collector)
             where T : class
         {
             nint unknown = Marshal.GetIUnknownForObject(comObject);
