@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using App.ColumnBridge;
-using ColumnQueryFlags = App.ColumnBridge.ExplorerWindowAdapter.ColumnQueryFlags;
 using static App.ColumnBridge.ExplorerWindowAdapter;
 
 namespace Stubs.ExplorerWindow

@@ -5,7 +5,7 @@ namespace App.ColumnBridge
     /// <summary>
     /// Native methods.
     /// </summary>
-    internal static class ColumnQueryFlags
+    internal static class NativeMethods
     {
         /// <summary>
         /// The GetWindowThreadProcessId function retrieves the identifier of the thread 
