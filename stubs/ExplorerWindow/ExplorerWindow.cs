@@ -2,8 +2,8 @@
 // Explorer part's own COM interfaces, so ExplorerWindowAdapter runs unchanged against it under
 // Mono, and the window's connection point for browser events, which WindowsExplorer sinks.
 // The adapter reads the window's location URL and its document -> folder -> item -> path chain by
-// names that are hidden strings (ay.Messages u, V, v, W, w); their placeholders are those member
-// names, so the properties here carry them.
+// names that are hidden strings (Localization.Messages u, V, v, W, w); their placeholders are those
+// member names, so the properties here carry them.
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using App.ColumnBridge;
-using ay;
+using Localization;
 using GalsaZa.FileSystem.Windows.Explorer;
 using Stubs.ExplorerWindow;
 using Xunit;

@@ -2,7 +2,7 @@ using System;
 using System.Reflection;
 using System.Threading.Tasks;
 using App.ColumnBridge;
-using ay;
+using Localization;
 using GalsaZa.FileSystem;
 using GalsaZa.FileSystem.Windows.Explorer;
 using Stubs.ExplorerWindow;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
-using ay;
+using Localization;
 using GalsaZa.FileSystem.Windows.Explorer;
 
 namespace App.ColumnBridge;

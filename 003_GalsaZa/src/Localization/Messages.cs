@@ -1,4 +1,4 @@
-namespace ay
+namespace Localization
 {
     /// <summary>
     /// The part's hidden strings. Each member returns a placeholder, not the hidden text: its own
