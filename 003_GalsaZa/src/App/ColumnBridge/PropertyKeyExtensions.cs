@@ -36,36 +36,36 @@ namespace App.ColumnBridge
         [DllImport("propsys.dll", CharSet = CharSet.Unicode, SetLastError = true)]
         private static extern int PSGetPropertyKeyFromName([MarshalAs(UnmanagedType.LPWStr)] string pszName, out ColumnKey ppropkey);
 
-        public static ColumnListItem ToColumnListItem(this ColumnKey f, ColumnVisibility v = ColumnVisibility.Visible)
+        public static ColumnListItem ToColumnListItem(this ColumnKey key, ColumnVisibility visibility = ColumnVisibility.Visible)
         {
             // The unsigned property ID is reinterpreted bit for bit, so values above int.MaxValue
             // become negative instead of overflowing.
-            return new ColumnListItem(f.fmtid, unchecked((int)f.pid), v);
+            return new ColumnListItem(key.fmtid, unchecked((int)key.pid), visibility);
         }
 
-        public static ColumnKey ToPropertyKey(this ColumnListItem k)
+        public static ColumnKey ToPropertyKey(this ColumnListItem column)
         {
-            if (k == null) throw new ArgumentNullException(nameof(k));
-            switch (k.DefinedBy)
+            if (column == null) throw new ArgumentNullException(nameof(column));
+            switch (column.DefinedBy)
             {
                 case ColumnIdentifierType.PropertyAndFormat:
-                    return new ColumnKey(k.FormatID, unchecked((uint)k.PropID));
+                    return new ColumnKey(column.FormatID, unchecked((uint)column.PropID));
 
                 case ColumnIdentifierType.CloudColumnId:
                     // Cloud column IDs share a single fixed format ID; only the property ID
                     // varies.
-                    return new ColumnKey(CloudFormatId, unchecked((uint)k.PropID));
+                    return new ColumnKey(CloudFormatId, unchecked((uint)column.PropID));
 
                 case ColumnIdentifierType.Name:
-                    if (string.IsNullOrEmpty(k.Name)) throw new InvalidOperationException("ColumnListItem.Name is null or empty");
+                    if (string.IsNullOrEmpty(column.Name)) throw new InvalidOperationException("ColumnListItem.Name is null or empty");
                     // Name lookup goes through the property system and works only for names
                     // registered on this machine.
-                    if (TryGetPropertyKeyFromName(k.Name, out var fromName)) return fromName;
-                    throw new InvalidOperationException("Unable to resolve PROPERTYKEY from Name: " + k.Name + ". Provide PropertyAndFormat or CloudColumnId instead");
+                    if (TryGetPropertyKeyFromName(column.Name, out var fromName)) return fromName;
+                    throw new InvalidOperationException("Unable to resolve PROPERTYKEY from Name: " + column.Name + ". Provide PropertyAndFormat or CloudColumnId instead");
                 case ColumnIdentifierType.Undefined:
                     throw new InvalidOperationException("ColumnIdentifierType is Undefined");
                 default:
-                    throw new InvalidOperationException($"Unsupported ColumnIdentifierType: {k.DefinedBy}");
+                    throw new InvalidOperationException($"Unsupported ColumnIdentifierType: {column.DefinedBy}");
             }
         }
 
