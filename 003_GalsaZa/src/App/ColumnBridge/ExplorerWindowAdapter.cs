@@ -400,11 +400,10 @@ internal class ExplorerWindowAdapter : IExplorerWindow, IDisposable
                 return ColumnOperationResult.Failure(Messages.ae());
             }
 
-            nint browserPointer = IntPtr.Zero;
             Guid browserInterfaceId = typeof(IFolderCommandNative).GUID;
             Guid serviceId = browserServiceId;
 
-            if (serviceProvider.QueryService(ref serviceId, ref browserInterfaceId, out browserPointer) < 0 || browserPointer == IntPtr.Zero)
+            if (serviceProvider.QueryService(ref serviceId, ref browserInterfaceId, out nint browserPointer) < 0 || browserPointer == IntPtr.Zero)
             {
                 return ColumnOperationResult.Failure(Messages.aF());
             }
@@ -427,12 +426,11 @@ internal class ExplorerWindowAdapter : IExplorerWindow, IDisposable
                 shellViewPointer = Marshal.GetIUnknownForObject(shellView);
                 collector.Add(shellViewPointer);
 
-                nint interfacePointer = IntPtr.Zero;
                 Guid interfaceId = typeof(TInterface).GUID;
                 // A negative HRESULT means the view does not expose TInterface (for example, a
                 // view with no column collection). This is reported with the caller-supplied
                 // queryFailedMessage rather than thrown.
-                if (Marshal.QueryInterface(shellViewPointer, ref interfaceId, out interfacePointer) < 0 || interfacePointer == IntPtr.Zero)
+                if (Marshal.QueryInterface(shellViewPointer, ref interfaceId, out nint interfacePointer) < 0 || interfacePointer == IntPtr.Zero)
                 {
                     return ColumnOperationResult.Failure(queryFailedMessage);
                 }

@@ -48,12 +48,11 @@ namespace GalsaZa.FileSystem.Windows.Explorer
             }
 
             var shell = GetShell();
-            IExplorerWindow[] windows = EnumerateWindows(shell)
+            return EnumerateWindows(shell)
                 .Where(w => IsExplorerWindow(w))
                 .Select(w => new ExplorerWindowAdapter(w))
                 .Where(x => IsPathWithinRoot(x.Path, rootPath))
                 .ToArray();
-            return windows;
         }
 
         /// <summary>
@@ -255,7 +254,6 @@ namespace GalsaZa.FileSystem.Windows.Explorer
         private static HashSet<int> GetCurrentExplorerProcessIds(CancellationToken cancellationToken)
         {
             var processIds = new HashSet<int>();
-            int desktopProcessId;
             try
             {
                 var shell = GetShell();
@@ -296,7 +294,7 @@ namespace GalsaZa.FileSystem.Windows.Explorer
 
             // The desktop host process is added even when no folder windows are open, so its
             // restart also changes the set.
-            desktopProcessId = TryGetDesktopProcessId();
+            int desktopProcessId = TryGetDesktopProcessId();
             if (desktopProcessId > 0)
             {
                 processIds.Add(desktopProcessId);
