@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using App.ColumnBridge;
+using GalsaZa.FileSystem.Windows.Explorer;
 using static App.ColumnBridge.ExplorerWindowAdapter;
 
 namespace Stubs.ExplorerWindow
@@ -48,7 +49,7 @@ namespace Stubs.ExplorerWindow
         /// <summary>Visible columns, in order: the only columns the adapter asks for.</summary>
         public List<ColumnKey> Columns { get; } = new List<ColumnKey>();
 
-        public uint ViewMode { get; private set; } = 4;
+        public uint ViewMode { get; private set; } = (uint)FolderViewMode.Details;
 
         public SortEntry[] Sort { get; private set; } = new SortEntry[0];
 
@@ -69,7 +70,7 @@ namespace Stubs.ExplorerWindow
         public int SetCurrentViewMode(uint viewMode)
         {
             // The folder view modes run from icon (1) to content (8).
-            if (viewMode < 1 || viewMode > 8)
+            if (viewMode < (uint)FolderViewMode.Icon || viewMode > (uint)FolderViewMode.Content)
             {
                 return InvalidArgument;
             }
