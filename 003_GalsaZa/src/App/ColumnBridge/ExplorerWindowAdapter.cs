@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
-using ay;
+using Localization;
 using GalsaZa.FileSystem.Windows.Explorer;
 
 namespace App.ColumnBridge;
@@ -388,30 +388,29 @@ internal class ExplorerWindowAdapter : IExplorerWindow, IDisposable
     /// Every failure along the chain becomes a Failure result and every exception becomes an Error
     /// result, so callers never see a throw from here.
     /// </summary>
-    private ColumnOperationResult Execute<TInterface>(Func<TInterface, IColumnManagerNative, ColumnOperationResult> action, string queryFailedMessage, string errorMessage)
+    private ColumnOperationResult Execute<TInterface>(Func<TInterface, ComPointerCollector, ColumnOperationResult> action, string queryFailedMessage, string errorMessage)
         where TInterface : class
     {
-        using IColumnManagerNative collector = new();
+        using ComPointerCollector collector = new();
         try
         {
-            INativeServiceProvider serviceProvider = ColumnRect.A<INativeServiceProvider>(window, collector);
+            INativeServiceProvider serviceProvider = ComInterface.Query<INativeServiceProvider>(window, collector);
             if (serviceProvider == null)
             {
                 return ColumnOperationResult.Failure(Messages.ae());
             }
 
-            nint browserPointer = IntPtr.Zero;
             Guid browserInterfaceId = typeof(IFolderCommandNative).GUID;
             Guid serviceId = browserServiceId;
 
-            if (serviceProvider.QueryService(ref serviceId, ref browserInterfaceId, out browserPointer) < 0 || browserPointer == IntPtr.Zero)
+            if (serviceProvider.QueryService(ref serviceId, ref browserInterfaceId, out nint browserPointer) < 0 || browserPointer == IntPtr.Zero)
             {
                 return ColumnOperationResult.Failure(Messages.aF());
             }
 
             // QueryService hands back a counted pointer. It is registered before it is wrapped so
             // that it goes to the collector even if the wrap or a later step fails.
-            collector.A(browserPointer);
+            collector.Add(browserPointer);
 
             IFolderCommandNative browser = Marshal.GetObjectForIUnknown(browserPointer) as IFolderCommandNative;
             if (browser.QueryActiveShellView(out IShellView shellView) < 0 || shellView == null)
@@ -425,19 +424,18 @@ internal class ExplorerWindowAdapter : IExplorerWindow, IDisposable
             try
             {
                 shellViewPointer = Marshal.GetIUnknownForObject(shellView);
-                collector.A(shellViewPointer);
+                collector.Add(shellViewPointer);
 
-                nint interfacePointer = IntPtr.Zero;
                 Guid interfaceId = typeof(TInterface).GUID;
                 // A negative HRESULT means the view does not expose TInterface (for example, a
                 // view with no column collection). This is reported with the caller-supplied
                 // queryFailedMessage rather than thrown.
-                if (Marshal.QueryInterface(shellViewPointer, ref interfaceId, out interfacePointer) < 0 || interfacePointer == IntPtr.Zero)
+                if (Marshal.QueryInterface(shellViewPointer, ref interfaceId, out nint interfacePointer) < 0 || interfacePointer == IntPtr.Zero)
                 {
                     return ColumnOperationResult.Failure(queryFailedMessage);
                 }
 
-                collector.A(interfacePointer);
+                collector.Add(interfacePointer);
 
                 // A non-null pointer that still yields no TInterface wrapper is treated the same
                 // as a failed query.
