@@ -43,8 +43,8 @@ namespace GalsaZa.FileSystem.Windows
 
 			switch (operationType)
 			{
-				case (OperationType)2:
-				case (OperationType)3:
+				case OperationType.Create:
+				case OperationType.Update:
 					// Content updates are held back while a lock file exists only when this option
 					// is on.
 					if (SendContentOnUnlock)
@@ -56,13 +56,13 @@ namespace GalsaZa.FileSystem.Windows
 					return false;
 				// This operation is held back whenever a lock file exists, regardless of the
 				// option.
-				case (OperationType)12:
+				case OperationType.Unlock:
 					if (HasCompanionFile(path))
 						return true;
 
 					return false;
-				case (OperationType)8:
-				case (OperationType)9:
+				case OperationType.Move:
+				case OperationType.MoveTo:
 					// Moves into a local resource folder are filtered.
 					if (FilterHelper.IsLocalResourceFolder(newPath))
 						return true;

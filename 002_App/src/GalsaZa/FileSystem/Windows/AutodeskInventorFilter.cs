@@ -48,8 +48,8 @@ namespace GalsaZa.FileSystem.Windows
 			// Unlike the other filters, lock files do not hold back content updates here.
 			switch (operationType)
 			{
-				case (OperationType)8:
-				case (OperationType)9:
+				case OperationType.Move:
+				case OperationType.MoveTo:
 					if (FilterHelper.IsLocalResourceFolder(newPath))
 						return true;
 
