@@ -23,10 +23,6 @@ namespace GalsaZa.FileSystem.Windows
     /// </summary>
     public abstract class PlaceholderItem
     {
-        private const OperationStatus CancelledStatus = (OperationStatus)257;
-        private const OperationStatus FailedStatus = (OperationStatus)3;
-        private const SyncDirection IncomingDirection = (SyncDirection)1;
-
         /// <summary>
         /// Virtual drive engine for this placeholder.
         /// </summary>
@@ -1210,13 +1206,13 @@ namespace GalsaZa.FileSystem.Windows
             if (cancellationToken.IsCancellationRequested)
             {
                 // Cancellation returns a cancelled result with no item data.
-                return (null, new OperationResult(CancelledStatus, 0, null, null, null));
+                return (null, new OperationResult(OperationStatus.Cancelled, 0, null, null, null));
             }
 
             (bool, ErrorInfo, byte[]) identityResult = await GetFileIdentityAsync(path, remoteStorage, cancellationToken);
             if (!identityResult.Item1)
             {
-                return (null, FailedOperationResult.Create(identityResult.Item2, 0, null, FailedStatus));
+                return (null, FailedOperationResult.Create(identityResult.Item2, 0, null, OperationStatus.Exception));
             }
 
             byte[] fileIdentity = identityResult.Item3;
@@ -1230,7 +1226,7 @@ namespace GalsaZa.FileSystem.Windows
             {
                 if (!ParentIdResolver.TryGetFileId(System.IO.Path.GetDirectoryName(path), out itemParentId, out hr))
                 {
-                    return (itemInfo, FailedOperationResult.Create(hr, 0, null, FailedStatus));
+                    return (itemInfo, FailedOperationResult.Create(hr, 0, null, OperationStatus.Exception));
                 }
                 name = System.IO.Path.GetFileName(path);
             }
@@ -1243,7 +1239,7 @@ namespace GalsaZa.FileSystem.Windows
 
             if (!ParentIdResolver.TryGetFileId(path, out ulong? fileId, out hr))
             {
-                return (itemInfo, FailedOperationResult.Create(hr, 0, null, FailedStatus));
+                return (itemInfo, FailedOperationResult.Create(hr, 0, null, OperationStatus.Exception));
             }
 
             ItemIdentity identity = new ItemIdentity(itemInfo.ItemType, fileId.Value, itemParentId.Value, name);
@@ -1253,7 +1249,7 @@ namespace GalsaZa.FileSystem.Windows
 
             (bool, ErrorInfo) setResult = await SetFileIdentityByPathAsync(path, fileIdentity, false, false, cancellationToken);
             // The result is built from the write-back result code even when it succeeded.
-            return (itemInfo, FailedOperationResult.Create(setResult.Item2, 0, null, FailedStatus));
+            return (itemInfo, FailedOperationResult.Create(setResult.Item2, 0, null, OperationStatus.Exception));
         }
 
         /// <summary>
@@ -1590,7 +1586,7 @@ namespace GalsaZa.FileSystem.Windows
                 PlaceholderItem placeholder = engine.Placeholders.GetItemOfType(itemPath, itemType);
                 WindowsOperationContextBase context = new WindowsOperationContextBase(metadata.RemoteStorageItemId, placeholder.Properties);
                 // Items for which the filter returns true are dropped; order of the rest is kept.
-                bool filtered = await filter.FilterAsync(IncomingDirection, operationType, itemPath, itemType, null, context);
+                bool filtered = await filter.FilterAsync(SyncDirection.Incoming, operationType, itemPath, itemType, null, context);
                 if (!filtered)
                 {
                     result.Add(metadata);
