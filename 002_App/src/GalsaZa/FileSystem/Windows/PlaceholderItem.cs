@@ -1771,18 +1771,18 @@ namespace GalsaZa.FileSystem.Windows
         {
             try
             {
-                if (metadata.Properties == null || ((ICollection<KeyValuePair<string, object>>)metadata.Properties).Count == 0)
+                if (metadata.Properties == null || metadata.Properties.Count == 0)
                 {
                     // With no remote properties, any local property counts as a change.
-                    return ((IDictionary<string, IDataItem>)Properties).Keys.Count > 0;
+                    return Properties.Keys.Count > 0;
                 }
 
-                foreach (string key in ((IDictionary<string, object>)metadata.Properties).Keys)
+                foreach (string key in metadata.Properties.Keys)
                 {
-                    if (((IDictionary<string, IDataItem>)Properties).TryGetValue(key, out IDataItem localValue))
+                    if (Properties.TryGetValue(key, out IDataItem localValue))
                     {
                         ItemPropertyValue remoteValue = new ItemPropertyValue();
-                        remoteValue.SetValue(((IDictionary<string, object>)metadata.Properties)[key]);
+                        remoteValue.SetValue(metadata.Properties[key]);
                         if (!localValue.Equals(remoteValue))
                         {
                             return true;
@@ -1796,9 +1796,9 @@ namespace GalsaZa.FileSystem.Windows
 
                 // Local keys missing from the remote set also count as a change, so both
                 // directions are checked.
-                foreach (string key in ((IDictionary<string, IDataItem>)Properties).Keys)
+                foreach (string key in Properties.Keys)
                 {
-                    if (!((IDictionary<string, object>)metadata.Properties).ContainsKey(key))
+                    if (!metadata.Properties.ContainsKey(key))
                     {
                         return true;
                     }
