@@ -54,9 +54,8 @@ namespace GalsaZa.FileSystem.Windows
 
                 long totalSynchronized = 0;
                 Stopwatch swTotal = Stopwatch.StartNew();
-                long synchronized = totalSynchronized;
                 // The total is the number of files hydrated plus files dehydrated.
-                totalSynchronized = synchronized + await HydrateFilesAsync(sessionToken);
+                totalSynchronized += await HydrateFilesAsync(sessionToken);
                 swTotal.Stop();
                 logger.LogDebug(string.Format(DecodedText346(), totalSynchronized, DurationFormatter.Format(swTotal.Elapsed)), engine.Path);
             }

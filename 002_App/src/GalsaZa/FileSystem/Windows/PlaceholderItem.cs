@@ -1128,8 +1128,7 @@ namespace GalsaZa.FileSystem.Windows
             {
                 if (!safeHandle.IsInvalid)
                 {
-                    (bool, ErrorInfo) result = await SetFileIdentityAsync(safeHandle, fileIdentity, markInSync, dehydrate);
-                    return (result.Item1, result.Item2);
+                    return await SetFileIdentityAsync(safeHandle, fileIdentity, markInSync, dehydrate);
                 }
             }
             return (false, hr);
@@ -1187,9 +1186,7 @@ namespace GalsaZa.FileSystem.Windows
             {
                 if (!safeHandle.IsInvalid)
                 {
-                    (bool, ErrorInfo) result = await SetFileIdentityAsync(safeHandle, fileIdentity, markInSync, dehydrate);
-                    hr = result.Item2;
-                    return (result.Item1, hr);
+                    return await SetFileIdentityAsync(safeHandle, fileIdentity, markInSync, dehydrate);
                 }
             }
             return (false, hr);

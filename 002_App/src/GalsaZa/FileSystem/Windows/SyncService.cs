@@ -241,15 +241,13 @@ namespace GalsaZa.FileSystem.Windows
 
                 await Outgoing.ProcessAsync(cancellationToken);
 
-                OperationResult incomingPoolingResult;
                 // Remote changes are polled only in Pooling mode; in other modes the result stays
                 // the default one created above.
                 if(engine.SyncService.IncomingSyncMode == IncomingSyncMode.Pooling)
                 {
-                    incomingPoolingResult = await IncomingPooling.ProcessAsync(cancellationToken);
                     // The polling result replaces the default result, so the locked-file result
                     // below is merged into it.
-                    result = incomingPoolingResult;
+                    result = await IncomingPooling.ProcessAsync(cancellationToken);
                 }
 
                 await Hydration.ProcessAsync(cancellationToken);
