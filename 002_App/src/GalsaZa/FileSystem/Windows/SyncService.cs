@@ -267,7 +267,7 @@ namespace GalsaZa.FileSystem.Windows
             catch (Exception ex)
             {
                 result.SetException(ex);
-                Logger.LogError("Synchonization error.", engine.Path, null, ex); ;
+                Logger.LogError("Synchonization error.", engine.Path, null, ex);
                 // A failed run ends like a finished one, so the next run is not reported as paused.
                 if (SyncState != SynchronizationState.Stopped)
                 {
