@@ -43,8 +43,8 @@ namespace GalsaZa.FileSystem.Windows
         {
             using CancellationTokenSource linkedCancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(Engine.CancellationTokenSource.Token, cancellationToken);
 
-            CancellationToken cancellationToken2 = linkedCancellationTokenSource.Token;
-            if (!cancellationToken2.IsCancellationRequested)
+            CancellationToken linkedCancellationToken = linkedCancellationTokenSource.Token;
+            if (!linkedCancellationToken.IsCancellationRequested)
             {
                 // A token that is already cancelled returns quietly above. An engine that is
                 // stopping or stopped throws instead, even if the token was never cancelled.
@@ -61,11 +61,11 @@ namespace GalsaZa.FileSystem.Windows
                 // The phases run one after another and each awaits the previous one. Each phase
                 // rescans the tree, so it sees what the earlier phases left behind: created, then
                 // moved, then updated, then deleted, then the accessor's own pending changes.
-                total += await CreatedAsync(cancellationToken2);
-                total += await MovedAsync(cancellationToken2);
-                total += await UpdatedAsync(cancellationToken2);
-                total += await DeletedAsync(cancellationToken2);
-                total += await Engine.FileSystemAccessor.CleanupAsync(cancellationToken2);
+                total += await CreatedAsync(linkedCancellationToken);
+                total += await MovedAsync(linkedCancellationToken);
+                total += await UpdatedAsync(linkedCancellationToken);
+                total += await DeletedAsync(linkedCancellationToken);
+                total += await Engine.FileSystemAccessor.CleanupAsync(linkedCancellationToken);
                 sw.Stop();
 
                 // The total is the sum of the counts each phase reports, so items that were found
@@ -697,8 +697,8 @@ namespace GalsaZa.FileSystem.Windows
             // The handle is used to turn file ids back into paths and stays open for both passes.
             using (SafeFileHandle volumeHandle = FileApi.CreateFile((DriveRoot)pathRoot, FileApi.AccessSettings.GenericRead, FileShare.Delete | FileShare.Read | FileShare.Write, null, FileMode.Open, CreateOptions.BackupSemantics, IntPtr.Zero))
             {
-                ConcurrentBag<CreateOperation> createdItems = new ConcurrentBag<CreateOperation>();
-                ConcurrentDictionary<string, ulong> remoteIdsByPath = new ConcurrentDictionary<string, ulong>();
+                ConcurrentBag<CreateOperation> deleteOperations = new ConcurrentBag<CreateOperation>();
+                ConcurrentDictionary<string, ulong> recordIdsByPath = new ConcurrentDictionary<string, ulong>();
                 IEnumerable<ulong> folderIds = Engine.FileSystemAccessor.EnumerateEntryIds();
                 await ConcurrentRunner.RunAsync(folderIds, async delegate (ulong folderId)
                     {
@@ -758,7 +758,7 @@ namespace GalsaZa.FileSystem.Windows
                                         ItemsChangeQueueEventArgs itemsChangeQueueEventArgs = new ItemsChangeQueueEventArgs(SyncDirection.Outgoing, OperationType.Delete, operation.UserFileSystemPath, operation.ItemType, new IMetadata[0], logger.ComponentName, operation.RemoteStorageItemId, Engine, null, operationContext);
                                         if ((await Engine.OnItemsChangingAsync(itemsChangeQueueEventArgs)).IsSuccess)
                                         {
-                                            createdItems.Add(operation);
+                                            deleteOperations.Add(operation);
                                         }
                                     }
                                     catch (Exception exception)
@@ -779,7 +779,7 @@ namespace GalsaZa.FileSystem.Windows
                             if (found)
                             {
                                 string fullPath = ParentIdResolver.ToFullPath(relativePath, Engine.Path);
-                                remoteIdsByPath.TryAdd(fullPath, folderId);
+                                recordIdsByPath.TryAdd(fullPath, folderId);
                             }
                         }
                     },
@@ -789,9 +789,9 @@ namespace GalsaZa.FileSystem.Windows
                 ConcurrentBag<string> scannedPaths = new ConcurrentBag<string>();
                 // Missing folders that are already queued are excluded. The rest are sorted so
                 // that a parent comes before its descendants.
-                IEnumerable<string> folderPaths = remoteIdsByPath
+                IEnumerable<string> folderPaths = recordIdsByPath
                     .Select((KeyValuePair<string, ulong> item) => item.Key)
-                    .Where((string folderPath) => !createdItems.Any((CreateOperation created) => created.UserFileSystemPath == folderPath))
+                    .Where((string folderPath) => !deleteOperations.Any((CreateOperation operation) => operation.UserFileSystemPath == folderPath))
                     .OrderBy((string folderPath) => folderPath);
                 await ConcurrentRunner.RunAsync(folderPaths, async delegate (string path)
                     {
@@ -808,7 +808,7 @@ namespace GalsaZa.FileSystem.Windows
                         }
                         // The path comes from the dictionary's own keys, so the indexer lookup
                         // finds it.
-                        ulong recordId = remoteIdsByPath[path];
+                        ulong recordId = recordIdsByPath[path];
                         scannedPaths.Add(path + Path.DirectorySeparatorChar);
                         byte[] data = await Engine.FileSystemAccessor.ReadFileBytesAsync(recordId);
                         RemoteItemInfo remoteItemInfo = RemoteItemInfo.ParseRemoteItemInfo(data, Engine.FileSystemAccessor.IsActive);
@@ -825,13 +825,13 @@ namespace GalsaZa.FileSystem.Windows
                         ItemsChangeQueueEventArgs itemsChangeQueueEventArgs = new ItemsChangeQueueEventArgs(SyncDirection.Outgoing, OperationType.Delete, operation.UserFileSystemPath, operation.ItemType, new IMetadata[0], logger.ComponentName, operation.RemoteStorageItemId, Engine, null, operationContext);
                         if ((await Engine.OnItemsChangingAsync(itemsChangeQueueEventArgs)).IsSuccess)
                         {
-                            createdItems.Add(operation);
+                            deleteOperations.Add(operation);
                         }
                     },
                     (path, exception) => logger.LogError(StringTable.DecodedText382(), path, null, exception, null, null),
                     maxTransferConcurrentRequests, cancellationToken);
                 // Contains approved deletes of both kinds, and no item appears twice.
-                return createdItems;
+                return deleteOperations;
             }
         }
 
