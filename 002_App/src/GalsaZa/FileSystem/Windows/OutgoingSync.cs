@@ -118,11 +118,11 @@ namespace GalsaZa.FileSystem.Windows
                     }
 
                     Operation operation = null;
-                    (bool success, bool? inSync, _) = await placeholderItem.GetSyncStateAsync();
+                    (bool success, bool? isNew, _) = await placeholderItem.GetSyncStateAsync();
                     // A successful sync-state read of true means a create. Otherwise the second
                     // check decides: false means an update, true means a move. If either read
                     // fails, the item yields no operation.
-                    if (success && inSync.Value)
+                    if (success && isNew.Value)
                     {
                         operation = new CreateOperation
                         {
@@ -321,8 +321,8 @@ namespace GalsaZa.FileSystem.Windows
                     {
                         return;
                     }
-                    (bool success, bool? inSync, _) = await placeholderItem.GetSyncStateAsync();
-                    if (!(success && inSync.Value))
+                    (bool success, bool? isNew, _) = await placeholderItem.GetSyncStateAsync();
+                    if (!(success && isNew.Value))
                     {
                         return;
                     }
@@ -455,8 +455,8 @@ namespace GalsaZa.FileSystem.Windows
                     {
                         return;
                     }
-                    (bool success, bool? inSync, _) = await placeholderItem.GetSyncStateAsync();
-                    if (!(success && !inSync.Value))
+                    (bool success, bool? isNew, _) = await placeholderItem.GetSyncStateAsync();
+                    if (!(success && !isNew.Value))
                     {
                         return;
                     }
