@@ -350,7 +350,7 @@ namespace App.Storage
                         {
                             // An exception here is stored in the result rather than propagated, so
                             // the conflict check below still runs.
-                            result = await item.GetOperationResultAsync(engine.CancellationTokenSource.Token);
+                            result = await item.DeleteLocalAsync(engine.CancellationTokenSource.Token);
                         }
                         catch (Exception ex)
                         {

@@ -111,7 +111,7 @@ namespace GalsaZa.FileSystem.Windows
         }
 
         /// <inheritdoc />
-        internal override async Task<OperationResult> GetOperationResultAsync(CancellationToken cancellationToken = default)
+        internal override async Task<OperationResult> DeleteLocalAsync(CancellationToken cancellationToken = default)
         {
             ulong parentId = ParentIdResolver.GetFileId(System.IO.Path.GetDirectoryName(Path));
             File.Delete(Path);

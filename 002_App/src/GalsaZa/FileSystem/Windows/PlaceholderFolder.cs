@@ -92,7 +92,7 @@ namespace GalsaZa.FileSystem.Windows
         }
 
         /// <inheritdoc />
-        internal override async Task<OperationResult> GetOperationResultAsync(CancellationToken cancellationToken = default)
+        internal override async Task<OperationResult> DeleteLocalAsync(CancellationToken cancellationToken = default)
         {
             // A folder holding an item with changes not yet sent is kept.
             foreach (string entry in Directory.EnumerateFileSystemEntries(Path, "*", SearchOption.AllDirectories))

@@ -62,10 +62,10 @@ namespace GalsaZa.FileSystem.Windows
         public abstract Task<OperationResult> TrySetMetadataAsync(OperationSource source, IMetadata fileSystemItemMetadata, bool contentModified, bool metadataModified, ILogger logger = null, CancellationToken cancellationToken = default);
 
         /// <summary>
-        /// Returns the operation result for this item.
+        /// Deletes the local item, which the remote storage deleted, and the store's record of it.
         /// </summary>
         /// <param name="cancellationToken">Optional <see cref="System.Threading.CancellationToken"/> to cancel the operation.</param>
-        internal abstract Task<OperationResult> GetOperationResultAsync(CancellationToken cancellationToken = default);
+        internal abstract Task<OperationResult> DeleteLocalAsync(CancellationToken cancellationToken = default);
 
         /// <summary>
         /// Get this placeholder type: folder or file.
