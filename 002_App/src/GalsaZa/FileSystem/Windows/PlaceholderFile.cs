@@ -79,14 +79,6 @@ namespace GalsaZa.FileSystem.Windows
             return true;
         }
 
-        /// <summary>Reads the remote storage id the placeholder holds (its caller's operation context takes it as such).</summary>
-        internal bool TryGetProperties(out byte[] data, out ErrorInfo hr)
-        {
-            bool read = TryGetRemoteItemInfo(Path, RemoteStorage.IsActive, out RemoteItemInfo itemInfo, out hr);
-            data = itemInfo?.RemoteStorageItemId;
-            return read;
-        }
-
         /// <summary>Whether the remote content differs from the content this placeholder was made from.</summary>
         internal bool IsContentChanged(string contentETag)
         {
