@@ -96,7 +96,7 @@ namespace App.Sync
             return result.SetSucess(1, null);
         }
 
-        internal async Task<OperationResult> OpenFileAsync(string pattern, IOperationContext operationContext, B.ContentReader listingContext, CancellationToken cancellationToken)
+        internal async Task<OperationResult> OpenFileAsync(string pattern, IOperationContext operationContext, ContentReader listingContext, CancellationToken cancellationToken)
         {
             OperationResult result = new OperationResult(OperationStatus.Success, 0, null, null, null);
             PlaceholderFolder folder = null;

@@ -2,7 +2,6 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using App.Storage;
-using B;
 using FileSystemCache;
 using GalsaZa.FileSystem;
 using GalsaZa.FileSystem.Windows;

@@ -1,7 +1,6 @@
 using App.Reflection;
 using App.Storage;
 using App.Sync;
-using B;
 using i;
 using Localization;
 using Microsoft.Win32.SafeHandles;

@@ -39,12 +39,9 @@ namespace GalsaZa.FileSystem.Windows
         /// <summary>The error of the last call to the operating system.</summary>
         ErrorInfo GetError();
     }
-}
 
-namespace B
-{
     /// <summary>What a folder listing collected.</summary>
-    internal interface ContentReader : GalsaZa.FileSystem.Windows.IFolderListingResultContext
+    internal interface ContentReader : IFolderListingResultContext
     {
         /// <summary>Children returned so far.</summary>
         List<IMetadata> GetChildren();
