@@ -27,7 +27,7 @@ using VirtualEngine engine = new VirtualEngine(license, args[2], userRoot, remot
 engine.StateChanged += (sender, e) => Console.WriteLine($"engine: {e.OldState} -> {e.NewState}");
 engine.Error += (sender, e) => Console.WriteLine($"error: {e.Message} {e.SourcePath} {e.Exception?.Message}");
 
-// Job: start the engine on the user folder, once the licence check lets it.
+// Start the engine on the user folder, once the licence check lets it.
 try
 {
     await engine.StartAsync();
@@ -38,7 +38,7 @@ catch (Exception e)
     return 1;
 }
 
-// Job: opening the user folder lists the remote folder's children as placeholders.
+// Opening the user folder lists the remote folder's children as placeholders.
 Console.WriteLine($"== Opening {userRoot}");
 foreach (string path in await CloudFilesHost.OpenFolderAsync(userRoot))
 {
@@ -50,7 +50,7 @@ foreach (string path in await CloudFilesHost.OpenFolderAsync(userRoot))
 string file = Directory.GetFiles(userRoot).FirstOrDefault();
 if (file != null)
 {
-    // Job: pinning a file brings its content from the remote storage; unpinned, its content is freed.
+    // Pinning a file brings its content from the remote storage; unpinned, its content is freed.
     string Content() => File.ReadAllText(file).Replace('\0', '.').TrimEnd();
     Console.WriteLine($"== {Path.GetFileName(file)} before pinning: {Content()}");
     CloudFilesHost.SetPinState(file, true);
@@ -60,7 +60,7 @@ if (file != null)
     await engine.SyncService.Hydration.ProcessAsync(default);
     Console.WriteLine($"== unpinned: {Content()}");
 
-    // Job: lock and unlock the remote file; with AutoLock, a file opened for editing is locked
+    // Lock and unlock the remote file; with AutoLock, a file opened for editing is locked
     // until it is closed and the sync service runs.
     ILock remote = (ILock)await engine.GetFileSystemItemAsync(engine.Placeholders.GetItem(file).GetRemoteStorageItemId(), FileSystemItemType.File, null);
     IClientNotifications notifications = engine.ClientNotifications(file);
@@ -75,7 +75,7 @@ if (file != null)
     Console.WriteLine($"== closed, after a sync: remote lock: {await remote.GetLockModeAsync(null)}");
 }
 
-// Job: changes made in the remote storage are announced to the engine and appear in the user folder.
+// Changes made in the remote storage are announced to the engine and appear in the user folder.
 Console.WriteLine("== Changes in the remote storage");
 string remoteFile = Path.Combine(remoteRoot, "from-server.txt"), localFile = Path.Combine(userRoot, "from-server.txt");
 File.WriteAllText(remoteFile, "made in the remote storage");
@@ -89,7 +89,7 @@ Show("renamed", localFile, await engine.ServerNotifications(Path.Combine(userRoo
 File.Delete(renamedFile);
 Show("deleted", localFile, await engine.ServerNotifications(localFile).DeleteAsync());
 
-// Job: in its pooling mode the sync service asks the remote storage for the changes since the
+// In its pooling mode the sync service asks the remote storage for the changes since the
 // sync token it saved, applies them and saves the new token.
 remoteFile = Path.Combine(remoteRoot, "polled.txt");
 File.WriteAllText(remoteFile, "found by polling");
@@ -97,11 +97,11 @@ engine.ChangeLog.Add(new ChangedItem(Change.Changed, VirtualFileSystemItem.GetMe
 engine.SyncService.IncomingSyncMode = IncomingSyncMode.Pooling;
 Show("polled", Path.Combine(userRoot, "polled.txt"), await engine.SyncService.ProcessAsync());
 
-// Job: a shell extension logs into the running engine over RPC, on the channel of the sync root.
+// A shell extension logs into the running engine over RPC, on the channel of the sync root.
 engine.Message += (sender, e) => { if (e.ComponentName == "ShellExtension") Console.WriteLine($"message from {e.ComponentName}: {e.Message} {e.SourcePath}"); };
 new GrpcClient(RpcChannel.GetChannelName(userRoot), "ShellExtension").Logger.LogMessage("hello from a shell extension", userRoot);
 
-// Jobs: local changes reach the remote storage. Each change is made as a user or an application
+// Local changes reach the remote storage. Each change is made as a user or an application
 // makes it, and the remote storage folder is printed after it.
 string notes = Path.Combine(userRoot, "notes.txt");
 string saved = Path.Combine(Path.GetTempPath(), $"vd-{Guid.NewGuid():N}.txt");
@@ -123,7 +123,7 @@ PrintRemote("renamed notes.txt to renamed.txt");
 await CloudFilesHost.DeleteAsync(renamed);
 PrintRemote("deleted renamed.txt");
 
-// Job: stop the engine.
+// Stop the engine.
 await engine.StopAsync();
 return 0;
 

@@ -1,8 +1,8 @@
 namespace Localization
 {
     /// <summary>
-    /// Table of the engine's hidden strings. The first commit hides their text; each getter returns
-    /// a placeholder (its own member name), never the hidden text.
+    /// Table of the engine's hidden strings. Each getter returns a placeholder (its own member name),
+    /// never the hidden text.
     /// </summary>
     internal static class StringTable
     {
