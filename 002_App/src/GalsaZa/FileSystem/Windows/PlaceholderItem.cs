@@ -802,7 +802,7 @@ namespace GalsaZa.FileSystem.Windows
         /// <param name="safeHandle">File handle.</param>
         /// <param name="useRemoteStorage">Specifies if the remote storage is used.</param>
         /// <returns>Remote storage item ID.</returns>
-        static internal byte[] GetFileIdentityHandle(SafeFileHandle safeHandle, bool useRemoteStorage)
+        static internal byte[] GetRemoteStorageItemIdHandle(SafeFileHandle safeHandle, bool useRemoteStorage)
         {
             return GetRemoteItemInfoHandle(safeHandle, useRemoteStorage)?.RemoteStorageItemId;
         }
