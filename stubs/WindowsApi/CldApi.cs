@@ -6,7 +6,7 @@ using System.IO;
 using System.Runtime.InteropServices;
 using App.Interop;
 using Handles3;
-using Placeholders2;
+using WindowsApi;
 
 namespace App.Reflection
 {

@@ -4,7 +4,7 @@ using System;
 using System.ComponentModel;
 using System.Runtime.InteropServices;
 
-namespace Placeholders2
+namespace WindowsApi
 {
     /// <summary>An HRESULT: negative values are failures.</summary>
     internal struct ErrorInfo

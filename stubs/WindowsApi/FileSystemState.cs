@@ -8,7 +8,7 @@ using System.IO;
 using System.Runtime.InteropServices;
 using System.Threading;
 using Microsoft.Win32.SafeHandles;
-using Placeholders2;
+using WindowsApi;
 
 namespace App.Interop
 {

@@ -9,7 +9,7 @@ using App.Reflection;
 using GalsaZa.FileSystem.Windows;
 using Handles3;
 using NativePointer = Native.NativePointer;
-using Placeholders2;
+using WindowsApi;
 
 namespace App.Interop
 {

@@ -8,7 +8,7 @@ using App.Interop;
 using App.Reflection;
 using GalsaZa.FileSystem;
 using Microsoft.Win32.SafeHandles;
-using Placeholders2;
+using WindowsApi;
 
 namespace GalsaZa.FileSystem.Windows
 {

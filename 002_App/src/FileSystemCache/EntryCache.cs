@@ -287,7 +287,7 @@ namespace FileSystemCache
             if (string.IsNullOrWhiteSpace(folderPath)) throw new ArgumentNullException(StringTable.DecodedText464());
 
             long count = 0;
-            if (ParentIdResolver.TryGetFileId(folderPath, out ulong? folderId, out Placeholders2.ErrorInfo folderError))
+            if (ParentIdResolver.TryGetFileId(folderPath, out ulong? folderId, out WindowsApi.ErrorInfo folderError))
             {
                 IEnumerable<FileSystemInfo> entries = new DirectoryInfo(folderPath).EnumerateFileSystemInfos();
                 // Restoring is skipped when another operation holds this folder's lock, but
@@ -300,7 +300,7 @@ namespace FileSystemCache
                             entries,
                             async entry =>
                             {
-                                if (PlaceholderItem.TryGetIsPlaceholderByPath(entry.FullName, out bool? isPlaceholder, out Placeholders2.ErrorInfo placeholderError))
+                                if (PlaceholderItem.TryGetIsPlaceholderByPath(entry.FullName, out bool? isPlaceholder, out WindowsApi.ErrorInfo placeholderError))
                                 {
                                     if (isPlaceholder.Value)
                                     {
@@ -322,7 +322,7 @@ namespace FileSystemCache
                                         if (item != null && !ItemExists(item))
                                         {
                                             log.LogDebug(StringTable.DecodedText499(), entry.FullName);
-                                            if (PlaceholderItem.TryGetFileIdentityByPath(entry.FullName, out byte[] data, out Placeholders2.ErrorInfo identityError))
+                                            if (PlaceholderItem.TryGetFileIdentityByPath(entry.FullName, out byte[] data, out WindowsApi.ErrorInfo identityError))
                                             {
                                                 // Files get their id only after their identity is
                                                 // read, so this lookup is done just for entries that
@@ -697,9 +697,9 @@ namespace FileSystemCache
             }
         }
 
-        public async Task<(bool, byte[], Placeholders2.ErrorInfo)> ReadDataWithStatusAsync(ulong id, string name, CancellationToken cancellationToken)
+        public async Task<(bool, byte[], WindowsApi.ErrorInfo)> ReadDataWithStatusAsync(ulong id, string name, CancellationToken cancellationToken)
         {
-            Placeholders2.ErrorInfo error = Placeholders2.ErrorInfo.InvalidFunction;
+            WindowsApi.ErrorInfo error = WindowsApi.ErrorInfo.InvalidFunction;
             if (cancellationToken.IsCancellationRequested)
             {
                 return (false, null, error);
@@ -782,7 +782,7 @@ namespace FileSystemCache
                     }
                     else if (handle != null && handle.IsInvalid)
                     {
-                        Placeholders2.ErrorInfo error = (Placeholders2.ErrorInfo)Placeholders2.Win32Error.GetLastError();
+                        WindowsApi.ErrorInfo error = (WindowsApi.ErrorInfo)WindowsApi.Win32Error.GetLastError();
                         Exception exception = error.ToException(null);
                         string message = exception != null ? exception.Message : string.Empty;
                         logger.LogMessage(string.Format(StringTable.DecodedText470(), error, message), string.Format(StringTable.DecodedText471(), id, name));

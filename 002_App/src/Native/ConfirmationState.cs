@@ -2,7 +2,7 @@ using System.Threading;
 using App.Reflection;
 using GalsaZa.FileSystem;
 using GalsaZa.FileSystem.Windows;
-using Placeholders2;
+using WindowsApi;
 
 namespace h
 {

@@ -139,7 +139,7 @@ namespace App.Storage
             {
                 // Only items that are not yet placeholders are sent to the engine; when the lookup
                 // fails, nothing is sent.
-                if (PlaceholderItem.TryGetIsPlaceholderByPath(item, out bool? isPlaceholder, out Placeholders2.ErrorInfo _)
+                if (PlaceholderItem.TryGetIsPlaceholderByPath(item, out bool? isPlaceholder, out WindowsApi.ErrorInfo _)
                     && !isPlaceholder.Value)
                 {
                     OperationType ot = OperationType.Update;

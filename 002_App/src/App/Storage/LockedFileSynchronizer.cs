@@ -161,7 +161,7 @@ namespace App.Storage
                         {
                             ClientNotificationHandler remote = new ClientNotificationHandler(path, engine, logger);
                             PlaceholderFile file = engine.Placeholders.GetFile(path);
-                            if (!file.TryGetRemoteIdInternal(out byte[] data, out Placeholders2.ErrorInfo error))
+                            if (!file.TryGetRemoteIdInternal(out byte[] data, out WindowsApi.ErrorInfo error))
                             {
                                 Exception ex = error.ToException(null);
                                 // A file or folder that no longer exists is only dropped from

@@ -252,7 +252,7 @@ namespace App.Storage
                         // visible as unsynchronized. A failure to mark it is only logged.
                         if (result.Status == OperationStatus.Conflict)
                         {
-                            if (!PlaceholderItem.SetErrorStatusByPath(physicalPath, true, out Placeholders2.ErrorInfo _))
+                            if (!PlaceholderItem.SetErrorStatusByPath(physicalPath, true, out WindowsApi.ErrorInfo _))
                                 logger.LogError(StringTable.DecodedText404(), physicalPath, null, null, null, null);
                         }
 
@@ -323,7 +323,7 @@ namespace App.Storage
                             return result.SetFiltered(context.Filter);
 
                         PlaceholderItem item = engine.Placeholders.GetItemOfType(physicalPath, itemType.Value);
-                        if (!item.TryGetInSyncWithError(out bool? inSync, out Placeholders2.ErrorInfo inSyncError))
+                        if (!item.TryGetInSyncWithError(out bool? inSync, out WindowsApi.ErrorInfo inSyncError))
                         {
                             return result = FailedOperationResult.Create(inSyncError, 0, StringTable.DecodedText403(), OperationStatus.Exception);
                         }
@@ -333,7 +333,7 @@ namespace App.Storage
                         if (!inSync.Value)
                         {
                             // Local changes are not synchronized yet, the item is not deleted.
-                            if (!PlaceholderItem.SetErrorStatusByPath(physicalPath, true, out Placeholders2.ErrorInfo statusError))
+                            if (!PlaceholderItem.SetErrorStatusByPath(physicalPath, true, out WindowsApi.ErrorInfo statusError))
                             {
                                 return result = FailedOperationResult.Create(statusError, 0, StringTable.DecodedText404(), OperationStatus.Exception);
                             }
@@ -359,7 +359,7 @@ namespace App.Storage
 
                         if (result.Status == OperationStatus.Conflict)
                         {
-                            if (!PlaceholderItem.SetErrorStatusByPath(physicalPath, true, out Placeholders2.ErrorInfo _))
+                            if (!PlaceholderItem.SetErrorStatusByPath(physicalPath, true, out WindowsApi.ErrorInfo _))
                                 logger.LogDebug(StringTable.DecodedText404(), physicalPath, null, context, null);
                         }
 
@@ -509,7 +509,7 @@ namespace App.Storage
                         if (engine.CancellationTokenSource.Token.IsCancellationRequested)
                             return result.SetFailed(OperationStatus.Cancelled);
 
-                        if (PlaceholderItem.TryGetRemoteItemInfo(sourcePath, engine.FileSystemAccessor.IsActive, out RemoteItemInfo remoteItemInfo, out Placeholders2.ErrorInfo _))
+                        if (PlaceholderItem.TryGetRemoteItemInfo(sourcePath, engine.FileSystemAccessor.IsActive, out RemoteItemInfo remoteItemInfo, out WindowsApi.ErrorInfo _))
                         {
                             oldParentId = remoteItemInfo.ParentId;
                             oldName = remoteItemInfo.Name;
@@ -519,7 +519,7 @@ namespace App.Storage
                         // enabled, the id is read from the store instead.
                         if (engine.FileSystemAccessor.IsActive && remoteItemInfo == null)
                         {
-                            (bool found, Placeholders2.ErrorInfo readError, byte[] remoteIdBytes) = await PlaceholderItem.GetFileIdentityAsync(sourcePath, engine.FileSystemAccessor, engine.CancellationTokenSource.Token);
+                            (bool found, WindowsApi.ErrorInfo readError, byte[] remoteIdBytes) = await PlaceholderItem.GetFileIdentityAsync(sourcePath, engine.FileSystemAccessor, engine.CancellationTokenSource.Token);
                             if (found)
                             {
                                 remoteItemInfo = RemoteItemInfo.ParseRemoteItemInfo(remoteIdBytes, engine.FileSystemAccessor.IsActive);
@@ -542,7 +542,7 @@ namespace App.Storage
                         }
                         catch (IOException)
                         {
-                            if (!PlaceholderItem.SetErrorStatusByPath(sourcePath, true, out Placeholders2.ErrorInfo _))
+                            if (!PlaceholderItem.SetErrorStatusByPath(sourcePath, true, out WindowsApi.ErrorInfo _))
                                 logger.LogError(StringTable.DecodedText404(), sourcePath, null, null, context, null);
                             return result.SetFailed(OperationStatus.Conflict);
                         }
@@ -790,7 +790,7 @@ namespace App.Storage
             if (rootId == null)
             {
                 PlaceholderItem placeholder = engine.Placeholders.GetRootItem();
-                if (!placeholder.TryGetRemoteIdInternal(out rootId, out Placeholders2.ErrorInfo error))
+                if (!placeholder.TryGetRemoteIdInternal(out rootId, out WindowsApi.ErrorInfo error))
                 {
                     return (null, FailedOperationResult.Create(error, 0, null, OperationStatus.Exception));
                 }

@@ -32,7 +32,7 @@ namespace App.Sync
                         return result.SetFailed((OperationStatus)257, null);
                     }
                     long fileLength = 0L;
-                    Placeholders2.ErrorInfo handleError;
+                    WindowsApi.ErrorInfo handleError;
                     // The share flags let other processes keep reading, writing and deleting the
                     // file while the handle is held for these checks.
                     using (SafeFileHandle fileHandle = WindowsFileSystemItem.OpenHandle(itemPath, App.Reflection.FileApi.AccessSettings.Read, FileMode.Open, FileShare.Delete | FileShare.Read | FileShare.Write, out handleError))
@@ -42,7 +42,7 @@ namespace App.Sync
                             return result = FailedOperationResult.Create(handleError, 0L, StringTable.DecodedText505(), (OperationStatus)1);
                         }
                         PlaceholderState? placeholderState;
-                        Placeholders2.ErrorInfo stateError;
+                        WindowsApi.ErrorInfo stateError;
                         if (!PlaceholderItem.TryGetPlaceholderStateHandle(fileHandle, out placeholderState, out stateError))
                         {
                             return result = FailedOperationResult.Create(stateError, 0L, StringTable.DecodedText506(), (OperationStatus)3);
@@ -88,12 +88,12 @@ namespace App.Sync
                         (bool, long?) sizeTuple = await WindowsFileSystemItem.GetFileSizeAsync(fileHandle);
                         if (!sizeTuple.Item1)
                         {
-                            return result = FailedOperationResult.Create((Placeholders2.ErrorInfo)1, 0L, StringTable.DecodedText512(), (OperationStatus)3);
+                            return result = FailedOperationResult.Create((WindowsApi.ErrorInfo)1, 0L, StringTable.DecodedText512(), (OperationStatus)3);
                         }
                         // If the size query succeeds with a null size, .Value throws. The catch
                         // below turns that into an exception result.
                         fileLength = sizeTuple.Item2.Value;
-                        (bool, bool?, Placeholders2.ErrorInfo) syncInfo = await item.CheckSyncStateAsync();
+                        (bool, bool?, WindowsApi.ErrorInfo) syncInfo = await item.CheckSyncStateAsync();
                         if (!syncInfo.Item1)
                         {
                             return result = FailedOperationResult.Create(syncInfo.Item3, 0L, StringTable.DecodedText513(), (OperationStatus)3);

@@ -65,7 +65,7 @@ namespace App.Sync
 
                 // The size info read here is used below to choose the value passed for the remote
                 // id update.
-                if (!PlaceholderFile.GetPlaceholder(path, out FileDataSizeInfo sizeInfo, out Placeholders2.ErrorInfo errorInfo))
+                if (!PlaceholderFile.GetPlaceholder(path, out FileDataSizeInfo sizeInfo, out WindowsApi.ErrorInfo errorInfo))
                 {
                     result = FailedOperationResult.Create(errorInfo, 0, StringTable.DecodedText531(), OperationStatus.Exception);
                     return result;
@@ -74,7 +74,7 @@ namespace App.Sync
                 bool hasModifiedData = sizeInfo.ModifiedDataSize > 0;
                 // The fourth argument is true only when ModifiedDataSize is zero; a file with 4096
                 // modified bytes passes false.
-                if (!PlaceholderItem.TrySetRemoteIdByPath(path, itemInfo, out Placeholders2.ErrorInfo placeholderError, !hasModifiedData, cancellationToken))
+                if (!PlaceholderItem.TrySetRemoteIdByPath(path, itemInfo, out WindowsApi.ErrorInfo placeholderError, !hasModifiedData, cancellationToken))
                 {
                     result = FailedOperationResult.Create(placeholderError, 0, StringTable.DecodedText532(), OperationStatus.Exception);
                     return result;
@@ -86,7 +86,7 @@ namespace App.Sync
 
                 // For a folder the placeholder is marked in sync directly, with no remote id
                 // update.
-                if (!PlaceholderItem.TrySetInSyncByPath(path, true, out Placeholders2.ErrorInfo itemError))
+                if (!PlaceholderItem.TrySetInSyncByPath(path, true, out WindowsApi.ErrorInfo itemError))
                 {
                     result = FailedOperationResult.Create(itemError, 0, StringTable.DecodedText533(), OperationStatus.Exception);
                     return result;

@@ -34,7 +34,7 @@ namespace App.Sync
 				Stopwatch stopwatch = Stopwatch.StartNew();
 				// Offset 0 with length -1 hydrates the whole file. FileShare.Delete lets others
 				// delete the file while it is open.
-				bool hydrated = PlaceholderFile.TryHydrate(file.Path, 0, -1, out Placeholders2.ErrorInfo hydrateError, FileShare.Delete);
+				bool hydrated = PlaceholderFile.TryHydrate(file.Path, 0, -1, out WindowsApi.ErrorInfo hydrateError, FileShare.Delete);
 				stopwatch.Stop();
 				if (hydrated)
 				{
@@ -81,14 +81,14 @@ namespace App.Sync
 							return (hydrationsRequired, dehydrationsRequired, hydrations, dehydrations);
 						}
 
-						if (PlaceholderFile.TryDehydrate(itemPath, 0, -1, out Placeholders2.ErrorInfo dehydrateError, FileShare.Delete))
+						if (PlaceholderFile.TryDehydrate(itemPath, 0, -1, out WindowsApi.ErrorInfo dehydrateError, FileShare.Delete))
 						{
 							// The non-short-circuit & evaluates errorStatus only after
 							// TryGetErrorStatus has assigned it. The error flag is cleared only
 							// after a successful dehydration.
 							if (PlaceholderItem.TryGetErrorStatus(itemPath, out bool errorStatus) & errorStatus)
 							{
-								if (!PlaceholderItem.SetErrorStatusByPath(itemPath, false, out Placeholders2.ErrorInfo statusError))
+								if (!PlaceholderItem.SetErrorStatusByPath(itemPath, false, out WindowsApi.ErrorInfo statusError))
 								{
 									logger.LogError(StringTable.DecodedText150(), itemPath);
 								}
@@ -262,7 +262,7 @@ namespace App.Sync
 							return result.SetFiltered(context.Filter);
 						}
 
-						(bool succeeded, bool? state, Placeholders2.ErrorInfo error) = await item.GetSyncStateAsync();
+						(bool succeeded, bool? state, WindowsApi.ErrorInfo error) = await item.GetSyncStateAsync();
 						if (!succeeded)
 						{
 							// A failed sync state read becomes a failed result built from the

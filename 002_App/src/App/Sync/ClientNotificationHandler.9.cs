@@ -48,7 +48,7 @@ namespace App.Sync
             {
                 // The handle is opened for write and kept open until the end, so the size read and
                 // the in-sync flag below apply to this same open item.
-                using (SafeFileHandle srcFileHandle = WindowsFileSystemItem.OpenHandle(itemPath, FileApi.AccessSettings.GenericWrite, FileMode.Open, FileShare.Delete | FileShare.Read | FileShare.Write, out Placeholders2.ErrorInfo errorInfo))
+                using (SafeFileHandle srcFileHandle = WindowsFileSystemItem.OpenHandle(itemPath, FileApi.AccessSettings.GenericWrite, FileMode.Open, FileShare.Delete | FileShare.Read | FileShare.Write, out WindowsApi.ErrorInfo errorInfo))
                 {
                     if (srcFileHandle.IsInvalid)
                     {
@@ -76,7 +76,7 @@ namespace App.Sync
                             }
                             catch (IOException ex)
                             {
-                                result = FailedOperationResult.Create((Placeholders2.ErrorInfo)ex.HResult, 0, StringTable.DecodedText546(), OperationStatus.Failed);
+                                result = FailedOperationResult.Create((WindowsApi.ErrorInfo)ex.HResult, 0, StringTable.DecodedText546(), OperationStatus.Failed);
                                 return result;
                             }
                         }
@@ -173,7 +173,7 @@ namespace App.Sync
                     // reports a count of 1 because the upload itself succeeded.
                     if (PlaceholderItem.TryGetErrorStatus(itemPath, out bool clearFlag) && clearFlag)
                     {
-                        if (!PlaceholderItem.SetErrorStatusByPath(itemPath, false, out Placeholders2.ErrorInfo errorStatusInfo))
+                        if (!PlaceholderItem.SetErrorStatusByPath(itemPath, false, out WindowsApi.ErrorInfo errorStatusInfo))
                         {
                             result = FailedOperationResult.Create(errorStatusInfo, 1, StringTable.DecodedText150(), OperationStatus.Failed);
                             return result;

@@ -55,7 +55,7 @@ namespace App.Sync
 					// The handle stays open for the whole upload so the size can be read again
 					// afterwards; the shared Delete, Read and Write flags let other processes keep
 					// using the file meanwhile.
-					using (SafeFileHandle fileHandle = WindowsFileSystemItem.OpenHandle(itemPath, FileApi.AccessSettings.Read, FileMode.Open, FileShare.Delete | FileShare.Read | FileShare.Write, out Placeholders2.ErrorInfo itemDescriptor))
+					using (SafeFileHandle fileHandle = WindowsFileSystemItem.OpenHandle(itemPath, FileApi.AccessSettings.Read, FileMode.Open, FileShare.Delete | FileShare.Read | FileShare.Write, out WindowsApi.ErrorInfo itemDescriptor))
 					{
 						if (fileHandle.IsInvalid)
 						{
@@ -187,7 +187,7 @@ namespace App.Sync
 							}
 						}
 
-						(bool converted, Placeholders2.ErrorInfo convertError) descriptorTuple = await PlaceholderItem.CreatePlaceholderAsync(itemPath, engine.FileSystemAccessor, itemType, metadataCopy?.RemoteStorageItemId, null, isSynced, false, cancelToken);
+						(bool converted, WindowsApi.ErrorInfo convertError) descriptorTuple = await PlaceholderItem.CreatePlaceholderAsync(itemPath, engine.FileSystemAccessor, itemType, metadataCopy?.RemoteStorageItemId, null, isSynced, false, cancelToken);
 						if (!descriptorTuple.converted)
 						{
 							return result = FailedOperationResult.Create(descriptorTuple.convertError, 0, StringTable.DecodedText510(), OperationStatus.Success);

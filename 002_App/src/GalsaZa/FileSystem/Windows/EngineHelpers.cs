@@ -4,7 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using ErrorInfo = Placeholders2.ErrorInfo;
+using ErrorInfo = WindowsApi.ErrorInfo;
 
 namespace GalsaZa.FileSystem.Windows
 {

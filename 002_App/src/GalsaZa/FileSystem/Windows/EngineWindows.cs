@@ -8,7 +8,7 @@ using App.Reflection;
 using App.Storage;
 using App.Sync;
 using FileSystemCache;
-using Placeholders2;
+using WindowsApi;
 
 namespace GalsaZa.FileSystem.Windows
 {

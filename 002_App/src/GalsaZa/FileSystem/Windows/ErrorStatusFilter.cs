@@ -46,7 +46,7 @@ namespace GalsaZa.FileSystem.Windows
                             // True - local file is in sync.
                             // False - local file is not in sync.
                             // Null - local file path does not exist.
-                            if (PlaceholderItem.TryGetInSyncByPath(path, out bool? inSync, out Placeholders2.ErrorInfo error) && inSync.Value)
+                            if (PlaceholderItem.TryGetInSyncByPath(path, out bool? inSync, out WindowsApi.ErrorInfo error) && inSync.Value)
                             {
                                 // Update the file as the metadata is in-sync (e.g. the ETag and date modified are the same).
                                 return false;

@@ -1,7 +1,7 @@
 using System.Threading;
 using System.Threading.Tasks;
 using App.Storage;
-using Placeholders2;
+using WindowsApi;
 
 namespace GalsaZa.FileSystem.Windows
 {

@@ -192,7 +192,7 @@ namespace GalsaZa.FileSystem.Windows
             string path = placeholderItem.Path;
             // The legacy-format flag must match how the accessor stored the record, or the remote
             // info would be parsed with the wrong layout.
-            if (!PlaceholderItem.TryGetRemoteItemInfo(path, Engine.FileSystemAccessor.IsActive, out RemoteItemInfo remoteItemInfo, out Placeholders2.ErrorInfo _))
+            if (!PlaceholderItem.TryGetRemoteItemInfo(path, Engine.FileSystemAccessor.IsActive, out RemoteItemInfo remoteItemInfo, out WindowsApi.ErrorInfo _))
             {
                 return operation;
             }
@@ -471,7 +471,7 @@ namespace GalsaZa.FileSystem.Windows
                     {
                         return;
                     }
-                    if (!PlaceholderItem.TryGetRemoteItemInfo(path, Engine.FileSystemAccessor.IsActive, out RemoteItemInfo remoteItemInfo, out Placeholders2.ErrorInfo _))
+                    if (!PlaceholderItem.TryGetRemoteItemInfo(path, Engine.FileSystemAccessor.IsActive, out RemoteItemInfo remoteItemInfo, out WindowsApi.ErrorInfo _))
                     {
                         return;
                     }
@@ -642,7 +642,7 @@ namespace GalsaZa.FileSystem.Windows
                     // The item type comes from the Directory attribute, not from the placeholder.
                     FileSystemItemType itemType = (attributes.Value & FileAttributes.Directory) != 0 ? FileSystemItemType.Folder : FileSystemItemType.File;
                     PlaceholderItem placeholderItem = Engine.Placeholders.GetItemOfType(path, itemType);
-                    (bool success, Placeholders2.ErrorInfo _, byte[] data) = await PlaceholderItem.GetFileIdentityAsync(path, Engine.FileSystemAccessor, cancellationToken);
+                    (bool success, WindowsApi.ErrorInfo _, byte[] data) = await PlaceholderItem.GetFileIdentityAsync(path, Engine.FileSystemAccessor, cancellationToken);
                     if (!success)
                     {
                         return;
@@ -676,7 +676,7 @@ namespace GalsaZa.FileSystem.Windows
             byte[] storageId = null;
             if (Engine.IsThisDrivePath(fullPath))
             {
-                new PlaceholderFolder(Engine, fullPath, Engine.FileSystemAccessor).TryGetRemoteIdInternal(out storageId, out Placeholders2.ErrorInfo _);
+                new PlaceholderFolder(Engine, fullPath, Engine.FileSystemAccessor).TryGetRemoteIdInternal(out storageId, out WindowsApi.ErrorInfo _);
             }
             return storageId;
         }

@@ -79,7 +79,7 @@ namespace GalsaZa.FileSystem.Windows
                 values[pair.Key] = ((ItemPropertyValue)pair.Value).ToJson();
             }
             info.CustomData = JsonSerializer.SerializeToUtf8Bytes(values);
-            if (!PlaceholderItem.TrySetRemoteIdByPath(placeholder.Path, info, out Placeholders2.ErrorInfo hr))
+            if (!PlaceholderItem.TrySetRemoteIdByPath(placeholder.Path, info, out WindowsApi.ErrorInfo hr))
             {
                 logger?.LogError(hr.ToString(), placeholder.Path, null, hr.ToException(null));
             }

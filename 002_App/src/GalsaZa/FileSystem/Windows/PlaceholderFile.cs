@@ -3,7 +3,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using App.Reflection;
 using Microsoft.Win32.SafeHandles;
-using ErrorInfo = Placeholders2.ErrorInfo;
+using ErrorInfo = WindowsApi.ErrorInfo;
 
 namespace GalsaZa.FileSystem.Windows
 {

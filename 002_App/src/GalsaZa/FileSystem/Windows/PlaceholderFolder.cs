@@ -5,7 +5,7 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using System.Threading.Tasks;
 using App.Reflection;
-using ErrorInfo = Placeholders2.ErrorInfo;
+using ErrorInfo = WindowsApi.ErrorInfo;
 
 namespace GalsaZa.FileSystem.Windows
 {

@@ -14,7 +14,7 @@ using System.Runtime.ExceptionServices;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Threading.Tasks;
-using ErrorInfo = Placeholders2.ErrorInfo;
+using ErrorInfo = WindowsApi.ErrorInfo;
 
 namespace GalsaZa.FileSystem.Windows
 {
@@ -1325,7 +1325,7 @@ namespace GalsaZa.FileSystem.Windows
             // the state is still computed.
             if (tagInfo.ReparseTag == 0)
             {
-                ((ErrorInfo)Placeholders2.Win32Error.GetLastError()).ThrowIfFailed(null);
+                ((ErrorInfo)WindowsApi.Win32Error.GetLastError()).ThrowIfFailed(null);
             }
 
             PlaceholderState state;
@@ -1338,7 +1338,7 @@ namespace GalsaZa.FileSystem.Windows
                 state = PlaceholderNative.GetPlaceholderState(placeholderInfoPointer, FileApi.FileInfoClass.AttributeTagInfo);
                 if ((state & PlaceholderState.Invalid) != PlaceholderState.NoStates)
                 {
-                    ((ErrorInfo)Placeholders2.Win32Error.GetLastError()).ThrowIfFailed(null);
+                    ((ErrorInfo)WindowsApi.Win32Error.GetLastError()).ThrowIfFailed(null);
                 }
             }
             finally
@@ -1366,7 +1366,7 @@ namespace GalsaZa.FileSystem.Windows
                 // A zero tag with a successful last error continues to compute the state.
                 if (tagInfo.ReparseTag == 0)
                 {
-                    hr = Placeholders2.Win32Error.GetLastError().ToErrorInfo();
+                    hr = WindowsApi.Win32Error.GetLastError().ToErrorInfo();
                     if (hr.Failed())
                     {
                         state = null;
@@ -1390,7 +1390,7 @@ namespace GalsaZa.FileSystem.Windows
                     state = PlaceholderNative.GetPlaceholderState(placeholderInfoPointer, FileApi.FileInfoClass.AttributeTagInfo);
                     if ((state & PlaceholderState.Invalid) != PlaceholderState.NoStates)
                     {
-                        hr = Placeholders2.Win32Error.GetLastError().ToErrorInfo();
+                        hr = WindowsApi.Win32Error.GetLastError().ToErrorInfo();
                         if (hr.Failed())
                         {
                             state = null;

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using GalsaZa.FileSystem;
-using Placeholders2;
+using WindowsApi;
 
 namespace GalsaZa.FileSystem.Windows
 {
