@@ -1,7 +1,6 @@
 using App.Reflection;
 using App.Storage;
 using App.Sync;
-using B;
 using i;
 using Localization;
 using Microsoft.Win32.SafeHandles;
@@ -43,8 +42,8 @@ namespace GalsaZa.FileSystem.Windows
         {
             using CancellationTokenSource linkedCancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(Engine.CancellationTokenSource.Token, cancellationToken);
 
-            CancellationToken cancellationToken2 = linkedCancellationTokenSource.Token;
-            if (!cancellationToken2.IsCancellationRequested)
+            CancellationToken linkedCancellationToken = linkedCancellationTokenSource.Token;
+            if (!linkedCancellationToken.IsCancellationRequested)
             {
                 // A token that is already cancelled returns quietly above. An engine that is
                 // stopping or stopped throws instead, even if the token was never cancelled.
@@ -61,11 +60,11 @@ namespace GalsaZa.FileSystem.Windows
                 // The phases run one after another and each awaits the previous one. Each phase
                 // rescans the tree, so it sees what the earlier phases left behind: created, then
                 // moved, then updated, then deleted, then the accessor's own pending changes.
-                total += await CreatedAsync(cancellationToken2);
-                total += await MovedAsync(cancellationToken2);
-                total += await UpdatedAsync(cancellationToken2);
-                total += await DeletedAsync(cancellationToken2);
-                total += await Engine.FileSystemAccessor.CleanupAsync(cancellationToken2);
+                total += await CreatedAsync(linkedCancellationToken);
+                total += await MovedAsync(linkedCancellationToken);
+                total += await UpdatedAsync(linkedCancellationToken);
+                total += await DeletedAsync(linkedCancellationToken);
+                total += await Engine.FileSystemAccessor.CleanupAsync(linkedCancellationToken);
                 sw.Stop();
 
                 // The total is the sum of the counts each phase reports, so items that were found
@@ -118,11 +117,11 @@ namespace GalsaZa.FileSystem.Windows
                     }
 
                     Operation operation = null;
-                    (bool success, bool? inSync, _) = await placeholderItem.GetSyncStateAsync();
+                    (bool success, bool? isNew, _) = await placeholderItem.GetSyncStateAsync();
                     // A successful sync-state read of true means a create. Otherwise the second
                     // check decides: false means an update, true means a move. If either read
                     // fails, the item yields no operation.
-                    if (success && inSync.Value)
+                    if (success && isNew.Value)
                     {
                         operation = new CreateOperation
                         {
@@ -193,7 +192,7 @@ namespace GalsaZa.FileSystem.Windows
             string path = placeholderItem.Path;
             // The legacy-format flag must match how the accessor stored the record, or the remote
             // info would be parsed with the wrong layout.
-            if (!PlaceholderItem.TryGetRemoteItemInfo(path, Engine.FileSystemAccessor.IsActive, out RemoteItemInfo remoteItemInfo, out Placeholders2.ErrorInfo _))
+            if (!PlaceholderItem.TryGetRemoteItemInfo(path, Engine.FileSystemAccessor.IsActive, out RemoteItemInfo remoteItemInfo, out WindowsApi.ErrorInfo _))
             {
                 return operation;
             }
@@ -321,8 +320,8 @@ namespace GalsaZa.FileSystem.Windows
                     {
                         return;
                     }
-                    (bool success, bool? inSync, _) = await placeholderItem.GetSyncStateAsync();
-                    if (!(success && inSync.Value))
+                    (bool success, bool? isNew, _) = await placeholderItem.GetSyncStateAsync();
+                    if (!(success && isNew.Value))
                     {
                         return;
                     }
@@ -455,8 +454,8 @@ namespace GalsaZa.FileSystem.Windows
                     {
                         return;
                     }
-                    (bool success, bool? inSync, _) = await placeholderItem.GetSyncStateAsync();
-                    if (!(success && !inSync.Value))
+                    (bool success, bool? isNew, _) = await placeholderItem.GetSyncStateAsync();
+                    if (!(success && !isNew.Value))
                     {
                         return;
                     }
@@ -472,7 +471,7 @@ namespace GalsaZa.FileSystem.Windows
                     {
                         return;
                     }
-                    if (!PlaceholderItem.TryGetRemoteItemInfo(path, Engine.FileSystemAccessor.IsActive, out RemoteItemInfo remoteItemInfo, out Placeholders2.ErrorInfo _))
+                    if (!PlaceholderItem.TryGetRemoteItemInfo(path, Engine.FileSystemAccessor.IsActive, out RemoteItemInfo remoteItemInfo, out WindowsApi.ErrorInfo _))
                     {
                         return;
                     }
@@ -643,7 +642,7 @@ namespace GalsaZa.FileSystem.Windows
                     // The item type comes from the Directory attribute, not from the placeholder.
                     FileSystemItemType itemType = (attributes.Value & FileAttributes.Directory) != 0 ? FileSystemItemType.Folder : FileSystemItemType.File;
                     PlaceholderItem placeholderItem = Engine.Placeholders.GetItemOfType(path, itemType);
-                    (bool success, Placeholders2.ErrorInfo _, byte[] data) = await PlaceholderItem.GetFileIdentityAsync(path, Engine.FileSystemAccessor, cancellationToken);
+                    (bool success, WindowsApi.ErrorInfo _, byte[] data) = await PlaceholderItem.GetFileIdentityAsync(path, Engine.FileSystemAccessor, cancellationToken);
                     if (!success)
                     {
                         return;
@@ -677,7 +676,7 @@ namespace GalsaZa.FileSystem.Windows
             byte[] storageId = null;
             if (Engine.IsThisDrivePath(fullPath))
             {
-                new PlaceholderFolder(Engine, fullPath, Engine.FileSystemAccessor).TryGetRemoteIdInternal(out storageId, out Placeholders2.ErrorInfo _);
+                new PlaceholderFolder(Engine, fullPath, Engine.FileSystemAccessor).TryGetRemoteIdInternal(out storageId, out WindowsApi.ErrorInfo _);
             }
             return storageId;
         }
@@ -697,8 +696,8 @@ namespace GalsaZa.FileSystem.Windows
             // The handle is used to turn file ids back into paths and stays open for both passes.
             using (SafeFileHandle volumeHandle = FileApi.CreateFile((DriveRoot)pathRoot, FileApi.AccessSettings.GenericRead, FileShare.Delete | FileShare.Read | FileShare.Write, null, FileMode.Open, CreateOptions.BackupSemantics, IntPtr.Zero))
             {
-                ConcurrentBag<CreateOperation> createdItems = new ConcurrentBag<CreateOperation>();
-                ConcurrentDictionary<string, ulong> remoteIdsByPath = new ConcurrentDictionary<string, ulong>();
+                ConcurrentBag<CreateOperation> deleteOperations = new ConcurrentBag<CreateOperation>();
+                ConcurrentDictionary<string, ulong> recordIdsByPath = new ConcurrentDictionary<string, ulong>();
                 IEnumerable<ulong> folderIds = Engine.FileSystemAccessor.EnumerateEntryIds();
                 await ConcurrentRunner.RunAsync(folderIds, async delegate (ulong folderId)
                     {
@@ -758,7 +757,7 @@ namespace GalsaZa.FileSystem.Windows
                                         ItemsChangeQueueEventArgs itemsChangeQueueEventArgs = new ItemsChangeQueueEventArgs(SyncDirection.Outgoing, OperationType.Delete, operation.UserFileSystemPath, operation.ItemType, new IMetadata[0], logger.ComponentName, operation.RemoteStorageItemId, Engine, null, operationContext);
                                         if ((await Engine.OnItemsChangingAsync(itemsChangeQueueEventArgs)).IsSuccess)
                                         {
-                                            createdItems.Add(operation);
+                                            deleteOperations.Add(operation);
                                         }
                                     }
                                     catch (Exception exception)
@@ -779,7 +778,7 @@ namespace GalsaZa.FileSystem.Windows
                             if (found)
                             {
                                 string fullPath = ParentIdResolver.ToFullPath(relativePath, Engine.Path);
-                                remoteIdsByPath.TryAdd(fullPath, folderId);
+                                recordIdsByPath.TryAdd(fullPath, folderId);
                             }
                         }
                     },
@@ -789,9 +788,9 @@ namespace GalsaZa.FileSystem.Windows
                 ConcurrentBag<string> scannedPaths = new ConcurrentBag<string>();
                 // Missing folders that are already queued are excluded. The rest are sorted so
                 // that a parent comes before its descendants.
-                IEnumerable<string> folderPaths = remoteIdsByPath
+                IEnumerable<string> folderPaths = recordIdsByPath
                     .Select((KeyValuePair<string, ulong> item) => item.Key)
-                    .Where((string folderPath) => !createdItems.Any((CreateOperation created) => created.UserFileSystemPath == folderPath))
+                    .Where((string folderPath) => !deleteOperations.Any((CreateOperation operation) => operation.UserFileSystemPath == folderPath))
                     .OrderBy((string folderPath) => folderPath);
                 await ConcurrentRunner.RunAsync(folderPaths, async delegate (string path)
                     {
@@ -808,7 +807,7 @@ namespace GalsaZa.FileSystem.Windows
                         }
                         // The path comes from the dictionary's own keys, so the indexer lookup
                         // finds it.
-                        ulong recordId = remoteIdsByPath[path];
+                        ulong recordId = recordIdsByPath[path];
                         scannedPaths.Add(path + Path.DirectorySeparatorChar);
                         byte[] data = await Engine.FileSystemAccessor.ReadFileBytesAsync(recordId);
                         RemoteItemInfo remoteItemInfo = RemoteItemInfo.ParseRemoteItemInfo(data, Engine.FileSystemAccessor.IsActive);
@@ -825,13 +824,13 @@ namespace GalsaZa.FileSystem.Windows
                         ItemsChangeQueueEventArgs itemsChangeQueueEventArgs = new ItemsChangeQueueEventArgs(SyncDirection.Outgoing, OperationType.Delete, operation.UserFileSystemPath, operation.ItemType, new IMetadata[0], logger.ComponentName, operation.RemoteStorageItemId, Engine, null, operationContext);
                         if ((await Engine.OnItemsChangingAsync(itemsChangeQueueEventArgs)).IsSuccess)
                         {
-                            createdItems.Add(operation);
+                            deleteOperations.Add(operation);
                         }
                     },
                     (path, exception) => logger.LogError(StringTable.DecodedText382(), path, null, exception, null, null),
                     maxTransferConcurrentRequests, cancellationToken);
                 // Contains approved deletes of both kinds, and no item appears twice.
-                return createdItems;
+                return deleteOperations;
             }
         }
 

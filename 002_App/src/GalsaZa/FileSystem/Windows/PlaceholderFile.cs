@@ -3,7 +3,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using App.Reflection;
 using Microsoft.Win32.SafeHandles;
-using ErrorInfo = Placeholders2.ErrorInfo;
+using ErrorInfo = WindowsApi.ErrorInfo;
 
 namespace GalsaZa.FileSystem.Windows
 {
@@ -79,14 +79,6 @@ namespace GalsaZa.FileSystem.Windows
             return true;
         }
 
-        /// <summary>Reads the remote storage id the placeholder holds (its caller's operation context takes it as such).</summary>
-        internal bool TryGetProperties(out byte[] data, out ErrorInfo hr)
-        {
-            bool read = TryGetRemoteItemInfo(Path, RemoteStorage.IsActive, out RemoteItemInfo itemInfo, out hr);
-            data = itemInfo?.RemoteStorageItemId;
-            return read;
-        }
-
         /// <summary>Whether the remote content differs from the content this placeholder was made from.</summary>
         internal bool IsContentChanged(string contentETag)
         {
@@ -111,7 +103,7 @@ namespace GalsaZa.FileSystem.Windows
         }
 
         /// <inheritdoc />
-        internal override async Task<OperationResult> GetOperationResultAsync(CancellationToken cancellationToken = default)
+        internal override async Task<OperationResult> DeleteLocalAsync(CancellationToken cancellationToken = default)
         {
             ulong parentId = ParentIdResolver.GetFileId(System.IO.Path.GetDirectoryName(Path));
             File.Delete(Path);

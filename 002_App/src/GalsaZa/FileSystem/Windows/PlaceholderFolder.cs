@@ -5,7 +5,7 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using System.Threading.Tasks;
 using App.Reflection;
-using ErrorInfo = Placeholders2.ErrorInfo;
+using ErrorInfo = WindowsApi.ErrorInfo;
 
 namespace GalsaZa.FileSystem.Windows
 {
@@ -92,7 +92,7 @@ namespace GalsaZa.FileSystem.Windows
         }
 
         /// <inheritdoc />
-        internal override async Task<OperationResult> GetOperationResultAsync(CancellationToken cancellationToken = default)
+        internal override async Task<OperationResult> DeleteLocalAsync(CancellationToken cancellationToken = default)
         {
             // A folder holding an item with changes not yet sent is kept.
             foreach (string entry in Directory.EnumerateFileSystemEntries(Path, "*", SearchOption.AllDirectories))

@@ -14,7 +14,7 @@ using System.Runtime.ExceptionServices;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Threading.Tasks;
-using ErrorInfo = Placeholders2.ErrorInfo;
+using ErrorInfo = WindowsApi.ErrorInfo;
 
 namespace GalsaZa.FileSystem.Windows
 {
@@ -23,10 +23,6 @@ namespace GalsaZa.FileSystem.Windows
     /// </summary>
     public abstract class PlaceholderItem
     {
-        private const OperationStatus CancelledStatus = (OperationStatus)257;
-        private const OperationStatus FailedStatus = (OperationStatus)3;
-        private const SyncDirection IncomingDirection = (SyncDirection)1;
-
         /// <summary>
         /// Virtual drive engine for this placeholder.
         /// </summary>
@@ -66,10 +62,10 @@ namespace GalsaZa.FileSystem.Windows
         public abstract Task<OperationResult> TrySetMetadataAsync(OperationSource source, IMetadata fileSystemItemMetadata, bool contentModified, bool metadataModified, ILogger logger = null, CancellationToken cancellationToken = default);
 
         /// <summary>
-        /// Returns the operation result for this item.
+        /// Deletes the local item, which the remote storage deleted, and the store's record of it.
         /// </summary>
         /// <param name="cancellationToken">Optional <see cref="System.Threading.CancellationToken"/> to cancel the operation.</param>
-        internal abstract Task<OperationResult> GetOperationResultAsync(CancellationToken cancellationToken = default);
+        internal abstract Task<OperationResult> DeleteLocalAsync(CancellationToken cancellationToken = default);
 
         /// <summary>
         /// Get this placeholder type: folder or file.
@@ -806,7 +802,7 @@ namespace GalsaZa.FileSystem.Windows
         /// <param name="safeHandle">File handle.</param>
         /// <param name="useRemoteStorage">Specifies if the remote storage is used.</param>
         /// <returns>Remote storage item ID.</returns>
-        static internal byte[] GetFileIdentityHandle(SafeFileHandle safeHandle, bool useRemoteStorage)
+        static internal byte[] GetRemoteStorageItemIdHandle(SafeFileHandle safeHandle, bool useRemoteStorage)
         {
             return GetRemoteItemInfoHandle(safeHandle, useRemoteStorage)?.RemoteStorageItemId;
         }
@@ -1132,8 +1128,7 @@ namespace GalsaZa.FileSystem.Windows
             {
                 if (!safeHandle.IsInvalid)
                 {
-                    (bool, ErrorInfo) result = await SetFileIdentityAsync(safeHandle, fileIdentity, markInSync, dehydrate);
-                    return (result.Item1, result.Item2);
+                    return await SetFileIdentityAsync(safeHandle, fileIdentity, markInSync, dehydrate);
                 }
             }
             return (false, hr);
@@ -1191,9 +1186,7 @@ namespace GalsaZa.FileSystem.Windows
             {
                 if (!safeHandle.IsInvalid)
                 {
-                    (bool, ErrorInfo) result = await SetFileIdentityAsync(safeHandle, fileIdentity, markInSync, dehydrate);
-                    hr = result.Item2;
-                    return (result.Item1, hr);
+                    return await SetFileIdentityAsync(safeHandle, fileIdentity, markInSync, dehydrate);
                 }
             }
             return (false, hr);
@@ -1210,13 +1203,13 @@ namespace GalsaZa.FileSystem.Windows
             if (cancellationToken.IsCancellationRequested)
             {
                 // Cancellation returns a cancelled result with no item data.
-                return (null, new OperationResult(CancelledStatus, 0, null, null, null));
+                return (null, new OperationResult(OperationStatus.Cancelled, 0, null, null, null));
             }
 
             (bool, ErrorInfo, byte[]) identityResult = await GetFileIdentityAsync(path, remoteStorage, cancellationToken);
             if (!identityResult.Item1)
             {
-                return (null, FailedOperationResult.Create(identityResult.Item2, 0, null, FailedStatus));
+                return (null, FailedOperationResult.Create(identityResult.Item2, 0, null, OperationStatus.Exception));
             }
 
             byte[] fileIdentity = identityResult.Item3;
@@ -1230,7 +1223,7 @@ namespace GalsaZa.FileSystem.Windows
             {
                 if (!ParentIdResolver.TryGetFileId(System.IO.Path.GetDirectoryName(path), out itemParentId, out hr))
                 {
-                    return (itemInfo, FailedOperationResult.Create(hr, 0, null, FailedStatus));
+                    return (itemInfo, FailedOperationResult.Create(hr, 0, null, OperationStatus.Exception));
                 }
                 name = System.IO.Path.GetFileName(path);
             }
@@ -1243,7 +1236,7 @@ namespace GalsaZa.FileSystem.Windows
 
             if (!ParentIdResolver.TryGetFileId(path, out ulong? fileId, out hr))
             {
-                return (itemInfo, FailedOperationResult.Create(hr, 0, null, FailedStatus));
+                return (itemInfo, FailedOperationResult.Create(hr, 0, null, OperationStatus.Exception));
             }
 
             ItemIdentity identity = new ItemIdentity(itemInfo.ItemType, fileId.Value, itemParentId.Value, name);
@@ -1253,7 +1246,7 @@ namespace GalsaZa.FileSystem.Windows
 
             (bool, ErrorInfo) setResult = await SetFileIdentityByPathAsync(path, fileIdentity, false, false, cancellationToken);
             // The result is built from the write-back result code even when it succeeded.
-            return (itemInfo, FailedOperationResult.Create(setResult.Item2, 0, null, FailedStatus));
+            return (itemInfo, FailedOperationResult.Create(setResult.Item2, 0, null, OperationStatus.Exception));
         }
 
         /// <summary>
@@ -1332,7 +1325,7 @@ namespace GalsaZa.FileSystem.Windows
             // the state is still computed.
             if (tagInfo.ReparseTag == 0)
             {
-                ((ErrorInfo)Placeholders2.Win32Error.GetLastError()).ThrowIfFailed(null);
+                ((ErrorInfo)WindowsApi.Win32Error.GetLastError()).ThrowIfFailed(null);
             }
 
             PlaceholderState state;
@@ -1345,7 +1338,7 @@ namespace GalsaZa.FileSystem.Windows
                 state = PlaceholderNative.GetPlaceholderState(placeholderInfoPointer, FileApi.FileInfoClass.AttributeTagInfo);
                 if ((state & PlaceholderState.Invalid) != PlaceholderState.NoStates)
                 {
-                    ((ErrorInfo)Placeholders2.Win32Error.GetLastError()).ThrowIfFailed(null);
+                    ((ErrorInfo)WindowsApi.Win32Error.GetLastError()).ThrowIfFailed(null);
                 }
             }
             finally
@@ -1373,7 +1366,7 @@ namespace GalsaZa.FileSystem.Windows
                 // A zero tag with a successful last error continues to compute the state.
                 if (tagInfo.ReparseTag == 0)
                 {
-                    hr = Placeholders2.Win32Error.GetLastError().ToErrorInfo();
+                    hr = WindowsApi.Win32Error.GetLastError().ToErrorInfo();
                     if (hr.Failed())
                     {
                         state = null;
@@ -1397,7 +1390,7 @@ namespace GalsaZa.FileSystem.Windows
                     state = PlaceholderNative.GetPlaceholderState(placeholderInfoPointer, FileApi.FileInfoClass.AttributeTagInfo);
                     if ((state & PlaceholderState.Invalid) != PlaceholderState.NoStates)
                     {
-                        hr = Placeholders2.Win32Error.GetLastError().ToErrorInfo();
+                        hr = WindowsApi.Win32Error.GetLastError().ToErrorInfo();
                         if (hr.Failed())
                         {
                             state = null;
@@ -1590,7 +1583,7 @@ namespace GalsaZa.FileSystem.Windows
                 PlaceholderItem placeholder = engine.Placeholders.GetItemOfType(itemPath, itemType);
                 WindowsOperationContextBase context = new WindowsOperationContextBase(metadata.RemoteStorageItemId, placeholder.Properties);
                 // Items for which the filter returns true are dropped; order of the rest is kept.
-                bool filtered = await filter.FilterAsync(IncomingDirection, operationType, itemPath, itemType, null, context);
+                bool filtered = await filter.FilterAsync(SyncDirection.Incoming, operationType, itemPath, itemType, null, context);
                 if (!filtered)
                 {
                     result.Add(metadata);
@@ -1775,18 +1768,18 @@ namespace GalsaZa.FileSystem.Windows
         {
             try
             {
-                if (metadata.Properties == null || ((ICollection<KeyValuePair<string, object>>)metadata.Properties).Count == 0)
+                if (metadata.Properties == null || metadata.Properties.Count == 0)
                 {
                     // With no remote properties, any local property counts as a change.
-                    return ((IDictionary<string, IDataItem>)Properties).Keys.Count > 0;
+                    return Properties.Keys.Count > 0;
                 }
 
-                foreach (string key in ((IDictionary<string, object>)metadata.Properties).Keys)
+                foreach (string key in metadata.Properties.Keys)
                 {
-                    if (((IDictionary<string, IDataItem>)Properties).TryGetValue(key, out IDataItem localValue))
+                    if (Properties.TryGetValue(key, out IDataItem localValue))
                     {
                         ItemPropertyValue remoteValue = new ItemPropertyValue();
-                        remoteValue.SetValue(((IDictionary<string, object>)metadata.Properties)[key]);
+                        remoteValue.SetValue(metadata.Properties[key]);
                         if (!localValue.Equals(remoteValue))
                         {
                             return true;
@@ -1800,9 +1793,9 @@ namespace GalsaZa.FileSystem.Windows
 
                 // Local keys missing from the remote set also count as a change, so both
                 // directions are checked.
-                foreach (string key in ((IDictionary<string, IDataItem>)Properties).Keys)
+                foreach (string key in Properties.Keys)
                 {
-                    if (!((IDictionary<string, object>)metadata.Properties).ContainsKey(key))
+                    if (!metadata.Properties.ContainsKey(key))
                     {
                         return true;
                     }
