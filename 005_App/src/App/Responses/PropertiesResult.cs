@@ -8,7 +8,6 @@ using System.Xml;
 using App.Strings;
 using App.Versioning;
 using GalsaZa.WebDAV.Client;
-using Downloads;
 
 namespace App.Responses {
     /// <summary>

@@ -11,7 +11,6 @@ using GalsaZa.WebDAV.Client;
 using GalsaZa.WebDAV.Client.Exceptions;
 using App.Strings;
 using App.Versioning;
-using Downloads;
 
 namespace App.Responses
 {

@@ -2,7 +2,6 @@ namespace App.Responses
 {
   using App.Strings;
   using App.Versioning;
-  using Downloads;
   using GalsaZa.WebDAV.Client;
   using System;
   using System.Collections.Generic;

@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 
 using GalsaZa.WebDAV.Client;
 using App.Responses;
-using Downloads;
 
 namespace App.Versioning
 {

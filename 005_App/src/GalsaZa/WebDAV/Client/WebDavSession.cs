@@ -10,7 +10,6 @@ using System.Xml;
 using App.Responses;
 using App.Strings;
 using App.Versioning;
-using Downloads;
 using GalsaZa.WebDAV.Client.Exceptions;
 using GalsaZa.WebDAV.Client.License;
 using GalsaZa.WebDAV.Client.Logger;

@@ -8,7 +8,7 @@ using App.Strings;
 using App.Versioning;
 using GalsaZa.WebDAV.Client;
 
-namespace Downloads
+namespace App.Responses
 {
 	/// <summary>
 	/// Result of parsing a multi-status reply: the kept response entries and description from the

@@ -1,10 +1,9 @@
 using System.IO;
 using System.Threading.Tasks;
 using App.Versioning;
-using App.Responses;
 using GalsaZa.WebDAV.Client;
 
-namespace Downloads
+namespace App.Responses
 {
 	/// <summary>
 	/// Represents a response to a file download request. Implements <see cref="IDownloadResponse"/> interface.
