@@ -16,7 +16,7 @@ namespace App.Responses
         /// <summary>
         /// Returns the server response for the request.
         /// </summary>
-        public readonly WebDavResponse2 response;
+        public readonly PlainResponse response;
 
         /// <summary>
         /// Returns the location of the item reported by the server.
@@ -28,7 +28,7 @@ namespace App.Responses
         /// </summary>
         /// <param name="response">Server response for the request.</param>
         /// <param name="path">Item URL.</param>
-        public FileDownload(WebDavResponse2 response, string path)
+        public FileDownload(PlainResponse response, string path)
         {
             this.response = response;
             this.path = path;
@@ -103,7 +103,7 @@ namespace App.Responses
                     // The location header may be missing; whatever GetHeader returns in that case
                     // is passed on unchanged as the path.
                     string location = davResponse.GetHeaderValue(StringTable.GetString282());
-                    return new FileDownload(new WebDavResponse2(davResponse), location);
+                    return new FileDownload(new PlainResponse(davResponse), location);
                 }
             }
         }

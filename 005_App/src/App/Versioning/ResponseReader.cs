@@ -35,7 +35,7 @@ namespace App.Versioning
                 return await MultiStatusResult.LoadAsync(serverXmlResponse, targetUri);
             }
             // The plain response wraps the same response object whose stream was already read.
-            return new WebDavResponse2(response);
+            return new PlainResponse(response);
         }
     }
 }

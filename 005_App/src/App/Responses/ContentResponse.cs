@@ -13,7 +13,7 @@ using App.Versioning;
 namespace App.Responses
 {
 	/// <inheritdoc />
-	class WebDavResponse3 : IResponse
+	class ContentResponse : IResponse
     {
         /// <summary>
         /// Copied once from the wrapped status at construction, so it keeps that value even if the
@@ -24,7 +24,7 @@ namespace App.Responses
         private readonly HttpResponseWrapper response;
         private readonly string href;
 
-        public WebDavResponse3(HttpResponseWrapper c)
+        public ContentResponse(HttpResponseWrapper c)
         {
             response = c;
             Description = c.Status.Description;

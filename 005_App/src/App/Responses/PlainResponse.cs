@@ -4,7 +4,7 @@ namespace App.Responses
   using GalsaZa.WebDAV.Client;
   using System.Net.Http.Headers;
 
-  internal class WebDavResponse2 : IResponse
+  internal class PlainResponse : IResponse
   {
     public readonly string Description;
     private HttpResponseWrapper response;
@@ -13,7 +13,7 @@ namespace App.Responses
     /// The description is copied once at construction; later changes to the status are not
     /// reflected in it.
     /// </summary>
-    public WebDavResponse2(HttpResponseWrapper response)
+    public PlainResponse(HttpResponseWrapper response)
     {
       this.response = response;
       this.Description = this.Status.Description;
