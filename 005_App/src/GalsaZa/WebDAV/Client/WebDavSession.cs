@@ -90,7 +90,7 @@ namespace GalsaZa.WebDAV.Client
         {
             return RunAsync<IWebDavResponse<string>>(async () =>
             {
-                FileDownload upload = await FileDownload.OpenRangeAsync(this, uri, ifMatch, rangeStart, rangeLength, fileLength, lockTokens, writeContent, null, headers, cancellationToken);
+                FileUpload upload = await FileUpload.OpenRangeAsync(this, uri, ifMatch, rangeStart, rangeLength, fileLength, lockTokens, writeContent, null, headers, cancellationToken);
                 return new ResponseWrapper<string>(upload.response, upload.path);
             });
         }

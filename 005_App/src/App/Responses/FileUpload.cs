@@ -11,7 +11,7 @@ namespace App.Responses
     using App.Strings;
     using App.Versioning;
 
-    internal class FileDownload : IDavOperation
+    internal class FileUpload : IDavOperation
     {
         /// <summary>
         /// Returns the server response for the request.
@@ -28,7 +28,7 @@ namespace App.Responses
         /// </summary>
         /// <param name="response">Server response for the request.</param>
         /// <param name="path">Item URL.</param>
-        public FileDownload(PlainResponse response, string path)
+        public FileUpload(PlainResponse response, string path)
         {
             this.response = response;
             this.path = path;
@@ -48,8 +48,8 @@ namespace App.Responses
         /// <param name="ifHeader">If header value.</param>
         /// <param name="headers">Request headers.</param>
         /// <param name="cancellationToken">Used to cancel the task.</param>
-        /// <returns>Returns <see cref="FileDownload"/> class with the <see cref="response"/> and <see cref="path"/> fields set.</returns>
-        public static async Task<FileDownload> OpenRangeAsync(
+        /// <returns>Returns <see cref="FileUpload"/> class with the <see cref="response"/> and <see cref="path"/> fields set.</returns>
+        public static async Task<FileUpload> OpenRangeAsync(
             WebDavSession session, 
             Uri uri, 
             string ifMatch, 
@@ -103,7 +103,7 @@ namespace App.Responses
                     // The location header may be missing; whatever GetHeader returns in that case
                     // is passed on unchanged as the path.
                     string location = davResponse.GetHeaderValue(StringTable.GetString282());
-                    return new FileDownload(new PlainResponse(davResponse), location);
+                    return new FileUpload(new PlainResponse(davResponse), location);
                 }
             }
         }
