@@ -70,7 +70,7 @@ namespace GalsaZa.WebDAV.Client
         /// </summary>
         public Task<ResponseBase> GetNamedPropertiesAsync(Uri uri, PropertyName[] properties, IDictionary<string, string> headers = null, CancellationToken cancellationToken = default)
         {
-            return RunAsync(async () => (await PropfindResult.Fetch(this, uri, properties, headers, cancellationToken)).Result);
+            return RunAsync(async () => (await NamedPropertiesResult.Fetch(this, uri, properties, headers, cancellationToken)).Result);
         }
 
         /// <summary>

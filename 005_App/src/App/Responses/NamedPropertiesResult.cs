@@ -15,16 +15,16 @@ using App.Versioning;
 namespace App.Responses
 {
     /// <summary>
-    /// Result of a PROPFIND request.
+    /// Result of a named-properties request.
     /// </summary>
-    internal class PropfindResult : IDavOperation
+    internal class NamedPropertiesResult : IDavOperation
     {
         /// <summary>
         /// Parsed server response.
         /// </summary>
         public readonly ResponseBase Result;
 
-        private PropfindResult(ResponseBase result)
+        private NamedPropertiesResult(ResponseBase result)
         {
             Result = result;
         }
@@ -38,7 +38,7 @@ namespace App.Responses
         /// <param name="headers">Extra HTTP headers to send to server.</param>
         /// <param name="cancellationToken">Propagates notification that the request should be canceled.</param>
         /// <exception cref="WebDavHttpException">Thrown when the server did not return a success status.</exception>
-        public static async Task<PropfindResult> Fetch(WebDavSession session, Uri uri, PropertyName[] properties, IDictionary<string, string> headers = null, CancellationToken cancellationToken = default)
+        public static async Task<NamedPropertiesResult> Fetch(WebDavSession session, Uri uri, PropertyName[] properties, IDictionary<string, string> headers = null, CancellationToken cancellationToken = default)
         {
             // The request is disposed when this method ends, after the body has been read into a
             // string.
@@ -97,7 +97,7 @@ namespace App.Responses
                         string serverXmlResponse = await reader.ReadToEndAsync();
                         // The body is parsed as multistatus regardless of the success code
                         // returned.
-                        return new PropfindResult(await MultiStatusResult.LoadAsync(serverXmlResponse, uri));
+                        return new NamedPropertiesResult(await MultiStatusResult.LoadAsync(serverXmlResponse, uri));
                     }
                 }
             }
