@@ -24,13 +24,13 @@ namespace App.Responses
         private readonly HttpResponseWrapper response;
         private readonly string href;
 
-        public ContentResponse(HttpResponseWrapper c)
+        public ContentResponse(HttpResponseWrapper httpResponse)
         {
-            response = c;
-            Description = c.Status.Description;
+            response = httpResponse;
+            Description = httpResponse.Status.Description;
             // The header is read once here and cached; GetHref returns this stored value, which is
             // whatever GetHeader gave when the header is absent.
-            href = c.GetHeaderValue(StringTable.GetString227());
+            href = httpResponse.GetHeaderValue(StringTable.GetString227());
         }
 
 

@@ -54,7 +54,7 @@ namespace App.Responses
 			string syncToken = null;
 			bool insufficientStorage = false;
 			ICollection<ResponseEntry> responses = new Collection<ResponseEntry>();
-			XmlReader reader = XmlReader.Create(textReader, ParserSettings.A);
+			XmlReader reader = XmlReader.Create(textReader, ParserSettings.ReaderSettings);
 			using (reader)
 			{
 				reader.MoveToContent();

@@ -17,7 +17,7 @@ namespace App.Versioning
     /// </summary>
     internal static class ParserSettings
     {
-        internal static readonly XmlReaderSettings A = new XmlReaderSettings { Async = true };
+        internal static readonly XmlReaderSettings ReaderSettings = new XmlReaderSettings { Async = true };
     }
 
     /// <summary>

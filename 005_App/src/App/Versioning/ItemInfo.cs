@@ -208,8 +208,8 @@ namespace App.Versioning
                                         else if (davName == StringTable.GetString177())
                                         {
                                             // We are expecting RFC 1123 string.
-                                            string lastModifed = propReader.ReadString();
-                                            propFind.SetLastModified(string.IsNullOrEmpty(lastModifed) ? System.DateTime.MinValue : System.DateTime.Parse(lastModifed));
+                                            string lastModified = propReader.ReadString();
+                                            propFind.SetLastModified(string.IsNullOrEmpty(lastModified) ? System.DateTime.MinValue : System.DateTime.Parse(lastModified));
                                             continue;
                                         }
                                         else if (davName == StringTable.GetString174())
