@@ -32,14 +32,14 @@ namespace App.Responses
 			return MultiStatusResult.LoadAsync(text, baseUri, false, false);
 		}
 
-		public static async Task<MultiStatusResult> LoadAsync(string text, Uri baseUri, bool deep, bool strict)
+		public static async Task<MultiStatusResult> LoadAsync(string text, Uri baseUri, bool ignoreNamespace, bool fixHrefPrefix)
 		{
 			// The reader is disposed in the finally block even when parsing throws.
 			StringReader reader = new StringReader(text);
 
 			try
 			{
-				MultiStatusResult result = await MultiStatusResult.LoadAsync(reader, baseUri, deep, strict);
+				MultiStatusResult result = await MultiStatusResult.LoadAsync(reader, baseUri, ignoreNamespace, fixHrefPrefix);
 				return result;
 			}
 			finally
@@ -48,7 +48,7 @@ namespace App.Responses
 			}
 		}
 
-		public static async Task<MultiStatusResult> LoadAsync(TextReader textReader, Uri baseUri, bool deep, bool strict)
+		public static async Task<MultiStatusResult> LoadAsync(TextReader textReader, Uri baseUri, bool ignoreNamespace, bool fixHrefPrefix)
 		{
 			string description = null;
 			string syncToken = null;
@@ -71,7 +71,7 @@ namespace App.Responses
 							// element, so the outer loop resumes after it.
 							using (XmlReader subtree = reader.ReadSubtree())
 							{
-								ResponseEntry entry = await ResponseEntry.ReadResponse(subtree, baseUri, deep, strict);
+								ResponseEntry entry = await ResponseEntry.ReadResponse(subtree, baseUri, ignoreNamespace, fixHrefPrefix);
 								// An entry with insufficient-storage status is dropped rather than
 								// kept; only the flag records that one or more occurred.
 								if (entry.Status == HttpStatus.InsufficientStorage)

@@ -29,7 +29,7 @@ namespace App.Responses
       WebDavSession session,
       Uri uri,
       SearchQuery query,
-      IDictionary<string, string> properties = null,
+      IDictionary<string, string> headers = null,
       CancellationToken cancellationToken = default (CancellationToken))
     {
       using (DavRequest request = session.CreateRequest(uri, (LockUriTokenPair[]) null, (string[]) null))
@@ -38,7 +38,7 @@ namespace App.Responses
         // serialised lazily with the session's encoding.
         request.SetContentWriter(new Func<Stream, HttpContent, System.Net.TransportContext, System.Threading.Tasks.Task>(
           async (stream, content, context) => await SearchResult.WriteQueryAsync(stream, session.ContentEncoding, query)));
-        request.AddHeaders(properties);
+        request.AddHeaders(headers);
         request.Method = StringTable.GetString284();
         // The declared charset comes from the same encoding the writer uses, which keeps the
         // header and the body bytes in agreement.

@@ -409,7 +409,7 @@ namespace App.Versioning
         /// <summary>
         /// Sync-collection tag.
         /// </summary>
-        internal const string SignatureContext = "sync-collection";
+        internal const string SyncCollection = "sync-collection";
 
         /// <summary>
         /// Sync-token tag.

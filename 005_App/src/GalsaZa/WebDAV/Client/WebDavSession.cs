@@ -150,7 +150,7 @@ namespace GalsaZa.WebDAV.Client
             using (XmlWriter writer = XmlWriter.Create(stream, new XmlWriterSettings { Encoding = ContentEncoding, Async = true }))
             {
                 await writer.WriteStartDocumentAsync();
-                await writer.WriteStartElementAsync(null, XmlElementNames.SignatureContext, DavProperties.DavNamespace);
+                await writer.WriteStartElementAsync(null, XmlElementNames.SyncCollection, DavProperties.DavNamespace);
                 await writer.WriteElementStringAsync(null, XmlElementNames.SyncToken, DavProperties.DavNamespace, syncToken ?? string.Empty);
                 await writer.WriteElementStringAsync(null, XmlElementNames.SyncLevel, DavProperties.DavNamespace, "1");
                 if (limit.HasValue)
