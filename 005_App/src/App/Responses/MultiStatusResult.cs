@@ -39,12 +39,11 @@ namespace App.Responses
 
 			try
 			{
-				MultiStatusResult result = await MultiStatusResult.LoadAsync(reader, baseUri, ignoreNamespace, fixHrefPrefix);
-				return result;
+				return await MultiStatusResult.LoadAsync(reader, baseUri, ignoreNamespace, fixHrefPrefix);
 			}
 			finally
 			{
-				((IDisposable)reader).Dispose();
+				reader.Dispose();
 			}
 		}
 

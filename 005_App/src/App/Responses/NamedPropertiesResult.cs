@@ -84,10 +84,9 @@ namespace App.Responses
 
                 using (HttpResponseWrapper response = await request.GetResponseAsync(cancellationToken))
                 {
-                    HttpStatus status = response.Status;
                     // Any non-success status throws before the body is read, so a failed reply is
                     // never parsed.
-                    if (!status.IsSuccess())
+                    if (!response.Status.IsSuccess())
                     {
                         throw new WebDavHttpException(DavMessages.GetRequestFailedMessage(), uri, null, response.Status, StringTable.GetString283(), null);
                     }

@@ -42,9 +42,7 @@ namespace App.Responses {
                 using(StreamReader reader = new StreamReader(stream, response.ContentEncoding)) {
                     // Values are read from the reply when the caller asks for them or when only
                     // names were requested, so GetProperties with AllProp passes false here.
-                    ResponseBase item = await MultiStatusResult.LoadAsync(reader, requestUri, includeValues || requestType == PropFindType.PropName, session.IIS6SSLSupport);
-
-                    return new PropertiesResult(item);
+                    return new PropertiesResult(await MultiStatusResult.LoadAsync(reader, requestUri, includeValues || requestType == PropFindType.PropName, session.IIS6SSLSupport));
                 }
             }
         }
@@ -79,9 +77,7 @@ namespace App.Responses {
                         }
                         else {
                             await xml.WriteStartElementAsync(string.Empty, StringTable.GetString220(), StringTable.GetString55());
-                            PropertyName[] array = propertyNames;
-                            for(int i = 0; i < array.Length; i++) {
-                                PropertyName propertyName = array[i];
+                            foreach(PropertyName propertyName in propertyNames) {
                                 // Each property is written with an empty prefix, so the writer
                                 // declares its own namespace on the element when that namespace
                                 // differs from the parent's.

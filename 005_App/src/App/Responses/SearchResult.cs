@@ -32,12 +32,11 @@ namespace App.Responses
       IDictionary<string, string> headers = null,
       CancellationToken cancellationToken = default (CancellationToken))
     {
-      using (DavRequest request = session.CreateRequest(uri, (LockUriTokenPair[]) null, (string[]) null))
+      using (DavRequest request = session.CreateRequest(uri, null, null))
       {
         // The body is streamed by a callback when the request content is written, so the query is
         // serialised lazily with the session's encoding.
-        request.SetContentWriter(new Func<Stream, HttpContent, System.Net.TransportContext, System.Threading.Tasks.Task>(
-          async (stream, content, context) => await SearchResult.WriteQueryAsync(stream, session.ContentEncoding, query)));
+        request.SetContentWriter(async (stream, content, context) => await SearchResult.WriteQueryAsync(stream, session.ContentEncoding, query));
         request.AddHeaders(headers);
         request.Method = StringTable.GetString284();
         // The declared charset comes from the same encoding the writer uses, which keeps the
