@@ -97,7 +97,7 @@ namespace App.Responses
                         // Everything from 8 characters past the match to the end is used as the
                         // encoding name, with double quotes trimmed. Encoding.GetEncoding throws
                         // for a name it does not know.
-                        return Encoding.GetEncoding(contentType.Substring(iCharSet + 8).Trim(new Char[] { '"' }));
+                        return Encoding.GetEncoding(contentType.Substring(iCharSet + Constants.Charset.Length).Trim(new Char[] { '"' }));
                     }
                 }
                 // UTF-8 is used when there is no content type or it names no charset.

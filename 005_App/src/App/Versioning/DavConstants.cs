@@ -19,17 +19,17 @@ namespace App.Versioning
         /// <summary>
         /// HTTP Status. 424 Failed Dependency.
         /// </summary>
-        public const HttpStatusCode FailedDependencyStatus = (HttpStatusCode)424;
+        public const HttpStatusCode FailedDependencyStatus = HttpStatusCode.FailedDependency;
 
         /// <summary>
         /// HTTP Status. 423 Locked.
         /// </summary>
-        public const HttpStatusCode LockedStatus = (HttpStatusCode)423;
+        public const HttpStatusCode LockedStatus = HttpStatusCode.Locked;
 
         /// <summary>
         /// HTTP Status. 308 Permanent Redirect.
         /// </summary>
-        public const HttpStatusCode PermanentRedirectStatus = (HttpStatusCode)308;
+        public const HttpStatusCode PermanentRedirectStatus = HttpStatusCode.PermanentRedirect;
 
         /// <summary>
         /// Every property here uses the same namespace string from the string table. Only the local
