@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 
 using GalsaZa.WebDAV.Client;
 using App.Responses;
-using Downloads;
 
 namespace App.Versioning
 {
@@ -36,7 +35,7 @@ namespace App.Versioning
                 return await MultiStatusResult.LoadAsync(serverXmlResponse, targetUri);
             }
             // The plain response wraps the same response object whose stream was already read.
-            return new WebDavResponse2(response);
+            return new PlainResponse(response);
         }
     }
 }

@@ -10,7 +10,6 @@ using System.Xml;
 using App.Responses;
 using App.Strings;
 using App.Versioning;
-using Downloads;
 using GalsaZa.WebDAV.Client.Exceptions;
 using GalsaZa.WebDAV.Client.License;
 using GalsaZa.WebDAV.Client.Logger;
@@ -71,7 +70,7 @@ namespace GalsaZa.WebDAV.Client
         /// </summary>
         public Task<ResponseBase> GetNamedPropertiesAsync(Uri uri, PropertyName[] properties, IDictionary<string, string> headers = null, CancellationToken cancellationToken = default)
         {
-            return RunAsync(async () => (await PropfindResult.Fetch(this, uri, properties, headers, cancellationToken)).Result);
+            return RunAsync(async () => (await NamedPropertiesResult.Fetch(this, uri, properties, headers, cancellationToken)).Result);
         }
 
         /// <summary>
@@ -91,7 +90,7 @@ namespace GalsaZa.WebDAV.Client
         {
             return RunAsync<IWebDavResponse<string>>(async () =>
             {
-                FileDownload upload = await FileDownload.OpenRangeAsync(this, uri, ifMatch, rangeStart, rangeLength, fileLength, lockTokens, writeContent, null, headers, cancellationToken);
+                FileUpload upload = await FileUpload.OpenRangeAsync(this, uri, ifMatch, rangeStart, rangeLength, fileLength, lockTokens, writeContent, null, headers, cancellationToken);
                 return new ResponseWrapper<string>(upload.response, upload.path);
             });
         }
@@ -151,7 +150,7 @@ namespace GalsaZa.WebDAV.Client
             using (XmlWriter writer = XmlWriter.Create(stream, new XmlWriterSettings { Encoding = ContentEncoding, Async = true }))
             {
                 await writer.WriteStartDocumentAsync();
-                await writer.WriteStartElementAsync(null, XmlElementNames.SignatureContext, DavProperties.DavNamespace);
+                await writer.WriteStartElementAsync(null, XmlElementNames.SyncCollection, DavProperties.DavNamespace);
                 await writer.WriteElementStringAsync(null, XmlElementNames.SyncToken, DavProperties.DavNamespace, syncToken ?? string.Empty);
                 await writer.WriteElementStringAsync(null, XmlElementNames.SyncLevel, DavProperties.DavNamespace, "1");
                 if (limit.HasValue)

@@ -11,21 +11,20 @@ using GalsaZa.WebDAV.Client;
 using GalsaZa.WebDAV.Client.Exceptions;
 using App.Strings;
 using App.Versioning;
-using Downloads;
 
 namespace App.Responses
 {
     /// <summary>
-    /// Result of a PROPFIND request.
+    /// Result of a named-properties request.
     /// </summary>
-    internal class PropfindResult : IDavOperation
+    internal class NamedPropertiesResult : IDavOperation
     {
         /// <summary>
         /// Parsed server response.
         /// </summary>
         public readonly ResponseBase Result;
 
-        private PropfindResult(ResponseBase result)
+        private NamedPropertiesResult(ResponseBase result)
         {
             Result = result;
         }
@@ -39,7 +38,7 @@ namespace App.Responses
         /// <param name="headers">Extra HTTP headers to send to server.</param>
         /// <param name="cancellationToken">Propagates notification that the request should be canceled.</param>
         /// <exception cref="WebDavHttpException">Thrown when the server did not return a success status.</exception>
-        public static async Task<PropfindResult> Fetch(WebDavSession session, Uri uri, PropertyName[] properties, IDictionary<string, string> headers = null, CancellationToken cancellationToken = default)
+        public static async Task<NamedPropertiesResult> Fetch(WebDavSession session, Uri uri, PropertyName[] properties, IDictionary<string, string> headers = null, CancellationToken cancellationToken = default)
         {
             // The request is disposed when this method ends, after the body has been read into a
             // string.
@@ -85,10 +84,9 @@ namespace App.Responses
 
                 using (HttpResponseWrapper response = await request.GetResponseAsync(cancellationToken))
                 {
-                    HttpStatus status = response.Status;
                     // Any non-success status throws before the body is read, so a failed reply is
                     // never parsed.
-                    if (!status.IsSuccess())
+                    if (!response.Status.IsSuccess())
                     {
                         throw new WebDavHttpException(DavMessages.GetRequestFailedMessage(), uri, null, response.Status, StringTable.GetString283(), null);
                     }
@@ -98,7 +96,7 @@ namespace App.Responses
                         string serverXmlResponse = await reader.ReadToEndAsync();
                         // The body is parsed as multistatus regardless of the success code
                         // returned.
-                        return new PropfindResult(await MultiStatusResult.LoadAsync(serverXmlResponse, uri));
+                        return new NamedPropertiesResult(await MultiStatusResult.LoadAsync(serverXmlResponse, uri));
                     }
                 }
             }

@@ -8,7 +8,7 @@ using App.Strings;
 using App.Versioning;
 using GalsaZa.WebDAV.Client;
 
-namespace Downloads
+namespace App.Responses
 {
 	/// <summary>
 	/// Result of parsing a multi-status reply: the kept response entries and description from the
@@ -32,29 +32,28 @@ namespace Downloads
 			return MultiStatusResult.LoadAsync(text, baseUri, false, false);
 		}
 
-		public static async Task<MultiStatusResult> LoadAsync(string text, Uri baseUri, bool deep, bool strict)
+		public static async Task<MultiStatusResult> LoadAsync(string text, Uri baseUri, bool ignoreNamespace, bool fixHrefPrefix)
 		{
 			// The reader is disposed in the finally block even when parsing throws.
 			StringReader reader = new StringReader(text);
 
 			try
 			{
-				MultiStatusResult result = await MultiStatusResult.LoadAsync(reader, baseUri, deep, strict);
-				return result;
+				return await MultiStatusResult.LoadAsync(reader, baseUri, ignoreNamespace, fixHrefPrefix);
 			}
 			finally
 			{
-				((IDisposable)reader).Dispose();
+				reader.Dispose();
 			}
 		}
 
-		public static async Task<MultiStatusResult> LoadAsync(TextReader textReader, Uri baseUri, bool deep, bool strict)
+		public static async Task<MultiStatusResult> LoadAsync(TextReader textReader, Uri baseUri, bool ignoreNamespace, bool fixHrefPrefix)
 		{
 			string description = null;
 			string syncToken = null;
 			bool insufficientStorage = false;
 			ICollection<ResponseEntry> responses = new Collection<ResponseEntry>();
-			XmlReader reader = XmlReader.Create(textReader, ParserSettings.A);
+			XmlReader reader = XmlReader.Create(textReader, ParserSettings.ReaderSettings);
 			using (reader)
 			{
 				reader.MoveToContent();
@@ -71,7 +70,7 @@ namespace Downloads
 							// element, so the outer loop resumes after it.
 							using (XmlReader subtree = reader.ReadSubtree())
 							{
-								ResponseEntry entry = await ResponseEntry.ReadResponse(subtree, baseUri, deep, strict);
+								ResponseEntry entry = await ResponseEntry.ReadResponse(subtree, baseUri, ignoreNamespace, fixHrefPrefix);
 								// An entry with insufficient-storage status is dropped rather than
 								// kept; only the flag records that one or more occurred.
 								if (entry.Status == HttpStatus.InsufficientStorage)

@@ -13,7 +13,7 @@ using App.Versioning;
 namespace App.Responses
 {
 	/// <inheritdoc />
-	class WebDavResponse3 : IResponse
+	class ContentResponse : IResponse
     {
         /// <summary>
         /// Copied once from the wrapped status at construction, so it keeps that value even if the
@@ -24,13 +24,13 @@ namespace App.Responses
         private readonly HttpResponseWrapper response;
         private readonly string href;
 
-        public WebDavResponse3(HttpResponseWrapper c)
+        public ContentResponse(HttpResponseWrapper httpResponse)
         {
-            response = c;
-            Description = c.Status.Description;
+            response = httpResponse;
+            Description = httpResponse.Status.Description;
             // The header is read once here and cached; GetHref returns this stored value, which is
             // whatever GetHeader gave when the header is absent.
-            href = c.GetHeaderValue(StringTable.GetString227());
+            href = httpResponse.GetHeaderValue(StringTable.GetString227());
         }
 
 
