@@ -5,7 +5,7 @@ using System;
 using System.IO;
 using System.Runtime.InteropServices;
 using App.Interop;
-using Handles3;
+using Handles;
 using Placeholders2;
 
 namespace App.Reflection

@@ -4,7 +4,7 @@ using System;
 using System.IO;
 using System.Runtime.InteropServices;
 using App.Interop;
-using Handles3;
+using Handles;
 using Microsoft.Win32.SafeHandles;
 
 namespace App.Reflection

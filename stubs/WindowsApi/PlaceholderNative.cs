@@ -7,7 +7,7 @@ using System.IO;
 using System.Runtime.InteropServices;
 using App.Reflection;
 using GalsaZa.FileSystem.Windows;
-using Handles3;
+using Handles;
 using NativePointer = Native.NativePointer;
 using Placeholders2;
 

@@ -1,6 +1,4 @@
 using App.Reflection;
-using Handles2;
-using Handles3;
 
 namespace Handles
 {

@@ -1,6 +1,4 @@
 using App.Reflection;
-using Handles2;
-using Handles3;
 using Microsoft.Win32.SafeHandles;
 using System;
 using System.Diagnostics;
@@ -207,7 +205,7 @@ namespace Handles
     }
 }
 
-namespace Handles2
+namespace Handles
 {
     /// <summary>
     /// Carries only INativeHandle, so it cannot be passed where IHandleOwner or IHandleCheck is

@@ -1,5 +1,4 @@
 using App.Reflection;
-using Handles2;
 using GalsaZa.FileSystem;
 using GalsaZa.FileSystem.Windows;
 using System;

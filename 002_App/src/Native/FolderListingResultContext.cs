@@ -1,6 +1,5 @@
 using App.Reflection;
 using App.Storage;
-using Handles2;
 using GalsaZa.FileSystem;
 using GalsaZa.FileSystem.Windows;
 using Localization;

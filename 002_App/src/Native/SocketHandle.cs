@@ -1,5 +1,4 @@
 using App.Reflection;
-using Handles2;
 
 namespace Native
 {

@@ -1,6 +1,5 @@
 global using IHandleCarrier = Placeholders2.IHandleCarrier;
 global using IHandleBase = i.IHandleBase;
-using System.Runtime.InteropServices;
 
 namespace App.Reflection
 {
@@ -42,17 +41,4 @@ namespace a
 {
     /// <summary>Marks a wrapper of an IntPtr.</summary>
     internal interface IIntPtrWrapper { }
-}
-
-namespace Handles2
-{
-    /// <summary>A file-system safe handle; only its raw value is read.</summary>
-    internal sealed class FspFileSystemSafeHandle : SafeHandle
-    {
-        public FspFileSystemSafeHandle() : base(System.IntPtr.Zero, true) { }
-
-        public override bool IsInvalid => handle == System.IntPtr.Zero;
-
-        protected override bool ReleaseHandle() => true;
-    }
 }

@@ -1,5 +1,5 @@
 using App.Interop;
-using NativeHandle = Handles3.NativeHandle;
+using NativeHandle = Handles.NativeHandle;
 using NativePointer = Native.NativePointer;
 using App.Reflection;
 using App.Storage;

@@ -1,6 +1,6 @@
 using App.Reflection;
 
-namespace Handles2
+namespace Handles
 {
     /// <summary>
     /// Wrapper for HANDLE struct

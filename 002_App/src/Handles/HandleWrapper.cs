@@ -6,7 +6,7 @@ using System.Runtime.ConstrainedExecution;
 using System.Runtime.CompilerServices;
 using System.Security;
 
-namespace Handles2
+namespace Handles
 {
     /// <summary>
     /// A default instance holds zero and so reports IsInvalid.

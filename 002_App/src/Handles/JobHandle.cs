@@ -1,7 +1,6 @@
 using App.Reflection;
-using Handles2;
 
-namespace Handles3
+namespace Handles
 {
     /// <summary>
     /// Wrapper for HANDLE struct

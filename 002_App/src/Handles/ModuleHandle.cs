@@ -1,7 +1,6 @@
 using App.Reflection;
-using Handles2;
 
-namespace Handles3
+namespace Handles
 {
     /// <summary>
     /// Wrapper for HANDLE struct
@@ -10,7 +9,7 @@ namespace Handles3
     internal struct ModuleHandle : IHandleProvider, INativeHandle
     {
         /// <summary>
-        /// System.ModuleHandle shares this name. A file that imports both System and Handles3 must
+        /// System.ModuleHandle shares this name. A file that imports both System and Handles must
         /// qualify every use, or the reference is ambiguous.
         /// </summary>
         System.IntPtr handle;

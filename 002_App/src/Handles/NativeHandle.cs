@@ -3,9 +3,8 @@ using System.Diagnostics;
 using System.Runtime.CompilerServices;
 using Microsoft.Win32.SafeHandles;
 using App.Reflection;
-using Handles2;
 
-namespace Handles3
+namespace Handles
 {
     /// <summary>
     /// Wrapper for HANDLE struct
