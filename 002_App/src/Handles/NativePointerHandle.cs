@@ -6,7 +6,7 @@ namespace Handles
   /// underlying handle.
   /// </summary>
   [System.Diagnostics.DebuggerDisplay("{handle}")]
-  internal struct NativePointerHandle : global::i.IHandleBase, global::Placeholders2.IHandleCarrier, global::App.Reflection.INativeHandle
+  internal struct NativePointerHandle : global::App.Reflection.IHandleBase, global::App.Reflection.IHandleCarrier, global::App.Reflection.INativeHandle
   {
     private nint handle;
 

@@ -10,7 +10,7 @@ namespace Native
     /// closes or frees it.
     /// </summary>
     [DebuggerDisplay("{handle}")]
-    internal struct NativeHandle : Placeholders2.IHandleValue, INativeHandle
+    internal struct NativeHandle : IHandleValue, INativeHandle
     {
         private nint handle;
 

@@ -8,7 +8,7 @@ namespace Native
     /// Same shape as NativeHandle but a distinct type, so pointers and handles cannot be mixed up.
     /// </summary>
     [DebuggerDisplay("{handle}")]
-    internal struct NativePointer : Placeholders2.IHandleValue, INativeHandle
+    internal struct NativePointer : IHandleValue, INativeHandle
     {
         private nint handle;
 

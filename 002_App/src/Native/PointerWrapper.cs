@@ -5,7 +5,7 @@ namespace Native
   /// Equals.
   /// </summary>
   [System.Diagnostics.DebuggerDisplay("{handle}")]
-  internal struct PointerWrapper : H.IHandleValue, a.IIntPtrWrapper
+  internal struct PointerWrapper : App.Reflection.IHandleValue, App.Reflection.IIntPtrWrapper
   {
     private nint handle;
 
@@ -33,7 +33,7 @@ namespace Native
   /// always false even for the same pointer.
   /// </summary>
   [System.Diagnostics.DebuggerDisplay("{handle}")]
-  internal struct IntPtrWrapper : H.IHandleValue, a.IIntPtrWrapper
+  internal struct IntPtrWrapper : App.Reflection.IHandleValue, App.Reflection.IIntPtrWrapper
   {
     private nint handle;
 

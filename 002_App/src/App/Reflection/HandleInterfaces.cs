@@ -1,6 +1,3 @@
-global using IHandleCarrier = Placeholders2.IHandleCarrier;
-global using IHandleBase = i.IHandleBase;
-
 namespace App.Reflection
 {
     /// <summary>Marks a value wrapper around a native handle or pointer.</summary>
@@ -14,31 +11,16 @@ namespace App.Reflection
 
     /// <summary>Marks a handle wrapper handed out by a provider.</summary>
     internal interface IHandleProvider { }
-}
 
-namespace Placeholders2
-{
     /// <summary>Marks a handle wrapper that carries a raw handle value.</summary>
     internal interface IHandleCarrier { }
 
     /// <summary>Marks a wrapper of a pointer-sized value.</summary>
     internal interface IHandleValue { }
-}
 
-namespace i
-{
     /// <summary>Marks the base handle wrappers.</summary>
     internal interface IHandleBase { }
-}
 
-namespace H
-{
-    /// <summary>Marks a wrapper of a pointer-sized value.</summary>
-    internal interface IHandleValue { }
-}
-
-namespace a
-{
     /// <summary>Marks a wrapper of an IntPtr.</summary>
     internal interface IIntPtrWrapper { }
 }

@@ -2,7 +2,6 @@ using App.Reflection;
 using App.Storage;
 using App.Sync;
 using B;
-using i;
 using Localization;
 using Microsoft.Win32.SafeHandles;
 using System;
