@@ -7,7 +7,7 @@ using System.Threading;
 namespace Native
 {
     /// <inheritdoc />
-    class ConfirmationResultContext : global::h.ConfirmationState, IConfirmationResultContext, IInSyncResultContext, IResultContextBase, IResultContext
+    class ConfirmationResultContext : ConfirmationState, IConfirmationResultContext, IInSyncResultContext, IResultContextBase, IResultContext
     {
         /// <summary>
         /// Indicates whether the result was already sent to the OS.

@@ -4,7 +4,7 @@ using GalsaZa.FileSystem;
 using GalsaZa.FileSystem.Windows;
 using Placeholders2;
 
-namespace h
+namespace Native
 {
     /// <summary>
     /// Base of the result contexts that answer a request of the operating system: holds the request

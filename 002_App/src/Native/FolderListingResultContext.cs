@@ -15,7 +15,7 @@ using System.Diagnostics;
 namespace Native
 {
     /// <inheritdoc cref="IFolderListingResultContext" />
-    class FolderListingResultContext : global::h.ConfirmationState, global::B.ContentReader, IFolderListingResultContext, IResultContext, IResultContextBase, ResultContextHelper
+    class FolderListingResultContext : ConfirmationState, global::B.ContentReader, IFolderListingResultContext, IResultContext, IResultContextBase, ResultContextHelper
     {
         /// <summary>
         /// Pinned attribute of a file system item.

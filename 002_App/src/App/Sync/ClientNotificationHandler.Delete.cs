@@ -92,7 +92,7 @@ namespace App.Sync
 
                     // A failed confirmation state takes precedence over resultContext.Result and
                     // is turned into a Failed result from its error info.
-                    global::h.ConfirmationState confirmation = resultContext as global::h.ConfirmationState;
+                    Native.ConfirmationState confirmation = resultContext as Native.ConfirmationState;
                     if (confirmation != null && !confirmation.HasSucceeded())
                     {
                         return operationResult = FailedOperationResult.Create(confirmation.GetError(), 0, null, OperationStatus.Failed);
