@@ -212,14 +212,14 @@ namespace FileSystemCache
         {
             if (itemsData == null) throw new ArgumentNullException(StringTable.DecodedText452());
 
-            OperationResult result = new OperationResult((OperationStatus)1, 0, null, null, null);
+            OperationResult result = new OperationResult(OperationStatus.Failed, 0, null, null, null);
             using (FolderLock<ulong> folderLock = DictionaryHelper.GetLock(folderLocks, folderId))
             {
                 // If another write holds this folder's lock, the batch is rejected and not
                 // retried; the items in it are not written.
                 if (!folderLock.TryEnter())
                 {
-                    return result.SetFailed((OperationStatus)65, StringTable.DecodedText465());
+                    return result.SetFailed(OperationStatus.Conflict, StringTable.DecodedText465());
                 }
 
                 Stopwatch stopwatch = Stopwatch.StartNew();

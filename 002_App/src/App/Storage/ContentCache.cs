@@ -34,7 +34,7 @@ namespace App.Storage
         {
             // Starts as a failed result; only the success path below replaces the status. A write
             // with no key has no file to name, and ends with that result.
-            OperationResult result = new OperationResult((OperationStatus)1, 0, null, null, null);
+            OperationResult result = new OperationResult(OperationStatus.Failed, 0, null, null, null);
             if (indexBytes == null)
                 return result;
             string fileLocal = GetFilePath(indexBytes);
@@ -45,7 +45,7 @@ namespace App.Storage
                 // A busy item is reported as failed at once rather than waited on, so the caller
                 // must retry.
                 if (!itemLock.TryEnter())
-                    return result.SetFailed((OperationStatus)65, StringTable.DecodedText28());
+                    return result.SetFailed(OperationStatus.Conflict, StringTable.DecodedText28());
 
                 // FileMode.Create truncates any earlier content.
                 using (FileStream file = new FileStream(fileLocal, FileMode.Create, FileAccess.Write))

@@ -25,7 +25,7 @@ namespace App.Sync
 
             string path = itemPath;
             FileSystemItemType? fileSystemItemType = null;
-            OperationResult operationResult = new OperationResult((OperationStatus)1, 0, null, null, null);
+            OperationResult operationResult = new OperationResult(OperationStatus.Failed, 0, null, null, null);
             OperationResult result = null;
 
             try
@@ -34,7 +34,7 @@ namespace App.Sync
                 {
                     if (token.IsCancellationRequested)
                     {
-                        result = operationResult.SetFailed((OperationStatus)257, null);
+                        result = operationResult.SetFailed(OperationStatus.Cancelled, null);
                         return result;
                     }
 
@@ -42,14 +42,14 @@ namespace App.Sync
                     {
                         // Replaces operationResult rather than calling SetFailed, so the
                         // after-change event reports this status and message.
-                        OperationResult operationResultFinal = operationResult = new OperationResult((OperationStatus)3, 0, StringTable.DecodedText535(), null, null);
+                        OperationResult operationResultFinal = operationResult = new OperationResult(OperationStatus.Exception, 0, StringTable.DecodedText535(), null, null);
                         result = operationResultFinal;
                         return result;
                     }
 
                     // Filtering happens before the queue slot is taken, so a filtered move never
                     // waits on the limiter and never raises the before-change event.
-                    if (await engine.FilterAsync((SyncDirection)0, (OperationType)8, path, fileSystemItemType.Value, targetPath, operationContext))
+                    if (await engine.FilterAsync(SyncDirection.Outgoing, OperationType.Move, path, fileSystemItemType.Value, targetPath, operationContext))
                     {
                         result = operationResult.SetFiltered(operationContext.Filter);
                         return result;
@@ -82,8 +82,8 @@ namespace App.Sync
                         // before the before-change event.
                         await CleanupAsync(operationContext, token, StringTable.DecodedText536());
 
-                        operationResult = await engine.OnItemsChangingAsync(new ItemsChangeBeforeEventArgs((SyncDirection)0,
-                            (OperationType)8,
+                        operationResult = await engine.OnItemsChangingAsync(new ItemsChangeBeforeEventArgs(SyncDirection.Outgoing,
+                            OperationType.Move,
                             path,
                             fileSystemItemType,
                             new IMetadata[0],
@@ -93,7 +93,7 @@ namespace App.Sync
                             targetPath,
                             operationContext,
                             confirmation,
-                            (OperationSource)1));
+                            OperationSource.Shell));
                         // A before-change handler can veto the move. The item is then left
                         // unchanged and its result is returned as is.
                         if (!operationResult.IsSuccess)
@@ -110,7 +110,7 @@ namespace App.Sync
                     // passed through unchanged.
                     if (!confirmation.HasSucceeded())
                     {
-                        result = operationResult = FailedOperationResult.Create(confirmation.GetError(), 0, null, (OperationStatus)3);
+                        result = operationResult = FailedOperationResult.Create(confirmation.GetError(), 0, null, OperationStatus.Exception);
                         return result;
                     }
 
@@ -137,8 +137,8 @@ namespace App.Sync
                 // after-change handlers always see the final operationResult. Only operationResult
                 // is passed here, not result, so every early return assigns both.
                 await engine.OnItemsChangedAsync(new ItemsChangeAfterEventArgs(operationResult,
-                    (SyncDirection)0,
-                    (OperationType)8,
+                    SyncDirection.Outgoing,
+                    OperationType.Move,
                     path,
                     fileSystemItemType,
                     new IMetadata[0],
@@ -148,7 +148,7 @@ namespace App.Sync
                     targetPath,
                     operationContext,
                     confirmation,
-                    (OperationSource)1));
+                    OperationSource.Shell));
             }
         }
 
@@ -165,7 +165,7 @@ namespace App.Sync
             if (inSyncResult is null) throw new ArgumentNullException(nameof(inSyncResult));
             if (placeholder is null) throw new ArgumentNullException(nameof(placeholder));
 
-            OperationResult result = new OperationResult((OperationStatus)1, 0, null, null, null);
+            OperationResult result = new OperationResult(OperationStatus.Failed, 0, null, null, null);
 
             string path = itemPath;
             RemoteItemInfo itemInfo = placeholder;
@@ -176,9 +176,9 @@ namespace App.Sync
                 try
                 {
                     if (token.IsCancellationRequested)
-                        return result.SetFailed((OperationStatus)257, null);
+                        return result.SetFailed(OperationStatus.Cancelled, null);
 
-                    if (await engine.FilterAsync((SyncDirection)0, (OperationType)9, path, fileSystemItemType, targetPath, operationContext))
+                    if (await engine.FilterAsync(SyncDirection.Outgoing, OperationType.MoveTo, path, fileSystemItemType, targetPath, operationContext))
                         return result.SetFiltered(operationContext.Filter);
 
                     using (QueueSlot slot = engine.OperationTracker.AcquirePrimary(token))
@@ -215,8 +215,8 @@ namespace App.Sync
                         }
 
                         {
-                            OperationResult modifyResult = await engine.OnItemsChangingAsync(new ItemsChangeBeforeEventArgs((SyncDirection)0,
-                                  (OperationType)9,
+                            OperationResult modifyResult = await engine.OnItemsChangingAsync(new ItemsChangeBeforeEventArgs(SyncDirection.Outgoing,
+                                  OperationType.MoveTo,
                                   path,
                                   fileSystemItemType,
                                   new IMetadata[0],
@@ -226,7 +226,7 @@ namespace App.Sync
                                   targetPath,
                                   operationContext,
                                   inSyncResult,
-                                  (OperationSource)1));
+                                  OperationSource.Shell));
                             result = modifyResult;
                             if (!result.IsSuccess)
                                 return result;
@@ -245,7 +245,7 @@ namespace App.Sync
                             // A move that succeeded but was not marked in sync is reported with
                             // its own failure status, not as a success.
                             if (!inSyncResult.SetInSync)
-                                return result.SetFailed((OperationStatus)32769, null);
+                                return result.SetFailed(OperationStatus.PlaceholderStateNotSet, null);
 
                             if (engine.FileSystemAccessor.IsActive)
                             {
@@ -273,8 +273,8 @@ namespace App.Sync
                 // assigns result or returns a mutation of it, so the event matches the returned
                 // value.
                 await engine.OnItemsChangedAsync(new ItemsChangeAfterEventArgs(result,
-                   (SyncDirection)0,
-                   (OperationType)9,
+                   SyncDirection.Outgoing,
+                   OperationType.MoveTo,
                    path,
                    fileSystemItemType,
                    new IMetadata[0],
@@ -284,7 +284,7 @@ namespace App.Sync
                    targetPath,
                    operationContext,
                    inSyncResult,
-                   (OperationSource)1));
+                   OperationSource.Shell));
             }
         }
     }

@@ -21,7 +21,7 @@ namespace App.Sync
                 // missing context.
                 throw new ArgumentNullException(StringTable.DecodedText504());
             }
-            OperationResult result = new OperationResult((OperationStatus)1, 0L, null, null, null);
+            OperationResult result = new OperationResult(OperationStatus.Failed, 0L, null, null, null);
             FileSystemItemType itemType = item.GetItemType();
             try
             {
@@ -29,7 +29,7 @@ namespace App.Sync
                 {
                     if (cancellationToken.IsCancellationRequested)
                     {
-                        return result.SetFailed((OperationStatus)257, null);
+                        return result.SetFailed(OperationStatus.Cancelled, null);
                     }
                     long fileLength = 0L;
                     Placeholders2.ErrorInfo handleError;
@@ -39,13 +39,13 @@ namespace App.Sync
                     {
                         if (fileHandle.IsInvalid)
                         {
-                            return result = FailedOperationResult.Create(handleError, 0L, StringTable.DecodedText505(), (OperationStatus)1);
+                            return result = FailedOperationResult.Create(handleError, 0L, StringTable.DecodedText505(), OperationStatus.Failed);
                         }
                         PlaceholderState? placeholderState;
                         Placeholders2.ErrorInfo stateError;
                         if (!PlaceholderItem.TryGetPlaceholderStateHandle(fileHandle, out placeholderState, out stateError))
                         {
-                            return result = FailedOperationResult.Create(stateError, 0L, StringTable.DecodedText506(), (OperationStatus)3);
+                            return result = FailedOperationResult.Create(stateError, 0L, StringTable.DecodedText506(), OperationStatus.Exception);
                         }
                         // placeholderState is nullable; a null state reads as no states, so the
                         // item is then treated as not a placeholder. Inside the branch below the
@@ -56,7 +56,7 @@ namespace App.Sync
                             bool inSync = (placeholderState.Value & PlaceholderState.InSync) != 0;
                             if (inSync)
                             {
-                                return result.SetFailed((OperationStatus)1025, null);
+                                return result.SetFailed(OperationStatus.NotChanged, null);
                             }
                         }
                         // A non-placeholder has no local remote identity. It is looked up
@@ -72,7 +72,7 @@ namespace App.Sync
                             }
                             if (remoteInfo.Item2.IsSuccess && item.GetItemType() != remoteInfo.Item1.ItemType)
                             {
-                                return result = result.SetFailed((OperationStatus)1, StringTable.DecodedText511());
+                                return result = result.SetFailed(OperationStatus.Failed, StringTable.DecodedText511());
                             }
                             if (operationContext is WindowsOperationContextBase contextBase)
                             {
@@ -83,12 +83,12 @@ namespace App.Sync
                         // before measuring the file.
                         if (cancellationToken.IsCancellationRequested)
                         {
-                            return result.SetFailed((OperationStatus)257, null);
+                            return result.SetFailed(OperationStatus.Cancelled, null);
                         }
                         (bool, long?) sizeTuple = await WindowsFileSystemItem.GetFileSizeAsync(fileHandle);
                         if (!sizeTuple.Item1)
                         {
-                            return result = FailedOperationResult.Create((Placeholders2.ErrorInfo)1, 0L, StringTable.DecodedText512(), (OperationStatus)3);
+                            return result = FailedOperationResult.Create((Placeholders2.ErrorInfo)1, 0L, StringTable.DecodedText512(), OperationStatus.Exception);
                         }
                         // If the size query succeeds with a null size, .Value throws. The catch
                         // below turns that into an exception result.
@@ -96,22 +96,22 @@ namespace App.Sync
                         (bool, bool?, Placeholders2.ErrorInfo) syncInfo = await item.CheckSyncStateAsync();
                         if (!syncInfo.Item1)
                         {
-                            return result = FailedOperationResult.Create(syncInfo.Item3, 0L, StringTable.DecodedText513(), (OperationStatus)3);
+                            return result = FailedOperationResult.Create(syncInfo.Item3, 0L, StringTable.DecodedText513(), OperationStatus.Exception);
                         }
                         // The same applies here: a null sync flag with a success indicator throws
                         // and ends in the catch.
                         if (syncInfo.Item2.Value)
                         {
-                            return result.SetFailed((OperationStatus)2049, null);
+                            return result.SetFailed(OperationStatus.InvalidOperation, null);
                         }
                     }
                     // autoLock is false, so the ChangeGuard check in CreateChildAsync is skipped
                     // on this path. The size and create steps run after the handle above has been
                     // released.
                     result = await CreateChildAsync(itemType, false, operationContext, cancellationToken);
-                    // Status 9 is what CreateChildAsync returns when the item cannot be obtained.
+                    // NotFound is what CreateChildAsync returns when the item cannot be obtained.
                     // The size change and create steps are then skipped.
-                    if (result.Status == (OperationStatus)9)
+                    if (result.Status == OperationStatus.NotFound)
                     {
                         return result;
                     }
@@ -135,28 +135,28 @@ namespace App.Sync
                 // This runs on every exit from the try, including early returns and caught
                 // exceptions, so the after-change event always sees the final result. Only results
                 // assigned to result before leaving are reported here.
-                await engine.OnItemsChangedAsync(new ItemsChangeAfterEventArgs(result, (SyncDirection)0, (OperationType)3, itemPath, itemType, new IMetadata[0], logger.ComponentName, placeholder?.RemoteStorageItemId, engine, null, operationContext, null, (OperationSource)1));
+                await engine.OnItemsChangedAsync(new ItemsChangeAfterEventArgs(result, SyncDirection.Outgoing, OperationType.Update, itemPath, itemType, new IMetadata[0], logger.ComponentName, placeholder?.RemoteStorageItemId, engine, null, operationContext, null, OperationSource.Shell));
             }
         }
 
         internal async Task<OperationResult> CreateChildAsync(FileSystemItemType itemType, bool autoLock, IOperationContext operationContext, CancellationToken cancellationToken)
         {
-            OperationResult result = new OperationResult((OperationStatus)1, 0L, null, null, null);
+            OperationResult result = new OperationResult(OperationStatus.Failed, 0L, null, null, null);
             // These two early returns sit outside the try, so neither one raises the after-change
             // event in the finally below.
             if (cancellationToken.IsCancellationRequested)
             {
-                return result.SetFailed((OperationStatus)257, null);
+                return result.SetFailed(OperationStatus.Cancelled, null);
             }
             if (!engine.AutoLock)
             {
-                return result.SetFailed((OperationStatus)262145, null);
+                return result.SetFailed(OperationStatus.NotSupported, null);
             }
             try
             {
                 try
                 {
-                    bool isFiltered = await engine.FilterAsync((SyncDirection)0, (OperationType)11, itemPath, itemType, null, operationContext);
+                    bool isFiltered = await engine.FilterAsync(SyncDirection.Outgoing, OperationType.Lock, itemPath, itemType, null, operationContext);
                     if (isFiltered)
                     {
                         return result.SetFiltered(operationContext.Filter);
@@ -168,26 +168,26 @@ namespace App.Sync
                         IFileSystemItem fileItem = await GetItemAsync();
                         if (fileItem == null)
                         {
-                            return result.SetFailed((OperationStatus)9, null);
+                            return result.SetFailed(OperationStatus.NotFound, null);
                         }
                         if (!(fileItem is ILock))
                         {
-                            return result.SetFailed((OperationStatus)262145, null);
+                            return result.SetFailed(OperationStatus.NotSupported, null);
                         }
                         LockMode lockMode = await (fileItem as ILock).GetLockModeAsync(operationContext, cancellationToken);
                         // Only an unlocked item continues. Any existing lock mode stops the
                         // operation.
                         if (lockMode != LockMode.None)
                         {
-                            return result.SetFailed((OperationStatus)8388609, null);
+                            return result.SetFailed(OperationStatus.Locked, null);
                         }
                         if (autoLock && !ChangeGuard.HasConflict(itemPath, logger, operationContext))
                         {
-                            return result.SetFailed((OperationStatus)4194305, null);
+                            return result.SetFailed(OperationStatus.InUse, null);
                         }
                         // The before-change handlers can veto the change. Their result replaces
                         // the local one, and it is the result the finally reports.
-                        result = await engine.OnItemsChangingAsync(new ItemsChangeBeforeEventArgs((SyncDirection)0, (OperationType)11, itemPath, itemType, new IMetadata[0], logger.ComponentName, placeholder?.RemoteStorageItemId, engine, null, operationContext, null, (OperationSource)1));
+                        result = await engine.OnItemsChangingAsync(new ItemsChangeBeforeEventArgs(SyncDirection.Outgoing, OperationType.Lock, itemPath, itemType, new IMetadata[0], logger.ComponentName, placeholder?.RemoteStorageItemId, engine, null, operationContext, null, OperationSource.Shell));
                         if (!result.IsSuccess)
                         {
                             return result;
@@ -207,7 +207,7 @@ namespace App.Sync
             }
             finally
             {
-                await engine.OnItemsChangedAsync(new ItemsChangeAfterEventArgs(result, (SyncDirection)0, (OperationType)11, itemPath, itemType, new IMetadata[0], logger.ComponentName, placeholder?.RemoteStorageItemId, engine, null, operationContext, null, (OperationSource)1));
+                await engine.OnItemsChangedAsync(new ItemsChangeAfterEventArgs(result, SyncDirection.Outgoing, OperationType.Lock, itemPath, itemType, new IMetadata[0], logger.ComponentName, placeholder?.RemoteStorageItemId, engine, null, operationContext, null, OperationSource.Shell));
             }
         }
     }
