@@ -52,7 +52,7 @@ namespace App.Sync
                 }
 
                 // Everything from here until the result is returned runs inside the disposable
-                // scope taken from engine.awv with this token.
+                // scope taken from engine.OperationTracker with this token.
                 using (engine.OperationTracker.AcquirePrimary(cancellationToken))
                 {
                     IFileSystemItem fileSystemItem = await GetItemAsync();

@@ -148,7 +148,7 @@ namespace App.Sync
                     }
 
                     // Incoming pooling sync runs only when the listing result is still successful
-                    // and b() returns false.
+                    // and GetIsEmptyFolder() returns false.
                     if (((IResultContextBase)listingContext).Result.IsSuccess && !listingContext.GetIsEmptyFolder())
                     {
                         IEnumerable<IMetadata> children = listingContext.GetChildren();

@@ -193,7 +193,7 @@ namespace App.Sync
                             return result;
                         }
                         // The lock is taken only after every check and the veto point have passed.
-                        // The item is then passed to IncomingPooling.A and success is reported
+                        // The item is then passed to IncomingPooling.PauseItem and success is reported
                         // with a count of 1.
                         await (fileItem as ILock).LockAsync(LockMode.Auto, operationContext, cancellationToken);
                         engine.SyncService.IncomingPooling.PauseItem(itemPath);
