@@ -44,8 +44,8 @@ namespace GalsaZa.Tests.Windows
             Assert.Equal(LockMode.Manual, await RemoteLockAsync("a.txt"));
             // Neither the automatic lock nor the automatic unlock touch a manual lock.
             Engine.AutoLock = true;
-            Assert.Equal(OperationStatus.Locked, (await Handler(path).CreateChildAsync(FileSystemItemType.File, false, new WindowsOperationContextBase(null, null), default)).Status);
-            Assert.Equal(OperationStatus.Locked, (await Handler(path).CreateItemAsync(FileSystemItemType.File, new WindowsOperationContextBase(null, null), default)).Status);
+            Assert.Equal(OperationStatus.Locked, (await Handler(path).AutoLockAsync(FileSystemItemType.File, false, new WindowsOperationContextBase(null, null), default)).Status);
+            Assert.Equal(OperationStatus.Locked, (await Handler(path).AutoUnlockAsync(FileSystemItemType.File, new WindowsOperationContextBase(null, null), default)).Status);
 
             Assert.True((await Engine.ClientNotifications(path).UnlockItemAsync(false, default)).IsSuccess);
             Assert.Equal(LockMode.None, await RemoteLockAsync("a.txt"));
@@ -94,10 +94,10 @@ namespace GalsaZa.Tests.Windows
         {
             string path = await StartWithFileAsync();
             Assert.True(IsOffline(path));
-            Assert.Equal<(long, long, long, long)>((0, 0, 0, 0), await Handler(path).GetSpaceUsageAsync(default));
+            Assert.Equal<(long, long, long, long)>((0, 0, 0, 0), await Handler(path).HydrateOrDehydrateAsync(default));
 
             CloudFilesHost.SetPinState(path, true);
-            Assert.Equal<(long, long, long, long)>((1, 0, 1, 0), await Handler(path).GetSpaceUsageAsync(default));
+            Assert.Equal<(long, long, long, long)>((1, 0, 1, 0), await Handler(path).HydrateOrDehydrateAsync(default));
             Assert.Equal(Content, File.ReadAllText(path));
             Assert.False(IsOffline(path));
 
@@ -114,7 +114,7 @@ namespace GalsaZa.Tests.Windows
             await Engine.SyncService.Hydration.ProcessAsync(default);
             File.Delete(Path.Combine(RemoteRoot, "a.txt"));
             CloudFilesHost.SetPinState(path, true);
-            Assert.Equal<(long, long, long, long)>((1, 0, 0, 0), await Handler(path).GetSpaceUsageAsync(default));
+            Assert.Equal<(long, long, long, long)>((1, 0, 0, 0), await Handler(path).HydrateOrDehydrateAsync(default));
             Assert.True(IsOffline(path));
         }
 

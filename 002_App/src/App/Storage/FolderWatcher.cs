@@ -102,7 +102,7 @@ namespace App.Storage
             // its errors are logged separately so one failure does not hide the other.
             try
             {
-                await new ClientNotificationHandler(n.FullPath, engine, logger).GetSpaceUsageAsync(cancellationToken);
+                await new ClientNotificationHandler(n.FullPath, engine, logger).HydrateOrDehydrateAsync(cancellationToken);
             }
             catch (Exception e)
             {

@@ -181,9 +181,9 @@ namespace App.Storage
 
                             IOperationContext context = new WindowsOperationContextBase(data, file.Properties);
 
-                            OperationResult oneItemResult = await remote.CreateItemAsync(FileSystemItemType.File, context, cancellationToken);
+                            OperationResult oneItemResult = await remote.AutoUnlockAsync(FileSystemItemType.File, context, cancellationToken);
 
-                            // The result returned from CreateItemAsync is merged here, whether it
+                            // The result returned from AutoUnlockAsync is merged here, whether it
                             // succeeded or failed.
                             result.AddResult(oneItemResult);
                             // Count is added separately, on top of whatever AddResult merges in.

@@ -17,7 +17,7 @@ namespace App.Sync
         /// Releases an automatic lock on the remote item at itemPath once local editing ends. Items
         /// locked in any mode other than Auto are left alone.
         /// </summary>
-        internal async Task<OperationResult> CreateItemAsync(FileSystemItemType itemType, IOperationContext context, CancellationToken cancelToken)
+        internal async Task<OperationResult> AutoUnlockAsync(FileSystemItemType itemType, IOperationContext context, CancellationToken cancelToken)
         {
             OperationResult result = new OperationResult(OperationStatus.Success, 0, null, null, null);
 

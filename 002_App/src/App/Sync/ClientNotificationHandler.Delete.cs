@@ -15,7 +15,7 @@ namespace App.Sync
         /// and maps the confirmation outcome to a result. The after-change event is always raised
         /// from the finally block, whatever path returns.
         /// </summary>
-        internal async Task<OperationResult> ConfirmAsync(IWindowsOperationContext context,
+        internal async Task<OperationResult> DeleteAsync(IWindowsOperationContext context,
             IConfirmationResultContext resultContext,
             CancellationToken cancellationToken)
         {
@@ -65,7 +65,7 @@ namespace App.Sync
 
                     // Runs before the before-change event, so it happens even when a handler
                     // rejects the delete.
-                    await CleanupAsync(context, cancellationToken, StringTable.DecodedText524());
+                    await StoreIdentityAsync(context, cancellationToken, StringTable.DecodedText524());
 
                     operationResult = await engine.OnItemsChangingAsync(new ItemsChangeBeforeEventArgs(
                         SyncDirection.Outgoing,
@@ -134,10 +134,10 @@ namespace App.Sync
 
         /// <summary>
         /// Confirms first and only marks the item in sync if confirmation succeeded. If
-        /// resultContext does not implement IConfirmationResultContext, ConfirmAsync receives null
+        /// resultContext does not implement IConfirmationResultContext, DeleteAsync receives null
         /// and throws ArgumentNullException.
         /// </summary>
-        internal async Task<OperationResult> UpdateAttributesAsync(
+        internal async Task<OperationResult> DeleteWithCompletionAsync(
             ulong? offset,
             ulong? length,
             string path,
@@ -157,7 +157,7 @@ namespace App.Sync
             }
 
             IConfirmationResultContext confirmationContext = resultContext as IConfirmationResultContext;
-            operationResult = await ConfirmAsync(context, confirmationContext, cancellationToken);
+            operationResult = await DeleteAsync(context, confirmationContext, cancellationToken);
             if (!operationResult.IsSuccess)
             {
                 return operationResult;
@@ -170,14 +170,14 @@ namespace App.Sync
                 confirmationContext.ReturnConfirmationResult();
             }
 
-            return operationResult = await SetInSyncStatusAsync(offset, length, path, context, resultContext, cancellationToken);
+            return operationResult = await DeleteCompletionAsync(offset, length, path, context, resultContext, cancellationToken);
         }
 
         /// <summary>
         /// Resolves the item for this handler and delegates to the static operation with this
         /// handler's path, placeholder and logger.
         /// </summary>
-        internal async Task<OperationResult> SetInSyncStatusAsync(
+        internal async Task<OperationResult> DeleteCompletionAsync(
             ulong? offset,
             ulong? length,
             string path,
@@ -198,7 +198,7 @@ namespace App.Sync
 
             IFileSystemItemWindows item = await GetItemAsync();
 
-            return operationResult = await CreateItemOperationAsync(
+            return operationResult = await CompleteDeleteAsync(
                 engine,
                 itemPath,
                 item,
@@ -216,7 +216,7 @@ namespace App.Sync
         /// Static so it can run for any item; the after-change event is raised from finally on
         /// every path past the argument checks.
         /// </summary>
-        internal static async Task<OperationResult> CreateItemOperationAsync(
+        internal static async Task<OperationResult> CompleteDeleteAsync(
             EngineWindows engine,
             string path,
             IFileSystemItemWindows item,

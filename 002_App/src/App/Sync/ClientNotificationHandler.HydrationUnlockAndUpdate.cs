@@ -16,7 +16,7 @@ namespace App.Sync
 		/// Hydrates or dehydrates the item if required and returns the counters
 		/// (hydrations required, dehydrations required, hydrations, dehydrations).
 		/// </summary>
-		public async Task<(long, long, long, long)> GetSpaceUsageAsync(CancellationToken cancellationToken)
+		public async Task<(long, long, long, long)> HydrateOrDehydrateAsync(CancellationToken cancellationToken)
 		{
 			long hydrationsRequired = 0;
 			long dehydrationsRequired = 0;

@@ -16,7 +16,7 @@ namespace App.Sync
         /// Handles the move notification for the current item. Arguments are checked before the try
         /// block, so a null context or confirmation throws instead of producing a result.
         /// </summary>
-        internal async Task<OperationResult> WriteContentAsync(string targetPath, byte[] metadata,
+        internal async Task<OperationResult> MoveToAsync(string targetPath, byte[] metadata,
             ulong? targetId, ulong? targetParentId, string targetParentPath,
             IWindowsOperationContext operationContext, Native.ConfirmationResultContext confirmation, CancellationToken token)
         {
@@ -71,7 +71,7 @@ namespace App.Sync
                         // item attributes are updated and no before-change event is raised.
                         if (!engine.IsThisDrivePath(targetFolderPath))
                         {
-                            OperationResult modifyResult = await UpdateAttributesAsync(targetId, targetParentId, targetParentPath, operationContext, confirmation, token);
+                            OperationResult modifyResult = await DeleteWithCompletionAsync(targetId, targetParentId, targetParentPath, operationContext, confirmation, token);
                             // Assigning operationResult as well as result keeps the after-change
                             // event in step with the value returned.
                             result = operationResult = modifyResult;
@@ -80,7 +80,7 @@ namespace App.Sync
 
                         // Cleanup runs only after the target is known to be on this drive and
                         // before the before-change event.
-                        await CleanupAsync(operationContext, token, StringTable.DecodedText536());
+                        await StoreIdentityAsync(operationContext, token, StringTable.DecodedText536());
 
                         operationResult = await engine.OnItemsChangingAsync(new ItemsChangeBeforeEventArgs(SyncDirection.Outgoing,
                             OperationType.Move,
@@ -153,11 +153,11 @@ namespace App.Sync
         }
 
         /// <summary>
-        /// Completes a move for the current placeholder. Unlike WriteContentAsync, the item type
+        /// Completes a move for the current placeholder. Unlike MoveToAsync, the item type
         /// comes from the placeholder rather than a lookup, so a null placeholder throws before any
         /// event is raised.
         /// </summary>
-        internal async Task<OperationResult> MoveAsync(string targetPath, byte[] metadata,
+        internal async Task<OperationResult> MoveToCompletionAsync(string targetPath, byte[] metadata,
             ulong sourceId, string sourcePath, ulong targetId, ulong? targetParentId, string targetParentPath,
             IWindowsMoveContext operationContext, IInSyncResultContext inSyncResult, CancellationToken token)
         {
@@ -192,7 +192,7 @@ namespace App.Sync
                         // only sets the in-sync status.
                         if (!engine.IsThisDrivePath(targetFolderPath))
                         {
-                            result = await SetInSyncStatusAsync(targetId, targetParentId, targetParentPath, operationContext, inSyncResult, token);
+                            result = await DeleteCompletionAsync(targetId, targetParentId, targetParentPath, operationContext, inSyncResult, token);
                             return result;
                         }
 
@@ -206,7 +206,7 @@ namespace App.Sync
                             if (fileSystemItemType == FileSystemItemType.File)
                             {
                                 // These checks apply only to files and only when copying outside
-                                // the sync root is allowed, because ExtendAsync later needs the
+                                // the sync root is allowed, because RecordMoveAsync later needs the
                                 // parent id and path.
                                 if (itemInfo is null) throw new ArgumentNullException(StringTable.DecodedText538());
                                 if (!targetParentId.HasValue) throw new ArgumentNullException(StringTable.DecodedText539());
@@ -251,7 +251,7 @@ namespace App.Sync
                             {
                                 // When copying outside the sync root is allowed, a failure here
                                 // replaces the move's success result.
-                                OperationResult trackMoveAndUpdateFileResult = await ExtendAsync(targetId, targetPath, sourceId, sourcePath, targetParentId, targetParentPath, token);
+                                OperationResult trackMoveAndUpdateFileResult = await RecordMoveAsync(targetId, targetPath, sourceId, sourcePath, targetParentId, targetParentPath, token);
                                 result = trackMoveAndUpdateFileResult;
 
                                 if (!result.IsSuccess)

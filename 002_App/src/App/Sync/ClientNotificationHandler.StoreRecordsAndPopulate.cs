@@ -19,7 +19,7 @@ namespace App.Sync
     internal partial class ClientNotificationHandler : ClientNotificationBase, GalsaZa.FileSystem.Windows.IClientNotifications
     {
 
-        internal async Task CleanupAsync(IWindowsOperationContext context, CancellationToken cancellationToken, string logPrefix)
+        internal async Task StoreIdentityAsync(IWindowsOperationContext context, CancellationToken cancellationToken, string logPrefix)
         {
             if (cancellationToken.IsCancellationRequested)
                 return;
@@ -43,7 +43,7 @@ namespace App.Sync
             await engine.FileSystemAccessor.WriteItemAsync(identity, context.FileIdentityData, cancellationToken);
         }
 
-        internal async Task<OperationResult> ExtendAsync(ulong size, string path, ulong fileId, string itemName, ulong? revision, string contextId, CancellationToken cancellationToken)
+        internal async Task<OperationResult> RecordMoveAsync(ulong size, string path, ulong fileId, string itemName, ulong? revision, string contextId, CancellationToken cancellationToken)
         {
             OperationResult result = new OperationResult(OperationStatus.Success, 0, null, null, null);
             RemoteItemInfo itemInfo = placeholder;
@@ -96,7 +96,7 @@ namespace App.Sync
             return result.SetSucess(1, null);
         }
 
-        internal async Task<OperationResult> OpenFileAsync(string pattern, IOperationContext operationContext, B.ContentReader listingContext, CancellationToken cancellationToken)
+        internal async Task<OperationResult> PopulateAsync(string pattern, IOperationContext operationContext, B.ContentReader listingContext, CancellationToken cancellationToken)
         {
             OperationResult result = new OperationResult(OperationStatus.Success, 0, null, null, null);
             PlaceholderFolder folder = null;

@@ -105,11 +105,11 @@ namespace App.Sync
                             return result.SetFailed(OperationStatus.InvalidOperation, null);
                         }
                     }
-                    // autoLock is false, so the ChangeGuard check in CreateChildAsync is skipped
+                    // autoLock is false, so the ChangeGuard check in AutoLockAsync is skipped
                     // on this path. The size and create steps run after the handle above has been
                     // released.
-                    result = await CreateChildAsync(itemType, false, operationContext, cancellationToken);
-                    // NotFound is what CreateChildAsync returns when the item cannot be obtained.
+                    result = await AutoLockAsync(itemType, false, operationContext, cancellationToken);
+                    // NotFound is what AutoLockAsync returns when the item cannot be obtained.
                     // The size change and create steps are then skipped.
                     if (result.Status == OperationStatus.NotFound)
                     {
@@ -117,12 +117,12 @@ namespace App.Sync
                     }
                     // fileLength is the size measured while the handle was open. The later steps
                     // only run after every check in that block has passed.
-                    result.AddResult(await HandleSizeChangeAsync(fileLength, operationContext, cancellationToken));
+                    result.AddResult(await WriteToRemoteAsync(fileLength, operationContext, cancellationToken));
                     if (!result.IsSuccess)
                     {
                         return result;
                     }
-                    result.AddResult(await CreateItemAsync(itemType, operationContext, cancellationToken));
+                    result.AddResult(await AutoUnlockAsync(itemType, operationContext, cancellationToken));
                     return result;
                 }
                 catch (Exception ex)
@@ -139,7 +139,7 @@ namespace App.Sync
             }
         }
 
-        internal async Task<OperationResult> CreateChildAsync(FileSystemItemType itemType, bool autoLock, IOperationContext operationContext, CancellationToken cancellationToken)
+        internal async Task<OperationResult> AutoLockAsync(FileSystemItemType itemType, bool autoLock, IOperationContext operationContext, CancellationToken cancellationToken)
         {
             OperationResult result = new OperationResult(OperationStatus.Failed, 0L, null, null, null);
             // These two early returns sit outside the try, so neither one raises the after-change

@@ -14,7 +14,7 @@ namespace App.Sync
 {
     internal partial class ClientNotificationHandler : ClientNotificationBase, IClientNotifications
     {
-        internal async Task<OperationResult> HandleSizeChangeAsync(long expectedSize, IOperationContext ctx, CancellationToken token)
+        internal async Task<OperationResult> WriteToRemoteAsync(long expectedSize, IOperationContext ctx, CancellationToken token)
         {
             if (ctx == null)
             {

@@ -35,7 +35,7 @@ namespace GalsaZa.FileSystem.Windows
             };
             FolderListingResultContext listing = new FolderListingResultContext(request, this, request.Path, context, cancellationToken);
             ClientNotificationHandler handler = GetClientNotificationHandler(request.Path, Logger);
-            OperationResult result = await handler.OpenFileAsync("*", context, listing, cancellationToken);
+            OperationResult result = await handler.PopulateAsync("*", context, listing, cancellationToken);
             if (!result.IsSuccess)
             {
                 // The operating system is told that the listing failed.

@@ -57,7 +57,7 @@ namespace GalsaZa.FileSystem.Windows
             {
                 ProcessInfo = new NativeProcessInfo(request.ProcessInfo),
             };
-            OperationResult result = await handler.CreateChildAsync(FileSystemItemType.File, true, context, CancellationTokenSource.Token);
+            OperationResult result = await handler.AutoLockAsync(FileSystemItemType.File, true, context, CancellationTokenSource.Token);
             if (result.Exception != null)
             {
                 Logger.LogError(result.Message, request.Path, null, result.Exception);

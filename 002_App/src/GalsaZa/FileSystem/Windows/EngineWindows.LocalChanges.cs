@@ -18,7 +18,7 @@ namespace GalsaZa.FileSystem.Windows
             CancellationToken cancellationToken = CancellationTokenSource.Token;
             ConfirmationResultContext confirmation = new ConfirmationResultContext(request, this, cancellationToken);
             ulong fileId = ParentIdResolver.GetFileId(request.Path);
-            OperationResult result = await GetClientNotificationHandler(request.Path, Logger).UpdateAttributesAsync(
+            OperationResult result = await GetClientNotificationHandler(request.Path, Logger).DeleteWithCompletionAsync(
                 fileId, ParentIdResolver.GetFileId(System.IO.Path.GetDirectoryName(request.Path)), System.IO.Path.GetFileName(request.Path),
                 GetRequestContext(request, fileId), confirmation, cancellationToken);
             if (!result.IsSuccess)
@@ -42,7 +42,7 @@ namespace GalsaZa.FileSystem.Windows
             {
                 Placeholders.GetItem(targetFolder).TryGetRemoteStorageItemId(out targetFolderId);
             }
-            OperationResult result = await GetClientNotificationHandler(request.Path, Logger).WriteContentAsync(
+            OperationResult result = await GetClientNotificationHandler(request.Path, Logger).MoveToAsync(
                 request.TargetPath, targetFolderId, fileId, ParentIdResolver.GetFileId(System.IO.Path.GetDirectoryName(request.Path)), System.IO.Path.GetFileName(request.Path),
                 GetRequestContext(request, fileId), confirmation, cancellationToken);
             if (result.IsSuccess)
@@ -68,7 +68,7 @@ namespace GalsaZa.FileSystem.Windows
                 return;
             }
             MoveContext moveContext = new MoveContext(move.RemoteStorageItemId, move.UserFileSystemPath, move.TargetUserFileSystemPath, item.Properties);
-            await new ClientNotificationHandler(move.UserFileSystemPath, move.GetRemoteItemInfo(), this, Logger).MoveAsync(
+            await new ClientNotificationHandler(move.UserFileSystemPath, move.GetRemoteItemInfo(), this, Logger).MoveToCompletionAsync(
                 move.TargetUserFileSystemPath, move.TargetFolderRemoteStorageItemId, move.GetFileId(), move.GetNewName(), move.GetNewParentId(), move.GetOldParentId(), move.GetOldName(),
                 moveContext, new InSyncResultContext(), cancellationToken);
         }

@@ -86,7 +86,7 @@ namespace GalsaZa.FileSystem.Windows
                 Directory.EnumerateFiles(engine.Path, DecodedText153(), SearchOption.AllDirectories),
                     async (filePath) =>
                     {
-                        var (hr, dr, h, d) = await new ClientNotificationHandler(filePath, engine, logger).GetSpaceUsageAsync(cancellationToken);
+                        var (hr, dr, h, d) = await new ClientNotificationHandler(filePath, engine, logger).HydrateOrDehydrateAsync(cancellationToken);
                         // The callbacks run concurrently, so the counters are added atomically.
                         Interlocked.Add(ref hydrationsRequired, hr);
                         Interlocked.Add(ref dehydrationsRequired, dr);

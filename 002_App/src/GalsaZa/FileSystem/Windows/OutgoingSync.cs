@@ -399,7 +399,7 @@ namespace GalsaZa.FileSystem.Windows
                             {
                                 // Passes both the new location and the old one, so the local
                                 // record can be updated to match the completed move.
-                                await new ClientNotificationHandler(operation.UserFileSystemPath, operation.GetRemoteItemInfo(), Engine, logger).ExtendAsync(operation.GetNewParentId(), operation.TargetUserFileSystemPath, operation.GetFileId(), operation.GetNewName(), operation.GetOldParentId(), operation.GetOldName(), cancellationToken);
+                                await new ClientNotificationHandler(operation.UserFileSystemPath, operation.GetRemoteItemInfo(), Engine, logger).RecordMoveAsync(operation.GetNewParentId(), operation.TargetUserFileSystemPath, operation.GetFileId(), operation.GetNewName(), operation.GetOldParentId(), operation.GetOldName(), cancellationToken);
                             }
                         },
                         (operation, exception) => logger.LogError(StringTable.DecodedText370(), operation.UserFileSystemPath, operation.TargetUserFileSystemPath, exception, null, null),
@@ -414,7 +414,7 @@ namespace GalsaZa.FileSystem.Windows
                             PlaceholderItem placeholderItem = Engine.Placeholders.GetItemOfType(operation.UserFileSystemPath, operation.ItemType);
                             MoveContext moveContext = new MoveContext(operation.RemoteStorageItemId, operation.UserFileSystemPath, operation.TargetUserFileSystemPath, placeholderItem.Properties);
                             InSyncResultContext inSyncContext = new InSyncResultContext();
-                            OperationResult opResult = await new ClientNotificationHandler(operation.UserFileSystemPath, operation.GetRemoteItemInfo(), Engine, logger).MoveAsync(operation.TargetUserFileSystemPath, operation.TargetFolderRemoteStorageItemId, operation.GetFileId(), operation.GetNewName(), operation.GetNewParentId(), operation.GetOldParentId(), operation.GetOldName(), moveContext, inSyncContext, cancellationToken);
+                            OperationResult opResult = await new ClientNotificationHandler(operation.UserFileSystemPath, operation.GetRemoteItemInfo(), Engine, logger).MoveToCompletionAsync(operation.TargetUserFileSystemPath, operation.TargetFolderRemoteStorageItemId, operation.GetFileId(), operation.GetNewName(), operation.GetNewParentId(), operation.GetOldParentId(), operation.GetOldName(), moveContext, inSyncContext, cancellationToken);
                             Interlocked.Add(ref count, opResult.Count);
                         },
                         (operation, exception) => logger.LogError(StringTable.DecodedText372(), operation.UserFileSystemPath, operation.TargetUserFileSystemPath, exception, null, null),
@@ -898,12 +898,12 @@ namespace GalsaZa.FileSystem.Windows
                                 string name = Path.GetFileName(operation.UserFileSystemPath);
                                 // A file passes its parent record id and name. A folder passes its
                                 // own record id with no name.
-                                OperationResult fileResult = await new ClientNotificationHandler(operation.UserFileSystemPath, operation.GetRemoteItemInfo(), Engine, logger).SetInSyncStatusAsync(null, operation.GetRecordId(), name, operationContext, inSyncContext, cancellationToken);
+                                OperationResult fileResult = await new ClientNotificationHandler(operation.UserFileSystemPath, operation.GetRemoteItemInfo(), Engine, logger).DeleteCompletionAsync(null, operation.GetRecordId(), name, operationContext, inSyncContext, cancellationToken);
                                 Interlocked.Add(ref count, fileResult.Count);
                             }
                             else
                             {
-                                OperationResult folderResult = await new ClientNotificationHandler(operation.UserFileSystemPath, operation.GetRemoteItemInfo(), Engine, logger).SetInSyncStatusAsync(operation.GetRecordId(), null, null, operationContext, inSyncContext, cancellationToken);
+                                OperationResult folderResult = await new ClientNotificationHandler(operation.UserFileSystemPath, operation.GetRemoteItemInfo(), Engine, logger).DeleteCompletionAsync(operation.GetRecordId(), null, null, operationContext, inSyncContext, cancellationToken);
                                 Interlocked.Add(ref count, folderResult.Count);
                             }
                         },
