@@ -138,9 +138,9 @@ namespace App.Sync
         /// and throws ArgumentNullException.
         /// </summary>
         internal async Task<OperationResult> DeleteWithCompletionAsync(
-            ulong? offset,
-            ulong? length,
-            string path,
+            ulong? fileId,
+            ulong? parentId,
+            string name,
             IWindowsOperationContext context,
             IInSyncResultContext resultContext,
             CancellationToken cancellationToken)
@@ -170,7 +170,7 @@ namespace App.Sync
                 confirmationContext.ReturnConfirmationResult();
             }
 
-            return operationResult = await DeleteCompletionAsync(offset, length, path, context, resultContext, cancellationToken);
+            return operationResult = await DeleteCompletionAsync(fileId, parentId, name, context, resultContext, cancellationToken);
         }
 
         /// <summary>
@@ -178,9 +178,9 @@ namespace App.Sync
         /// handler's path, placeholder and logger.
         /// </summary>
         internal async Task<OperationResult> DeleteCompletionAsync(
-            ulong? offset,
-            ulong? length,
-            string path,
+            ulong? fileId,
+            ulong? parentId,
+            string name,
             IOperationContext context,
             IInSyncResultContext resultContext,
             CancellationToken cancellationToken)
@@ -202,9 +202,9 @@ namespace App.Sync
                 engine,
                 itemPath,
                 item,
-                offset,
-                length,
-                path,
+                fileId,
+                parentId,
+                name,
                 context,
                 resultContext,
                 cancellationToken,
@@ -220,8 +220,8 @@ namespace App.Sync
             EngineWindows engine,
             string path,
             IFileSystemItemWindows item,
-            ulong? offset,
-            ulong? length,
+            ulong? fileId,
+            ulong? parentId,
             string name,
             IOperationContext context,
             IInSyncResultContext resultContext,
@@ -257,20 +257,20 @@ namespace App.Sync
                 using (engine.OperationTracker.AcquirePrimary(cancellationToken))
                 {
                     // The extra arguments are only required when engine.FileSystemAccessor.IsActive is true: files
-                    // need length and a non-blank name, folders need offset. They are used by the
+                    // need parentId and a non-blank name, folders need fileId. They are used by the
                     // calls at the end.
                     if (engine.FileSystemAccessor.IsActive)
                     {
                         if (itemType == FileSystemItemType.File)
                         {
-                            if (!length.HasValue)
+                            if (!parentId.HasValue)
                                 throw new ArgumentNullException(StringTable.DecodedText526());
                             if (string.IsNullOrWhiteSpace(name))
                                 throw new ArgumentNullException(StringTable.DecodedText527());
                         }
                         else
                         {
-                            if (!offset.HasValue)
+                            if (!fileId.HasValue)
                                 throw new ArgumentNullException(StringTable.DecodedText528());
                         }
                     }
@@ -328,11 +328,11 @@ namespace App.Sync
                     {
                         if (itemType == FileSystemItemType.File)
                         {
-                            await engine.FileSystemAccessor.DeleteEntryDataAsync(length.Value, name, cancellationToken);
+                            await engine.FileSystemAccessor.DeleteEntryDataAsync(parentId.Value, name, cancellationToken);
                         }
                         else
                         {
-                            await engine.FileSystemAccessor.RemoveEntryAsync(offset.Value, cancellationToken);
+                            await engine.FileSystemAccessor.RemoveEntryAsync(fileId.Value, cancellationToken);
                         }
                     }
 

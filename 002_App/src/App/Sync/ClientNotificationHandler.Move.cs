@@ -16,8 +16,8 @@ namespace App.Sync
         /// Handles the move notification for the current item. Arguments are checked before the try
         /// block, so a null context or confirmation throws instead of producing a result.
         /// </summary>
-        internal async Task<OperationResult> MoveToAsync(string targetPath, byte[] metadata,
-            ulong? targetId, ulong? targetParentId, string targetParentPath,
+        internal async Task<OperationResult> MoveToAsync(string targetPath, byte[] targetFolderId,
+            ulong? fileId, ulong? parentId, string name,
             IWindowsOperationContext operationContext, Native.ConfirmationResultContext confirmation, CancellationToken token)
         {
             if (operationContext is null) throw new ArgumentNullException(nameof(operationContext));
@@ -71,7 +71,7 @@ namespace App.Sync
                         // item attributes are updated and no before-change event is raised.
                         if (!engine.IsThisDrivePath(targetFolderPath))
                         {
-                            OperationResult modifyResult = await DeleteWithCompletionAsync(targetId, targetParentId, targetParentPath, operationContext, confirmation, token);
+                            OperationResult modifyResult = await DeleteWithCompletionAsync(fileId, parentId, name, operationContext, confirmation, token);
                             // Assigning operationResult as well as result keeps the after-change
                             // event in step with the value returned.
                             result = operationResult = modifyResult;
@@ -102,7 +102,7 @@ namespace App.Sync
                             return result;
                         }
 
-                        await item.MoveToAsync(targetPath, metadata, operationContext, confirmation, token);
+                        await item.MoveToAsync(targetPath, targetFolderId, operationContext, confirmation, token);
                     }
 
                     // The confirmation is checked only after the slot is released. An unconfirmed
@@ -157,8 +157,8 @@ namespace App.Sync
         /// comes from the placeholder rather than a lookup, so a null placeholder throws before any
         /// event is raised.
         /// </summary>
-        internal async Task<OperationResult> MoveToCompletionAsync(string targetPath, byte[] metadata,
-            ulong sourceId, string sourcePath, ulong targetId, ulong? targetParentId, string targetParentPath,
+        internal async Task<OperationResult> MoveToCompletionAsync(string targetPath, byte[] targetFolderId,
+            ulong fileId, string newName, ulong newParentId, ulong? oldParentId, string oldName,
             IWindowsMoveContext operationContext, IInSyncResultContext inSyncResult, CancellationToken token)
         {
             if (operationContext is null) throw new ArgumentNullException(nameof(operationContext));
@@ -192,7 +192,7 @@ namespace App.Sync
                         // only sets the in-sync status.
                         if (!engine.IsThisDrivePath(targetFolderPath))
                         {
-                            result = await DeleteCompletionAsync(targetId, targetParentId, targetParentPath, operationContext, inSyncResult, token);
+                            result = await DeleteCompletionAsync(newParentId, oldParentId, oldName, operationContext, inSyncResult, token);
                             return result;
                         }
 
@@ -209,8 +209,8 @@ namespace App.Sync
                                 // the sync root is allowed, because RecordMoveAsync later needs the
                                 // parent id and path.
                                 if (itemInfo is null) throw new ArgumentNullException(StringTable.DecodedText538());
-                                if (!targetParentId.HasValue) throw new ArgumentNullException(StringTable.DecodedText539());
-                                if (string.IsNullOrWhiteSpace(targetParentPath)) throw new ArgumentNullException(StringTable.DecodedText540());
+                                if (!oldParentId.HasValue) throw new ArgumentNullException(StringTable.DecodedText539());
+                                if (string.IsNullOrWhiteSpace(oldName)) throw new ArgumentNullException(StringTable.DecodedText540());
                             }
                         }
 
@@ -231,7 +231,7 @@ namespace App.Sync
                             if (!result.IsSuccess)
                                 return result;
 
-                            await item.MoveToCompletionAsync(targetPath, metadata, operationContext, inSyncResult, token);
+                            await item.MoveToCompletionAsync(targetPath, targetFolderId, operationContext, inSyncResult, token);
                         }
 
                         {
@@ -251,7 +251,7 @@ namespace App.Sync
                             {
                                 // When copying outside the sync root is allowed, a failure here
                                 // replaces the move's success result.
-                                OperationResult trackMoveAndUpdateFileResult = await RecordMoveAsync(targetId, targetPath, sourceId, sourcePath, targetParentId, targetParentPath, token);
+                                OperationResult trackMoveAndUpdateFileResult = await RecordMoveAsync(newParentId, targetPath, fileId, newName, oldParentId, oldName, token);
                                 result = trackMoveAndUpdateFileResult;
 
                                 if (!result.IsSuccess)

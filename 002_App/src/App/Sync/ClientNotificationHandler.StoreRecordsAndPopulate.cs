@@ -43,7 +43,7 @@ namespace App.Sync
             await engine.FileSystemAccessor.WriteItemAsync(identity, context.FileIdentityData, cancellationToken);
         }
 
-        internal async Task<OperationResult> RecordMoveAsync(ulong size, string path, ulong fileId, string itemName, ulong? revision, string contextId, CancellationToken cancellationToken)
+        internal async Task<OperationResult> RecordMoveAsync(ulong newParentId, string path, ulong fileId, string newName, ulong? oldParentId, string oldName, CancellationToken cancellationToken)
         {
             OperationResult result = new OperationResult(OperationStatus.Success, 0, null, null, null);
             RemoteItemInfo itemInfo = placeholder;
@@ -57,11 +57,11 @@ namespace App.Sync
 
             if (itemType == FileSystemItemType.File)
             {
-                itemInfo.ParentId = size;
-                itemInfo.Name = itemName;
-                // revision.Value throws when revision is null, so files must be called with a
-                // revision.
-                await engine.FileSystemAccessor.RenameEntryAsync(fileId, revision.Value, contextId, size, itemName, path, itemInfo.Serialize(), cancellationToken);
+                itemInfo.ParentId = newParentId;
+                itemInfo.Name = newName;
+                // oldParentId.Value throws when oldParentId is null, so files must be called with an
+                // old parent id.
+                await engine.FileSystemAccessor.RenameEntryAsync(fileId, oldParentId.Value, oldName, newParentId, newName, path, itemInfo.Serialize(), cancellationToken);
 
                 // The size info read here is used below to choose the value passed for the remote
                 // id update.
@@ -82,7 +82,7 @@ namespace App.Sync
             }
             else
             {
-                await engine.FileSystemAccessor.SaveFolderEntryAsync(fileId, size, itemName, path, cancellationToken);
+                await engine.FileSystemAccessor.SaveFolderEntryAsync(fileId, newParentId, newName, path, cancellationToken);
 
                 // For a folder the placeholder is marked in sync directly, with no remote id
                 // update.
