@@ -129,10 +129,10 @@ namespace App.Sync
 							{
 								if (fileStream != null)
 								{
-									MetadataBag metadataHolder = new MetadataBag(fileStream, ((IFileMetadata)metadata).Length.GetValueOrDefault(),
+									UploadProgressStream progressStream = new UploadProgressStream(fileStream, ((IFileMetadata)metadata).Length.GetValueOrDefault(),
 										new ItemsChangeProgressEventArgs(SyncDirection.Outgoing, OperationType.Update, itemPath, FileSystemItemType.File, new IMetadata[] { metadata },
 											logger.ComponentName, placeholder?.RemoteStorageItemId, engine, null, context, inSyncContext, OperationSource.Platform, null), engine);
-									metadataCopy = await parentFolder.CreateFileAsync((IFileMetadata)metadata, metadataHolder, context, inSyncContext, cancelToken);
+									metadataCopy = await parentFolder.CreateFileAsync((IFileMetadata)metadata, progressStream, context, inSyncContext, cancelToken);
 								}
 								else
 								{

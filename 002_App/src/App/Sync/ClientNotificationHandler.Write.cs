@@ -118,7 +118,7 @@ namespace App.Sync
                         {
                             ItemsChangeProgressEventArgs args = fileStream == null ? null : new ItemsChangeProgressEventArgs(SyncDirection.Upload, OperationType.Update, itemPath, FileSystemItemType.File, new IMetadata[] { metadata },
                                                                                                 logger.ComponentName, placeholder?.RemoteStorageItemId, engine, null, ctx, inSyncCtx, OperationSource.Client, null);
-                            resultMetadata = await newFileItem.WriteAsync((IFileMetadata)metadata, (fileStream == null ? null : new MetadataBag(fileStream, ((IFileMetadata)metadata).Length ?? 0, args, engine)), ctx, inSyncCtx, token);
+                            resultMetadata = await newFileItem.WriteAsync((IFileMetadata)metadata, (fileStream == null ? null : new UploadProgressStream(fileStream, ((IFileMetadata)metadata).Length ?? 0, args, engine)), ctx, inSyncCtx, token);
 
                         }
                         else if (newItem is IFolder newFolderItem)

@@ -10,14 +10,14 @@ namespace App.Storage
     /// The content of a file being sent: reads pass through to the file and report their progress
     /// to the engine's progress event.
     /// </summary>
-    internal class MetadataBag : Stream
+    internal class UploadProgressStream : Stream
     {
         private readonly Stream content;
         private readonly long length;
         private readonly ItemsChangeProgressEventArgs progress;
         private readonly EngineWindows engine;
 
-        public MetadataBag(Stream content, long length, ItemsChangeProgressEventArgs progress, EngineWindows engine)
+        public UploadProgressStream(Stream content, long length, ItemsChangeProgressEventArgs progress, EngineWindows engine)
         {
             this.content = content;
             this.length = length;
