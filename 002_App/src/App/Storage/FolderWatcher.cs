@@ -89,39 +89,39 @@ namespace App.Storage
         /// Async void handlers let exceptions escape to the thread pool, so ProcessChangeAsync
         /// catches everything itself.
         /// </summary>
-        private async void OnCreated(object m, FileSystemEventArgs n)
+        private async void OnCreated(object sender, FileSystemEventArgs args)
         {
-            await ProcessChangeAsync(n.ChangeType, n.FullPath);
+            await ProcessChangeAsync(args.ChangeType, args.FullPath);
         }
 
-        private async void OnChanged(object m, FileSystemEventArgs n)
+        private async void OnChanged(object sender, FileSystemEventArgs args)
         {
-            await ProcessChangeAsync(n.ChangeType, n.FullPath);
+            await ProcessChangeAsync(args.ChangeType, args.FullPath);
 
             // Space usage is refreshed even when the item is a placeholder or processing failed;
             // its errors are logged separately so one failure does not hide the other.
             try
             {
-                await new ClientNotificationHandler(n.FullPath, engine, logger).HydrateOrDehydrateAsync(cancellationToken);
+                await new ClientNotificationHandler(args.FullPath, engine, logger).HydrateOrDehydrateAsync(cancellationToken);
             }
             catch (Exception e)
             {
-                logger.LogError($".", n.FullPath, null, e);
+                logger.LogError($".", args.FullPath, null, e);
             }
         }
 
-        private async void OnRenamed(object m, RenamedEventArgs n)
+        private async void OnRenamed(object sender, RenamedEventArgs args)
         {
-            await ProcessChangeAsync(n.ChangeType, n.OldFullPath, n.FullPath);
+            await ProcessChangeAsync(args.ChangeType, args.OldFullPath, args.FullPath);
         }
 
         /// <summary>
         /// Deletions are only logged here and are never passed to ProcessChangeAsync, so the Delete
         /// mapping below is not reached from watcher events.
         /// </summary>
-        private async void OnDeleted(object m, FileSystemEventArgs n)
+        private async void OnDeleted(object sender, FileSystemEventArgs args)
         {
-            logger.LogDebug($"{n.ChangeType}", $"{n.FullPath}");
+            logger.LogDebug($"{args.ChangeType}", $"{args.FullPath}");
         }
 
         private async Task ProcessChangeAsync(WatcherChangeTypes wct, string path, string oldPath = null)
@@ -185,7 +185,7 @@ namespace App.Storage
         /// Releases managed and unmanaged resources.
         /// </summary>
         public void Dispose()
-            => Dispose2(true);
+            => Dispose(true);
 
         bool disposed = false;
 
@@ -193,7 +193,7 @@ namespace App.Storage
         /// Releases managed and unmanaged resources.
         /// </summary>
         /// <param name="disposing">True if called from Dispose method, false if called from finalizer.</param>
-        protected virtual void Dispose2(bool disposing)
+        protected virtual void Dispose(bool disposing)
         {
             // Repeated Dispose calls are ignored after the first.
             if (!disposed)
