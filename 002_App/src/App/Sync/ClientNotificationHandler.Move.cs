@@ -62,7 +62,7 @@ namespace App.Sync
                     {
                         IFileSystemItem item = await GetItemAsync();
 
-                        if (!(item is IFile) && !(item as IFolder is IFolder))
+                        if (!(item is IFile) && !(item is IFolder))
                             throw new NotImplementedException($"{nameof(item)} must implement {nameof(IFile)} or {nameof(IFolder)}.");
 
                         string targetFolderPath = System.IO.Path.GetDirectoryName(targetPath);
@@ -198,7 +198,7 @@ namespace App.Sync
 
                         IFileSystemItemWindows item = await GetItemAsync();
 
-                        if (!(item is IFile) && !(item as IFolder is IFolder))
+                        if (!(item is IFile) && !(item is IFolder))
                             throw new NotImplementedException($"{nameof(item)} must implement {nameof(IFile)} or {nameof(IFolder)}.");
 
                         if (engine.FileSystemAccessor.IsActive)

@@ -135,7 +135,7 @@ namespace App.Sync
 
                     // The listing's own result is merged in after GetChildrenAsync, so a failure
                     // reported through the listing context also fails this operation.
-                    result.Merge(((IResultContextBase)listingContext).Result);
+                    result.Merge(listingContext.Result);
                     if (!result.IsSuccess)
                     {
                         return result;
@@ -149,7 +149,7 @@ namespace App.Sync
 
                     // Incoming pooling sync runs only when the listing result is still successful
                     // and GetIsEmptyFolder() returns false.
-                    if (((IResultContextBase)listingContext).Result.IsSuccess && !listingContext.GetIsEmptyFolder())
+                    if (listingContext.Result.IsSuccess && !listingContext.GetIsEmptyFolder())
                     {
                         IEnumerable<IMetadata> children = listingContext.GetChildren();
                         OperationResult poolingResult = await IncomingPoolingSync.SetDeleteFilter(Directory.EnumerateFileSystemEntries(itemPath), children, engine, logger, cancellationToken);

@@ -195,7 +195,7 @@ namespace App.Sync
             // Only file metadata carries a content ETag; folders get the metadata ETag alone.
             if (metadata is IFileMetadata file)
             {
-                (file as IFileMetadata).ContentETag = operationContext.Properties.GetContentETag();
+                file.ContentETag = operationContext.Properties.GetContentETag();
             }
 
             return metadata;
