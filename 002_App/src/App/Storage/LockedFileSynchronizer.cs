@@ -50,7 +50,7 @@ namespace App.Storage
             // Decrementing a path with no entry stores 0 rather than -1, and nothing stops the
             // count from going below zero on extra calls; SyncLockedFilesAsync treats any count of
             // zero or less as unlocked.
-            long newValue = Counts.AddOrUpdate(path, 0, (key, oldValue) => oldValue - 1);
+            Counts.AddOrUpdate(path, 0, (key, oldValue) => oldValue - 1);
         }
 
         /// <summary>

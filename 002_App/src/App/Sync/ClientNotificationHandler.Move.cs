@@ -42,8 +42,7 @@ namespace App.Sync
                     {
                         // Replaces operationResult rather than calling SetFailed, so the
                         // after-change event reports this status and message.
-                        OperationResult operationResultFinal = operationResult = new OperationResult(OperationStatus.Exception, 0, StringTable.DecodedText535(), null, null);
-                        result = operationResultFinal;
+                        result = operationResult = new OperationResult(OperationStatus.Exception, 0, StringTable.DecodedText535(), null, null);
                         return result;
                     }
 
@@ -71,10 +70,9 @@ namespace App.Sync
                         // item attributes are updated and no before-change event is raised.
                         if (!engine.IsThisDrivePath(targetFolderPath))
                         {
-                            OperationResult modifyResult = await DeleteWithCompletionAsync(fileId, parentId, name, operationContext, confirmation, token);
                             // Assigning operationResult as well as result keeps the after-change
                             // event in step with the value returned.
-                            result = operationResult = modifyResult;
+                            result = operationResult = await DeleteWithCompletionAsync(fileId, parentId, name, operationContext, confirmation, token);
                             return result;
                         }
 
@@ -215,7 +213,7 @@ namespace App.Sync
                         }
 
                         {
-                            OperationResult modifyResult = await engine.OnItemsChangingAsync(new ItemsChangeBeforeEventArgs(SyncDirection.Outgoing,
+                            result = await engine.OnItemsChangingAsync(new ItemsChangeBeforeEventArgs(SyncDirection.Outgoing,
                                   OperationType.MoveTo,
                                   path,
                                   fileSystemItemType,
@@ -227,7 +225,6 @@ namespace App.Sync
                                   operationContext,
                                   inSyncResult,
                                   OperationSource.Shell));
-                            result = modifyResult;
                             if (!result.IsSuccess)
                                 return result;
 
@@ -251,8 +248,7 @@ namespace App.Sync
                             {
                                 // When copying outside the sync root is allowed, a failure here
                                 // replaces the move's success result.
-                                OperationResult trackMoveAndUpdateFileResult = await RecordMoveAsync(newParentId, targetPath, fileId, newName, oldParentId, oldName, token);
-                                result = trackMoveAndUpdateFileResult;
+                                result = await RecordMoveAsync(newParentId, targetPath, fileId, newName, oldParentId, oldName, token);
 
                                 if (!result.IsSuccess)
                                     return result;

@@ -156,8 +156,7 @@ namespace App.Sync
             {
                 try
                 {
-                    bool isFiltered = await engine.FilterAsync(SyncDirection.Outgoing, OperationType.Lock, itemPath, itemType, null, operationContext);
-                    if (isFiltered)
+                    if (await engine.FilterAsync(SyncDirection.Outgoing, OperationType.Lock, itemPath, itemType, null, operationContext))
                     {
                         return result.SetFiltered(operationContext.Filter);
                     }
