@@ -141,8 +141,7 @@ namespace App.Storage
                         args.Parent = new ChangeEventItem(remoteStorageItemId, physicalPath, FileSystemItemType.Folder, null, null, context?.Properties);
                         // A subscriber can cancel the whole batch by returning a failed result. In
                         // that case no placeholder is created.
-                        OperationResult r = await engine.OnItemsChangingAsync(args);
-                        result = r;
+                        result = await engine.OnItemsChangingAsync(args);
                         if (!result.IsSuccess)
                             return result;
 
@@ -240,9 +239,8 @@ namespace App.Storage
                         // update raises no event from this method.
                         if (metadataChanged)
                         {
-                            OperationResult r = await engine.OnItemsChangingAsync(new ItemsChangeBeforeEventArgs(SyncDirection.Incoming, OperationType.UpdateMetadata,
+                            result = await engine.OnItemsChangingAsync(new ItemsChangeBeforeEventArgs(SyncDirection.Incoming, OperationType.UpdateMetadata,
                                 physicalPath, itemType, new IMetadata[] { metadata }, logger.ComponentName, remoteStorageItemId, engine, null, context, null, operationSource));
-                            result = r;
                             if (!result.IsSuccess)
                                 return result;
                         }
@@ -340,9 +338,8 @@ namespace App.Storage
                             return result.SetFailed(OperationStatus.Conflict);
                         }
 
-                        OperationResult r = await engine.OnItemsChangingAsync(new ItemsChangeBeforeEventArgs(SyncDirection.Incoming, opType, physicalPath, itemType, new IMetadata[0],
+                        result = await engine.OnItemsChangingAsync(new ItemsChangeBeforeEventArgs(SyncDirection.Incoming, opType, physicalPath, itemType, new IMetadata[0],
                             logger.ComponentName, remoteStorageItemId, engine, null, context, null, operationSource));
-                        result = r;
                         if (!result.IsSuccess)
                             return result;
 
@@ -530,9 +527,8 @@ namespace App.Storage
 
                         PlaceholderItem item = engine.Placeholders.GetItemOfType(sourcePath, itemType.Value);
                         WindowsOperationContextBase context = new WindowsOperationContextBase(remoteStorageItemId, item.Properties);
-                        OperationResult r = await engine.OnItemsChangingAsync(new ItemsChangeBeforeEventArgs(SyncDirection.Incoming, OperationType.Move, sourcePath, itemType,
+                        result = await engine.OnItemsChangingAsync(new ItemsChangeBeforeEventArgs(SyncDirection.Incoming, OperationType.Move, sourcePath, itemType,
                             new IMetadata[0], logger.ComponentName, remoteStorageItemId, engine, targetPath, context, null, operationSource));
-                        result = r;
                         if (!result.IsSuccess)
                             return result;
 
