@@ -20,13 +20,13 @@ namespace App.Sync
 		/// <summary>
 		/// Creates a new local file or folder in the remote storage and converts it into a placeholder.
 		/// </summary>
-		private async Task<OperationResult> ProcessPlaceholderAsync(PlaceholderItem placeholderFolder, IOperationContext context, CancellationToken cancelToken)
+		private async Task<OperationResult> ProcessPlaceholderAsync(PlaceholderItem item, IOperationContext context, CancellationToken cancelToken)
 		{
 			OperationResult result = new OperationResult(OperationStatus.Success, 0, null, null, null);
 			engine.SyncService.IncomingPooling.ResumeItem(itemPath);
 			string path = Path.GetDirectoryName(itemPath);
 			byte[] parentRemoteStorageItemId = null;
-			var itemType = placeholderFolder.GetItemType();
+			var itemType = item.GetItemType();
 			IMetadata metadata = null;
 			IMetadata metadataCopy = null;
 

@@ -148,8 +148,8 @@ namespace App.Sync
                         return result.SetFailed(OperationStatus.Conflict, null);
                     }
 
-                    (bool pathchanged, long? currentDataSize) = await WindowsFileSystemItem.GetFileSizeAsync(srcFileHandle);
-                    if (!pathchanged)
+                    (bool sizeRead, long? currentDataSize) = await WindowsFileSystemItem.GetFileSizeAsync(srcFileHandle);
+                    if (!sizeRead)
                     {
                         return result.SetFailed(OperationStatus.Failed, StringTable.DecodedText550());
                     }
