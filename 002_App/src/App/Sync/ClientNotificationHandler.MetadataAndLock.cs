@@ -41,7 +41,7 @@ namespace App.Sync
                         return null;
                     }
 
-                    using var context0 = engine.ItemLocks.Lock(itemPath);
+                    using var itemLock = engine.ItemLocks.Lock(itemPath);
                     if (!engine.Placeholders.TryGetItem(itemPath, out var item))
                     {
                         context.Result.SetFailed(OperationStatus.NtStatusFileDeleted);
@@ -61,7 +61,7 @@ namespace App.Sync
                         return null;
                     }
 
-                    using var context1 = engine.OperationTracker.AcquirePrimary(linkedToken);
+                    using var slot = engine.OperationTracker.AcquirePrimary(linkedToken);
                     IFileSystemItem fileSystemItem = await GetItemAsync();
 
                     // A before-change handler can veto the read; its result then replaces
@@ -150,7 +150,7 @@ namespace App.Sync
                         return result.SetFailed(OperationStatus.NtStatusCanceled);
                     }
 
-                    using var context0 = engine.ItemLocks.Lock(itemPath);
+                    using var itemLock = engine.ItemLocks.Lock(itemPath);
                     if (!engine.Placeholders.TryGetItem(itemPath, out var item))
                     {
                         return result.SetFailed(OperationStatus.NtStatusFileDeleted);
@@ -164,7 +164,7 @@ namespace App.Sync
                         return result.SetFiltered(ctx.Filter);
                     }
 
-                    using var context1 = engine.OperationTracker.AcquirePrimary(linkedToken);
+                    using var slot = engine.OperationTracker.AcquirePrimary(linkedToken);
                     IFileSystemItem fileSystemItem = await GetItemAsync();
 
                     // Items that do not implement ILock cannot be locked; the exception is caught
