@@ -1,5 +1,4 @@
 using App.Reflection;
-using Handles2;
 using GalsaZa.FileSystem;
 using GalsaZa.FileSystem.Windows;
 using System;
@@ -8,7 +7,7 @@ using System.Threading;
 namespace Native
 {
     /// <inheritdoc />
-    class ConfirmationResultContext : global::h.ConfirmationState, IConfirmationResultContext, IInSyncResultContext, IResultContextBase, IResultContext
+    class ConfirmationResultContext : ConfirmationState, IConfirmationResultContext, IInSyncResultContext, IResultContextBase, IResultContext
     {
         /// <summary>
         /// Indicates whether the result was already sent to the OS.

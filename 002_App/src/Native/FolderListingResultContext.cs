@@ -1,6 +1,5 @@
 using App.Reflection;
 using App.Storage;
-using Handles2;
 using GalsaZa.FileSystem;
 using GalsaZa.FileSystem.Windows;
 using Localization;
@@ -16,7 +15,7 @@ using System.Diagnostics;
 namespace Native
 {
     /// <inheritdoc cref="IFolderListingResultContext" />
-    class FolderListingResultContext : global::h.ConfirmationState, ContentReader, IFolderListingResultContext, IResultContext, IResultContextBase, ResultContextHelper
+    class FolderListingResultContext : ConfirmationState, ContentReader, IFolderListingResultContext, IResultContext, IResultContextBase, ResultContextHelper
     {
         /// <summary>
         /// Pinned attribute of a file system item.

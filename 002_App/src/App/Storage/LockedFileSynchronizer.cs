@@ -50,7 +50,7 @@ namespace App.Storage
             // Decrementing a path with no entry stores 0 rather than -1, and nothing stops the
             // count from going below zero on extra calls; SyncLockedFilesAsync treats any count of
             // zero or less as unlocked.
-            long newValue = Counts.AddOrUpdate(path, 0, (key, oldValue) => oldValue - 1);
+            Counts.AddOrUpdate(path, 0, (key, oldValue) => oldValue - 1);
         }
 
         /// <summary>
@@ -181,9 +181,9 @@ namespace App.Storage
 
                             IOperationContext context = new WindowsOperationContextBase(data, file.Properties);
 
-                            OperationResult oneItemResult = await remote.CreateItemAsync(FileSystemItemType.File, context, cancellationToken);
+                            OperationResult oneItemResult = await remote.AutoUnlockAsync(FileSystemItemType.File, context, cancellationToken);
 
-                            // The result returned from CreateItemAsync is merged here, whether it
+                            // The result returned from AutoUnlockAsync is merged here, whether it
                             // succeeded or failed.
                             result.AddResult(oneItemResult);
                             // Count is added separately, on top of whatever AddResult merges in.

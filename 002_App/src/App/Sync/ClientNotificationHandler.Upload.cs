@@ -20,13 +20,13 @@ namespace App.Sync
 		/// <summary>
 		/// Creates a new local file or folder in the remote storage and converts it into a placeholder.
 		/// </summary>
-		private async Task<OperationResult> ProcessPlaceholderAsync(PlaceholderItem placeholderFolder, IOperationContext context, CancellationToken cancelToken)
+		private async Task<OperationResult> ProcessPlaceholderAsync(PlaceholderItem item, IOperationContext context, CancellationToken cancelToken)
 		{
 			OperationResult result = new OperationResult(OperationStatus.Success, 0, null, null, null);
 			engine.SyncService.IncomingPooling.ResumeItem(itemPath);
 			string path = Path.GetDirectoryName(itemPath);
 			byte[] parentRemoteStorageItemId = null;
-			var itemType = placeholderFolder.GetItemType();
+			var itemType = item.GetItemType();
 			IMetadata metadata = null;
 			IMetadata metadataCopy = null;
 
@@ -129,10 +129,10 @@ namespace App.Sync
 							{
 								if (fileStream != null)
 								{
-									MetadataBag metadataHolder = new MetadataBag(fileStream, ((IFileMetadata)metadata).Length.GetValueOrDefault(),
+									UploadProgressStream progressStream = new UploadProgressStream(fileStream, ((IFileMetadata)metadata).Length.GetValueOrDefault(),
 										new ItemsChangeProgressEventArgs(SyncDirection.Outgoing, OperationType.Update, itemPath, FileSystemItemType.File, new IMetadata[] { metadata },
 											logger.ComponentName, placeholder?.RemoteStorageItemId, engine, null, context, inSyncContext, OperationSource.Platform, null), engine);
-									metadataCopy = await parentFolder.CreateFileAsync((IFileMetadata)metadata, metadataHolder, context, inSyncContext, cancelToken);
+									metadataCopy = await parentFolder.CreateFileAsync((IFileMetadata)metadata, progressStream, context, inSyncContext, cancelToken);
 								}
 								else
 								{

@@ -16,8 +16,8 @@ namespace App.Sync
         /// Handles the move notification for the current item. Arguments are checked before the try
         /// block, so a null context or confirmation throws instead of producing a result.
         /// </summary>
-        internal async Task<OperationResult> WriteContentAsync(string targetPath, byte[] metadata,
-            ulong? targetId, ulong? targetParentId, string targetParentPath,
+        internal async Task<OperationResult> MoveToAsync(string targetPath, byte[] targetFolderId,
+            ulong? fileId, ulong? parentId, string name,
             IWindowsOperationContext operationContext, Native.ConfirmationResultContext confirmation, CancellationToken token)
         {
             if (operationContext is null) throw new ArgumentNullException(nameof(operationContext));
@@ -25,7 +25,7 @@ namespace App.Sync
 
             string path = itemPath;
             FileSystemItemType? fileSystemItemType = null;
-            OperationResult operationResult = new OperationResult((OperationStatus)1, 0, null, null, null);
+            OperationResult operationResult = new OperationResult(OperationStatus.Failed, 0, null, null, null);
             OperationResult result = null;
 
             try
@@ -34,7 +34,7 @@ namespace App.Sync
                 {
                     if (token.IsCancellationRequested)
                     {
-                        result = operationResult.SetFailed((OperationStatus)257, null);
+                        result = operationResult.SetFailed(OperationStatus.Cancelled, null);
                         return result;
                     }
 
@@ -42,14 +42,13 @@ namespace App.Sync
                     {
                         // Replaces operationResult rather than calling SetFailed, so the
                         // after-change event reports this status and message.
-                        OperationResult operationResultFinal = operationResult = new OperationResult((OperationStatus)3, 0, StringTable.DecodedText535(), null, null);
-                        result = operationResultFinal;
+                        result = operationResult = new OperationResult(OperationStatus.Exception, 0, StringTable.DecodedText535(), null, null);
                         return result;
                     }
 
                     // Filtering happens before the queue slot is taken, so a filtered move never
                     // waits on the limiter and never raises the before-change event.
-                    if (await engine.FilterAsync((SyncDirection)0, (OperationType)8, path, fileSystemItemType.Value, targetPath, operationContext))
+                    if (await engine.FilterAsync(SyncDirection.Outgoing, OperationType.Move, path, fileSystemItemType.Value, targetPath, operationContext))
                     {
                         result = operationResult.SetFiltered(operationContext.Filter);
                         return result;
@@ -62,7 +61,7 @@ namespace App.Sync
                     {
                         IFileSystemItem item = await GetItemAsync();
 
-                        if (!(item is IFile) && !(item as IFolder is IFolder))
+                        if (!(item is IFile) && !(item is IFolder))
                             throw new NotImplementedException($"{nameof(item)} must implement {nameof(IFile)} or {nameof(IFolder)}.");
 
                         string targetFolderPath = System.IO.Path.GetDirectoryName(targetPath);
@@ -71,19 +70,18 @@ namespace App.Sync
                         // item attributes are updated and no before-change event is raised.
                         if (!engine.IsThisDrivePath(targetFolderPath))
                         {
-                            OperationResult modifyResult = await UpdateAttributesAsync(targetId, targetParentId, targetParentPath, operationContext, confirmation, token);
                             // Assigning operationResult as well as result keeps the after-change
                             // event in step with the value returned.
-                            result = operationResult = modifyResult;
+                            result = operationResult = await DeleteWithCompletionAsync(fileId, parentId, name, operationContext, confirmation, token);
                             return result;
                         }
 
                         // Cleanup runs only after the target is known to be on this drive and
                         // before the before-change event.
-                        await CleanupAsync(operationContext, token, StringTable.DecodedText536());
+                        await StoreIdentityAsync(operationContext, token, StringTable.DecodedText536());
 
-                        operationResult = await engine.OnItemsChangingAsync(new ItemsChangeBeforeEventArgs((SyncDirection)0,
-                            (OperationType)8,
+                        operationResult = await engine.OnItemsChangingAsync(new ItemsChangeBeforeEventArgs(SyncDirection.Outgoing,
+                            OperationType.Move,
                             path,
                             fileSystemItemType,
                             new IMetadata[0],
@@ -93,7 +91,7 @@ namespace App.Sync
                             targetPath,
                             operationContext,
                             confirmation,
-                            (OperationSource)1));
+                            OperationSource.Shell));
                         // A before-change handler can veto the move. The item is then left
                         // unchanged and its result is returned as is.
                         if (!operationResult.IsSuccess)
@@ -102,7 +100,7 @@ namespace App.Sync
                             return result;
                         }
 
-                        await item.MoveToAsync(targetPath, metadata, operationContext, confirmation, token);
+                        await item.MoveToAsync(targetPath, targetFolderId, operationContext, confirmation, token);
                     }
 
                     // The confirmation is checked only after the slot is released. An unconfirmed
@@ -110,7 +108,7 @@ namespace App.Sync
                     // passed through unchanged.
                     if (!confirmation.HasSucceeded())
                     {
-                        result = operationResult = FailedOperationResult.Create(confirmation.GetError(), 0, null, (OperationStatus)3);
+                        result = operationResult = FailedOperationResult.Create(confirmation.GetError(), 0, null, OperationStatus.Exception);
                         return result;
                     }
 
@@ -137,8 +135,8 @@ namespace App.Sync
                 // after-change handlers always see the final operationResult. Only operationResult
                 // is passed here, not result, so every early return assigns both.
                 await engine.OnItemsChangedAsync(new ItemsChangeAfterEventArgs(operationResult,
-                    (SyncDirection)0,
-                    (OperationType)8,
+                    SyncDirection.Outgoing,
+                    OperationType.Move,
                     path,
                     fileSystemItemType,
                     new IMetadata[0],
@@ -148,24 +146,24 @@ namespace App.Sync
                     targetPath,
                     operationContext,
                     confirmation,
-                    (OperationSource)1));
+                    OperationSource.Shell));
             }
         }
 
         /// <summary>
-        /// Completes a move for the current placeholder. Unlike WriteContentAsync, the item type
+        /// Completes a move for the current placeholder. Unlike MoveToAsync, the item type
         /// comes from the placeholder rather than a lookup, so a null placeholder throws before any
         /// event is raised.
         /// </summary>
-        internal async Task<OperationResult> MoveAsync(string targetPath, byte[] metadata,
-            ulong sourceId, string sourcePath, ulong targetId, ulong? targetParentId, string targetParentPath,
+        internal async Task<OperationResult> MoveToCompletionAsync(string targetPath, byte[] targetFolderId,
+            ulong fileId, string newName, ulong newParentId, ulong? oldParentId, string oldName,
             IWindowsMoveContext operationContext, IInSyncResultContext inSyncResult, CancellationToken token)
         {
             if (operationContext is null) throw new ArgumentNullException(nameof(operationContext));
             if (inSyncResult is null) throw new ArgumentNullException(nameof(inSyncResult));
             if (placeholder is null) throw new ArgumentNullException(nameof(placeholder));
 
-            OperationResult result = new OperationResult((OperationStatus)1, 0, null, null, null);
+            OperationResult result = new OperationResult(OperationStatus.Failed, 0, null, null, null);
 
             string path = itemPath;
             RemoteItemInfo itemInfo = placeholder;
@@ -176,9 +174,9 @@ namespace App.Sync
                 try
                 {
                     if (token.IsCancellationRequested)
-                        return result.SetFailed((OperationStatus)257, null);
+                        return result.SetFailed(OperationStatus.Cancelled, null);
 
-                    if (await engine.FilterAsync((SyncDirection)0, (OperationType)9, path, fileSystemItemType, targetPath, operationContext))
+                    if (await engine.FilterAsync(SyncDirection.Outgoing, OperationType.MoveTo, path, fileSystemItemType, targetPath, operationContext))
                         return result.SetFiltered(operationContext.Filter);
 
                     using (QueueSlot slot = engine.OperationTracker.AcquirePrimary(token))
@@ -192,13 +190,13 @@ namespace App.Sync
                         // only sets the in-sync status.
                         if (!engine.IsThisDrivePath(targetFolderPath))
                         {
-                            result = await SetInSyncStatusAsync(targetId, targetParentId, targetParentPath, operationContext, inSyncResult, token);
+                            result = await DeleteCompletionAsync(newParentId, oldParentId, oldName, operationContext, inSyncResult, token);
                             return result;
                         }
 
                         IFileSystemItemWindows item = await GetItemAsync();
 
-                        if (!(item is IFile) && !(item as IFolder is IFolder))
+                        if (!(item is IFile) && !(item is IFolder))
                             throw new NotImplementedException($"{nameof(item)} must implement {nameof(IFile)} or {nameof(IFolder)}.");
 
                         if (engine.FileSystemAccessor.IsActive)
@@ -206,17 +204,17 @@ namespace App.Sync
                             if (fileSystemItemType == FileSystemItemType.File)
                             {
                                 // These checks apply only to files and only when copying outside
-                                // the sync root is allowed, because ExtendAsync later needs the
+                                // the sync root is allowed, because RecordMoveAsync later needs the
                                 // parent id and path.
                                 if (itemInfo is null) throw new ArgumentNullException(StringTable.DecodedText538());
-                                if (!targetParentId.HasValue) throw new ArgumentNullException(StringTable.DecodedText539());
-                                if (string.IsNullOrWhiteSpace(targetParentPath)) throw new ArgumentNullException(StringTable.DecodedText540());
+                                if (!oldParentId.HasValue) throw new ArgumentNullException(StringTable.DecodedText539());
+                                if (string.IsNullOrWhiteSpace(oldName)) throw new ArgumentNullException(StringTable.DecodedText540());
                             }
                         }
 
                         {
-                            OperationResult modifyResult = await engine.OnItemsChangingAsync(new ItemsChangeBeforeEventArgs((SyncDirection)0,
-                                  (OperationType)9,
+                            result = await engine.OnItemsChangingAsync(new ItemsChangeBeforeEventArgs(SyncDirection.Outgoing,
+                                  OperationType.MoveTo,
                                   path,
                                   fileSystemItemType,
                                   new IMetadata[0],
@@ -226,12 +224,11 @@ namespace App.Sync
                                   targetPath,
                                   operationContext,
                                   inSyncResult,
-                                  (OperationSource)1));
-                            result = modifyResult;
+                                  OperationSource.Shell));
                             if (!result.IsSuccess)
                                 return result;
 
-                            await item.MoveToCompletionAsync(targetPath, metadata, operationContext, inSyncResult, token);
+                            await item.MoveToCompletionAsync(targetPath, targetFolderId, operationContext, inSyncResult, token);
                         }
 
                         {
@@ -245,14 +242,13 @@ namespace App.Sync
                             // A move that succeeded but was not marked in sync is reported with
                             // its own failure status, not as a success.
                             if (!inSyncResult.SetInSync)
-                                return result.SetFailed((OperationStatus)32769, null);
+                                return result.SetFailed(OperationStatus.PlaceholderStateNotSet, null);
 
                             if (engine.FileSystemAccessor.IsActive)
                             {
                                 // When copying outside the sync root is allowed, a failure here
                                 // replaces the move's success result.
-                                OperationResult trackMoveAndUpdateFileResult = await ExtendAsync(targetId, targetPath, sourceId, sourcePath, targetParentId, targetParentPath, token);
-                                result = trackMoveAndUpdateFileResult;
+                                result = await RecordMoveAsync(newParentId, targetPath, fileId, newName, oldParentId, oldName, token);
 
                                 if (!result.IsSuccess)
                                     return result;
@@ -273,8 +269,8 @@ namespace App.Sync
                 // assigns result or returns a mutation of it, so the event matches the returned
                 // value.
                 await engine.OnItemsChangedAsync(new ItemsChangeAfterEventArgs(result,
-                   (SyncDirection)0,
-                   (OperationType)9,
+                   SyncDirection.Outgoing,
+                   OperationType.MoveTo,
                    path,
                    fileSystemItemType,
                    new IMetadata[0],
@@ -284,7 +280,7 @@ namespace App.Sync
                    targetPath,
                    operationContext,
                    inSyncResult,
-                   (OperationSource)1));
+                   OperationSource.Shell));
             }
         }
     }

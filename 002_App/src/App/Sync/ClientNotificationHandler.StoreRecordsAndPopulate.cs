@@ -19,7 +19,7 @@ namespace App.Sync
     internal partial class ClientNotificationHandler : ClientNotificationBase, GalsaZa.FileSystem.Windows.IClientNotifications
     {
 
-        internal async Task CleanupAsync(IWindowsOperationContext context, CancellationToken cancellationToken, string logPrefix)
+        internal async Task StoreIdentityAsync(IWindowsOperationContext context, CancellationToken cancellationToken, string logPrefix)
         {
             if (cancellationToken.IsCancellationRequested)
                 return;
@@ -43,7 +43,7 @@ namespace App.Sync
             await engine.FileSystemAccessor.WriteItemAsync(identity, context.FileIdentityData, cancellationToken);
         }
 
-        internal async Task<OperationResult> ExtendAsync(ulong size, string path, ulong fileId, string itemName, ulong? revision, string contextId, CancellationToken cancellationToken)
+        internal async Task<OperationResult> RecordMoveAsync(ulong newParentId, string path, ulong fileId, string newName, ulong? oldParentId, string oldName, CancellationToken cancellationToken)
         {
             OperationResult result = new OperationResult(OperationStatus.Success, 0, null, null, null);
             RemoteItemInfo itemInfo = placeholder;
@@ -57,11 +57,11 @@ namespace App.Sync
 
             if (itemType == FileSystemItemType.File)
             {
-                itemInfo.ParentId = size;
-                itemInfo.Name = itemName;
-                // revision.Value throws when revision is null, so files must be called with a
-                // revision.
-                await engine.FileSystemAccessor.RenameEntryAsync(fileId, revision.Value, contextId, size, itemName, path, itemInfo.Serialize(), cancellationToken);
+                itemInfo.ParentId = newParentId;
+                itemInfo.Name = newName;
+                // oldParentId.Value throws when oldParentId is null, so files must be called with an
+                // old parent id.
+                await engine.FileSystemAccessor.RenameEntryAsync(fileId, oldParentId.Value, oldName, newParentId, newName, path, itemInfo.Serialize(), cancellationToken);
 
                 // The size info read here is used below to choose the value passed for the remote
                 // id update.
@@ -82,7 +82,7 @@ namespace App.Sync
             }
             else
             {
-                await engine.FileSystemAccessor.SaveFolderEntryAsync(fileId, size, itemName, path, cancellationToken);
+                await engine.FileSystemAccessor.SaveFolderEntryAsync(fileId, newParentId, newName, path, cancellationToken);
 
                 // For a folder the placeholder is marked in sync directly, with no remote id
                 // update.
@@ -96,7 +96,7 @@ namespace App.Sync
             return result.SetSucess(1, null);
         }
 
-        internal async Task<OperationResult> OpenFileAsync(string pattern, IOperationContext operationContext, ContentReader listingContext, CancellationToken cancellationToken)
+        internal async Task<OperationResult> PopulateAsync(string pattern, IOperationContext operationContext, ContentReader listingContext, CancellationToken cancellationToken)
         {
             OperationResult result = new OperationResult(OperationStatus.Success, 0, null, null, null);
             PlaceholderFolder folder = null;
@@ -135,7 +135,7 @@ namespace App.Sync
 
                     // The listing's own result is merged in after GetChildrenAsync, so a failure
                     // reported through the listing context also fails this operation.
-                    result.Merge(((IResultContextBase)listingContext).Result);
+                    result.Merge(listingContext.Result);
                     if (!result.IsSuccess)
                     {
                         return result;
@@ -148,8 +148,8 @@ namespace App.Sync
                     }
 
                     // Incoming pooling sync runs only when the listing result is still successful
-                    // and b() returns false.
-                    if (((IResultContextBase)listingContext).Result.IsSuccess && !listingContext.GetIsEmptyFolder())
+                    // and GetIsEmptyFolder() returns false.
+                    if (listingContext.Result.IsSuccess && !listingContext.GetIsEmptyFolder())
                     {
                         IEnumerable<IMetadata> children = listingContext.GetChildren();
                         OperationResult poolingResult = await IncomingPoolingSync.SetDeleteFilter(Directory.EnumerateFileSystemEntries(itemPath), children, engine, logger, cancellationToken);

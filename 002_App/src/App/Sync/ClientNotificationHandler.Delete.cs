@@ -15,7 +15,7 @@ namespace App.Sync
         /// and maps the confirmation outcome to a result. The after-change event is always raised
         /// from the finally block, whatever path returns.
         /// </summary>
-        internal async Task<OperationResult> ConfirmAsync(IWindowsOperationContext context,
+        internal async Task<OperationResult> DeleteAsync(IWindowsOperationContext context,
             IConfirmationResultContext resultContext,
             CancellationToken cancellationToken)
         {
@@ -52,7 +52,7 @@ namespace App.Sync
                 }
 
                 // Everything from here until the result is returned runs inside the disposable
-                // scope taken from engine.awv with this token.
+                // scope taken from engine.OperationTracker with this token.
                 using (engine.OperationTracker.AcquirePrimary(cancellationToken))
                 {
                     IFileSystemItem fileSystemItem = await GetItemAsync();
@@ -65,7 +65,7 @@ namespace App.Sync
 
                     // Runs before the before-change event, so it happens even when a handler
                     // rejects the delete.
-                    await CleanupAsync(context, cancellationToken, StringTable.DecodedText524());
+                    await StoreIdentityAsync(context, cancellationToken, StringTable.DecodedText524());
 
                     operationResult = await engine.OnItemsChangingAsync(new ItemsChangeBeforeEventArgs(
                         SyncDirection.Outgoing,
@@ -92,7 +92,7 @@ namespace App.Sync
 
                     // A failed confirmation state takes precedence over resultContext.Result and
                     // is turned into a Failed result from its error info.
-                    global::h.ConfirmationState confirmation = resultContext as global::h.ConfirmationState;
+                    Native.ConfirmationState confirmation = resultContext as Native.ConfirmationState;
                     if (confirmation != null && !confirmation.HasSucceeded())
                     {
                         return operationResult = FailedOperationResult.Create(confirmation.GetError(), 0, null, OperationStatus.Failed);
@@ -134,13 +134,13 @@ namespace App.Sync
 
         /// <summary>
         /// Confirms first and only marks the item in sync if confirmation succeeded. If
-        /// resultContext does not implement IConfirmationResultContext, ConfirmAsync receives null
+        /// resultContext does not implement IConfirmationResultContext, DeleteAsync receives null
         /// and throws ArgumentNullException.
         /// </summary>
-        internal async Task<OperationResult> UpdateAttributesAsync(
-            ulong? offset,
-            ulong? length,
-            string path,
+        internal async Task<OperationResult> DeleteWithCompletionAsync(
+            ulong? fileId,
+            ulong? parentId,
+            string name,
             IWindowsOperationContext context,
             IInSyncResultContext resultContext,
             CancellationToken cancellationToken)
@@ -157,7 +157,7 @@ namespace App.Sync
             }
 
             IConfirmationResultContext confirmationContext = resultContext as IConfirmationResultContext;
-            operationResult = await ConfirmAsync(context, confirmationContext, cancellationToken);
+            operationResult = await DeleteAsync(context, confirmationContext, cancellationToken);
             if (!operationResult.IsSuccess)
             {
                 return operationResult;
@@ -170,17 +170,17 @@ namespace App.Sync
                 confirmationContext.ReturnConfirmationResult();
             }
 
-            return operationResult = await SetInSyncStatusAsync(offset, length, path, context, resultContext, cancellationToken);
+            return operationResult = await DeleteCompletionAsync(fileId, parentId, name, context, resultContext, cancellationToken);
         }
 
         /// <summary>
         /// Resolves the item for this handler and delegates to the static operation with this
         /// handler's path, placeholder and logger.
         /// </summary>
-        internal async Task<OperationResult> SetInSyncStatusAsync(
-            ulong? offset,
-            ulong? length,
-            string path,
+        internal async Task<OperationResult> DeleteCompletionAsync(
+            ulong? fileId,
+            ulong? parentId,
+            string name,
             IOperationContext context,
             IInSyncResultContext resultContext,
             CancellationToken cancellationToken)
@@ -198,13 +198,13 @@ namespace App.Sync
 
             IFileSystemItemWindows item = await GetItemAsync();
 
-            return operationResult = await CreateItemOperationAsync(
+            return operationResult = await CompleteDeleteAsync(
                 engine,
                 itemPath,
                 item,
-                offset,
-                length,
-                path,
+                fileId,
+                parentId,
+                name,
                 context,
                 resultContext,
                 cancellationToken,
@@ -216,12 +216,12 @@ namespace App.Sync
         /// Static so it can run for any item; the after-change event is raised from finally on
         /// every path past the argument checks.
         /// </summary>
-        internal static async Task<OperationResult> CreateItemOperationAsync(
+        internal static async Task<OperationResult> CompleteDeleteAsync(
             EngineWindows engine,
             string path,
             IFileSystemItemWindows item,
-            ulong? offset,
-            ulong? length,
+            ulong? fileId,
+            ulong? parentId,
             string name,
             IOperationContext context,
             IInSyncResultContext resultContext,
@@ -257,20 +257,20 @@ namespace App.Sync
                 using (engine.OperationTracker.AcquirePrimary(cancellationToken))
                 {
                     // The extra arguments are only required when engine.FileSystemAccessor.IsActive is true: files
-                    // need length and a non-blank name, folders need offset. They are used by the
+                    // need parentId and a non-blank name, folders need fileId. They are used by the
                     // calls at the end.
                     if (engine.FileSystemAccessor.IsActive)
                     {
                         if (itemType == FileSystemItemType.File)
                         {
-                            if (!length.HasValue)
+                            if (!parentId.HasValue)
                                 throw new ArgumentNullException(StringTable.DecodedText526());
                             if (string.IsNullOrWhiteSpace(name))
                                 throw new ArgumentNullException(StringTable.DecodedText527());
                         }
                         else
                         {
-                            if (!offset.HasValue)
+                            if (!fileId.HasValue)
                                 throw new ArgumentNullException(StringTable.DecodedText528());
                         }
                     }
@@ -328,11 +328,11 @@ namespace App.Sync
                     {
                         if (itemType == FileSystemItemType.File)
                         {
-                            await engine.FileSystemAccessor.DeleteEntryDataAsync(length.Value, name, cancellationToken);
+                            await engine.FileSystemAccessor.DeleteEntryDataAsync(parentId.Value, name, cancellationToken);
                         }
                         else
                         {
-                            await engine.FileSystemAccessor.RemoveEntryAsync(offset.Value, cancellationToken);
+                            await engine.FileSystemAccessor.RemoveEntryAsync(fileId.Value, cancellationToken);
                         }
                     }
 

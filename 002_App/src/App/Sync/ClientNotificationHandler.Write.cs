@@ -14,7 +14,7 @@ namespace App.Sync
 {
     internal partial class ClientNotificationHandler : ClientNotificationBase, IClientNotifications
     {
-        internal async Task<OperationResult> HandleSizeChangeAsync(long expectedSize, IOperationContext ctx, CancellationToken token)
+        internal async Task<OperationResult> WriteToRemoteAsync(long expectedSize, IOperationContext ctx, CancellationToken token)
         {
             if (ctx == null)
             {
@@ -118,7 +118,7 @@ namespace App.Sync
                         {
                             ItemsChangeProgressEventArgs args = fileStream == null ? null : new ItemsChangeProgressEventArgs(SyncDirection.Upload, OperationType.Update, itemPath, FileSystemItemType.File, new IMetadata[] { metadata },
                                                                                                 logger.ComponentName, placeholder?.RemoteStorageItemId, engine, null, ctx, inSyncCtx, OperationSource.Client, null);
-                            resultMetadata = await newFileItem.WriteAsync((IFileMetadata)metadata, (fileStream == null ? null : new MetadataBag(fileStream, ((IFileMetadata)metadata).Length ?? 0, args, engine)), ctx, inSyncCtx, token);
+                            resultMetadata = await newFileItem.WriteAsync((IFileMetadata)metadata, (fileStream == null ? null : new UploadProgressStream(fileStream, ((IFileMetadata)metadata).Length ?? 0, args, engine)), ctx, inSyncCtx, token);
 
                         }
                         else if (newItem is IFolder newFolderItem)
@@ -148,8 +148,8 @@ namespace App.Sync
                         return result.SetFailed(OperationStatus.Conflict, null);
                     }
 
-                    (bool pathchanged, long? currentDataSize) = await WindowsFileSystemItem.GetFileSizeAsync(srcFileHandle);
-                    if (!pathchanged)
+                    (bool sizeRead, long? currentDataSize) = await WindowsFileSystemItem.GetFileSizeAsync(srcFileHandle);
+                    if (!sizeRead)
                     {
                         return result.SetFailed(OperationStatus.Failed, StringTable.DecodedText550());
                     }
